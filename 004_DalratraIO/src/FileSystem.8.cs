@@ -1,0 +1,585 @@
+using System;
+using System.Threading;
+using System.Diagnostics;
+using System.Collections;
+using System.ComponentModel;
+using System.Collections.Generic;
+
+using Dalratra.Net;
+using Dalratra.Net.Diagnostics;
+
+namespace Dalratra.IO 
+{
+	/// <summary>
+	/// Abstract base class for file system implementations.
+	/// </summary>
+	public abstract partial class FileSystem : Component, IFileSystem
+	{
+		private partial class c
+		{
+			#region Transfer
+			public Boolean TransferFile(FileSystem.a item) 
+			{
+				// Both file systems are prepared with their own connection and authentication
+				// parameters before any check of the item.
+				FileSystem.ᜀ(this.ᜂ, ce.bp.SrcConnectionParameters, ce.bp.SrcAuthenticationParameters);
+				FileSystem.ᜀ(this.ᜃ, ce.bp.DestConnectionParameters, ce.bp.DestAuthenticationParameters);
+
+				#region Check if file is a symbolic link
+				if (item.ᜀ.IsSymlink) 
+				{
+					if (ce.bp.SymlinksResolveAction != SymlinksResolveAction.FollowLink) 
+					{
+						if (ce.bp.SymlinksResolveAction == SymlinksResolveAction.Skip) 
+							return true;
+
+						String _linkMsg = String.Format("Link '{0}' found.", item.ᜀ.FullName);
+
+						// The default answer is FollowLink, so if a handler leaves the choice
+						// unchanged the link is followed.
+						TransferConfirmEventArgs _linkConfirmArgs = new TransferConfirmEventArgs(
+							_linkMsg, this.ᜂ, item.ᜀ, this.ᜃ, null,
+							TransferConfirmNextActions.FollowLink, 
+							TransferConfirmNextActions.FollowLink | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, 
+							null, 
+							TransferConfirmReason.SymlinkDetected);
+
+						this.ᜂ.OnTransferConfirm(this.ᜂ, _linkConfirmArgs);
+						this.ᜃ.OnTransferConfirm(this.ᜃ, _linkConfirmArgs);
+
+						if (_linkConfirmArgs.NextAction == TransferConfirmNextActions.Skip) 
+							return true;
+
+						// Cancel was requested
+						if (_linkConfirmArgs.NextAction == TransferConfirmNextActions.Cancel) 
+							throw new FileOperationException(_linkMsg, FileOperationExceptionStatus.LinkDetected);
+					}
+
+					// Links can be followed only if the source file system resolves them
+					if ((this.ᜂ.FileSystemFeatures & Dalratra.IO.FileSystemFeatures.ResolveSymlink) == 0) 
+						return true;
+
+					Boolean _followLink = true;
+
+					while (_followLink) 
+					{
+						_followLink = false;
+						String _srcName = item.ᜀ.FullName;
+
+						try 
+						{
+							// The link entry is replaced with what it points to; any failure to
+							// resolve it goes to the user, who can retry, skip or cancel.
+							item.ᜀ = this.ᜂ.GetFileInfo(_srcName);
+						} 
+						catch (System.Exception _xcp) 
+						{
+							NetTrace.WriteLine((TraceEventCache) null, this.ᜂ, TraceEventType.Verbose, 0, String.Format("Error while following the link '{0}': {1}", _srcName, _xcp.Message), "FileSystem");
+
+							String msg = String.Format("Link '{0}' not found.", _srcName);
+
+							TransferConfirmEventArgs _tranConfirmArgs = new TransferConfirmEventArgs(
+								msg, this.ᜂ, item.ᜀ, this.ᜃ, 
+								null, 
+								TransferConfirmNextActions.Cancel, 
+								TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, 
+								_xcp, 
+								TransferConfirmReason.LinkNotFound);
+
+							this.ᜂ.OnTransferConfirm(this.ᜂ, _tranConfirmArgs);
+							this.ᜃ.OnTransferConfirm(this.ᜃ, _tranConfirmArgs);
+
+							if (_tranConfirmArgs.NextAction == TransferConfirmNextActions.Retry) 
+							{
+								_followLink = true;
+								continue;
+							}
+
+							if (_tranConfirmArgs.NextAction == TransferConfirmNextActions.Cancel) 
+								throw new FileOperationException(msg, _xcp, FileOperationExceptionStatus.LinkNotFound);
+
+							return true;
+						}
+					}
+				}
+				#endregion
+
+				#region Directory transfer code
+				if (item.ᜀ.IsDirectory) 
+				{
+					try 
+					{
+						IFileInfoCollection _infos = null;
+
+						// When the tree was built beforehand, nothing is listed here, so _infos
+						// stays null and the folder gets created only if CreateEmptyDirectory is
+						// set.
+						if (!ce.bp.BuildDirectoryTreeBeforeTransfer) 
+						{
+							if (!this.ᜂ.ChangeDirectoryBeforeListing) 
+							{
+								_infos = this.ᜂ.ListDirectory(item.ᜀ.FullName, ce.bp.SearchCondition, ce.bp.Recursive);
+							} 
+							else 
+							{
+								ᜁ = item.ᜀ.FullName;
+								this.ᜂ.SetCurrentDirectory(item.ᜀ.FullName);
+								_infos = this.ᜂ.ListDirectory(ce.bp.SearchCondition, ce.bp.Recursive);
+							}
+						}
+
+						Boolean _skipped = false;
+
+						// Without Recursive, folders are not processed at all.
+						if (!ce.bp.Recursive) 
+							return true;
+
+						if (ce.bp.CreateEmptyDirectory || (_infos != null && _infos.Count > 0)) 
+						{
+							// The lock on the item keeps two workers from creating the same target
+							// folder at once, and the bm flag makes the creation happen only once.
+							lock (item) 
+							{
+								// Wait until the parent directory has been created
+								if (item.bn != null) 
+								{
+									// Spins in 20 ms steps until another worker marks the parent
+									// folder as created, so that no child folder is created before
+									// its parent; if the parent is never marked, this loop never
+									// ends.
+									while (!item.bn.bm) 
+										Thread.Sleep(20);
+								}
+
+								if (!item.bm) 
+								{
+									// The target path is the destination root plus the part of the
+									// source path that follows the source root. For example, root
+									// "/a" and source "/a/b/c" give the destination root plus
+									// "/b/c".
+									String _destName = ce.ᜁ + this.ᜃ.NormalizePath(item.ᜀ.FullName.Substring(ce.bo.Length));
+									Boolean _retryOnError = true;
+
+									while (_retryOnError) 
+									{
+										_retryOnError = false;
+
+										try 
+										{
+											if (!this.ᜃ.DirectoryExists(_destName)) 
+											{
+												if (!this.ᜃ.ChangeDirectoryBeforeFileOperation) 
+												{
+													this.ᜃ.CreateDirectory(_destName);
+												} 
+												else 
+												{
+													String _dir, _name;
+													FileSystemPath.SplitPath(_destName, out _dir, out _name);
+
+													// SplitPath gives the parent and the leaf name, so
+													// the folder is created by its name from within its
+													// parent.
+													if (_dir.Length > 0 && _dir != cb) 
+														this.ᜃ.SetCurrentDirectory(_dir);
+
+													this.ᜃ.CreateDirectory(_name);
+												}
+											}
+
+											// The folder is marked done even when it already
+											// existed, so that waiting children are released in
+											// either case.
+											item.bm = true;
+										} 
+										catch (System.Exception exception) 
+										{
+											NetTrace.WriteLine((TraceEventCache) null, this.ᜂ, TraceEventType.Verbose, 0, String.Format("Error while creating a new directory '{0}': {1}", _destName, exception.Message), "FileSystem");
+
+											String msg = String.Format("Unable to create directory '{0}'.", _destName);
+
+											TransferConfirmEventArgs _confirmArgs = new TransferConfirmEventArgs(
+												msg, this.ᜂ, item.ᜀ, this.ᜃ, 
+												this.ᜃ.CreateFileInfo(_destName, System.IO.FileAttributes.Directory, 0L), 
+												TransferConfirmNextActions.Cancel, 
+												TransferConfirmNextActions.Rename | TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, 
+												exception, 
+												TransferConfirmReason.CannotCreateDirectory);
+
+											this.ᜂ.OnTransferConfirm(this.ᜂ, _confirmArgs);
+											this.ᜃ.OnTransferConfirm(this.ᜃ, _confirmArgs);
+
+											if (_confirmArgs.NextAction == TransferConfirmNextActions.Retry) 
+											{
+												_retryOnError = true;
+												continue;
+											}
+
+											if (_confirmArgs.NextAction == TransferConfirmNextActions.Rename) 
+											{
+												String _dir, _tmp;
+												FileSystemPath.SplitPath(_destName, out _dir, out _tmp);
+												_destName = this.ᜃ.CombinePath(_dir, _confirmArgs.NewName);
+												_retryOnError = true;
+												continue;
+											}
+
+											if (_confirmArgs.NextAction == TransferConfirmNextActions.Cancel) 
+												throw new FileOperationException(msg, exception, FileOperationExceptionStatus.CannotCreateDirectory);
+
+											// After a skip the loop ends and the folder stays
+											// unmarked, and its contents are not queued.
+											_skipped = true;
+										}
+									}
+								}
+							}
+						}
+
+						if (_skipped || _infos == null || _infos.Count <= 0) 
+							return true;
+
+						// Child entries are queued while the shared state is locked, each with
+						// this folder as its parent, so that they wait for it.
+						lock (ce) 
+						{
+							foreach (IFileInfo _info in _infos) 
+							{
+								if (ce.bp.Recursive || !_info.IsDirectory) 
+									ce.ᜀ(_info, item);
+							}
+						}
+					} 
+					catch (System.Exception exception) 
+					{
+						NetTrace.WriteLine((TraceEventCache) null, this, TraceEventType.Verbose, 0, "Error: " + exception.Message, "FileSystem");
+
+						// If no error handling is required then rethrow back the exception 
+						if (cd == -1) 
+							throw;
+
+						// Ignore OperationCanceled exception
+						FileOperationException _fileException = exception as FileOperationException;
+						if (_fileException != null && _fileException.Status == FileOperationExceptionStatus.OperationCanceled) 
+							return true;
+
+						// The error is stored and false is returned, so the caller can tell the
+						// item failed.
+						cc = exception;
+						return false;
+					}
+
+					return true;
+				}
+				#endregion
+
+				// Wait until the parent directory has been created
+				if (item.bn != null) 
+				{
+					// Files wait for the parent folder in the same way, because copying into a
+					// target folder that does not exist yet would fail.
+					while (!item.bn.bm) 
+						Thread.Sleep(20);
+				}
+
+				#region Normal file transfer code
+				try 
+				{
+					String _destName = ce.ᜁ + this.ᜃ.NormalizePath(item.ᜀ.FullName.Substring(ce.bo.Length));
+					IFileInfo _destFileInfo = null;
+					Boolean _retryOnError = false;
+
+					while (true) 
+					{
+						try 
+						{
+							// After a failed copy the retry goes straight to overwriting, with no
+							// new lookup or confirmation, because the earlier decision to copy
+							// still holds.
+							Boolean _overwrite = _retryOnError;
+
+							#region Find destination file
+							if (!_retryOnError) 
+							{
+								if (this.ᜃ.ChangeDirectoryBeforeFileOperation) 
+								{
+									String _destDir = this.ᜃ.GetDirectoryName(_destName);
+
+									// cb caches the current destination folder, so
+									// SetCurrentDirectory is called only when the folder changes
+									// between files.
+									if (_destDir != cb) 
+									{
+										cb = _destDir;
+
+										if (cb.Length > 0) 
+											this.ᜃ.SetCurrentDirectory(cb);
+									}
+								}
+
+								if (ce.bp.FileExistsResolveAction == FileExistsResolveAction.OverwriteAll) 
+								{
+									_overwrite = true;
+								} 
+								else 
+								{
+									_destFileInfo = this.ᜃ.GetFileInfo(_destName);
+
+									if (_destFileInfo == null) 
+									{
+										_overwrite = true;
+									} 
+									else 
+									{
+										switch (ce.bp.FileExistsResolveAction) 
+										{
+											case FileExistsResolveAction.Confirm: 
+											{
+												String msg = String.Format("File '{0}' already exists.", _destName);
+
+												TransferConfirmEventArgs _confirmArgs = new TransferConfirmEventArgs(
+													msg, 
+													this.ᜂ, item.ᜀ, this.ᜃ, 
+													_destFileInfo, 
+													TransferConfirmNextActions.Cancel, 
+													TransferConfirmNextActions.Overwrite | TransferConfirmNextActions.CheckAndOverwriteFilesWithDifferentSizes | 
+														TransferConfirmNextActions.CheckAndOverwriteOlderFiles | TransferConfirmNextActions.Rename | 
+														TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, 
+													null, 
+													TransferConfirmReason.FileAlreadyExists);
+
+												this.ᜂ.OnTransferConfirm(this.ᜂ, _confirmArgs);
+												this.ᜃ.OnTransferConfirm(this.ᜃ, _confirmArgs);
+
+												if (_confirmArgs.NextAction == TransferConfirmNextActions.Retry) 
+													continue;
+
+												if (_confirmArgs.NextAction == TransferConfirmNextActions.Rename) 
+												{
+													String _dir, _tmp;
+													FileSystemPath.SplitPath(_destName, out _dir, out _tmp);
+													_destName = this.ᜃ.CombinePath(_dir, _confirmArgs.NewName);
+													continue;
+												}
+
+												if (_confirmArgs.NextAction == TransferConfirmNextActions.Cancel) 
+													throw new FileOperationException(msg, FileOperationExceptionStatus.FileAlreadyExists);
+
+												if (_confirmArgs.NextAction == TransferConfirmNextActions.Overwrite) 
+													_overwrite = true;
+												else if (_confirmArgs.NextAction == TransferConfirmNextActions.CheckAndOverwriteFilesWithDifferentSizes) 
+													_overwrite = _destFileInfo.Length != item.ᜀ.Length;
+												else if (_confirmArgs.NextAction == TransferConfirmNextActions.CheckAndOverwriteOlderFiles) 
+													_overwrite = !(_destFileInfo.LastWriteTime >= item.ᜀ.LastWriteTime);
+
+												break;
+											}
+											case FileExistsResolveAction.SkipAll: 
+											// OverwriteAll is handled before the lookup and never
+											// gets here, while SkipAll falls through to the same
+											// branch and also overwrites, so it does not skip
+											// existing files.
+											case FileExistsResolveAction.OverwriteAll: 
+											{
+												_overwrite = true;
+												break;
+											}
+											case FileExistsResolveAction.OverwriteOlderFiles: 
+											{
+												_overwrite = !(_destFileInfo.LastWriteTime >= item.ᜀ.LastWriteTime);
+												break;
+											}
+											case FileExistsResolveAction.OverwriteFilesWithDifferentSizes: 
+											{
+												_overwrite = _destFileInfo.Length != item.ᜀ.Length;
+												break;
+											}
+											case FileExistsResolveAction.CustomCompare: 
+											{
+												// CustomCompare needs a comparer; a non-zero result
+												// from it means the files differ and the file is
+												// overwritten.
+												if (ce.bp.Comparer == null) 
+													throw new ArgumentException("CustomCompare mode selected but the custom Comparer is null reference.");
+
+												_overwrite = ce.bp.Comparer.Compare(item.ᜀ, _destFileInfo) != 0;
+												break;
+											}
+											default: 
+											{
+												_overwrite = true;
+												break;
+											}
+										}
+									}
+								}
+							}
+							#endregion
+
+							// A skipped file still adds its length and a count of one to both
+							// totals, so the progress figures still reach the full amount.
+							if (!_overwrite) 
+							{
+								// Count this file as skipped
+								cf.az += item.ᜀ.Length;
+								cg.az += item.ᜀ.Length;
+								cf.ay++;
+								cg.ay++;
+
+								FileSystemProgressEventArgs _skipArgs = new FileSystemProgressEventArgs(null, TransferState.FileSkipped, 0L, 0, this.ᜂ, item.ᜀ.FullName, 
+									this.ᜃ, _destName, null, 0L, 0L, item.ᜀ.Length, null);
+
+								cf.OnProgress(_skipArgs);
+								cg.OnProgress(_skipArgs);
+								break;
+							}
+
+							#region Copy file
+							String _destFile = this.ᜃ.ChangeDirectoryBeforeFileOperation ? this.ᜃ.GetFileName(_destName) : _destName;
+							String _srcFile = item.ᜀ.FullName;
+
+							if (this.ᜂ.ChangeDirectoryBeforeFileOperation) 
+							{
+								String _srcDir = this.ᜂ.GetDirectoryName(_srcFile);
+
+								// ᜁ caches the current source folder in the same way. Once the
+								// folder is entered, only the bare file name is passed on.
+								if (_srcDir != ᜁ) 
+								{
+									ᜁ = _srcDir;
+
+									if (ᜁ.Length > 0) 
+										this.ᜂ.SetCurrentDirectory(ᜁ);
+								}
+
+								_srcFile = item.ᜀ.Name;
+							}
+
+							this.ᜂ.CopyTo(_srcFile, item.ᜀ.Length, this.ᜃ, _destFile);
+							// The file system counters are set to the running totals from before
+							// this file is added, so the progress that CopyTo reports is measured
+							// from where the whole transfer stood.
+							this.ᜂ.az = cf.az;
+							this.ᜂ.ay = cf.ay;
+							this.ᜃ.az = cg.az;
+							this.ᜃ.ay = cg.ay;
+
+							if (ce.bp.SetFileDateTime) 
+								this.ᜃ.SetLastWriteTime(_destFile, item.ᜀ.LastWriteTime);
+
+							cf.az += item.ᜀ.Length;
+							cg.az += item.ᜀ.Length;
+							cf.ay++;
+							cg.ay++;
+							#endregion
+
+							#region Move file
+							if (ce.bp.MoveFiles) 
+							{
+								FileSystemProgressEventArgs _deleteArgs = new FileSystemProgressEventArgs(null, TransferState.DeletingFile, 0L, 0, this.ᜂ, item.ᜀ.FullName, 
+									this.ᜃ, _destName, null, 0L, 0L, item.ᜀ.Length, null);
+
+								cf.OnProgress(_deleteArgs);
+
+								// A progress handler can set Skip to keep the source file; in that
+								// case the copy stays and nothing is deleted.
+								if (!_deleteArgs.Skip) 
+									this.ᜂ.DeleteFile(_srcFile);
+							}
+							#endregion
+
+							return true;
+						}  
+						catch (System.Exception exception) 
+						{
+							NetTrace.WriteLine((TraceEventCache) null, this.ᜂ, TraceEventType.Verbose, 0, String.Format("Error while transfer file '{0}': {1}", _destName, exception.Message), "FileSystem");
+
+							// Errors that were already decided, such as a cancel, pass through
+							// without a second confirmation.
+							if (exception is FileOperationException) 
+								throw;
+
+							String msg = String.Format("Unable to transfer file '{0}'.", _destName);
+
+							IFileInfo _confirmDestInfo = _destFileInfo;
+							if (_confirmDestInfo == null) 
+								_confirmDestInfo = this.ᜃ.CreateFileInfo(_destName, System.IO.FileAttributes.Normal, item.ᜀ.Length);
+
+							TransferConfirmEventArgs _confirmArgs = new TransferConfirmEventArgs(
+								msg, this.ᜂ, item.ᜀ, this.ᜃ, 
+								_confirmDestInfo, 
+								TransferConfirmNextActions.Cancel, 
+								TransferConfirmNextActions.Rename | TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, 
+								exception,
+								TransferConfirmReason.FileTransferFailed);
+
+							this.ᜂ.OnTransferConfirm(this.ᜂ, _confirmArgs);
+							this.ᜃ.OnTransferConfirm(this.ᜃ, _confirmArgs);
+
+							if (_confirmArgs.NextAction == TransferConfirmNextActions.Retry) 
+							{
+								_retryOnError = true;
+								continue;
+							}
+						
+							if (_confirmArgs.NextAction == TransferConfirmNextActions.Rename) 
+							{
+								// A rooted new name replaces the whole path; a relative one is put
+								// in the same folder.
+								if (!this.ᜃ.IsPathRooted(_confirmArgs.NewName)) 
+								{
+									String _dir, _tmp;
+									FileSystemPath.SplitPath(_destName, out _dir, out _tmp);
+									_destName = this.ᜃ.CombinePath(_dir, _confirmArgs.NewName);
+								} 
+								else 
+								{
+									_destName = _confirmArgs.NewName;
+								}
+
+								_retryOnError = true;
+								continue;
+							}
+
+							if (_confirmArgs.NextAction == TransferConfirmNextActions.Cancel) 
+								throw new FileOperationException(msg, exception, FileOperationExceptionStatus.TransferFailed);
+
+							// Count this file as skipped
+							cf.az += item.ᜀ.Length;
+							cg.az += item.ᜀ.Length;
+							cf.ay++;
+							cg.ay++;
+
+							FileSystemProgressEventArgs _skipArgs = new FileSystemProgressEventArgs(null, TransferState.FileSkipped, 0L, 0, this.ᜂ, item.ᜀ.FullName, 
+								this.ᜃ, _destName, null, 0L, 0L, item.ᜀ.Length, null);
+
+							cf.OnProgress(_skipArgs);
+							cg.OnProgress(_skipArgs);
+							break;
+						}
+					}
+				}
+				catch (System.Exception exception) 
+				{
+					NetTrace.WriteLine((TraceEventCache) null, this, TraceEventType.Verbose, 0, "Error: " + exception.Message, "FileSystem");
+
+					// If no error handling is required then rethrow back the exception 
+					if (cd == -1) 
+						throw;
+
+					// Ignore OperationCanceled exception
+					FileOperationException _fileException = exception as FileOperationException;
+					if (_fileException != null && _fileException.Status == FileOperationExceptionStatus.OperationCanceled) 
+						return true;
+
+					cc = exception;
+					return false;
+				}
+				#endregion
+
+				return true;
+			}
+			#endregion
+		}
+	}
+}

@@ -1,0 +1,4 @@
+namespace Dalratra.IO
+{
+	public delegate void FileSystemProgressEventHandler(object sender, FileSystemProgressEventArgs e);
+}

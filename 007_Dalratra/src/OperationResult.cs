@@ -1,0 +1,21 @@
+/// <summary>
+/// Holds a flag and an integer value; both are fixed when the instance is created.
+/// </summary>
+class OperationResult
+{
+	readonly bool m_Reversed;
+	readonly int m_Value;
+	internal OperationResult(bool reversed, int value)
+	{
+		this.m_Reversed = reversed;
+		this.m_Value = value;
+	}
+
+	/// <summary>
+	/// Shared instance with the flag set and value 0.
+	/// </summary>
+	internal static readonly OperationResult Success = new OperationResult(true, 0);
+
+	public bool Reversed { get { return this.m_Reversed; } }
+	public int Value { get { return this.m_Value; } }
+}

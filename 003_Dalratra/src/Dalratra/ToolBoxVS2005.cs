@@ -42,7 +42,7 @@ namespace Dalratra
                 this.sytalixTabName = "DalratraComponents";
             }
 
-			toolBox = (EnvDTE.ToolBox)dte.Windows.Item(EnvDTE.Constants.vsWindowKindToolBox).Object;
+			toolBox = (EnvDTE.ToolBox)dte.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox).Object;
 			targetTab = this.getTargetTab();
 		}
 

@@ -528,7 +528,7 @@ namespace Dalratra.IO
 			get
 			{
 				// A new array on each call, so a caller may modify it without affecting others.
-				return new char[] { '\\', '/' };
+				return new char[] { Path.DirectorySeparatorChar, Path.DirectorySeparatorChar == '/' ? '\\' : '/' };
 			}
 		}
 

@@ -17,6 +17,7 @@ namespace Dalratra.IO
 		LinkDetected,
 		RecursiveLinkDetected,
 		TransferFailed,
-		FileOrDirectoryNotFound
+		FileOrDirectoryNotFound,
+		NotSupported
 	}
 }

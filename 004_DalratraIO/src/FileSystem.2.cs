@@ -16,7 +16,7 @@ namespace Dalratra.IO
         /// 100 and 250 bytes plus a subdirectory holding one 50 byte file give 400. An empty
         /// listing gives 0.
         /// </summary>
-        long GetDirectorySize(String directoryPath, Boolean recursively, SearchCondition condition)
+        long GetDirectorySizeCore(String directoryPath, Boolean recursively, SearchCondition condition)
         {
             IFileInfoCollection list;
             // When ChangeDirectoryBeforeListing is set, the current directory is moved to
@@ -334,9 +334,9 @@ namespace Dalratra.IO
         /// </summary>
         public virtual void Cancel()
         {
-            if (currentState == FileSystemState.Idle)
+            if (state != OperationState.Idle)
             {
-                currentState = FileSystemState.Canceling;
+                state = OperationState.Canceling;
             }
         }
 
@@ -346,7 +346,7 @@ namespace Dalratra.IO
         /// </summary>
         public virtual bool IsCanceling()
         {
-            return (this.currentState == FileSystemState.Canceling);
+            return (this.state == OperationState.Canceling);
         }
 
         [Browsable(false)]
@@ -439,7 +439,7 @@ namespace Dalratra.IO
         {
             FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
-            return BeginAsyncMethodCore(callback, state, FileSystemMethods.MethodInfo_CreateDirectory, remotePath);
+            return BeginInvokeOperation(callback, state, FileSystemMethods.CreateDirectoryMethod, remotePath);
         }
 
         /// <summary>
@@ -463,7 +463,7 @@ namespace Dalratra.IO
         /// </summary>
         public void EndCreateDirectory(IAsyncResult asyncResult)
         {
-            EndAsyncMethodCore(asyncResult, FileSystemMethods.MethodInfo_CreateDirectory);
+            EndInvokeOperation(asyncResult, FileSystemMethods.CreateDirectoryMethod);
         }
 
         [Description("Occurs after a BeginSetCurrentDirectory call has been completed.")]
@@ -487,7 +487,7 @@ namespace Dalratra.IO
             // Unlike the other Begin methods, an empty path is accepted here.
             FileSystemPath.ValidateRemotePathCanBeEmpty(remotePath, "remotePath");
 
-            return BeginAsyncMethodCore(callback, state, FileSystemMethods.MethodInfo_SetCurrentDirectory, remotePath);
+            return BeginInvokeOperation(callback, state, FileSystemMethods.SetCurrentDirectoryMethod, remotePath);
         }
 
         public IAsyncResult BeginSetCurrentDirectory(String remotePath, Object state)
@@ -502,7 +502,7 @@ namespace Dalratra.IO
 
         public void EndSetCurrentDirectory(IAsyncResult asyncResult)
         {
-            EndAsyncMethodCore(asyncResult, FileSystemMethods.MethodInfo_SetCurrentDirectory);
+            EndInvokeOperation(asyncResult, FileSystemMethods.SetCurrentDirectoryMethod);
         }
 
         [Description("Occurs after a BeginDeleteFile call has been completed.")]
@@ -523,7 +523,7 @@ namespace Dalratra.IO
         {
             FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
-            return BeginAsyncMethodCore(callback, state, FileSystemMethods.MethodInfo_DeleteFile, remotePath);
+            return BeginInvokeOperation(callback, state, FileSystemMethods.DeleteFileMethod, remotePath);
         }
 
         public IAsyncResult BeginDeleteFile(String remotePath, Object state)
@@ -538,7 +538,7 @@ namespace Dalratra.IO
 
         public void EndDeleteFile(IAsyncResult asyncResult)
         {
-            EndAsyncMethodCore(asyncResult, FileSystemMethods.MethodInfo_DeleteFile);
+            EndInvokeOperation(asyncResult, FileSystemMethods.DeleteFileMethod);
         }
 
         [Description("Occurs after a BeginDirectoryExists call has been completed.")]
@@ -559,7 +559,7 @@ namespace Dalratra.IO
         {
             FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
-            return BeginAsyncMethodCore(callback, state, FileSystemMethods.MethodInfo_DirectoryExists, remotePath);
+            return BeginInvokeOperation(callback, state, FileSystemMethods.DirectoryExistsMethod, remotePath);
         }
 
         public IAsyncResult BeginDirectoryExists(String remotePath, Object state)
@@ -578,7 +578,7 @@ namespace Dalratra.IO
         /// </summary>
         public Boolean EndDirectoryExists(IAsyncResult asyncResult)
         {
-            return (Boolean)EndAsyncMethodCore(asyncResult, FileSystemMethods.MethodInfo_DirectoryExists);
+            return (Boolean)EndInvokeOperation(asyncResult, FileSystemMethods.DirectoryExistsMethod);
         }
 
         [Description("Occurs after a BeginFileExists call has been completed.")]
@@ -599,7 +599,7 @@ namespace Dalratra.IO
         {
             FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
-            return BeginAsyncMethodCore(callback, state, FileSystemMethods.MethodInfo_FileExists, remotePath);
+            return BeginInvokeOperation(callback, state, FileSystemMethods.FileExistsMethod, remotePath);
         }
 
         public IAsyncResult BeginFileExists(String remotePath, Object state)
@@ -617,7 +617,7 @@ namespace Dalratra.IO
         /// </summary>
         public Boolean EndFileExists(IAsyncResult asyncResult)
         {
-            return (Boolean)EndAsyncMethodCore(asyncResult, FileSystemMethods.MethodInfo_FileExists);
+            return (Boolean)EndInvokeOperation(asyncResult, FileSystemMethods.FileExistsMethod);
         }
 
         [Description("Occurs after a BeginGetLastWriteTime call has been completed.")]
@@ -638,7 +638,7 @@ namespace Dalratra.IO
         {
             FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
-            return BeginAsyncMethodCore(callback, state, FileSystemMethods.MethodInfo_GetLastWriteTime, remotePath);
+            return BeginInvokeOperation(callback, state, FileSystemMethods.GetLastWriteTimeMethod, remotePath);
         }
 
         public IAsyncResult BeginGetLastWriteTime(String remotePath, Object state)
@@ -656,7 +656,7 @@ namespace Dalratra.IO
         /// </summary>
         public DateTime EndGetLastWriteTime(IAsyncResult asyncResult)
         {
-            return (DateTime)EndAsyncMethodCore(asyncResult, FileSystemMethods.MethodInfo_GetLastWriteTime);
+            return (DateTime)EndInvokeOperation(asyncResult, FileSystemMethods.GetLastWriteTimeMethod);
         }
 
         [Description("Occurs after a BeginGetFileLength call has been completed.")]

@@ -19,17 +19,17 @@ namespace Dalratra.IO {
 			// The delegate field is read several times here while add and remove may change it on
 			// other threads; a handler removed between the check and the call can make the field
 			// null at that point.
-			if(ᜈ != null) {
+			if(GetFileLengthCompleted != null) {
 				if(bk != null) {
 					// BeginInvoke queues the handler on the synchronizing object's thread and
 					// returns without waiting, so this callback never blocks on the UI thread and
 					// handler exceptions are not seen here.
-					bk.BeginInvoke(ᜈ, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					bk.BeginInvoke(GetFileLengthCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
 					// Without a synchronizing object the handler runs on the thread that completed
 					// the operation, so handlers touching UI controls must marshal themselves.
-					ᜈ(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					GetFileLengthCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -47,7 +47,7 @@ namespace Dalratra.IO {
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 			// The path travels inside an object array whose order must match what the
 			// GetFileLength method id expects on the worker side.
-			return BeginInvokeAsyncMethod(callback, state, Methods.GetFileLength, new Object[] { remotePath });
+			return BeginInvokeOperation(callback, state, FileSystemMethods.GetFileLengthMethod, new Object[] { remotePath });
 		}
 		
 		/// <summary>
@@ -80,7 +80,7 @@ namespace Dalratra.IO {
 		public Int64 EndGetFileLength(IAsyncResult asyncResult) {
 			// The cast assumes the GetFileLength method produced a boxed Int64; the method id must
 			// match the one used at Begin.
-			return (Int64) EndInvokeAsyncMethod(asyncResult, Methods.GetFileLength);
+			return (Int64) EndInvokeOperation(asyncResult, FileSystemMethods.GetFileLengthMethod);
 		}
 		#endregion
 		#region GetFileInfo
@@ -126,7 +126,7 @@ namespace Dalratra.IO {
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 			// The completion event fires only through the overloads that pass
 			// OnGetFileInfoCompleted as the callback.
-			return BeginInvokeAsyncMethod(callback, state, Methods.GetFileInfo, new Object[] { remotePath });
+			return BeginInvokeOperation(callback, state, FileSystemMethods.GetFileInfoMethod, new Object[] { remotePath });
 		}
 		
 		/// <summary>
@@ -155,7 +155,7 @@ namespace Dalratra.IO {
 		/// <returns>An <see cref="IFileInfo"/> instance containing the file's information.</returns>
 		public IFileInfo EndGetFileInfo(IAsyncResult asyncResult) {
 			// The result is cast to IFileInfo, so it must come from a GetFileInfo operation.
-			return (IFileInfo) EndInvokeAsyncMethod(asyncResult, Methods.GetFileInfo);
+			return (IFileInfo) EndInvokeOperation(asyncResult, FileSystemMethods.GetFileInfoMethod);
 		}
 		#endregion
 		#region ListDirectory
@@ -199,7 +199,7 @@ namespace Dalratra.IO {
 			// No path validation is done, since a null path means the current directory. The two
 			// extra arguments, null and false, are fixed here and are part of the argument order
 			// the ListDirectory method id expects.
-			return BeginInvokeAsyncMethod(callback, state, Methods.ListDirectory, new Object[] { path, null, false });
+			return BeginInvokeOperation(callback, state, FileSystemMethods.ListDirectoryMethod, new Object[] { path, null, false });
 		}
 		
 		/// <summary>
@@ -247,7 +247,7 @@ namespace Dalratra.IO {
 		public IFileInfoCollection EndListDirectory(IAsyncResult asyncResult) {
 			// Passing the ListDirectory id lets the End call match the result to the operation it
 			// came from before the cast.
-			return (IFileInfoCollection) EndInvokeAsyncMethod(asyncResult, Methods.ListDirectory);
+			return (IFileInfoCollection) EndInvokeOperation(asyncResult, FileSystemMethods.ListDirectoryMethod);
 		}
 		#endregion
 		#region ListName
@@ -289,7 +289,7 @@ namespace Dalratra.IO {
 		/// <returns>An <see cref="IAsyncResult"/>, that represents the status of the asynchronous operation.</returns>
 		public IAsyncResult BeginListName(String path, AsyncCallback callback, Object state) {
 			// Unlike the single-file operations, the path is not validated because it is optional.
-			return BeginInvokeAsyncMethod(callback, state, Methods.ListName, new Object[] { path });
+			return BeginInvokeOperation(callback, state, FileSystemMethods.ListNameMethod, new Object[] { path });
 		}
 		
 		/// <summary>
@@ -319,7 +319,7 @@ namespace Dalratra.IO {
 		public String[] EndListName(IAsyncResult asyncResult) {
 			// The result is cast to a String array of names, so the asyncResult must come from
 			// BeginListName.
-			return (String[]) EndInvokeAsyncMethod(asyncResult, Methods.ListName);
+			return (String[]) EndInvokeOperation(asyncResult, FileSystemMethods.ListNameMethod);
 		}
 		#endregion
 		#region ListRawName
@@ -361,7 +361,7 @@ namespace Dalratra.IO {
 		/// <returns>An <see cref="IAsyncResult"/>, that represents the status of the asynchronous operation.</returns>
 		public IAsyncResult BeginListRawName(String path, AsyncCallback callback, Object state) {
 			// The path is not validated here; it is passed as the only argument for ListRawName.
-			return BeginInvokeAsyncMethod(callback, state, Methods.ListRawName, new Object[] { path });
+			return BeginInvokeOperation(callback, state, FileSystemMethods.ListRawNameMethod, new Object[] { path });
 		}
 		
 		/// <summary>
@@ -391,7 +391,7 @@ namespace Dalratra.IO {
 		public String[] EndListRawName(IAsyncResult asyncResult) {
 			// The returned strings are raw listing lines, not parsed names, and come from the
 			// ListRawName operation.
-			return (String[]) EndInvokeAsyncMethod(asyncResult, Methods.ListRawName);
+			return (String[]) EndInvokeOperation(asyncResult, FileSystemMethods.ListRawNameMethod);
 		}
 		#endregion
 		#region Rename
@@ -438,7 +438,7 @@ namespace Dalratra.IO {
 			FileSystemPath.ValidateRemotePath(fromPath, "fromPath");
 			FileSystemPath.ValidateRemotePath(toPath, "toPath");
 			// Source then target order in the array must match what the Rename method id expects.
-			return BeginInvokeAsyncMethod(callback, state, Methods.Rename, new Object[] { fromPath, toPath });
+			return BeginInvokeOperation(callback, state, FileSystemMethods.RenameMethod, new Object[] { fromPath, toPath });
 		}
 		
 		/// <summary>
@@ -469,7 +469,7 @@ namespace Dalratra.IO {
 		public void EndRename(IAsyncResult asyncResult) {
 			// The result is discarded, but the End call is still needed to complete the operation
 			// and surface any error it raised.
-			EndInvokeAsyncMethod(asyncResult, Methods.Rename);
+			EndInvokeOperation(asyncResult, FileSystemMethods.RenameMethod);
 		}
 		#endregion
 		#region SetLastWriteTime
@@ -514,7 +514,7 @@ namespace Dalratra.IO {
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 			// The DateTime is boxed into the argument array after the path, in the order the
 			// SetLastWriteTime method id expects.
-			return BeginInvokeAsyncMethod(callback, state, Methods.SetLastWriteTime, new Object[] { remotePath, newDateTime });
+			return BeginInvokeOperation(callback, state, FileSystemMethods.SetLastWriteTimeMethod, new Object[] { remotePath, newDateTime });
 		}
 		
 		/// <summary>
@@ -544,7 +544,7 @@ namespace Dalratra.IO {
 		/// <param name="asyncResult">An <see cref="IAsyncResult"/> obtained from the corresponding begin operation.</param>
 		public void EndSetLastWriteTime(IAsyncResult asyncResult) {
 			// Like EndRename, this returns nothing but must still be called to observe failures.
-			EndInvokeAsyncMethod(asyncResult, Methods.SetLastWriteTime);
+			EndInvokeOperation(asyncResult, FileSystemMethods.SetLastWriteTimeMethod);
 		}
 		#endregion
 		

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
+using Dalratra.XFileSync;
 #if !BUILD_FX1
 #endif
 
@@ -90,7 +91,7 @@ namespace Dalratra.IO
 					SynchronizeDirectory(source, destination, current_Source, fileInfo_Source.FullName, current_Destination, path_Destination, syncOptions);
 				}
 
-				if (fileInfo_Source.IsFile && syncOptions.SyncDateTimeEnabled)
+				if (fileInfo_Source.IsFile && syncOptions.SyncFileDateTime)
 				{
 					try
 					{
@@ -98,7 +99,7 @@ namespace Dalratra.IO
 					}
 					catch
 					{
-						syncOptions.SyncDateTimeEnabled = false;
+						syncOptions.SyncFileDateTime = false;
 					}
 				}
 			}
@@ -354,7 +355,7 @@ namespace Dalratra.IO
 		/// <param name="syncOptions">Specifies options. Specifies the search conditions and synchornization options.</param>
 		public IAsyncResult BeginQuickSynchronize(FileSystem destination, string sourceDirectory, string destDirectory, bool sourceIsMaster, QuickSyncOptions syncOptions, AsyncCallback callback, object state)
 		{
-			return this.BeginInvoke(callback, state, SyncMethods.QuickSynchronize, destination, sourceDirectory, destDirectory, sourceIsMaster, syncOptions);
+			return this.BeginInvokeOperation(callback, state, FileSystemMethods.QuickSynchronizeMethod, destination, sourceDirectory, destDirectory, sourceIsMaster, syncOptions);
 		}
 		
 		/// <summary>
@@ -389,7 +390,7 @@ namespace Dalratra.IO
 		
 		public void EndQuickSynchronize(IAsyncResult asyncResult)
 		{
-			this.EndInvoke(asyncResult, SyncMethods.QuickSynchronize);
+			this.EndInvokeOperation(asyncResult, FileSystemMethods.QuickSynchronizeMethod);
 		}
 
 		#region StopThread

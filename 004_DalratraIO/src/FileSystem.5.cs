@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using Dalratra.Net;
-using Dalratra.Threading;
 
 namespace Dalratra.IO
 {
@@ -20,7 +19,7 @@ namespace Dalratra.IO
         /// connection and should close it afterwards; already-connected or local file systems
         /// return false and are left untouched.
         /// </summary>
-        private static bool EnsureConnectedAndAuthenticated(IFileSystem target, object[] connectParams, object[] authenticateParams)
+        private static bool ConnectFileSystemForBulkOperations(IFileSystem target, object[] connectParams, object[] authenticateParams)
         {
             IRemoteFileSystem remote = target as IRemoteFileSystem;
             if ((remote != null) && !(remote.IsConnected))
@@ -71,14 +70,14 @@ namespace Dalratra.IO
         private static void BuildDirectoryStructure(
 			FileSystem sourceFileSystem, 
 			FileSystem destinationFileSystem, 
-			PrefixedDirectory prefixedDirectoryToTransfer, 
+			Entry prefixedDirectoryToTransfer, 
 			string sourceDirectoryPath, 
-			TransferContext backParams)
+			Worker backParams)
 		{
 			IFileInfoCollection sourceFilesToTransfer = null;
 			IFileInfo sourceFileToTransfer = null;
 
-			PrefixedDirectory prefixedDirectoryToCreate = new PrefixedDirectory();
+			Entry prefixedDirectoryToCreate = null;
 			IEnumerator ei = null;
 
 			FileSystemProgressEventArgs e = new FileSystemProgressEventArgs(
@@ -112,12 +111,12 @@ namespace Dalratra.IO
 			{
 				sourceFileSystem.SetCurrentDirectory(sourceDirectoryPath);
 				sourceFilesToTransfer =
-					sourceFileSystem.ListDirectory(backParams.Options.SearchCondition, true);
+					sourceFileSystem.ListDirectory(backParams.bp.SearchCondition, true);
 			}
 			else
 			{
 				sourceFilesToTransfer =
-					sourceFileSystem.ListDirectory(sourceDirectoryPath, backParams.Options.SearchCondition, true);
+					sourceFileSystem.ListDirectory(sourceDirectoryPath, backParams.bp.SearchCondition, true);
 			}
 
 			// The enumerator is handled by hand so that it can be disposed in the finally block
@@ -143,24 +142,24 @@ namespace Dalratra.IO
 					{
 						// Without the recursive option, subfolders are neither recorded nor
 						// counted.
-						if (!backParams.Options.Recursive)
+						if (!backParams.bp.Recursive)
 						{
 							continue;
 						}
 
 						// The new entry is linked to its parent's prefixed directory, so nested
 						// folders keep their relative position under the transfer root.
-						prefixedDirectoryToCreate = new PrefixedDirectory(
+						prefixedDirectoryToCreate = new Entry(
 							sourceFileToTransfer,
 							prefixedDirectoryToTransfer);
 
-						backParams.AddDirectory(prefixedDirectoryToCreate);
+						backParams.AggregateEntry(prefixedDirectoryToCreate);
 
 						backParams.DirectoryCount += 1;
 
 						// When the tree is not built up front, the folder is still recorded and
 						// counted here but its contents are not listed by this method.
-						if (backParams.Options.BuildDirectoryTreeBeforeTransfer)
+						if (backParams.bp.BuildDirectoryTreeBeforeTransfer)
 						{
 							BuildDirectoryStructure(
 								sourceFileSystem, 
@@ -181,10 +180,10 @@ namespace Dalratra.IO
 
 						// The listing already received the search condition, but each file is
 						// tested again here; a null condition accepts every file.
-						if ((backParams.Options.SearchCondition == null) ||
-							backParams.Options.SearchCondition.Matches(sourceFileToTransfer))
+						if ((backParams.bp.SearchCondition == null) ||
+							backParams.bp.SearchCondition.Matches(sourceFileToTransfer))
 						{
-							backParams.AddFile(sourceFileToTransfer, prefixedDirectoryToTransfer);
+							backParams.AggregateFile(sourceFileToTransfer, prefixedDirectoryToTransfer);
 						}
 					}
 				}

@@ -8,7 +8,6 @@ namespace Dalratra.IO {
 /// <summary>
 /// Abstract file system implementation.
 /// </summary>
-[ToolboxItem(false)]
 public abstract partial class FileSystem : Component, IFileSystem
 {
 protected FileSystem() {
@@ -32,7 +31,7 @@ static FileSystem() {
 /// <param name="options">File transfer options.</param>
 /// <param name="maxConcurrency">Number of transfer threads, zero transfers on the calling thread.</param>
 /// <param name="wait">Whether to wait until the transfer threads are done.</param>
-private static SourceDestinationFileSystemsPair[] BeginForeachFile(
+private static SourceDestinationFileSystemsPair[] TransferFiles(
         FileSystem sourceFileSystem,
         string sourceDirectoryPath,
         IFileInfo[] files,
@@ -116,7 +115,7 @@ private static SourceDestinationFileSystemsPair[] BeginForeachFile(
 	FileSystem.Worker workerContext = new FileSystem.Worker();
 	workerContext.Aggregate = new List<FileSystem.Entry>();
 	workerContext.MaximumCount = maxConcurrency;
-	workerContext.Options = options;
+	workerContext.bp = options;
 	sourceFileSystem.BeginLoop();
 	destinationFileSystem.BeginLoop();
 	try {
@@ -175,7 +174,7 @@ private static SourceDestinationFileSystemsPair[] BeginForeachFile(
 				// BuildDirectoryTreeBeforeTransfer are set. Otherwise only the directory entry
 				// itself is queued here.
 				if(file.IsDirectory && options.Recursive && options.BuildDirectoryTreeBeforeTransfer) {
-					BeginForeachFile(sourceFileSystem,
+					BuildDirectoryStructure(sourceFileSystem,
 							destinationFileSystem, 
 							null, 
 							file.FullName,
@@ -184,7 +183,7 @@ private static SourceDestinationFileSystemsPair[] BeginForeachFile(
 			}
 		} else {
 			// With no explicit files, the whole source directory is traversed.
-			BeginForeachFile(sourceFileSystem,
+			BuildDirectoryStructure(sourceFileSystem,
 				destinationFileSystem, 
 				null, 
 				sourceDirectoryPath,
@@ -252,11 +251,11 @@ private static SourceDestinationFileSystemsPair[] BeginForeachFile(
 			// read the files from one thread.
 			FileSystem.WorkerThread wt = new FileSystem.WorkerThread();
 			wt.ThreadId = -1;
-			wt.Context = workerContext;
-			wt.SourceFileSystem = sourceFileSystem;
-			wt.DestinationFileSystem = destinationFileSystem;
-			wt.MainSourceFileSystem = sourceFileSystem;
-			wt.MainDestinationFileSystem = destinationFileSystem;
+			wt.ce = workerContext;
+			wt.ᜂ = sourceFileSystem;
+			wt.ᜃ = destinationFileSystem;
+			wt.cf = sourceFileSystem;
+			wt.cg = destinationFileSystem;
 			int iterator = 0;
 			// Count is read again on every pass, so entries appended to Aggregate while earlier
 			// entries transfer are still processed.
@@ -265,25 +264,25 @@ private static SourceDestinationFileSystemsPair[] BeginForeachFile(
 					throw new FileOperationException("The operation was canceled.", FileOperationExceptionStatus.OperationCanceled);
 				}
 				FileSystem.Entry entry = workerContext.Aggregate[iterator];
-				wt.TransferFileEntry(entry);
+				wt.TransferFile(entry);
 				++ iterator;
 			}
 			return null;
 		} else {
-			sourceFileSystem.bl = FileSystem.ExecutionModes.Serial;
+			sourceFileSystem.bl = LoopState.Running;
 			SourceDestinationFileSystemsPair[] trasferFileSystems = new SourceDestinationFileSystemsPair[maxConcurrency];
 			for(int index = 0; index < maxConcurrency; index++) {
 				FileSystem.WorkerThread wt = new FileSystem.WorkerThread();
 				wt.ThreadId = index;
-				wt.Context = workerContext;
+				wt.ce = workerContext;
 				// Thread 0 reuses the caller's file systems and disconnects them only if this call
 				// connected them. Every other thread gets its own clones, which it always
 				// disconnects.
 				if(index == 0) {
 					// first one has to be the one specified as the source
 					// file system...
-					wt.SourceFileSystem = sourceFileSystem;
-					wt.DestinationFileSystem = destinationFileSystem;
+					wt.ᜂ = sourceFileSystem;
+					wt.ᜃ = destinationFileSystem;
 					wt.DisconnectSourceFileSystem = disconnectSource;
 					wt.DisconnectDestinationFileSystem = disconnectDestination;
 				} else {
@@ -293,19 +292,19 @@ private static SourceDestinationFileSystemsPair[] BeginForeachFile(
 					cloneSourceFileSystemTemp.ThreadId = index;
 					FileSystem cloneDestinationFileSystemTemp = (FileSystem)destinationFileSystem.Clone();
 					cloneDestinationFileSystemTemp.ThreadId = index;
-					wt.SourceFileSystem = cloneSourceFileSystemTemp;
-					wt.DestinationFileSystem =  cloneDestinationFileSystemTemp;
+					wt.ᜂ = cloneSourceFileSystemTemp;
+					wt.ᜃ =  cloneDestinationFileSystemTemp;
 					wt.DisconnectSourceFileSystem = true;
 					wt.DisconnectDestinationFileSystem = true;
 				}
-				wt.MainSourceFileSystem = sourceFileSystem;
-				wt.MainDestinationFileSystem = destinationFileSystem;
+				wt.cf = sourceFileSystem;
+				wt.cg = destinationFileSystem;
 				// Threads are started one at a time while the loop is still running. Entries may
 				// therefore be taken before all threads exist, which is what the initialization
 				// count in WorkerThread accounts for.
-				Thread transferThread = new Thread(new ThreadStart(wt.TransferFileEntries));
-				trasferFileSystems[index] = new SourceDestinationFileSystemsPair(wt.SourceFileSystem,
-				        wt.DestinationFileSystem);
+				Thread transferThread = new Thread(new ThreadStart(wt.StartBackgroundThread));
+				trasferFileSystems[index] = new SourceDestinationFileSystemsPair(wt.ᜂ,
+				        wt.ᜃ);
 				transferThread.Start();
 			}
 			// wait for all threads...
@@ -370,7 +369,7 @@ private class Worker
 	public string SourceSourceCurrentDirectoryPath;
 	public string DestinationSourceCurrentDirectory;
 	public string DestinationSourceCurrentDirectoryPath;
-	public TransferOptions Options;
+	public TransferOptions bp;
 	public long TotalSize;
 	public int TotalFiles;
 	public int TransferedFiles;
@@ -407,13 +406,13 @@ private class Worker
 	/// </summary>
 	public void AggregateEntry(Entry entry) {
 		// track recursiveness
-		if(Temporal.ContainsKey(entry.File.FullName)) {
+		if(Temporal.ContainsKey(entry.ᜀ.FullName)) {
 			return;
 		}
 		Aggregate.Add(entry);
-		Temporal.Add(entry.File.FullName, true);
-		if(entry.File.IsFile) {
-			TotalSize += entry.File.Length;
+		Temporal.Add(entry.ᜀ.FullName, true);
+		if(entry.ᜀ.IsFile) {
+			TotalSize += entry.ᜀ.Length;
 		}
 	}
 	/// <summary>
@@ -446,6 +445,7 @@ private class Worker
 	/// Maximum concurrent transfer threads.
 	/// </summary>
 	public int MaximumCount;
+	public int DirectoryCount;
 }
 /// <summary>
 /// Source file to transfer container.
@@ -453,22 +453,22 @@ private class Worker
 private class Entry
 {
 	public Entry(IFileInfo file, Entry parent) {
-		File = file;
-		Parent = parent;
+		ᜀ = file;
+		bn = parent;
 	}
 	/// <summary>
 	/// File entry info.
 	/// </summary>
-	public IFileInfo File;
+	public IFileInfo ᜀ;
 	/// <summary>
 	/// Whether the entry is done.
 	/// </summary>
-	public bool Done;
+	public bool bm;
 	/// <summary>
 	/// null if this is the entry we request the file system to perform recursive traversal with.
 	/// This is for tracking purposes only.
 	/// </summary>
-	public readonly Entry Parent;
+	public readonly Entry bn;
 }
 /// <summary>
 /// Transfer thread state.
@@ -476,28 +476,28 @@ private class Entry
 private partial class WorkerThread
 {
 	private bool GetTransferThreadFileSystems() {
-		lock(Context) {
-			++ Context.InitializedThreads;
+		lock(ce) {
+			++ ce.InitializedThreads;
 			// Counts this thread in under the context lock. Only the thread that brings the count
 			// up to MaximumCount minus ThreadsWaiting sets FileSystemsInitialized and gets true.
 			// For example, with MaximumCount 4 and ThreadsWaiting 1, the third call returns true
 			// and the first two return false.
-			if (Context.InitializedThreads != Context.MaximumCount - Context.ThreadsWaiting) {
+			if (ce.InitializedThreads != ce.MaximumCount - ce.ThreadsWaiting) {
 				return false;
 			}
-			Context.FileSystemsInitialized = true;
+			ce.FileSystemsInitialized = true;
 			return true;
 		}
 	}
-	private string SourceSourceCurrentDirectory;
-	private string DestinationSourceCurrentDirectory;
-	private Exception Exception;
+	private string ᜁ;
+	private string cb;
+	private Exception cc;
 	public int ThreadId;
-	public FileSystem.Worker Context;
-	public FileSystem MainSourceFileSystem;
-	public FileSystem MainDestinationFileSystem;
-	public FileSystem SourceFileSystem;
-	public FileSystem DestinationFileSystem;
+	public FileSystem.Worker ce;
+	public FileSystem cf;
+	public FileSystem cg;
+	public FileSystem ᜂ;
+	public FileSystem ᜃ;
 	public bool DisconnectSourceFileSystem;
 	public bool DisconnectDestinationFileSystem;
 }

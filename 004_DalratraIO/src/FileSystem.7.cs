@@ -17,7 +17,7 @@ namespace Dalratra.IO
 		/// <summary> 
 		/// Represents one thread of a multiple thread <see cref="FileSystem"/> operation.
 		/// </summary>
-		private partial class c
+		private partial class WorkerThread
 		{
 			// [Methods]
 
@@ -26,7 +26,7 @@ namespace Dalratra.IO
 			/// </summary>
 			public void StartBackgroundThread()
 			{
-				FileSystem.a item;
+				FileSystem.Entry item;
 				IRemoteFileSystem remote;
 				IRemoteFileSystem remote2;
 
@@ -34,35 +34,35 @@ namespace Dalratra.IO
 				{
 					while (true)
 					{
-						if (this.ᜂ.bl == FileSystem.ᜂ.ᜃ || this.ᜃ.bl == FileSystem.ᜂ.ᜃ)
+						if (this.ᜂ.bl == LoopState.Stopped || this.ᜃ.bl == LoopState.Stopped)
 							break;
 
-						if (this.cf.bl == FileSystem.ᜂ.ᜄ || this.cg.bl == FileSystem.ᜂ.ᜄ)
+						if (this.cf.bl == LoopState.Stopped || this.cg.bl == LoopState.Stopped)
 							break;
 
 						// The loop stops once active plus finished workers reach the total, or
 						// when the shared flag is set.
-						if (this.ce.bx + this.ce.bw >= this.ce.bv || this.ce.bz)
+						if (this.ce.InitializedThreads + this.ce.ThreadsWaiting >= this.ce.MaximumCount || this.ce.FileSystemsInitialized)
 							break;
 
-						if (this.ᜂ.bl != FileSystem.ᜂ.ᜀ && this.ᜂ.bl != FileSystem.ᜂ.ᜁ)
+						if (this.ᜂ.bl != LoopState.Running && this.ᜂ.bl != LoopState.Idle)
 						{
 							Thread.Sleep(200);
 							continue;
 						}
 
-						item = this.ce.ᜀ();
+						item = this.ce.GetAggregateEntry();
 
 						if (item == null)
 						{
 							// The first empty poll moves both file systems to the idle state, and
 							// the loop can end here; later empty polls only sleep.
-							if (this.ᜂ.bl != FileSystem.ᜂ.ᜁ)
+							if (this.ᜂ.bl != LoopState.Idle)
 							{
-								this.ᜂ.bl = FileSystem.ᜂ.ᜁ;
-								this.ᜃ.bl = FileSystem.ᜂ.ᜁ;
+								this.ᜂ.bl = LoopState.Idle;
+								this.ᜃ.bl = LoopState.Idle;
 
-								if (ᜀ())
+								if (GetTransferThreadFileSystems())
 									break;
 							}
 
@@ -70,19 +70,19 @@ namespace Dalratra.IO
 							continue;
 						}
 
-						if (this.ᜂ.bl == FileSystem.ᜂ.ᜁ)
+						if (this.ᜂ.bl == LoopState.Idle)
 						{
-							this.ᜂ.bl = FileSystem.ᜂ.ᜀ;
-							this.ᜃ.bl = FileSystem.ᜂ.ᜀ;
+							this.ᜂ.bl = LoopState.Running;
+							this.ᜃ.bl = LoopState.Running;
 							// The counter is decremented when an idle worker takes a new item, so
 							// it must have been incremented when this worker went idle, or the
 							// exit test would count the worker twice.
-							this.ce.bx--;
+							this.ce.InitializedThreads--;
 						}
 
-						if (!ᜀ(item))
+						if (!TransferFile(item))
 						{
-							ᜀ();
+							GetTransferThreadFileSystems();
 							break;
 						}
 					}
@@ -105,7 +105,7 @@ namespace Dalratra.IO
 
 				// Connections are closed only when the flags are set, and a failed disconnect is
 				// ignored so completion is still reported.
-				if (this.ch)
+				if (this.DisconnectSourceFileSystem)
 				{
 					remote = this.ᜂ as IRemoteFileSystem;
 
@@ -120,7 +120,7 @@ namespace Dalratra.IO
 					}
 				}
 
-				if (this.ci)
+				if (this.DisconnectDestinationFileSystem)
 				{
 					remote2 = this.ᜃ as IRemoteFileSystem;
 
@@ -142,29 +142,29 @@ namespace Dalratra.IO
 
 				lock (this.ce)
 				{
-					this.ce.bw++;
+					this.ce.ThreadsWaiting++;
 
 					// Only the worker that brings the finished count up to the total thread count
 					// runs the shared cleanup below; the others leave after reporting their own
 					// completion.
-					if (this.ce.bw != this.ce.bv)
+					if (this.ce.ThreadsWaiting != this.ce.MaximumCount)
 						return;
 
-					if (this.ce.ᜂ != null && (this.cf.ChangeDirectoryBeforeFileOperation || this.cf.ChangeDirectoryBeforeListing))
+					if (this.ce.SourceSourceCurrentDirectory != null && (this.cf.ChangeDirectoryBeforeFileOperation || this.cf.ChangeDirectoryBeforeListing))
 					{
 						try
 						{
-							this.cf.SetCurrentDirectory(this.ce.ᜂ);
+							this.cf.SetCurrentDirectory(this.ce.SourceSourceCurrentDirectory);
 						}
 						catch
 						{ }
 					}
 
-					if (this.ce.ᜃ != null && (this.cg.ChangeDirectoryBeforeFileOperation || this.cg.ChangeDirectoryBeforeListing))
+					if (this.ce.DestinationSourceCurrentDirectory != null && (this.cg.ChangeDirectoryBeforeFileOperation || this.cg.ChangeDirectoryBeforeListing))
 					{
 						try
 						{
-							this.cg.SetCurrentDirectory(this.ce.ᜃ);
+							this.cg.SetCurrentDirectory(this.ce.DestinationSourceCurrentDirectory);
 						}
 						catch
 						{ }
@@ -184,14 +184,14 @@ namespace Dalratra.IO
 					this.cg.ay = 0;
 
 					this.cf.EndLoop();
-					this.cf.bl = FileSystem.ᜂ.ᜀ;
+					this.cf.bl = LoopState.Running;
 
 					this.cg.EndLoop();
-					this.cg.bl = FileSystem.ᜂ.ᜀ;
+					this.cg.bl = LoopState.Running;
 
 					// Signalled last, after the directories and counters are reset, so waiting
 					// code sees the final state.
-					this.ce.ca.Set();
+					this.ce.Monitor.Set();
 				}
 			}
 		}

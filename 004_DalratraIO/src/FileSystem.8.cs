@@ -15,20 +15,20 @@ namespace Dalratra.IO
 	/// </summary>
 	public abstract partial class FileSystem : Component, IFileSystem
 	{
-		private partial class c
+		private partial class WorkerThread
 		{
 			#region Transfer
-			public Boolean TransferFile(FileSystem.a item) 
+			public Boolean TransferFile(FileSystem.Entry item) 
 			{
 				// Both file systems are prepared with their own connection and authentication
 				// parameters before any check of the item.
-				FileSystem.ᜀ(this.ᜂ, ce.bp.SrcConnectionParameters, ce.bp.SrcAuthenticationParameters);
-				FileSystem.ᜀ(this.ᜃ, ce.bp.DestConnectionParameters, ce.bp.DestAuthenticationParameters);
+				FileSystem.ConnectFileSystemForBulkOperations(this.ᜂ, ce.bp.SrcConnectionParameters, ce.bp.SrcAuthenticationParameters);
+				FileSystem.ConnectFileSystemForBulkOperations(this.ᜃ, ce.bp.DestConnectionParameters, ce.bp.DestAuthenticationParameters);
 
 				#region Check if file is a symbolic link
 				if (item.ᜀ.IsSymlink) 
 				{
-					if (ce.bp.SymlinksResolveAction != SymlinksResolveAction.FollowLink) 
+					if (ce.bp.SymlinksResolveAction != SymlinksResolveAction.Follow) 
 					{
 						if (ce.bp.SymlinksResolveAction == SymlinksResolveAction.Skip) 
 							return true;
@@ -157,7 +157,7 @@ namespace Dalratra.IO
 									// source path that follows the source root. For example, root
 									// "/a" and source "/a/b/c" give the destination root plus
 									// "/b/c".
-									String _destName = ce.ᜁ + this.ᜃ.NormalizePath(item.ᜀ.FullName.Substring(ce.bo.Length));
+									String _destName = ce.DestinationSourceCurrentDirectoryPath + this.ᜃ.NormalizePath(item.ᜀ.FullName.Substring(ce.SourceSourceCurrentDirectoryPath.Length));
 									Boolean _retryOnError = true;
 
 									while (_retryOnError) 
@@ -241,12 +241,12 @@ namespace Dalratra.IO
 
 						// Child entries are queued while the shared state is locked, each with
 						// this folder as its parent, so that they wait for it.
-						lock (ce) 
+						lock (ce.Aggregate) 
 						{
 							foreach (IFileInfo _info in _infos) 
 							{
 								if (ce.bp.Recursive || !_info.IsDirectory) 
-									ce.ᜀ(_info, item);
+									ce.AggregateFile(_info, item);
 							}
 						}
 					} 
@@ -255,7 +255,7 @@ namespace Dalratra.IO
 						NetTrace.WriteLine((TraceEventCache) null, this, TraceEventType.Verbose, 0, "Error: " + exception.Message, "FileSystem");
 
 						// If no error handling is required then rethrow back the exception 
-						if (cd == -1) 
+						if (ThreadId == -1) 
 							throw;
 
 						// Ignore OperationCanceled exception
@@ -285,7 +285,7 @@ namespace Dalratra.IO
 				#region Normal file transfer code
 				try 
 				{
-					String _destName = ce.ᜁ + this.ᜃ.NormalizePath(item.ᜀ.FullName.Substring(ce.bo.Length));
+					String _destName = ce.DestinationSourceCurrentDirectoryPath + this.ᜃ.NormalizePath(item.ᜀ.FullName.Substring(ce.SourceSourceCurrentDirectoryPath.Length));
 					IFileInfo _destFileInfo = null;
 					Boolean _retryOnError = false;
 
@@ -375,10 +375,12 @@ namespace Dalratra.IO
 												break;
 											}
 											case FileExistsResolveAction.SkipAll: 
+											{
+												_overwrite = false;
+												break;
+											}
 											// OverwriteAll is handled before the lookup and never
-											// gets here, while SkipAll falls through to the same
-											// branch and also overwrites, so it does not skip
-											// existing files.
+											// gets here.
 											case FileExistsResolveAction.OverwriteAll: 
 											{
 												_overwrite = true;
@@ -564,7 +566,7 @@ namespace Dalratra.IO
 					NetTrace.WriteLine((TraceEventCache) null, this, TraceEventType.Verbose, 0, "Error: " + exception.Message, "FileSystem");
 
 					// If no error handling is required then rethrow back the exception 
-					if (cd == -1) 
+					if (ThreadId == -1) 
 						throw;
 
 					// Ignore OperationCanceled exception

@@ -36,14 +36,15 @@ namespace Dalratra.IO
         private enum OperationState
         {
             Idle,
-            Running
+            Running,
+            Canceling
         }
 
         private int activeThreadCount;
-        internal long totalBytesTransferred;
-        internal int filesTransferred;
-        internal int totalFiles;
-        internal long totalBytes;
+        internal long az;
+        internal int ay;
+        internal int ax;
+        internal long aw;
         private OperationState state;
         private int loopDepth;
         private int completedThreadCount;
@@ -73,7 +74,7 @@ namespace Dalratra.IO
         /// </summary>
         public static IComparer<IFileInfo> FileLastWriteTimeComparer;
 
-        private ISynchronizeInvoke synchronizingObject;
+        private ISynchronizeInvoke bk;
         #endregion
 
 
@@ -175,7 +176,7 @@ namespace Dalratra.IO
         ///   Starts the asynchronous invocation of <paramref name="method"/>
         ///   with the given arguments.
         /// </summary>
-        internal virtual IAsyncResult BeginMethodInvoke(AsyncCallback callback, object state, MethodInfo method, params object[] args)
+        internal virtual IAsyncResult BeginInvokeOperation(AsyncCallback callback, object state, MethodInfo method, params object[] args)
         {
             // A null argument array is replaced with a one-element array.
             if (args == null)
@@ -193,12 +194,12 @@ namespace Dalratra.IO
         ///   Completes the asynchronous invocation of <paramref name="method"/>
         ///   and returns its result.
         /// </summary>
-        internal virtual object EndMethodInvoke(IAsyncResult asyncResult, MethodBase method)
+        internal virtual object EndInvokeOperation(IAsyncResult asyncResult, MethodBase method)
         {
             FileSystemAsyncResult fileSystemAsyncResult = asyncResult as FileSystemAsyncResult;
             MethodInfo methodInfo = method as MethodInfo;
 
-            // This rejects results that did not come from BeginMethodInvoke, or a method that is
+            // This rejects results that did not come from BeginInvokeOperation, or a method that is
             // not a MethodInfo. method.Name is used in the message, so method itself must not be
             // null.
             if (fileSystemAsyncResult == null || methodInfo == null)
@@ -251,9 +252,9 @@ namespace Dalratra.IO
             // completed the operation.
             if (GetDirectorySizeCompleted != null)
             {
-                if (synchronizingObject != null)
+                if (bk != null)
                 {
-                    synchronizingObject.BeginInvoke(GetDirectorySizeCompleted, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
+                    bk.BeginInvoke(GetDirectorySizeCompleted, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
                     return;
                 }
 
@@ -305,7 +306,7 @@ namespace Dalratra.IO
             // validation.
             FileSystemPath.ValidateRemotePathCanBeEmpty(path, "path");
 
-            return BeginMethodInvoke(callback, state, FileSystemMethods.BeginGetDirectorySizeInfo, path, recursive, searchConditions);
+            return BeginInvokeOperation(callback, state, FileSystemMethods.GetDirectorySizeMethod, path, recursive, searchConditions);
         }
 
         /// <summary>
@@ -387,7 +388,7 @@ namespace Dalratra.IO
         {
             // The cast assumes the invoked method yields a long; it is reached only when no
             // exception was returned.
-            return (long)EndMethodInvoke(asyncResult, FileSystemMethods.BeginGetDirectorySizeInfo);
+            return (long)EndInvokeOperation(asyncResult, FileSystemMethods.GetDirectorySizeMethod);
         }
         #endregion GetDirectorySize
 
@@ -416,9 +417,9 @@ namespace Dalratra.IO
             // synchronizing object if one is set, else invoke inline.
             if (DeleteDirectoryCompleted != null)
             {
-                if (synchronizingObject != null)
+                if (bk != null)
                 {
-                    synchronizingObject.BeginInvoke(DeleteDirectoryCompleted, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
+                    bk.BeginInvoke(DeleteDirectoryCompleted, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
                     return;
                 }
 
@@ -469,7 +470,7 @@ namespace Dalratra.IO
         {
             FileSystemPath.ValidateRemotePath(path, "path");
 
-            return BeginMethodInvoke(callback, state, FileSystemMethods.BeginDeleteDirectoryInfo, path, recursive, searchConditions);
+            return BeginInvokeOperation(callback, state, FileSystemMethods.DeleteDirectoryMethod, path, recursive, searchConditions);
         }
 
 
@@ -572,7 +573,7 @@ namespace Dalratra.IO
         {
             FileSystemPath.ValidateRemotePath(path, "path");
 
-            return BeginMethodInvoke(callback, state, FileSystemMethods.BeginDeleteDirectoryInfo, path, recursive, null);
+            return BeginInvokeOperation(callback, state, FileSystemMethods.DeleteDirectoryMethod, path, recursive, null);
         }
 
 
@@ -648,7 +649,7 @@ namespace Dalratra.IO
 
             // Recursion is forced off here, so only an empty remote directory can be removed
             // through these overloads.
-            return BeginMethodInvoke(callback, state, FileSystemMethods.BeginDeleteDirectoryInfo, remotePath, false, null);
+            return BeginInvokeOperation(callback, state, FileSystemMethods.DeleteDirectoryMethod, remotePath, false, null);
         }
 
 
@@ -697,7 +698,7 @@ namespace Dalratra.IO
         /// <seealso cref="DeleteDirectoryCompleted">DeleteDirectoryCompleted event</seealso>
         public void EndDeleteDirectory(IAsyncResult asyncResult)
         {
-            EndMethodInvoke(asyncResult, FileSystemMethods.BeginDeleteDirectoryInfo);
+            EndInvokeOperation(asyncResult, FileSystemMethods.DeleteDirectoryMethod);
         }
         #endregion DeleteDirectory
 
@@ -869,11 +870,11 @@ namespace Dalratra.IO
 			catch
 			{
 				// On failure the working directory is put back on a best-effort basis, and a
-				// failure to restore is swallowed. The original exception is not rethrown, so
-				// synchronous callers see the failed delete return normally.
+				// failure to restore is swallowed. The original exception is then rethrown.
 				if(ChangeDirectoryBeforeFileOperation || ChangeDirectoryBeforeListing)
 					try{ SetCurrentDirectory(oldDirectory);}
 					catch{}
+				throw;
 			}
 			finally
 			{

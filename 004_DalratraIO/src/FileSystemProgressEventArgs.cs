@@ -69,17 +69,17 @@ namespace Dalratra.IO
 			// destination; when both are null this throws NullReferenceException.
 			if (sourceFileSystem != null)
 			{
-				this.totalSize = sourceFileSystem.totalSize;
-				this.totalBytesTransferred = sourceFileSystem.totalBytesTransferred;
-				this._totalFiles = sourceFileSystem._totalFiles;
-				this._filesTransferred = sourceFileSystem._filesTransferred;
+				this.totalSize = sourceFileSystem.aw;
+				this.totalBytesTransferred = sourceFileSystem.az;
+				this._totalFiles = sourceFileSystem.ax;
+				this._filesTransferred = sourceFileSystem.ay;
 			}
 			else
 			{
-				this.totalSize = destinationFileSystem.totalSize;
-				this.totalBytesTransferred = destinationFileSystem.totalBytesTransferred;
-				this._totalFiles = destinationFileSystem._totalFiles;
-				this._filesTransferred = destinationFileSystem._filesTransferred;
+				this.totalSize = destinationFileSystem.aw;
+				this.totalBytesTransferred = destinationFileSystem.az;
+				this._totalFiles = destinationFileSystem.ax;
+				this._filesTransferred = destinationFileSystem.ay;
 			}
 		}
 

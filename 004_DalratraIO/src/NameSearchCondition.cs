@@ -43,7 +43,7 @@ namespace Dalratra.IO {
         public override bool Matches(IFileInfo file) {
             if(file == null) throw new ArgumentNullException("file");
             foreach(string fileMask in this.fileMasks) {
-                if(FsUtils.IsWildcardMatch(fileMask, file.Name, ignoreCase)) {
+                if(FileSystemPath.MaskToRegex(fileMask, !ignoreCase).IsMatch(file.Name)) {
                     return true;
                 }
             }

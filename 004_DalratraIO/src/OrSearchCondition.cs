@@ -18,7 +18,7 @@ namespace Dalratra.IO
         {
             // Strings are turned into conditions before the count check, so the minimum of two is
             // counted after conversion, not on the raw arguments.
-            this.conditions = ToSearchConditions(conditions);
+            this.conditions = _CreateSearchConditionsFromParameters(conditions);
             if (this.conditions.Length < 2)
             {
                 // A single condition would make Or pointless, and zero would match nothing useful,

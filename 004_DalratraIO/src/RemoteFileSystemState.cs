@@ -12,6 +12,9 @@ namespace Dalratra.IO
 		Sending,
 		Reading,
 		Processing,
-		Disposed
+		Disposed,
+		Aborting,
+		Authenticating,
+		Closing
 	}
 }

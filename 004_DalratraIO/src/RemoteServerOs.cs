@@ -7,6 +7,7 @@ namespace Dalratra.IO
 	{
 		Unknown,
 		Windows,
-		Unix
+		Unix,
+		OS2
 	}
 }

@@ -28,7 +28,7 @@ internal class FileSystemMethods
 	/// This resolves an overload that takes a second FileSystem as its first argument, so the
 	/// target system is passed in rather than taken from the instance.
 	/// </summary>
-	public static readonly MethodInfo QuickSynchronizeMethod = typeof(Dalratra.IO.FileSystem).GetMethod("QuickSynchronize", new Type[] { typeof(Dalratra.IO.FileSystem), typeof(string), typeof(string), typeof(bool), typeof(Dalratra.IO.QuickSyncOptions) });
+	public static readonly MethodInfo QuickSynchronizeMethod = typeof(Dalratra.IO.FileSystem).GetMethod("QuickSynchronize", new Type[] { typeof(Dalratra.IO.FileSystem), typeof(string), typeof(string), typeof(bool), typeof(Dalratra.XFileSync.QuickSyncOptions) });
 	public static readonly MethodInfo CreateDirectoryMethod = typeof(Dalratra.IO.FileSystem).GetMethod("CreateDirectory", new Type[] { typeof(string) });
 	public static readonly MethodInfo DeleteFileMethod = typeof(Dalratra.IO.FileSystem).GetMethod("DeleteFile", new Type[] { typeof(string) });
 	public static readonly MethodInfo DirectoryExistsMethod = typeof(Dalratra.IO.FileSystem).GetMethod("DirectoryExists", new Type[] { typeof(string) });

@@ -150,7 +150,7 @@ namespace Dalratra.IO
         /// Initializes a new instance of the <see cref="TransferOptions"/> class.
         /// </summary>
         public TransferOptions()
-            : this(true, true, true, null, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, null, false)
+            : this(true, true, true, (SearchCondition)null, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, null, false)
         { /* EMPTY */ }
     }
 }

@@ -16,6 +16,7 @@ namespace Dalratra.IO
 		FileDownloaded,
 		DeletingFile,
 		DeletingDirectory,
-		FileSkipped
+		FileSkipped,
+		Completed
 	}
 }

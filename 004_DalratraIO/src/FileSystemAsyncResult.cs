@@ -66,7 +66,7 @@ namespace Dalratra.IO
 		/// </summary>
 		public object GetResult(FileSystem fileSystem, MethodInfo method)
 		{
-			if (fileSystem != this.fileSystem || method != this.method)
+			if (fileSystem != this.fileSystem || method.Name != this.method.Name)
 				throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, Messages.InvalidAsyncResult, method.Name), "asyncResult");
 
 			lock (this)

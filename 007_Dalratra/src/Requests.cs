@@ -36,7 +36,7 @@ internal class RemoveRequest : ResponsePacket
 	/// </summary>
 	public override void WriteTo(PacketWriter data)
 	{
-		ResponsePacket.Write(data, (byte)SftpMessageType.Rename);
+		ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_RENAME);
 		ResponsePacket.Write(data, this.m_ID);
 		ResponsePacket.Write(data, this.m_Path);
 		ResponsePacket.Write(data, this.m_Destination);
@@ -68,7 +68,7 @@ internal class RmDirRequest : ResponsePacket
 	/// </summary>
 	public override void WriteTo(PacketWriter data)
 	{
-		ResponsePacket.Write(data, (byte)SftpMessageType.RemoveDirectory);
+		ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_RMDIR);
 		ResponsePacket.Write(data, this.m_ID);
 		ResponsePacket.Write(data, this.m_Path);
 	}
@@ -105,7 +105,7 @@ internal class SetStatRequest : ResponsePacket
 
 	public override void WriteTo(PacketWriter data)
 	{
-		ResponsePacket.Write(data, (byte)SftpMessageType.SetStat);
+		ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_SETSTAT);
 		ResponsePacket.Write(data, this.m_ID);
 		ResponsePacket.Write(data, this.m_Path);
 		// The attributes follow the path directly, so they must be serialized in the same version
@@ -157,11 +157,11 @@ internal class StatRequest : ResponsePacket
 	{
 		if (this.m_FollowLinks)
 		{
-			ResponsePacket.Write(data, (byte)SftpMessageType.Stat);
+			ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_STAT);
 		}
 		else
 		{
-			ResponsePacket.Write(data, (byte)SftpMessageType.LStat);
+			ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_LSTAT);
 		}
 		ResponsePacket.Write(data, this.m_ID);
 		ResponsePacket.Write(data, this.m_Path);
@@ -181,7 +181,7 @@ internal class VersionResponse : ResponsePacket
 	{
 		PacketReader data = new PacketReader(buff, index, length, encoding);
 		// Any other message type is rejected before any fields are read.
-		if (data.Type != (byte)SftpMessageType.Version)
+		if (data.Type != (byte)SftpPacketType.SSH_FXP_VERSION)
 		{
 			throw new InvalidOperationException("Invalid message.");
 		}
@@ -272,7 +272,7 @@ internal class WriteRequest : ResponsePacket
 
 	public override void WriteTo(PacketWriter data)
 	{
-		ResponsePacket.Write(data, (byte)SftpMessageType.Write);
+		ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_WRITE);
 		ResponsePacket.Write(data, this.m_ID);
 		// The false flag is passed for both the handle and the data; together they make up the
 		// rest of the write request.

@@ -6,5 +6,9 @@ internal enum SftpLogCategory : int {
 
     Command = 1,
 
-    Response = 2
+    Response = 2,
+
+    General = 3,
+
+    Session = 4
 }

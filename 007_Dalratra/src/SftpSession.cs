@@ -525,7 +525,7 @@ internal partial class SftpSession
     public void RemoveDirectory(string path)
     {
         uint nextId = GetNewRequestId();
-        var removeDirectoryRequest = new RemoveDirectoryRequest(nextId, path);
+        var removeDirectoryRequest = new RmDirRequest(nextId, path);
         CheckResult(SendRequest(removeDirectoryRequest, nextId, null), null);
     }
 
@@ -659,7 +659,7 @@ internal partial class SftpSession
         int separatorIndex;
         if (serverOs == RemoteServerOs.Windows)
         {
-            separatorIndex = path.LastIndexOfAny(FileSystemPath.DirectorySeparators);
+            separatorIndex = path.LastIndexOfAny(FileSystemPath.PathSeparators);
         }
         else
         {

@@ -123,7 +123,7 @@ namespace Dalratra.Net
 		/// <summary>
 		/// Writes only the attributes, not the names, into the given packet.
 		/// </summary>
-		internal void WriteTo(SftpServerVendor entry )
+		internal void WriteTo(PacketWriter entry )
 		{
 			this.attributes.WriteTo(entry);
 		}
@@ -611,7 +611,7 @@ namespace Dalratra.Net
 		/// </returns>
 		public bool Matches(String pattern, bool ignoreCase)
 		{
-			return FileSystemPath.Matches( pattern, this.Name, ignoreCase );
+			return FileSystemPath.MaskToRegex( pattern, !ignoreCase ).IsMatch( this.Name );
 		}
 
 		/// <summary>

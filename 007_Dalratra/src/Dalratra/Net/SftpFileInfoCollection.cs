@@ -228,7 +228,7 @@ namespace Dalratra.Net
 		IEnumerator<SftpFileInfo> IEnumerable<SftpFileInfo>.GetEnumerator()
 		{
 			// Wraps the non-generic enumerator, casting each element as it is read.
-			return Enumerables.Cast<SftpFileInfo>(GetEnumerator());
+			return GetEnumerator().AsIEnumeratorOf<SftpFileInfo>();
 		}
 		
 		/// <summary>

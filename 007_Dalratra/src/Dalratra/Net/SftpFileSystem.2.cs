@@ -97,8 +97,8 @@ namespace Dalratra.Net
 					isConnected = true;
 
 					encodingBinder = new SftpSession(this, encoding, SftpServerVendor.Unknown);
-					encodingBinder.Timeout = bufferSize;
-					detectedOs = encodingBinder.Initialize(sessionChannel);
+					encodingBinder.ReceivingTimeout = bufferSize;
+					detectedOs = encodingBinder.GetLoginReply(sessionChannel);
 
 					// A server OS that is already known is kept; the detected value is used only
 					// while it is Unknown.
@@ -119,7 +119,7 @@ namespace Dalratra.Net
 
 			// The Ready state is set outside the lock, and only after the home directory has been
 			// resolved without an exception.
-			ConvertException(RemoteFileSystemState.Ready);
+			ConvertException(RemoteFileSystemState.Idle);
 		}
 
 		/// <summary>
@@ -153,7 +153,7 @@ namespace Dalratra.Net
 							remotePath += "/";
 						}
 
-						string directory = encodingBinder.ResolveLinkPath(remotePath);
+						string directory = encodingBinder.RealPath(remotePath);
 
 						if (directory != null)
 						{
@@ -161,7 +161,7 @@ namespace Dalratra.Net
 						}
 						else if (serverSoftware == SftpServerVendor.CoreFtp)
 						{
-							remotePath = ToCoreFtpAbsolutePath(remotePath);
+							remotePath = GetAbsolutePath(remotePath);
 						}
 						else
 						{
@@ -319,7 +319,7 @@ namespace Dalratra.Net
 				throw new ArgumentException("Hostname cannot be empty.", "serverName");
 			}
 
-			if (!HostnameValidator.IsHostName(serverName))
+			if (!HostNameValidator.IsValid(serverName))
 			{
 				throw new ArgumentException("Hostname is invalid.", "serverName");
 			}
@@ -529,7 +529,7 @@ namespace Dalratra.Net
 				// The new directory is checked by resolving it. CoreFTP and mod-sftp may return
 				// null even after a successful create, so a null result is not treated as an error
 				// for them.
-				remotePath = directory.ResolveLinkPath(path);
+				remotePath = directory.RealPath(path);
 
 				if (remotePath == null && serverSoftware != SftpServerVendor.CoreFtp && serverSoftware != SftpServerVendor.ModSftp)
 				{
@@ -591,7 +591,7 @@ namespace Dalratra.Net
 				return;
 			}
 
-			path = encodingBinder.ResolveLinkPath(".");
+			path = encodingBinder.RealPath(".");
 
 			// If the home directory cannot be resolved, "/" is kept and only a warning is logged;
 			// the connection still succeeds.

@@ -79,11 +79,11 @@ namespace Dalratra.Net
             }
             catch (SocketException e)
             {
-                throw this.AggregateException(e);
+                throw this.ProcessException(e);
             }
             catch (SshException e)
             {
-                throw this.AggregateException(e);
+                throw this.ProcessException(e);
             }
             catch (Exception e)
             {
@@ -126,15 +126,15 @@ namespace Dalratra.Net
 
                 // Every attribute set in fileAttributes is sent as given; this method applies no
                 // filtering of its own.
-                session.SetFileAttributes(remotePath, fileAttributes);
+                session.SetAttributes(remotePath, fileAttributes);
             }
             catch (SocketException e)
             {
-                throw this.AggregateException(e);
+                throw this.ProcessException(e);
             }
             catch (SshException e)
             {
-                throw this.AggregateException(e);
+                throw this.ProcessException(e);
             }
             catch (Exception e)
             {
@@ -187,15 +187,15 @@ namespace Dalratra.Net
                 SftpFileAttributes attributes = new SftpFileAttributes();
                 attributes.LastWriteTime = newDateTime;
 
-                session.SetFileAttributes(remotePath, attributes);
+                session.SetAttributes(remotePath, attributes);
             }
             catch (SocketException e)
             {
-                throw this.AggregateException(e);
+                throw this.ProcessException(e);
             }
             catch (SshException e)
             {
-                throw this.AggregateException(e);
+                throw this.ProcessException(e);
             }
             catch (Exception e)
             {
@@ -302,7 +302,7 @@ namespace Dalratra.Net
 
             // A Closed component keeps its Closed state and its resources are not released a
             // second time here.
-            if (this.state != RemoteFileSystemState.Closed)
+            if (this.state != RemoteFileSystemState.Disconnected)
             {
                 this.ReleaseResources();
 
@@ -323,7 +323,7 @@ namespace Dalratra.Net
             this.shellChannel.AddSubsystem("sftp");
 
             this.encodingBinder = new SftpSession(this, this.encoding, this.serverSoftware);
-            this.encodingBinder.SetBufferSize(this.bufferSize);
+            this.encodingBinder.ReceivingTimeout = this.bufferSize;
 
             // The vendor picks a starting OS guess that UpdateConfiguration can revise after
             // talking to the server.
@@ -355,7 +355,7 @@ namespace Dalratra.Net
             }
 
             // The session may replace the vendor-based guess with what it learns from the server.
-            generic = this.encodingBinder.UpdateConfiguration(this.shellChannel, generic);
+            generic = this.encodingBinder.GetLoginReply(this.shellChannel, generic);
 
             // An OS already set explicitly is kept; the detected value fills it in only while it
             // is still Unknown.
@@ -536,7 +536,7 @@ namespace Dalratra.Net
             }
 
             // The argument array order, host then port, is what the Connect worker expects.
-            return this.BeginAsync(
+            return this.BeginInvokeOperation(
                 callback,
                 state,
                 SftpMethods.Connect,
@@ -608,7 +608,7 @@ namespace Dalratra.Net
         public void EndConnect(IAsyncResult asyncResult)
         {
             // EndAsync is given the method kind so the result is matched with a Connect operation.
-            this.EndAsync(asyncResult, SftpMethods.Connect);
+            this.EndInvokeOperation(asyncResult, SftpMethods.Connect);
         }
 
         # endregion Connection
@@ -663,7 +663,7 @@ namespace Dalratra.Net
         public IAsyncResult BeginDisconnect(AsyncCallback callback, Object state)
         {
             // Disconnect takes no arguments, so an empty array is passed.
-            return this.BeginAsync(callback, state, SftpMethods.Disconnect, new Object[0]);
+            return this.BeginInvokeOperation(callback, state, SftpMethods.Disconnect, new Object[0]);
         }
         /// <summary>
         /// Begins an asynchronous request to disconnect from a remote SFTP server.
@@ -694,7 +694,7 @@ namespace Dalratra.Net
         public void EndDisconnect(
             IAsyncResult asyncResult)
         {
-            this.EndAsync(asyncResult, SftpMethods.Disconnect);
+            this.EndInvokeOperation(asyncResult, SftpMethods.Disconnect);
         }
 
         # endregion Disconnection
@@ -757,7 +757,7 @@ namespace Dalratra.Net
 
             // The arguments are positional for the stream worker: an offset of 0 and a length of
             // -1 request the whole file from the start.
-            return this.BeginAsync(
+            return this.BeginInvokeOperation(
                 callback,
                 state,
                 SftpMethods.DownloadFileInternalWithStream,
@@ -810,7 +810,7 @@ namespace Dalratra.Net
 
             // FileMode.Create truncates an existing local file, and offsets 0, 0 with length -1
             // download the whole file.
-            return this.BeginAsync(
+            return this.BeginInvokeOperation(
                 callback,
                 state,
                 SftpMethods.DownloadFileInternalPlain,
@@ -873,7 +873,7 @@ namespace Dalratra.Net
                 throw new ArgumentOutOfRangeException("remoteOffset", remoteOffset, "Argument is out of range of valid values.");
             }
 
-            return this.BeginAsync(
+            return this.BeginInvokeOperation(
                 callback,
                 state,
                 SftpMethods.DownloadFileInternalWithStream,
@@ -945,7 +945,7 @@ namespace Dalratra.Net
 
             // OpenOrCreate keeps an existing local file so the data can be written at localOffset
             // without truncating what is already there.
-            return this.BeginAsync(
+            return this.BeginInvokeOperation(
                 callback,
                 state,
                 SftpMethods.DownloadFileInternalPlain,
@@ -1001,7 +1001,7 @@ namespace Dalratra.Net
         {
             // The result is read as the stream download kind and cast to Int64, the value the
             // download worker returns.
-            return (Int64)this.EndAsync(asyncResult, SftpMethods.DownloadFileInternalWithStream);
+            return (Int64)this.EndInvokeOperation(asyncResult, SftpMethods.DownloadFileInternalWithStream);
         }
 
         # endregion DownloadFile
@@ -1072,7 +1072,7 @@ namespace Dalratra.Net
             {
                 throw new ArgumentException("Either private key or password must be specified.");
             }
-            return this.BeginAsync(
+            return this.BeginInvokeOperation(
                 callback,
                 state,
                 SftpMethods.AuthenticateFull,
@@ -1134,7 +1134,7 @@ namespace Dalratra.Net
                 throw new ArgumentNullException("password");
             }
 
-            return this.BeginAsync(
+            return this.BeginInvokeOperation(
                 callback,
                 state,
                 SftpMethods.AuthenticateFull,
@@ -1183,7 +1183,7 @@ namespace Dalratra.Net
         {
             // This overload checks none of its arguments before queuing the operation, unlike the
             // other authenticate overloads.
-            return this.BeginAsync(
+            return this.BeginInvokeOperation(
                 callback,
                 state,
                 SftpMethods.AuthenticateBasic,

@@ -19,7 +19,7 @@ namespace Dalratra.Net
 		
 		public void EndAuthenticate(IAsyncResult asyncResult)
 		{
-			EndExecuteMethod(asyncResult, SftpMethods.AuthenticateFull);
+			EndInvokeOperation(asyncResult, SftpMethods.AuthenticateFull);
 		}
 
 		[Description("Occurs after a BeginUploadFile call has been completed.")]
@@ -68,7 +68,7 @@ namespace Dalratra.Net
 			// The argument array is read by position: open flags, state, remote path, two nulls,
 			// the stream, remote offset, local offset, then length. The whole-stream overloads
 			// pass Truncate with offsets 0 and length -1.
-			return BeginExecuteMethod(callback, state, SftpMethods.UploadFileInternalWithStream, new object[9] { SftpOpenFlags.Truncate, state, remotePath, null, null, sourceStream, 0, 0, -1 });
+			return BeginInvokeOperation(callback, state, SftpMethods.UploadFileInternalWithStream, new object[9] { SftpOpenFlags.Truncate, state, remotePath, null, null, sourceStream, 0, 0, -1 });
 		}
 
 		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, object state)
@@ -90,7 +90,7 @@ namespace Dalratra.Net
 			// For the local-file form the positions are open flags, state, remote path, local
 			// path, remote offset, local offset, length. Remote comes before local here, unlike
 			// the order of this method's own parameters.
-			return BeginExecuteMethod(callback, state, SftpMethods.UploadFileInternalPlain, new object[7] { SftpOpenFlags.Truncate, state, remotePath, localPath, 0, 0, -1 });
+			return BeginInvokeOperation(callback, state, SftpMethods.UploadFileInternalPlain, new object[7] { SftpOpenFlags.Truncate, state, remotePath, localPath, 0, 0, -1 });
 		}
 
 		public IAsyncResult BeginUploadFile(string localPath, string remotePath, object state)
@@ -128,7 +128,7 @@ namespace Dalratra.Net
 
 			// Ranged uploads use SftpOpenFlags.None instead of Truncate, so existing remote data
 			// outside the written range is kept.
-			return BeginExecuteMethod(callback, state, SftpMethods.UploadFileInternalWithStream, new object[9] { SftpOpenFlags.None, state, remotePath, null, null, sourceStream, remoteOffset, 0L, length });
+			return BeginInvokeOperation(callback, state, SftpMethods.UploadFileInternalWithStream, new object[9] { SftpOpenFlags.None, state, remotePath, null, null, sourceStream, remoteOffset, 0L, length });
 		}
 
 		public IAsyncResult BeginUploadFile(Stream sourceStream, string remotePath, long remoteOffset, long length, object state)
@@ -165,7 +165,7 @@ namespace Dalratra.Net
 			
 			// localOffset and remoteOffset are swapped into remote-then-local order to match the
 			// array layout of the other overloads.
-			return BeginExecuteMethod(callback, state, SftpMethods.UploadFileInternalPlain, new object[7] { SftpOpenFlags.None, state, remotePath, localPath, remoteOffset, localOffset, length });
+			return BeginInvokeOperation(callback, state, SftpMethods.UploadFileInternalPlain, new object[7] { SftpOpenFlags.None, state, remotePath, localPath, remoteOffset, localOffset, length });
 		}
 
 		public IAsyncResult BeginUploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length, object state)
@@ -182,7 +182,7 @@ namespace Dalratra.Net
 
 		public long EndUploadFile(IAsyncResult asyncResult)
 		{
-			return (long)EndExecuteMethod(asyncResult, SftpMethods.UploadFileInternalWithStream);
+			return (long)EndInvokeOperation(asyncResult, SftpMethods.UploadFileInternalWithStream);
 		}
 
 		[Description("Occurs after a BeginGetSymlinkPath call has been completed.")]
@@ -224,7 +224,7 @@ namespace Dalratra.Net
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 			// The path is validated on the calling thread, so a bad path throws here instead of
 			// surfacing later from EndGetSymlinkPath.
-			return BeginExecuteMethod(callback, state, SftpMethods.GetSymlinkPath, new object[1] { remotePath });
+			return BeginInvokeOperation(callback, state, SftpMethods.GetSymlinkPath, new object[1] { remotePath });
 		}
 
 		public IAsyncResult BeginGetSymlinkPath(string remotePath, object state)
@@ -241,7 +241,7 @@ namespace Dalratra.Net
 
 		public string EndGetSymlinkPath(IAsyncResult asyncResult)
 		{
-			return (string)EndExecuteMethod(asyncResult, SftpMethods.GetSymlinkPath);
+			return (string)EndInvokeOperation(asyncResult, SftpMethods.GetSymlinkPath);
 		}
 
 		[Description("Occurs after a BeginGetServerTimeDifference call has been completed.")]
@@ -282,7 +282,7 @@ namespace Dalratra.Net
 		{
 			// No arguments are needed, so an empty array is passed rather than null.
 			return
-				BeginExecuteMethod(callback, state, SftpMethods.GetServerTimeDifference, new object[0]);
+				BeginInvokeOperation(callback, state, SftpMethods.GetServerTimeDifference, new object[0]);
 		}
 
 		public IAsyncResult BeginGetServerTimeDifference(object state)
@@ -299,7 +299,7 @@ namespace Dalratra.Net
 
 		public TimeSpan EndGetServerTimeDifference(IAsyncResult asyncResult)
 		{
-			return (TimeSpan)EndExecuteMethod(asyncResult, SftpMethods.GetServerTimeDifference);
+			return (TimeSpan)EndInvokeOperation(asyncResult, SftpMethods.GetServerTimeDifference);
 		}
 
 		[Description("Occurs after a BeginSetFileAttributes call has been completed.")]
@@ -346,7 +346,7 @@ namespace Dalratra.Net
 				throw new ArgumentNullException("fileAttributes");
 			}
 			
-			return BeginExecuteMethod(callback, state, SftpMethods.SetFileAttributes, new object[2] { remotePath, fileAttributes });
+			return BeginInvokeOperation(callback, state, SftpMethods.SetFileAttributes, new object[2] { remotePath, fileAttributes });
 		}
 
 		public IAsyncResult BeginSetFileAttributes(string remotePath, SftpFileAttributes fileAttributes, object state)
@@ -363,7 +363,7 @@ namespace Dalratra.Net
 
 		public void EndSetFileAttributes(IAsyncResult asyncResult)
 		{
-			EndExecuteMethod(asyncResult, SftpMethods.SetFileAttributes);
+			EndInvokeOperation(asyncResult, SftpMethods.SetFileAttributes);
 		}
 
 	    [Description("Occurs when a banner message is received from the server.")]
@@ -514,7 +514,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return FileSystemPath.DirectorySeparators;
+				return FileSystemPath.PathSeparators;
 			}
 		}
 
@@ -524,7 +524,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return FileSystemPath.InvalidPathChars;
+				return FileSystemPath.RemoteInvalidChars2;
 			}
 		}
 
@@ -540,7 +540,7 @@ namespace Dalratra.Net
 			get
 			{
 				// Streams for writing and for reading are both always reported as allowed.
-				return CanGetStreamResult.Allowed;
+				return CanGetStreamResult.Yes;
 			}
 		}
 
@@ -550,7 +550,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return CanGetStreamResult.Allowed;
+				return CanGetStreamResult.Yes;
 			}
 		}
 
@@ -758,7 +758,7 @@ namespace Dalratra.Net
 			    SftpSession session = encodingBinder;
 			    if (session != null)
 			    {
-			        session.SetEncoding(value);
+			        session.Encoding = value;
 			    }
 			}
 		}

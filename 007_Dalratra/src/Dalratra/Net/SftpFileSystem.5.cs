@@ -121,8 +121,8 @@ namespace Dalratra.Net
 				// Idle, Closed and Standby are the only states that count as not busy; every other
 				// state means an operation is in progress.
 				return state != RemoteFileSystemState.Idle &&
-					state != RemoteFileSystemState.Closed &&
-					state != RemoteFileSystemState.Standby;
+					state != RemoteFileSystemState.Disconnected &&
+					state != RemoteFileSystemState.Idle;
 			}
 		}
 
@@ -158,9 +158,9 @@ namespace Dalratra.Net
 					if ( clientSession != null )
 						clientSession.Timeout = value;
 					if ( encodingBinder != null )
-						encodingBinder.Timeout = value;
-					if ( _dataConnectionMgr != null )
-						_dataConnectionMgr.Timeout = value;
+						encodingBinder.ReceivingTimeout = value;
+					if ( sessionChannel != null )
+						sessionChannel.Timeout = value;
 				}
 			}
 		}
@@ -317,7 +317,7 @@ namespace Dalratra.Net
 			{
 				// The socket is probed only while the client reports itself connected and not
 				// closed. Otherwise the result is a failure with code 0.
-				if ( isConnected && state != RemoteFileSystemState.Closed )
+				if ( isConnected && state != RemoteFileSystemState.Disconnected )
 				{
 					// A null result means the probe found no socket error, and any error's native
 					// code is passed on in the result.
@@ -542,7 +542,7 @@ namespace Dalratra.Net
 			// the caller's thread instead of surfacing later from EndResumeUploadFile.
 			Dalratra.IO.FileSystemPath.ValidateRemotePath( remotePath, "remotePath" );
 
-			return BeginExecute( callback, state, SftpMethods.ResumeUploadFileStream, new object[] { sourceStream, remotePath } );
+			return BeginInvokeOperation( callback, state, SftpMethods.ResumeUploadFileStream, new object[] { sourceStream, remotePath } );
 		}
 
 		/// <summary>Starts an asynchronous operation of uploading stream.</summary>
@@ -577,7 +577,7 @@ namespace Dalratra.Net
 			Dalratra.IO.FileSystemPath.ValidateRemotePath( remotePath, "remotePath" );
 			Dalratra.IO.FileSystemPath.ValidateLocalPath( localPath, "localPath" );
 
-			return BeginExecute( callback, state, SftpMethods.ResumeUploadFileByName, new object[] { localPath, remotePath } );
+			return BeginInvokeOperation( callback, state, SftpMethods.ResumeUploadFileByName, new object[] { localPath, remotePath } );
 		}
 
 		/// <summary>Starts an asynchronous operation of uploading a file.</summary>
@@ -606,7 +606,7 @@ namespace Dalratra.Net
 			// The result is the same long returned by the blocking ResumeUploadFile: 0 when
 			// already complete, -1 when the remote file is longer, otherwise the value returned by
 			// UploadFile.
-			return (long)EndExecute( asyncResult, SftpMethods.ResumeUploadFileStream );
+			return (long)EndInvokeOperation( asyncResult, SftpMethods.ResumeUploadFileStream );
 		}
 
 		// ResumeDownloadFile
@@ -623,7 +623,7 @@ namespace Dalratra.Net
 			Dalratra.IO.FileSystemPath.ValidateRemotePath( remotePath, "remotePath" );
 			Dalratra.IO.FileSystemPath.ValidateLocalPath( localPath, "localPath" );
 
-			return BeginExecute( callback, state, SftpMethods.ResumeDownloadFile, new object[] { remotePath, localPath } );
+			return BeginInvokeOperation( callback, state, SftpMethods.ResumeDownloadFile, new object[] { remotePath, localPath } );
 		}
 
 		/// <summary>Starts an asynchronous operation of downloading a file.</summary>
@@ -652,7 +652,7 @@ namespace Dalratra.Net
 		/// <param name="asyncResult">An IAsyncResult instance that stores state information and any user defined data for this asynchronous operation.</param>
 		public long EndResumeDownloadFile( IAsyncResult asyncResult )
 		{
-			return (long)EndExecute( asyncResult, SftpMethods.ResumeDownloadFile );
+			return (long)EndInvokeOperation( asyncResult, SftpMethods.ResumeDownloadFile );
 		}
 		
 		#endregion

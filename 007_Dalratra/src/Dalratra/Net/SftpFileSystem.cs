@@ -310,7 +310,7 @@ namespace Dalratra.Net
 
 			// instanceCount is static and shared by every instance, so Interlocked keeps ids
 			// unique when components are built on several threads. The first instance gets id 1.
-			SetInstanceId(Interlocked.Increment(ref instanceCount));
+			UniqueId = Interlocked.Increment(ref instanceCount);
 
 			InitializeClient();
 		}
@@ -327,7 +327,7 @@ namespace Dalratra.Net
 		{
 			// The arguments are boxed into an object array whose order must match what the method
 			// identified by SftpMethods.UploadFilesOptions unpacks on the worker side.
-			return BeginAsyncMethod(callback, state, SftpMethods.UploadFilesOptions, new object[] { localPath, remoteDirectoryPath, transferOptions });
+			return BeginInvokeOperation(callback, state, SftpMethods.UploadFilesOptions, new object[] { localPath, remoteDirectoryPath, transferOptions });
 		}
 
 		public IAsyncResult BeginUploadFiles(string localPath, string remoteDirectoryPath, TransferOptions transferOptions, object state)
@@ -347,7 +347,7 @@ namespace Dalratra.Net
 		{
 			// The argument order here must match what the worker expects for
 			// SftpMethods.UploadFileNamesOptions: directory, names, remote directory, options.
-			return BeginAsyncMethod(callback, state, SftpMethods.UploadFileNamesOptions, new object[] { localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions });
+			return BeginInvokeOperation(callback, state, SftpMethods.UploadFileNamesOptions, new object[] { localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions });
 		}
 
 		public IAsyncResult BeginUploadFiles(string localDirectoryPath, string[] localFiles, string remoteDirectoryPath, TransferOptions transferOptions, object state)
@@ -362,7 +362,7 @@ namespace Dalratra.Net
 
 		public IAsyncResult BeginUploadFiles(string localDirectoryPath, IFileInfo[] localFiles, string remoteDirectoryPath, TransferOptions transferOptions, AsyncCallback callback, object state)
 		{
-			return BeginAsyncMethod(callback, state, SftpMethods.UploadFileInfoOptions, new object[] { localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions });
+			return BeginInvokeOperation(callback, state, SftpMethods.UploadFileInfoOptions, new object[] { localDirectoryPath, localFiles, remoteDirectoryPath, transferOptions });
 		}
 
 		public IAsyncResult BeginUploadFiles(string localDirectoryPath, IFileInfo[] localFiles, string remoteDirectoryPath, TransferOptions transferOptions, object state)
@@ -377,7 +377,7 @@ namespace Dalratra.Net
 
 		public IAsyncResult BeginUploadFiles(string localDirectoryPath, string remoteDirectoryPath, string searchPattern, AsyncCallback callback, object state)
 		{
-			return BeginAsyncMethod(callback, state, SftpMethods.UploadFilesSimple, new object[] { localDirectoryPath, remoteDirectoryPath, searchPattern });
+			return BeginInvokeOperation(callback, state, SftpMethods.UploadFilesSimple, new object[] { localDirectoryPath, remoteDirectoryPath, searchPattern });
 		}
 
 		public IAsyncResult BeginUploadFiles(string localDirectoryPath, string remoteDirectoryPath, string searchPattern, object state)
@@ -394,7 +394,7 @@ namespace Dalratra.Net
 		{
 			// Completion is waited for through EndAsyncMethod, which is keyed on the method
 			// identifier given here.
-			EndAsyncMethod(asyncResult, SftpMethods.UploadFilesOptions);
+			EndInvokeOperation(asyncResult, SftpMethods.UploadFilesOptions);
 		}
 		#endregion
 		#region Download Files
@@ -403,7 +403,7 @@ namespace Dalratra.Net
 		{
 			// The arguments are boxed in the order remote path, local directory, options, which
 			// must stay in line with the worker for SftpMethods.DownloadFilesOptions.
-			return BeginAsyncMethod(callback, state, SftpMethods.DownloadFilesOptions, new object[] { remotePath, localDirectoryPath, transferOptions });
+			return BeginInvokeOperation(callback, state, SftpMethods.DownloadFilesOptions, new object[] { remotePath, localDirectoryPath, transferOptions });
 		}
 
 		public IAsyncResult BeginDownloadFiles(string remotePath, string localDirectoryPath, TransferOptions transferOptions, object state)
@@ -421,7 +421,7 @@ namespace Dalratra.Net
 
 		public IAsyncResult BeginDownloadFiles(string remoteDirectoryPath, string[] remoteFiles, string localDirectoryPath, TransferOptions transferOptions, AsyncCallback callback, object state)
 		{
-			return BeginAsyncMethod(callback, state, SftpMethods.DownloadFileNamesOptions, new object[] { remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions });
+			return BeginInvokeOperation(callback, state, SftpMethods.DownloadFileNamesOptions, new object[] { remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions });
 		}
 
 		public IAsyncResult BeginDownloadFiles(string remoteDirectoryPath, string[] remoteFiles, string localDirectoryPath, TransferOptions transferOptions, object state)
@@ -436,7 +436,7 @@ namespace Dalratra.Net
 
 		public IAsyncResult BeginDownloadFiles(string remoteDirectoryPath, IFileInfo[] remoteFiles, string localDirectoryPath, TransferOptions transferOptions, AsyncCallback callback, object state)
 		{
-			return BeginAsyncMethod(callback, state, SftpMethods.DownloadFileInfoOptions, new object[] { remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions });
+			return BeginInvokeOperation(callback, state, SftpMethods.DownloadFileInfoOptions, new object[] { remoteDirectoryPath, remoteFiles, localDirectoryPath, transferOptions });
 		}
 
 		public IAsyncResult BeginDownloadFiles(string remoteDirectoryPath, IFileInfo[] remoteFiles, string localDirectoryPath, TransferOptions transferOptions, object state)
@@ -451,7 +451,7 @@ namespace Dalratra.Net
 
 		public IAsyncResult BeginDownloadFiles(string remoteDirectoryPath, string localDirectoryPath, string searchPattern, AsyncCallback callback, object state)
 		{
-			return BeginAsyncMethod(callback, state, SftpMethods.DownloadFilesSimple, new object[] { remoteDirectoryPath, localDirectoryPath, searchPattern });
+			return BeginInvokeOperation(callback, state, SftpMethods.DownloadFilesSimple, new object[] { remoteDirectoryPath, localDirectoryPath, searchPattern });
 		}
 
 		public IAsyncResult BeginDownloadFiles(string remoteDirectoryPath, string localDirectoryPath, string searchPattern, object state)
@@ -468,7 +468,7 @@ namespace Dalratra.Net
 		{
 			// Completion is waited for through EndAsyncMethod, which is keyed on the method
 			// identifier given here.
-			EndAsyncMethod(asyncResult, SftpMethods.DownloadFilesOptions);
+			EndInvokeOperation(asyncResult, SftpMethods.DownloadFilesOptions);
 		}
 		#endregion
 

@@ -69,6 +69,7 @@ internal partial class FtpControlChannel:IDisposable
 	/// Security session of the control connection.
 	/// </summary>
 	private ChannelSession session;
+	private DataSocket socket;
 	/// <summary>
 	/// Callback registered while a response handler is set.
 	/// </summary>
@@ -94,7 +95,7 @@ internal partial class FtpControlChannel:IDisposable
 		if(command!=null)
 			newSocket=command.CreateSocket();
 		else
-			newSocket=ftp.Proxy2.CreateSocket((ConnectRequest)null);
+			newSocket=ftp.Proxy2.Connect((ConnectRequest)null);
 		socket=newSocket;
 		fileSystem=ftp;
 		string server=ftp.Proxy2.Server;

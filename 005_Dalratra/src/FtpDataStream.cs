@@ -52,6 +52,7 @@ internal abstract partial class FtpDataStream:Stream
 	/// Security associated with the connection.
 	/// </summary>
 	protected ChannelSession secureChannel;
+	protected DataSocket dataSocket;
 	/// <summary>
 	/// Total length of the data being transferred.
 	/// </summary>
@@ -321,7 +322,7 @@ internal abstract partial class FtpDataStream:Stream
 		if(command!=null)
 			dataSocket=command.CreateSocket();
 		else
-			dataSocket=fileSystem.Proxy2.CreateSocket(fileSystem.portRange);
+			dataSocket=fileSystem.Proxy2.Connect(fileSystem.portRange);
 		if(transferMode==FtpTransferMode.Block && transferBuffer==null)
 			transferBuffer=new byte[BufferSize+3];
 		return false;

@@ -29,18 +29,18 @@ internal class FtpDownloadStream : FtpDataStream {
             if (!this.endOfData && finalResponse != null && finalResponse.CodeClass == 1) {
                 fileSystem.AbortTransfer(this, this.transferredBytes);
                 transferMode = FtpTransferMode.Stream;
-                if (this.bj != null) {
+                if (this.dataSocket != null) {
                     fileSystem.TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Closing download stream...");
-                    this.bj.ᜀ();
-                    this.bj = null;
+                    this.dataSocket.ᜀ();
+                    this.dataSocket = null;
                     // The ABOR reply is read here only for this connection id. The state is set to
                     // Unconnected around the read and restored to Connected once the reply
                     // arrives.
                     if (fileSystem.ConnectionId == 1) {
                         fileSystem.TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Waiting for ABOR successful response.");
-                        fileSystem.State = RemoteFileSystemState.Unconnected;
+                        fileSystem.State = RemoteFileSystemState.Reading;
                         fileSystem.ReadResponse3(2);
-                        fileSystem.State = RemoteFileSystemState.Connected;
+                        fileSystem.State = RemoteFileSystemState.Idle;
                     }
                 }
                 this.closed = true;
@@ -61,22 +61,22 @@ internal class FtpDownloadStream : FtpDataStream {
                     // Socket shutdown is used only without a secure channel, which has its own
                     // close call below. A failure here is only traced, so the close still goes
                     // ahead.
-                    if (this.secureChannel == null && this.bj != null) {
-                        this.bj.ᜀ(SocketShutdown.Both);
+                    if (this.secureChannel == null && this.dataSocket != null) {
+                        this.dataSocket.ᜀ(SocketShutdown.Both);
                     }
                 }
                 catch (Exception e) {
-                    fileSystem.TraceMessage(TraceEventType.Transfer, LogCategory.Error, "Failed to close the data connection: {0}", e);
+                    fileSystem.TraceMessage(TraceEventType.Transfer, LogCategory.Info, "Failed to close the data connection: {0}", e);
                 }
                 if (this.secureChannel != null) {
                     this.secureChannel.ᜂ();
                     this.secureChannel = null;
-                    this.bj = null;
+                    this.dataSocket = null;
                     this.isClosed = true;
                 }
-                else if (this.bj != null) {
-                    this.bj.ᜀ();
-                    this.bj = null;
+                else if (this.dataSocket != null) {
+                    this.dataSocket.ᜀ();
+                    this.dataSocket = null;
                     this.isClosed = true;
                 }
             }
@@ -87,7 +87,7 @@ internal class FtpDownloadStream : FtpDataStream {
             fileSystem.TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Data connection closed.");
         }
         catch (Exception e) {
-            fileSystem.TraceMessage(TraceEventType.Error, LogCategory.Error, "Failed to close the data connection: {0}", e.Message);
+            fileSystem.TraceMessage(TraceEventType.Error, LogCategory.Info, "Failed to close the data connection: {0}", e.Message);
             throw;
         }
     }
@@ -146,7 +146,7 @@ internal class FtpDownloadStream : FtpDataStream {
             return this.ReadData(buffer, offset, count);
         }
         catch (Exception e) {
-            fileSystem.TraceMessage(TraceEventType.Error, LogCategory.Error, "Failed to read data: {0}", e.Message);
+            fileSystem.TraceMessage(TraceEventType.Error, LogCategory.Info, "Failed to read data: {0}", e.Message);
             throw;
         }
     }
@@ -154,13 +154,13 @@ internal class FtpDownloadStream : FtpDataStream {
     internal int ReadData(byte[] buffer, int offset, int count) {
         try {
             // A null socket means the stream has already been closed.
-            if (bj == null) {
+            if (dataSocket == null) {
                 throw new ObjectDisposedException("FileTransferStream");
             }
             if (this.endOfData) {
                 return 0;
             }
-            DataSocket socket = bj;
+            DataSocket socket = dataSocket;
             if (secureChannel != null) {
                 socket = secureChannel;
             }
@@ -187,7 +187,7 @@ internal class FtpDownloadStream : FtpDataStream {
                     while (remaining > 0) {
                         int received;
                         if (secureChannel == null) {
-                            received = bj.ᜀ(header, header.Length - remaining, remaining, SocketFlags.None);
+                            received = dataSocket.ᜀ(header, header.Length - remaining, remaining, SocketFlags.None);
                         } else {
                             received = secureChannel.ᜁ(header, header.Length - remaining, remaining, SocketFlags.None);
                         }
@@ -221,7 +221,7 @@ internal class FtpDownloadStream : FtpDataStream {
                 count = Math.Min(blockRemaining, count);
             }
             if (secureChannel == null) {
-                count = bj.ᜀ(buffer, offset, count, SocketFlags.None);
+                count = dataSocket.ᜀ(buffer, offset, count, SocketFlags.None);
             } else {
                 count = secureChannel.ᜁ(buffer, offset, count, SocketFlags.None);
             }
@@ -240,8 +240,8 @@ internal class FtpDownloadStream : FtpDataStream {
         catch {
             // On any failure the data socket is closed before the exception propagates, so a
             // broken transfer does not leave the connection open.
-            if (bj != null) {
-                bj.ᜀ();
+            if (dataSocket != null) {
+                dataSocket.ᜀ();
             }
             throw;
         }

@@ -92,7 +92,7 @@ internal class FtpListingParser2 : FtpListingStream
             {
                 // Special case for VMS listings where one entry spans two lines
                 string virtualFilename = fRawInfo + line;
-                info = FtpFileInfo.Parse(fileSystem, virtualFilename);
+                info = FtpListingParser.ParseListing(fileSystem, virtualFilename, FtpListingCommand.List);
                 // The joined text is kept only when it parses as a VMS entry, otherwise the held
                 // line is finished alone and the current line is parsed fresh.
                 if ((info != null) && info.System == FtpFileOs.Vms)
@@ -109,7 +109,7 @@ internal class FtpListingParser2 : FtpListingStream
             fRawInfo = null;
         }
 
-        info = FtpFileInfo.Parse(fileSystem, line, fCmd);
+        info = FtpListingParser.ParseListing(fileSystem, line, fCmd);
         if (info == null)
             return;
 

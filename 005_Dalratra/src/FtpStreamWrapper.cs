@@ -25,7 +25,7 @@ internal class FtpStreamWrapper : Stream
         catch (FtpException exception)
         {
             // The rethrow drops the original stack, but the finally block still disconnects.
-            throw exception.ᜀ();
+            throw exception.ToWebException();
         }
         finally
         {
@@ -50,7 +50,7 @@ internal class FtpStreamWrapper : Stream
         }
         catch (FtpException exception)
         {
-            throw exception.ᜀ();
+            throw exception.ToWebException();
         }
 
         return bytesRead;
@@ -74,7 +74,7 @@ internal class FtpStreamWrapper : Stream
         }
         catch (FtpException exception)
         {
-            throw exception.ᜀ();
+            throw exception.ToWebException();
         }
     }
 

@@ -58,11 +58,11 @@ internal class FtpWriteStream : FtpDataStream
                             Thread.Sleep(500);
                         }
 
-                        if (bj != null)
+                        if (dataSocket != null)
                         {
                             // Shutting down the send side before closing lets the server see end
                             // of data before the socket goes away.
-                            bj.ᜀ(SocketShutdown.Send);
+                            dataSocket.ᜀ(SocketShutdown.Send);
                         }
                     }
                 }
@@ -77,12 +77,12 @@ internal class FtpWriteStream : FtpDataStream
                 {
                     secureChannel.ᜂ();
                     secureChannel = null;
-                    bj = null;
+                    dataSocket = null;
                 }
-                else if (bj != null)
+                else if (dataSocket != null)
                 {
-                    bj.ᜀ();
-                    bj = null;
+                    dataSocket.ᜀ();
+                    dataSocket = null;
                 }
 
                 isClosed = true;
@@ -131,7 +131,7 @@ internal class FtpWriteStream : FtpDataStream
 
     private void SendData(byte[] buffer, int offset, int count)
     {
-        if (this.bj == null)
+        if (this.dataSocket == null)
         {
             throw new ObjectDisposedException("FileTransferStream");
         }
@@ -143,20 +143,20 @@ internal class FtpWriteStream : FtpDataStream
                 this.secureChannel.ᜀ(buffer, offset, count, SocketFlags.None);
                 // Readable data on the socket during an upload is treated as an unexpected reply
                 // and aborts the write.
-                if (this.bj.ᜀ(1, SelectMode.SelectRead) && this.secureChannel.ᜁ() > 0)
+                if (this.dataSocket.ᜀ(1, SelectMode.SelectRead) && this.secureChannel.ᜁ() > 0)
                 {
                     throw new FtpException("Incoming data detected during upload.", FtpExceptionStatus.SocketError);
                 }
             }
             else if (this.fileSystem.capabilities.ᜅ())
             {
-                var result = this.bj.ᜁ(buffer, offset, count, SocketFlags.None, null, null);
+                var result = this.dataSocket.ᜁ(buffer, offset, count, SocketFlags.None, null, null);
                 this.WaitWithKeepAlive(result, 0); // Wait for the transfer to complete.
-                this.bj.ᜁ(result);
+                this.dataSocket.ᜁ(result);
             }
             else
             {
-                this.bj.ᜁ(buffer, offset, count, SocketFlags.None);
+                this.dataSocket.ᜁ(buffer, offset, count, SocketFlags.None);
             }
 
             // Counted only after a send returns without error; the count is later added to the
@@ -174,8 +174,8 @@ internal class FtpWriteStream : FtpDataStream
                 // Reset and abort end the transfer quietly: the socket is dropped without a
                 // shutdown, the transfer is completed with the error flag set, and no exception
                 // reaches the caller.
-                this.bj.ᜀ(); // Don't block, as the data connection is aborted.
-                this.bj = null;
+                this.dataSocket.ᜀ(); // Don't block, as the data connection is aborted.
+                this.dataSocket = null;
                 this.completed = true;
 
                 this.fileSystem.CompleteDataTransfer(this, this.finalResponse, this.remotePath, this.transferredBytes + this.startOffset, this.description, true);
@@ -185,8 +185,8 @@ internal class FtpWriteStream : FtpDataStream
 
             // Any other socket error discards the connection, so later sends throw
             // ObjectDisposedException.
-            this.bj.ᜀ();
-            this.bj = null;
+            this.dataSocket.ᜀ();
+            this.dataSocket = null;
             throw;
         }
     }

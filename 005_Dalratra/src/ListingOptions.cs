@@ -220,4 +220,159 @@ internal class ListingOptions
     public ListingOptions()
     {
     }
+    #region Named options
+
+    // Each named accessor reads or writes one numbered flag; names that the callers use for the
+    // same setting share a flag.
+
+    /// <summary>
+    /// PASV data connections always go to the control connection's address (option 1).
+    /// </summary>
+    public bool AlwaysUseControlAddress()
+    {
+        return GetOption1();
+    }
+
+    /// <summary>
+    /// Replies still pending on the control channel after a transfer are drained, and the
+    /// SIZE check for a disputed upload or download result is not used (option 2).
+    /// </summary>
+    public bool dg()
+    {
+        return GetOption2();
+    }
+
+    /// <summary>
+    /// NOOP commands are sent on the control channel during long transfers (option 3).
+    /// </summary>
+    public bool KeepAlive()
+    {
+        return GetOption3();
+    }
+
+    public void SetKeepAlive(bool value)
+    {
+        SetOption3(value);
+    }
+
+    /// <summary>
+    /// The same flag as KeepAlive.
+    /// </summary>
+    public bool IsKeepAliveEnabled()
+    {
+        return KeepAlive();
+    }
+
+    /// <summary>
+    /// No ABOR command is sent when a download is aborted (option 4).
+    /// </summary>
+    public bool NoAbort()
+    {
+        return GetOption4();
+    }
+
+    public void SetNoAbort(bool value)
+    {
+        SetOption4(value);
+    }
+
+    /// <summary>
+    /// The same flag as NoAbort.
+    /// </summary>
+    public bool SkipAbortCommand()
+    {
+        return NoAbort();
+    }
+
+    /// <summary>
+    /// ABOR is sent without the Telnet interrupt and synch signals before it (option 5).
+    /// </summary>
+    public bool NoTelnetInterrupt()
+    {
+        return GetOption5();
+    }
+
+    public void SetNoTelnetInterrupt(bool value)
+    {
+        SetOption5(value);
+    }
+
+    /// <summary>
+    /// The same flag as NoTelnetInterrupt.
+    /// </summary>
+    public bool UseClearAbort()
+    {
+        return NoTelnetInterrupt();
+    }
+
+    /// <summary>
+    /// Data already waiting on the control channel is read and logged before a command is sent
+    /// (option 6).
+    /// </summary>
+    public bool RequiresDrain()
+    {
+        return GetOption6();
+    }
+
+    /// <summary>
+    /// CCC closes TLS on the control channel without the close-notify exchange (option 7).
+    /// </summary>
+    public bool RequiresUnsecureShutdown()
+    {
+        return GetOption7();
+    }
+
+    /// <summary>
+    /// FEAT is not sent after login (option 8).
+    /// </summary>
+    public bool SkipFeatureDetection()
+    {
+        return GetOption8();
+    }
+
+    /// <summary>
+    /// A call made while another operation runs waits instead of failing with NotFinished
+    /// (option 9).
+    /// </summary>
+    public bool SuppressDisposedError()
+    {
+        return GetOption9();
+    }
+
+    /// <summary>
+    /// The operation timeout is not applied while an asynchronous operation runs (option 10).
+    /// </summary>
+    public bool SuppressOperationTimeout()
+    {
+        return GetOption10();
+    }
+
+    /// <summary>
+    /// The address in the PASV reply is used even when it is private and the server's is not
+    /// (option 11).
+    /// </summary>
+    public bool TrustPassiveAddress()
+    {
+        return GetOption11();
+    }
+
+    /// <summary>
+    /// Upload blocks are sent asynchronously, with the operation timeout checked while waiting
+    /// (option 12).
+    /// </summary>
+    public bool ᜅ()
+    {
+        return GetOption12();
+    }
+
+    /// <summary>
+    /// The data channel is marked protected after its TLS handshake (option 14, true by
+    /// default).
+    /// </summary>
+    public bool IsDataProtected()
+    {
+        return GetOption14();
+    }
+
+    #endregion
 }

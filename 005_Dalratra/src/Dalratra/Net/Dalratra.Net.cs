@@ -142,7 +142,7 @@ namespace Dalratra.Net {
         public SourceDestinationFileSystemsPair[] DownloadFiles(string remoteDirectoryPath, string localDirectoryPath, int threads, bool waitForThreads) {
             // The defaults are no search condition, overwrite existing files and false for the
             // third option. Existing local files with the same name are replaced.
-            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions((SearchCondition)null, FileExistsResolveAction.Overwrite, false);
+            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions((SearchCondition)null, FileExistsResolveAction.OverwriteAll, false);
             // A null file list means the transfer is not restricted to named files. The whole
             // remote directory is taken, subject to the options.
             return DownloadFiles(remoteDirectoryPath, (IFileInfo[])null, localDirectoryPath, options, threads, waitForThreads);            
@@ -171,7 +171,7 @@ namespace Dalratra.Net {
             // The pattern goes straight into TransferOptions and existing local files are
             // overwritten. There is no overload here that takes a pattern but keeps existing
             // files.
-            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions(searchPattern, FileExistsResolveAction.Overwrite, false);
+            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions(searchPattern, FileExistsResolveAction.OverwriteAll, false);
             FileSystem.TransferFiles(this, remoteDirectoryPath, (IFileInfo[])null, DiskFileSystem.Default, localDirectoryPath, options, 0, false);
 		}
         
@@ -183,7 +183,7 @@ namespace Dalratra.Net {
         public void DownloadFiles(string remoteDirectoryPath, string localDirectoryPath) {
             // With no condition and Overwrite, every file in the remote directory is fetched and
             // local copies are replaced.
-            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions((SearchCondition)null, FileExistsResolveAction.Overwrite, false);
+            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions((SearchCondition)null, FileExistsResolveAction.OverwriteAll, false);
             FileSystem.TransferFiles(this, remoteDirectoryPath, (IFileInfo[])null, DiskFileSystem.Default, localDirectoryPath, options, 0, false);
 		}
                
@@ -290,7 +290,7 @@ namespace Dalratra.Net {
         public void UploadFiles(string localDirectoryPath, string remoteDirectoryPath, string searchPattern) {
             // Matching files replace remote files of the same name, because the action is fixed to
             // Overwrite.
-            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions(searchPattern, FileExistsResolveAction.Overwrite, false);
+            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions(searchPattern, FileExistsResolveAction.OverwriteAll, false);
             FileSystem.TransferFiles(DiskFileSystem.Default, localDirectoryPath, (IFileInfo[])null, this, remoteDirectoryPath, options, 0, false);
         }   
                 
@@ -302,7 +302,7 @@ namespace Dalratra.Net {
         public void UploadFiles(string localDirectoryPath, string remoteDirectoryPath) {
             // There is no search condition, so every file in the local directory is uploaded,
             // overwriting remote copies.
-            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions((SearchCondition)null, FileExistsResolveAction.Overwrite, false);
+            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions((SearchCondition)null, FileExistsResolveAction.OverwriteAll, false);
             FileSystem.TransferFiles(DiskFileSystem.Default, localDirectoryPath, (IFileInfo[])null, this, remoteDirectoryPath, options, 0, false);
         }      
         
@@ -312,7 +312,7 @@ namespace Dalratra.Net {
         /// <param name="localDirectoryPath">Local directory. Existing files will be uploaded from this directory.</param>
         /// <param name="remoteDirectoryPath">Remote path where the file will be copied to.</param>        
         public SourceDestinationFileSystemsPair[] UploadFiles(string localDirectoryPath, string remoteDirectoryPath, int threads, bool waitForThreads) {
-            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions((SearchCondition)null, FileExistsResolveAction.Overwrite, false);
+            Dalratra.IO.TransferOptions options = new Dalratra.IO.TransferOptions((SearchCondition)null, FileExistsResolveAction.OverwriteAll, false);
             // The call is routed through the IFileInfo[] overload with a null list. A null list
             // means the whole directory, not an empty selection.
             return UploadFiles(localDirectoryPath, (IFileInfo[])null, remoteDirectoryPath, options, threads, waitForThreads);  

@@ -21,6 +21,7 @@ namespace Dalratra.Net
         Timeout = 10,
         AsyncCallError = 11,
         OperationFailed = 12,
+        LoginFailed = 13,
     }
 
     public enum FtpFileOs

@@ -314,7 +314,7 @@ namespace Dalratra.Net
 
 		IEnumerator<FtpFileInfo> IEnumerable<FtpFileInfo>.GetEnumerator()
 		{
-			return EnumeratorHelper.Cast<FtpFileInfo>(this.GetEnumerator());
+			return this.GetEnumerator().AsIEnumeratorOf<FtpFileInfo>();
 		}
 
 		public void Sort()

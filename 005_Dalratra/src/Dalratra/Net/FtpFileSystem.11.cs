@@ -344,7 +344,7 @@ namespace Dalratra.Net
 					}
 					else
 					{
-						localEndPoint = this.controlChannel.ControlSocket();
+						localEndPoint = this.controlChannel.LocalEndPoint;
 					}
 				}
 				return localEndPoint;
@@ -497,7 +497,7 @@ namespace Dalratra.Net
 					}
 					else
 					{
-						remoteEndPoint = this.controlChannel.LocalEndPoint();
+						remoteEndPoint = this.controlChannel.RemoteEndPoint;
 					}
 				}
 				return remoteEndPoint;
@@ -724,7 +724,7 @@ namespace Dalratra.Net
 				{
 					// Ready, Disconnected and Disposed are idle states; every other state means an
 					// operation is in progress.
-					return !(this.connectionState == RemoteFileSystemState.Ready || this.connectionState == RemoteFileSystemState.Disconnected || this.connectionState == RemoteFileSystemState.Disposed);
+					return !(this.connectionState == RemoteFileSystemState.Idle || this.connectionState == RemoteFileSystemState.Disconnected || this.connectionState == RemoteFileSystemState.Disposed);
 				}
 
 				return true;
@@ -779,7 +779,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return RemoteServerOs.NonWindows;
+				return RemoteServerOs.Unix;
 			}
 			set { }
 		}

@@ -132,7 +132,7 @@ namespace Dalratra.Net
 
 					TraceMessage(
 						TraceEventType.Information,
-						LogCategory.Connection,
+						LogCategory.Info,
 						"Connecting to {0}:{1} through proxy {4} [{2} v{3} (Evaluation Version)].",
 						new Object[]
 						{
@@ -142,7 +142,7 @@ namespace Dalratra.Net
 							GetType().Assembly.GetName().Version,
 							tr
 						});
-					LicenseChecker.Check();
+					Dalratra.Licensing.Ftp.DalratraLicenseManager.Validate();
 					controlChannel = new FtpControlChannel(this, currentOperation, serverName, serverPort);
 					hostName = serverName;
 					operationCounter = serverPort;
@@ -399,7 +399,7 @@ namespace Dalratra.Net
 					// HOST is sent only when the server advertises the feature and it is also
 					// requested. Its reply is read whatever the result, so that the channel stays
 					// in step.
-					if ((serverFeatures & requiredFeatures & ListingFacts.Host) != 0)
+					if ((serverFeatures & requiredFeatures & ListingFacts.Link) != 0)
 					{
 						SendCommand3("HOST " + serverName);
 						ReadResponse3(0);
@@ -501,7 +501,7 @@ namespace Dalratra.Net
 					{
 						// QUIT is sent only when the channel is idle or processing. Errors from it
 						// are ignored because the connection is closed in either case.
-						if (connectionState == RemoteFileSystemState.Ready || connectionState == RemoteFileSystemState.Processing)
+						if (connectionState == RemoteFileSystemState.Idle || connectionState == RemoteFileSystemState.Processing)
 						{
 							SendCommand3("QUIT");
 							ReadResponse3(2);
@@ -557,11 +557,11 @@ namespace Dalratra.Net
 					FtpResponse response;
 
 					EnsureConnected();
-					socket = controlChannel.ControlSocket();
+					socket = controlChannel.ControlSocket;
 
 					switch (connectionState)
 					{
-						case RemoteFileSystemState.Ready:
+						case RemoteFileSystemState.Idle:
 						{
 							// This is a zero-wait check in the idle state. If no data is pending,
 							// null is returned at once without changing state.
@@ -604,7 +604,7 @@ namespace Dalratra.Net
 							throw new FtpException("The server has closed the connection.", FtpExceptionStatus.ConnectionClosed);
 						}
 
-						SetState(RemoteFileSystemState.Ready);
+						SetState(RemoteFileSystemState.Idle);
 						return null;
 					}
 

@@ -214,7 +214,7 @@ namespace Dalratra.Net
 			if(serverType==ServerType.VShell)
 			{
 				FtpResponse response	= SendCommand2("MLST " + QuotePath(remotePath));
-				string[] pathInfo		= FtpResponseParser.ParseMlstResponse(response.RawResponse);
+				string pathInfo		= FtpResponseParser.ParseMlstResponse(response.RawResponse);
 				return FtpFileInfo.Create(this, pathInfo, FtpListingCommand.Mlsd).LastWriteTime;
 			}
 

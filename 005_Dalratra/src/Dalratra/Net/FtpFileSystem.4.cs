@@ -141,7 +141,7 @@ namespace Dalratra.Net
 				// point is ignored.
 				if (timedOut || aborted)
 				{
-					stream.CloseDataConnection();
+					stream.CloseConnection();
 					try
 					{
 						failureCount = Environment.TickCount;
@@ -223,7 +223,7 @@ namespace Dalratra.Net
 				}
 				finally
 				{
-					SetState(RemoteFileSystemState.Ready);
+					SetState(RemoteFileSystemState.Idle);
 					Unlock();
 				}
 			}

@@ -58,7 +58,7 @@ namespace Dalratra.Net
 			FileSystemProgressEventArgs e;
 			if (isRetrieve)
 			{
-				e = new FileSystemProgressEventArgs(null, TransferState.Starting, 0L, 0, this, name, fileSystem, path, null, offset, 0L, length, destination);
+				e = new FileSystemProgressEventArgs(null, TransferState.StartDownloadFile, 0L, 0, this, name, fileSystem, path, null, offset, 0L, length, destination);
 				OnProgress(e);
 				// A handler that sets Skip ends the call before any data command is sent, and 0 is
 				// returned.
@@ -129,7 +129,7 @@ namespace Dalratra.Net
 				}
 				if (canceled)
 				{
-					throw new FileOperationException("The operation was canceled.", FileOperationExceptionStatus.Canceled);
+					throw new FileOperationException("The operation was canceled.", FileOperationExceptionStatus.OperationCanceled);
 				}
 				transferred = total;
 			}
@@ -168,7 +168,7 @@ namespace Dalratra.Net
 				// still runs the finally block and unlocks.
 				if (response.CodeClass == 1)
 				{
-					if (connectionState != RemoteFileSystemState.Listing)
+					if (connectionState != RemoteFileSystemState.Reading)
 					{
 						return;
 					}
@@ -222,7 +222,7 @@ namespace Dalratra.Net
 				}
 				if (dataChannelState == DataChannelMode.Active)
 				{
-					lastTransferName = channel.ConnectionInfo();
+					lastTransferName = channel.ConnectionInfo;
 				}
 			}
 			finally
@@ -324,7 +324,7 @@ namespace Dalratra.Net
 					return !EnsureWorkingDirectory(path);
 				}
 			}
-			int separatorIndex = path.LastIndexOfAny(FileSystemPath.ᜁ);
+			int separatorIndex = path.LastIndexOfAny(FileSystemPath.PathSeparators);
 			string previousDirectory = null;
 			bool found;
 			try
@@ -420,7 +420,7 @@ namespace Dalratra.Net
 				}
 				commandSupport = DataChannelMode.Default;
 			}
-			int separatorIndex = path.LastIndexOfAny(FileSystemPath.ᜁ);
+			int separatorIndex = path.LastIndexOfAny(FileSystemPath.PathSeparators);
 			string previousDirectory = null;
 			long size;
 			try

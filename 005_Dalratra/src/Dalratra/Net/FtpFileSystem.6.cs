@@ -31,7 +31,7 @@ namespace Dalratra.Net
               return null;
 
             if(response.Code == 250)
-              return FtpFileInfo.ParseListing(this, FtpResponseParser.ParseMlstResponse(response.RawResponse), FtpListingCommand.Mlsd);
+              return FtpFileInfo.Create(this, FtpResponseParser.ParseMlstResponse(response.RawResponse), FtpListingCommand.Mlsd);
 
             throw new FtpException(response);
           }
@@ -162,7 +162,7 @@ namespace Dalratra.Net
 
           // Fall back to a listing of the parent directory.
 
-          int index = remotePath.LastIndexOfAny(FileSystemPath.TrimNonDirectory);
+          int index = remotePath.LastIndexOfAny(FileSystemPath.PathSeparators);
           string currentDir = null;
 
           try {
@@ -249,7 +249,7 @@ namespace Dalratra.Net
         length = 0;
 
       return new FtpFileInfo(
-        this, remotePath, System.IO.Path.GetFileName(remotePath.TrimEnd(FileSystemPath.TrimNonDirectory)), length,
+        this, remotePath, System.IO.Path.GetFileName(remotePath.TrimEnd(FileSystemPath.PathSeparators)), length,
         isFile == DataChannelMode.Default ? FtpFileType.Directory : FtpFileType.File,
         lastWriteTime, null, null, null, null
       );
@@ -441,7 +441,7 @@ namespace Dalratra.Net
     {
       if(serverType == ServerType.Tumbleweed && connectionSecured) {
 
-        ChannelSession session = controlChannel.ControlSocket();
+        ChannelSession session = controlChannel.Session;
         if(session != null && session.GetCertificate() != null) {
 
           SendCommand3("SITE AUTH");

@@ -17,9 +17,9 @@ namespace Dalratra.Net
     {
         internal FtpResponse ReadResponse3(int expectedCode)
         {
-            if (this.connectionState != RemoteFileSystemState.Reading)
+            if (this.connectionState != RemoteFileSystemState.Reading && this.connectionState != RemoteFileSystemState.Aborting && this.connectionState != RemoteFileSystemState.Authenticating)
             {
-                if (this.connectionState == RemoteFileSystemState.Closed)
+                if (this.connectionState == RemoteFileSystemState.Disposed)
                     throw new ObjectDisposedException("FtpFileSystem");
                 throw new InvalidOperationException("Unexpected response from the server.");
             }
@@ -44,7 +44,7 @@ namespace Dalratra.Net
                     if (response.CodeClass == 3)
                         this.SetState(RemoteFileSystemState.Processing);
                     else
-                        this.SetState(RemoteFileSystemState.Ready);
+                        this.SetState(RemoteFileSystemState.Idle);
                 }
                 // An expectedCode of 0 accepts any reply class, so the caller checks the reply
                 // itself.
@@ -110,10 +110,10 @@ namespace Dalratra.Net
         {
             switch (this.connectionState)
             {
-                case RemoteFileSystemState.Ready:
+                case RemoteFileSystemState.Idle:
                 case RemoteFileSystemState.Reading:
                     break;
-                case RemoteFileSystemState.Closed:
+                case RemoteFileSystemState.Disposed:
                     throw new ObjectDisposedException("FtpFileSystem");
                 default:
                     throw new InvalidOperationException("No response from the server is expected.");
@@ -177,7 +177,7 @@ namespace Dalratra.Net
             // Only final replies return the client to Ready; a 1xx or 3xx reply leaves the state
             // unchanged.
             if (response.CodeClass == 2 || response.CodeClass == 4 || response.CodeClass == 5)
-                this.SetState(RemoteFileSystemState.Ready);
+                this.SetState(RemoteFileSystemState.Idle);
             return response;
         }
         void SetState(RemoteFileSystemState state)
@@ -187,14 +187,14 @@ namespace Dalratra.Net
             var oldState = connectionState;
             // From NotConnected only Connecting or Closed are allowed; a Closed connection rejects
             // every further change.
-            if (oldState == RemoteFileSystemState.NotConnected)
+            if (oldState == RemoteFileSystemState.Disconnected)
             {
-                if (state != RemoteFileSystemState.Connecting && state != RemoteFileSystemState.Closed)
+                if (state != RemoteFileSystemState.Connecting && state != RemoteFileSystemState.Disposed)
                     throw new InvalidOperationException("Not connected to the server.");
             }
             else
             {
-                if (oldState == RemoteFileSystemState.Closed)
+                if (oldState == RemoteFileSystemState.Disposed)
                     throw new ObjectDisposedException("FtpFileSystem");
                 switch (state)
                 {
@@ -203,7 +203,7 @@ namespace Dalratra.Net
                     case RemoteFileSystemState.Sending:
                         // A new command may be sent only after the previous reply has been fully
                         // read (Ready) or after a 3xx reply (Processing).
-                        if (oldState != RemoteFileSystemState.Ready && oldState != RemoteFileSystemState.Processing)
+                        if (oldState != RemoteFileSystemState.Idle && oldState != RemoteFileSystemState.Processing)
                             throw new InvalidOperationException("Response for the last command has not been received. This command cannot be sent.");
                         break;
                 }
@@ -235,7 +235,7 @@ namespace Dalratra.Net
                     break;
                 if (response.CodeClass == 3)
                 {
-                    this.SetState(RemoteFileSystemState.Ready);
+                    this.SetState(RemoteFileSystemState.Idle);
                     break;
                 }
                 // With both bits set, a rejected AUTH TLS is retried once as AUTH SSL; otherwise
@@ -266,7 +266,7 @@ namespace Dalratra.Net
             // the two listed server types; otherwise the abort goes through the secured channel.
             if (this.capabilities.UseClearAbort())
                 secureAbort = false;
-            else if (proxySettings.ProxyType == FtpProxyTypes.None)
+            else if (proxySettings.ProxyType == FtpProxyType.None)
                 secureAbort = false;
             else if (this.serverType == ServerType.FileZilla || this.serverType == ServerType.GlobalScape)
                 secureAbort = false;
@@ -360,9 +360,9 @@ namespace Dalratra.Net
             RaiseProgress(false, false, TransferState.None, null, null, null, null, 0L, 0L, 0L, null);
             // A Closed client stays Closed; otherwise it returns to NotConnected and its session
             // state is reset.
-            if (connectionState != RemoteFileSystemState.Closed)
+            if (connectionState != RemoteFileSystemState.Disposed)
             {
-                SetState(RemoteFileSystemState.NotConnected);
+                SetState(RemoteFileSystemState.Disconnected);
                 ResetState();
             }
         }
@@ -370,7 +370,7 @@ namespace Dalratra.Net
         EndPoint GetPassiveEndPoint()
         {
             string cmd = "PASV";
-            var serverEp = this.controlChannel.ControlSocket().RemoteEndPoint() as IPEndPoint;
+            var serverEp = this.controlChannel.RemoteEndPoint as IPEndPoint;
             if (serverEp != null && serverEp.Address.AddressFamily != AddressFamily.InterNetwork)
             {
                 cmd = "EPSV";
@@ -395,7 +395,7 @@ namespace Dalratra.Net
 
             // Address correction applies only to a direct IPv4 connection; with a proxy or a
             // non-IPv4 control address the parsed endpoint is used as is.
-            if (serverEp == null || serverEp.AddressFamily != AddressFamily.InterNetwork || Proxy2.ProxyType != FtpProxyTypes.None)
+            if (serverEp == null || serverEp.AddressFamily != AddressFamily.InterNetwork || Proxy2.ProxyType != FtpProxyType.None)
                 return endpoint;
 
             bool useControlIP = this.capabilities.AlwaysUseControlAddress();

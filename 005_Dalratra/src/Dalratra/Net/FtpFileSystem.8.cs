@@ -82,7 +82,7 @@ namespace Dalratra.Net {
 						if (response.CodeClass != 1 && response.CodeClass != 2)
 							throw new FtpException(response);
 					} else {
-						EndPoint endPoint = dataStream.AcceptConnection(controlChannel.ControlSocket());
+						EndPoint endPoint = dataStream.AcceptConnection(controlChannel.ControlSocket);
 						SendPortCommand(endPoint);
 						SetRestOffset(command, remoteOffset);
 						SendCommand3(command);
@@ -207,7 +207,7 @@ namespace Dalratra.Net {
 				throw new ArgumentException("Command has zero length.", "command");
 
 			if (remotePath != null) {
-				if (remotePath.IndexOfAny(FileSystemPath.InvalidPathChars) >= 0)
+				if (remotePath.IndexOfAny(FileSystemPath.RemoteInvalidChars2) >= 0)
 					throw new ArgumentException("Illegal characters in path.", "remotePath");
 				if (remotePath.Length == 0)
 					throw new ArgumentException("Path cannot be empty.", "remotePath");
@@ -229,7 +229,7 @@ namespace Dalratra.Net {
 			if (command != "STOU")
 				command = string.Concat(command, " ", remotePath);
 
-			FileSystemProgressEventArgs args = new FileSystemProgressEventArgs(null, TransferState.Starting, 0L, 0, sourceFileSystem, sourcePath, this, remotePath, sourceStream, sourceOffset, remoteOffset, length, null);
+			FileSystemProgressEventArgs args = new FileSystemProgressEventArgs(null, TransferState.StartUploadFile, 0L, 0, sourceFileSystem, sourcePath, this, remotePath, sourceStream, sourceOffset, remoteOffset, length, null);
 			OnProgress(args);
 			// A listener can skip the file before any connection is made; the result then reports
 			// zero bytes and no response.
@@ -322,7 +322,7 @@ namespace Dalratra.Net {
 						throw new FileOperationException("The operation was canceled.", FileOperationExceptionStatus.OperationCanceled);
 
 					result = new TransferResult();
-					result.Response = currentTransfer.ConnectionInfo();
+					result.Response = currentTransfer.Response;
 					result.BytesTransferred = transferred;
 				} catch (Exception ex) {
 					ProcessException(ex);
@@ -417,7 +417,7 @@ namespace Dalratra.Net {
 
 		[Marker]
 		internal static string ValidateMethods() {
-			return MethodValidator.Validate(typeof(FtpMethodCache));
+			return MethodTableValidator.Validate(typeof(FtpMethodCache));
 		}
 	}
 }

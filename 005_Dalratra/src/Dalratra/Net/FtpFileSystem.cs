@@ -158,7 +158,7 @@ namespace Dalratra.Net
         {
             // A length of -1 appends everything from the stream's current position to its end.
             return StoreRemoteFile("APPE", remotePath,
-                null, null, data, 0, 0, -1).length;
+                null, null, data, 0, 0, -1).Length;
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace Dalratra.Net
         public long AppendFile(string localPath, string remotePath)
         {
             // Uploads from the local file using APPE; a length of -1 means the whole file.
-            return DownloadFile2("APPE", remotePath, localPath, 0, 0, -1, false).length;
+            return DownloadFile2("APPE", remotePath, localPath, 0, 0, -1, false).Length;
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Dalratra.Net
         {
             // Appends at most length bytes, read from the stream's current position.
             return StoreRemoteFile("APPE", remotePath,
-                null, null, data, 0, 0, length).length;
+                null, null, data, 0, 0, length).Length;
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace Dalratra.Net
         {
             // Reading starts localOffset bytes into the local file; length limits the number of
             // bytes appended.
-            return DownloadFile2("APPE", remotePath, localPath, 0, localOffset, length, false).length;
+            return DownloadFile2("APPE", remotePath, localPath, 0, localOffset, length, false).Length;
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace Dalratra.Net
             data.Seek(localOffset, SeekOrigin.Begin);
 
             long len = StoreRemoteFile("APPE", remotePath,
-                null, null, data, 0, localOffset, length).length;
+                null, null, data, 0, localOffset, length).Length;
 
             // Restores the caller's stream position; if the upload throws, this line is skipped
             // and the position is left where the transfer stopped.
@@ -241,7 +241,7 @@ namespace Dalratra.Net
         {
             SendCommand3("CWD " + newDirectory);
 
-            return ReadResponse3(0).ReplyClass == 2;
+            return ReadResponse3(0).CodeClass == 2;
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace Dalratra.Net
         {
             // The requested path is recorded before validation, so it is stored even when the call
             // then throws on a null or illegal path.
-            currentDirectory2 = remotePath;
+            currentDirectory2 = FileSystemPath.IsPathRooted(remotePath) ? remotePath : null;
 
             if (remotePath == null)
                 throw new ArgumentNullException("remotePath", "Path cannot be null.");
@@ -268,7 +268,7 @@ namespace Dalratra.Net
             }
 
             // Paths with invalid characters are rejected before anything is sent to the server.
-            if (remotePath.IndexOfAny(FileSystemPath.InvalidCharacters) >= 0)
+            if (remotePath.IndexOfAny(FileSystemPath.InvalidChars) >= 0)
                 throw new ArgumentException("Illegal characters in path.", "remotePath");
 
             // If the remote path is current path, don't do anything.
@@ -306,7 +306,7 @@ namespace Dalratra.Net
                 try
                 {
                     EnsureConnected();
-                    session = controlChannel.ControlSocket();
+                    session = controlChannel.Session;
 
                     if (session == null)
                         throw new InvalidOperationException("TLS/SSL not present.");

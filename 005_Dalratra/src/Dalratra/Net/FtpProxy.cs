@@ -115,24 +115,24 @@ namespace Dalratra.Net
 		internal DataSocket Connect(ConnectRequest request)
 		{
 			// FtpProxyType values without a case here (Site, User, Open) stay ProxyType.None.
-			ProxyType type = ProxyType.None;
+			Dalratra.Net.ProxyType type = Dalratra.Net.ProxyType.None;
 
 			switch (proxyType)
 			{
 				case FtpProxyType.None:
-					type = ProxyType.None;
+					type = Dalratra.Net.ProxyType.None;
 					break;
 				case FtpProxyType.HttpConnect:
-					type = ProxyType.HttpConnect;
+					type = Dalratra.Net.ProxyType.HttpConnect;
 					break;
 				case FtpProxyType.Socks4:
-					type = ProxyType.Socks4;
+					type = Dalratra.Net.ProxyType.Socks4;
 					break;
 				case FtpProxyType.Socks4A:
-					type = ProxyType.Socks4A;
+					type = Dalratra.Net.ProxyType.Socks4A;
 					break;
 				case FtpProxyType.Socks5:
-					type = ProxyType.Socks5;
+					type = Dalratra.Net.ProxyType.Socks5;
 					break;
 			}
 
@@ -141,7 +141,7 @@ namespace Dalratra.Net
 			string domain = null;
 			// Credentials are sent only when a real proxy is used. Otherwise an empty
 			// NetworkCredential is passed.
-			if (type != ProxyType.None && credentials != null)
+			if (type != Dalratra.Net.ProxyType.None && credentials != null)
 			{
 				username = credentials.UserName;
 				password = credentials.Password;

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using Dalratra.IO;
+using Dalratra.Net;
+using Dalratra.Security;
+using Dalratra.Security.Certificates;
+using Xunit;
+
+namespace Dalratra.Tests.Ftp
+{
+	public class ConnectTests : FtpTestBase
+	{
+		[Fact]
+		public void PlainConnectLoginAndDisconnect()
+		{
+			List<string> commands = new List<string>();
+			Ftp = NewFtp();
+			Ftp.CommandResponse += delegate(object s, CommandResponseEventArgs e) { if (e.Command != null) commands.Add(e.Command); };
+			Ftp.Connect(Host, Port);
+			Assert.True(Ftp.IsConnected);
+			Assert.False(Ftp.IsConnectionSecured);
+			Ftp.Authenticate(User, Pass);
+			Assert.Equal(ServerType.VsFtpd, Ftp.ServerType);
+			Assert.StartsWith("/", Ftp.GetCurrentDirectory());
+			Assert.Equal("PASS " + new string('*', Pass.Length), commands.Find(c => c.StartsWith("PASS")));
+			Ftp.Disconnect();
+			Assert.Equal(RemoteFileSystemState.Disconnected, Ftp.State);
+			Assert.Throws<InvalidOperationException>(() => Ftp.GetCurrentDirectory());
+		}
+
+		[Fact]
+		public void ExplicitTlsAsksForTheCertificateDecision()
+		{
+			CertificateVerificationStatus status = CertificateVerificationStatus.CERT_IS_VALID;
+			Ftp = NewFtp();
+			Ftp.CertificateReceived += delegate(object s, CertificateReceivedEventArgs e)
+			{
+				status = e.Status;
+				e.Accept = true;
+			};
+			Ftp.Connect(Host, Port, SecurityMode.Explicit);
+			Ftp.Authenticate(User, Pass);
+			// The test server's certificate is self-signed, so it is not valid but was accepted.
+			Assert.NotEqual(CertificateVerificationStatus.CERT_IS_VALID, status);
+			Assert.True(Ftp.IsConnectionSecured);
+			Assert.NotNull(Ftp.ListName());
+			Ftp.Disconnect();
+		}
+
+		[Fact]
+		public void ImplicitTlsObeysTheCertificateDecision()
+		{
+			Ftp = NewFtp();
+			int asked = 0;
+			Ftp.CertificateReceived += delegate(object s, CertificateReceivedEventArgs e) { asked++; e.Accept = false; };
+			Assert.ThrowsAny<Exception>(() => Ftp.Connect(Host, ImplicitPort, SecurityMode.Implicit));
+			Assert.Equal(1, asked);
+			Assert.False(Ftp.IsConnected);
+			Ftp.Dispose();
+
+			Open(SecurityMode.Implicit);
+			Assert.True(Ftp.IsConnectionSecured);
+			Upload("a.txt", "implicit");
+			Assert.Equal("implicit", Download("a.txt"));
+		}
+
+		[Fact]
+		public void WrongPasswordIsLoginFailed()
+		{
+			Ftp = NewFtp();
+			Ftp.Connect(Host, Port);
+			FtpException ex = Assert.Throws<FtpException>(() => Ftp.Authenticate(User, "wrong-" + Pass));
+			Assert.Equal(FtpExceptionStatus.LoginFailed, ex.Status);
+			Assert.Equal(530, ex.Response.Code);
+		}
+
+		[Fact]
+		public void BadHostOrPortIsRefused()
+		{
+			Ftp = NewFtp();
+			Assert.Throws<ArgumentException>(() => Ftp.Connect("bad host!", Port));
+			Assert.Throws<ArgumentException>(() => Ftp.Connect("  ", Port));
+			Assert.Throws<ArgumentOutOfRangeException>(() => Ftp.Connect(Host, 70000));
+			// Nothing listens on port 1 of the loopback address.
+			FtpException ex = Assert.Throws<FtpException>(() => Ftp.Connect(Host, 1));
+			Assert.Equal(FtpExceptionStatus.SocketError, ex.Status);
+			Assert.False(Ftp.IsConnected);
+		}
+
+		[Fact]
+		public void EveryMethodLookedUpByReflectionExists()
+		{
+			Assert.Equal("", FtpFileSystem.ValidateMethods());
+		}
+	}
+}

@@ -6,13 +6,14 @@ using System.Threading;
 namespace Dalratra.IO
 {
 	/// <summary>
-	/// The pending call started by <see cref="FileSystem.BeginInvokeOperation"/>: runs the method
-	/// on a pool thread, keeps its result (or the exception it threw) and then calls the callback.
+	/// The pending call started by <see cref="FileSystem.BeginInvokeOperation"/> (or by another
+	/// owner's Begin method): runs the method on a pool thread, keeps its result (or the exception
+	/// it threw) and then calls the callback.
 	/// </summary>
 	internal class FileSystemAsyncResult : IAsyncResult
 	{
-		private readonly FileSystem fileSystem;
-		private readonly MethodInfo method;
+		private readonly object owner;
+		protected readonly MethodInfo method;
 		private readonly AsyncCallback callback;
 		private readonly object state;
 		private readonly object[] args;
@@ -21,9 +22,9 @@ namespace Dalratra.IO
 		private bool ended;
 		private object result;
 
-		public FileSystemAsyncResult(FileSystem fileSystem, MethodInfo method, AsyncCallback callback, object state, object[] args)
+		public FileSystemAsyncResult(object owner, MethodInfo method, AsyncCallback callback, object state, object[] args)
 		{
-			this.fileSystem = fileSystem;
+			this.owner = owner;
 			this.method = method;
 			this.callback = callback;
 			this.state = state;
@@ -42,7 +43,7 @@ namespace Dalratra.IO
 		{
 			try
 			{
-				result = method.Invoke(fileSystem, args);
+				result = method.Invoke(owner, args);
 			}
 			catch (TargetInvocationException x)
 			{
@@ -64,9 +65,9 @@ namespace Dalratra.IO
 		/// Waits for the call to finish and returns its result; an exception thrown by the method
 		/// is returned, not thrown.
 		/// </summary>
-		public object GetResult(FileSystem fileSystem, MethodInfo method)
+		public object GetResult(object owner, MethodInfo method)
 		{
-			if (fileSystem != this.fileSystem || method.Name != this.method.Name)
+			if (owner != this.owner || method.Name != this.method.Name)
 				throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, Messages.InvalidAsyncResult, method.Name), "asyncResult");
 
 			lock (this)

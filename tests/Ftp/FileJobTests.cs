@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using Dalratra.IO;
@@ -51,9 +52,12 @@ namespace Dalratra.Tests.Ftp
 			Assert.True(ex is IOException || ((FtpException)ex).Status == FtpExceptionStatus.InvalidResponse, ex.ToString());
 
 			Open();
+			System.Collections.Generic.List<string> commands = new System.Collections.Generic.List<string>();
+			Ftp.CommandResponse += delegate(object s, CommandResponseEventArgs e) { if (e.Command != null) commands.Add(e.Command); };
 			Ftp.TransferMode = FtpTransferMode.ZlibCompressed;
 			Upload("z.txt", "zlib asked");
 			Assert.Equal("zlib asked", Download("z.txt"));
+			Assert.DoesNotContain("MODE Z", commands);
 		}
 
 		// Job 6: the download speed limit (ThrottledStream).
@@ -77,6 +81,25 @@ namespace Dalratra.Tests.Ftp
 			watch.Restart();
 			Ftp.DownloadFile("big.bin", new MemoryStream());
 			Assert.True(watch.ElapsedMilliseconds < 1300);
+		}
+
+		// Job 2, the FileSystem form of DownloadFiles (the other forms are in TransferTests).
+		[Fact]
+		public void DownloadFilesToAFileSystem()
+		{
+			Open();
+			Upload("a.txt", "a");
+			Upload("b.log", "bb");
+			Upload("c.txt", "ccc");
+			string dest = Path.Combine(Local, "fs");
+			Directory.CreateDirectory(dest);
+			Ftp.DownloadFiles(Ftp.GetCurrentDirectory(), new[] { "a.txt", "b.log" }, DiskFileSystem.Default, dest, new TransferOptions("*.txt", FileExistsResolveAction.OverwriteAll, false));
+			// Only the named files come; the search pattern filters listings, not named files.
+			Assert.Equal(new[] { "a.txt", "b.log" }, Array.ConvertAll(Directory.GetFiles(dest), Path.GetFileName).OrderBy(n => n).ToArray());
+			Assert.Equal("a", File.ReadAllText(Path.Combine(dest, "a.txt")));
+			// The mistake: a missing remote file in the list.
+			FileOperationException ex = Assert.Throws<FileOperationException>(() => Ftp.DownloadFiles("", new[] { "none.txt" }, DiskFileSystem.Default, dest, new TransferOptions()));
+			Assert.Equal(FileOperationExceptionStatus.FileOrDirectoryNotFound, ex.Status);
 		}
 
 		// Job 7: BeginUploadFile/EndUploadFile with the UploadFileCompleted event.

@@ -182,7 +182,7 @@ namespace FtpSamples
 			// Prints at most one progress line per second, and only for the Completed and Uploaded
 			// states. Commands that start a transfer reset _operationTime first so the one-second
 			// window starts from the command.
-			if ((e.State != TransferState.Completed && e.State != TransferState.Uploaded)
+			if ((e.State != TransferState.Completed && e.State != TransferState.FileUploaded)
 				|| DateTime.Now - _operationTime <= TimeSpan.FromSeconds(1))
 			{
 				return;
@@ -211,7 +211,7 @@ namespace FtpSamples
 
 		private void CloseConnection()
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 
@@ -226,7 +226,7 @@ namespace FtpSamples
 		{
 			try
 			{
-				if (_client.State != RemoteFileSystemState.Closed)
+				if (_client.State != RemoteFileSystemState.Disconnected)
 				{
 					ConsoleUtil.WriteError("Already connected. Disconnect first.");
 
@@ -498,7 +498,7 @@ namespace FtpSamples
 
 		private void Ccc()
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -516,7 +516,7 @@ namespace FtpSamples
 
 		private void AuthenticateUser(string[] parameters)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -547,7 +547,7 @@ namespace FtpSamples
 
 		private void ShowCurrentDirectory()
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -558,7 +558,7 @@ namespace FtpSamples
 
 		private void SetFilePermissions(string[] parameters)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -610,7 +610,7 @@ namespace FtpSamples
 
 		private void ChangeDirectory(string[] parameters, string rawParams)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -628,7 +628,7 @@ namespace FtpSamples
 
 		private void ChangeDirectoryUp()
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -640,7 +640,7 @@ namespace FtpSamples
 
 		private void DeleteFiles(string[] parameters)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -703,7 +703,7 @@ namespace FtpSamples
 
 		private void CalculateFiles(string[] parameters)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -746,7 +746,7 @@ namespace FtpSamples
 
 		private void Quit()
 		{
-			if (_client.State != RemoteFileSystemState.Closed)
+			if (_client.State != RemoteFileSystemState.Disconnected)
 			{
 				CloseConnection();
 			}
@@ -756,7 +756,7 @@ namespace FtpSamples
 
 		private void SwitchToAsciiTransMode()
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -768,7 +768,7 @@ namespace FtpSamples
 
 		private void SwitchToBinaryTransMode()
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -792,7 +792,7 @@ namespace FtpSamples
 
 		private void MakeDirectory(string[] parameters, string rawParams)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -809,7 +809,7 @@ namespace FtpSamples
 
 		private void RemoveDirectory(string[] parameters)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -844,7 +844,7 @@ namespace FtpSamples
 
 		private void ShowFiles(string[] parameters, string rawParams)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -939,7 +939,7 @@ namespace FtpSamples
 
 		private void ListNameOnly()
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -956,7 +956,7 @@ namespace FtpSamples
 
 		private void GetFile(string[] parameters, string rawParams)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -989,7 +989,7 @@ namespace FtpSamples
 
 		private void ResumeGetFile(string[] parameters, string rawParams)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -1025,7 +1025,7 @@ namespace FtpSamples
 
 		private void UploadDirectory(string[] parameters, string rawParams)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -1054,7 +1054,7 @@ namespace FtpSamples
 
 		private void GetDirectory(string[] parameters, string rawParams)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -1075,7 +1075,7 @@ namespace FtpSamples
 
 		public void GetTimeDif()
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -1087,7 +1087,7 @@ namespace FtpSamples
 
 		private void UploadFile(string[] parameters, string rawParams)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -1119,7 +1119,7 @@ namespace FtpSamples
 
 		private void ResumePutFile(string[] parameters, string rawParams)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;
@@ -1153,7 +1153,7 @@ namespace FtpSamples
 
 		private void RenameFile(string[] parameters)
 		{
-			if (_client.State == RemoteFileSystemState.Closed)
+			if (_client.State == RemoteFileSystemState.Disconnected)
 			{
 				ConsoleUtil.WriteError("Not connected.");
 				return;

@@ -411,6 +411,7 @@ namespace Dalratra.Net
 		/// </summary>
 		private sealed class ScpChannel : IDisposable
 			{
+			private readonly ScpDirection remoteRole;
 			private readonly SshCommand command;
 			private readonly IAsyncResult execution;
 			private readonly Stream input;
@@ -420,6 +421,7 @@ namespace Dalratra.Net
 
 			internal ScpChannel(SshClient client, ScpDirection remoteRole, string remotePath, bool recursive, int timeout, Encoding encoding)
 				{
+				this.remoteRole=remoteRole;
 				this.timeout=timeout;
 				this.encoding=encoding;
 				string path="'" + remotePath.Replace("'", "'\\''") + "'";
@@ -525,11 +527,14 @@ namespace Dalratra.Net
 				}
 
 			/// <summary>
-			/// Ends the remote program's input and waits for it to exit.
+			/// Ends the remote program's input and waits for it to exit. A source ("scp -f") exits by
+			/// itself after the last acknowledgement: no EOF is sent to it, since SSH.NET may send one
+			/// after answering the server's channel close, and sshd then drops the whole session.
 			/// </summary>
 			internal void Finish()
 				{
-				input.Dispose();
+				if(remoteRole==ScpDirection.Sink)
+					input.Dispose();
 				if(execution.AsyncWaitHandle.WaitOne(timeout))
 					command.EndExecute(execution);
 				}

@@ -291,7 +291,25 @@ internal class ChannelSession:DataSocket
 		X509Certificate2 serverCertificate=certificate==null ? null : certificate as X509Certificate2 ?? new X509Certificate2(certificate);
 		int errorCode;
 		CertificateVerificationStatus status=Verify(chain,errors,out errorCode);
+		// A certificate added to the user's trusted roots (CertificateReceivedEventArgs.AddToTrustedRoot)
+		// is trusted from then on; Mono's chain does not consult that store.
+		if((status&CertificateVerificationStatus.CERT_IS_NOT_TRUSTED)!=0 && serverCertificate!=null && IsTrustedRoot(serverCertificate))
+			status&=~CertificateVerificationStatus.CERT_IS_NOT_TRUSTED;
 		return Certificate.Decide(serverCertificate,status,errorCode);
+	}
+
+	private static bool IsTrustedRoot(X509Certificate2 certificate)
+	{
+		X509Store store=new X509Store(StoreName.Root,StoreLocation.CurrentUser);
+		store.Open(OpenFlags.ReadOnly);
+		try
+		{
+			return store.Certificates.Contains(certificate);
+		}
+		finally
+		{
+			store.Close();
+		}
 	}
 
 	/// <summary>

@@ -293,6 +293,12 @@ namespace Dalratra.Tests.Console
 				s.Send("a");
 				s.Login();
 				Assert.Contains("257", s.Do("pwd"));
+				// "a" put the certificate among the trusted roots: the next connection trusts it.
+				s.Do("close");
+				s.Send("open " + Host + " " + ImplicitPort + " im");
+				Assert.DoesNotContain("trusted root", s.Expect("[a,y,n]?"));
+				s.Send("y");
+				s.Login();
 				s.Quit();
 			}
 		}

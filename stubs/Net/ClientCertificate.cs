@@ -170,14 +170,14 @@ namespace Dalratra.Net
 		}
 
 		/// <summary>
-		/// Decides on a server certificate: a certificate accepted before with these settings is
-		/// accepted again; otherwise the listener decides (default: accept only a valid one).
+		/// Decides on a server certificate: one that verifies, or one accepted before with these
+		/// settings, is accepted without asking; otherwise the listener decides (default: reject).
 		/// Adding it to the trusted roots also accepts it.
 		/// </summary>
 		internal bool Decide(X509Certificate2 certificate,CertificateVerificationStatus status,int errorCode)
 		{
 			byte[] raw=certificate==null ? null : certificate.RawData;
-			if(raw!=null && acceptedCertificate!=null && Convert.ToBase64String(raw)==Convert.ToBase64String(acceptedCertificate))
+			if(status==CertificateVerificationStatus.CERT_IS_VALID || raw!=null && acceptedCertificate!=null && Convert.ToBase64String(raw)==Convert.ToBase64String(acceptedCertificate))
 			{
 				validationResult=ValidationResult.Accepted;
 				return true;

@@ -293,11 +293,10 @@ namespace Dalratra.Tests.Console
 				s.Send("a");
 				s.Login();
 				Assert.Contains("257", s.Do("pwd"));
-				// "a" put the certificate among the trusted roots: the next connection trusts it.
+				// "a" put the certificate among the trusted roots: the next connection trusts it
+				// without asking (a prompt would stop Login from seeing "User: ").
 				s.Do("close");
 				s.Send("open " + Host + " " + ImplicitPort + " im");
-				Assert.DoesNotContain("trusted root", s.Expect("[a,y,n]?"));
-				s.Send("y");
 				s.Login();
 				s.Quit();
 			}

@@ -40,7 +40,8 @@ namespace Dalratra.Tests.Ftp
 			Assert.Empty(Ftp.ListName());
 			Ftp.SetCurrentDirectory("..");
 			Assert.Equal(home, Ftp.GetCurrentDirectory());
-			Assert.Throws<FtpException>(() => Ftp.SetCurrentDirectory("missing"));
+			Assert.Throws<FtpException>(() => Ftp.SetCurrentDirectory(home + "/missing"));
+			Assert.Equal(home + "/one.txt", ((FtpFileInfoCollection)Ftp.ListDirectory())["one.txt"].FullName);
 			Assert.Throws<ArgumentException>(() => Ftp.SetCurrentDirectory("a*b"));
 		}
 

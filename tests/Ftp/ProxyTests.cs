@@ -77,6 +77,22 @@ namespace Dalratra.Tests.Ftp
 			Transfer(new FtpProxy(FtpProxyType.HttpConnect, FtpProxyHttpConnectAuthMethod.Basic, ProxyHost, HttpPort, false, HttpUser), Host, false);
 		}
 
+		/// <summary>
+		/// The server itself is reachable, so only a connect that goes through the proxy fails when
+		/// nothing listens on the proxy's port.
+		/// </summary>
+		[Theory]
+		[InlineData(FtpProxyType.Socks4)]
+		[InlineData(FtpProxyType.Socks4A)]
+		[InlineData(FtpProxyType.Socks5)]
+		[InlineData(FtpProxyType.HttpConnect)]
+		public void AClosedProxyPortFailsTheConnect(FtpProxyType type)
+		{
+			Ftp = NewFtp();
+			Ftp.Proxy = new FtpProxy(type, ProxyHost, 1);
+			Assert.Throws<FtpException>(() => Ftp.Connect(Host, Port));
+		}
+
 		[Fact]
 		public void AWrongProxyPasswordFailsTheConnect()
 		{

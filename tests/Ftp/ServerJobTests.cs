@@ -67,7 +67,7 @@ namespace Dalratra.Tests.Ftp
 			Assert.Equal("-rw-------", Ftp.ListDirectory().Cast<FtpFileInfo>().Single(i => i.Name == "a.txt").FilePermissions);
 			Ftp.SetFilePermissions("a.txt", FtpFilePermissions.All);
 			Assert.Equal(FtpFilePermissions.All, ((FtpFileInfoCollection)Ftp.ListDirectory())["a.txt"].FilePermissionsEnum);
-			Ftp.SetMultipleFilesPermissions(".", "640", true, "*.txt");
+			Ftp.SetMultipleFilesPermissions("", "640", true, "*.txt");
 			FtpFileInfoCollection top = (FtpFileInfoCollection)Ftp.ListDirectory();
 			Assert.Equal("-rw-r-----", top["a.txt"].FilePermissions);
 			Assert.Equal("-rw-r--r--", top["b.log"].FilePermissions);

@@ -48,8 +48,8 @@ namespace Dalratra.Tests.Ftp
 		public void DownloadsAFileAndRaisesTheEvents()
 		{
 			Open();
-			Upload("d.txt", "downloaded through WebRequest");
-			FtpWebRequest request = Request("d.txt", WebRequestMethods.Ftp.DownloadFile);
+			Upload("d d.txt", "downloaded through WebRequest");
+			FtpWebRequest request = Request("d d.txt", WebRequestMethods.Ftp.DownloadFile);
 			List<string> commands = new List<string>();
 			List<RemoteFileSystemState> states = new List<RemoteFileSystemState>();
 			int progress = 0;
@@ -65,6 +65,9 @@ namespace Dalratra.Tests.Ftp
 			Assert.Contains(commands, c => c.StartsWith("RETR "));
 			Assert.Contains(RemoteFileSystemState.Connecting, states);
 			Assert.True(progress > 0);
+
+			request = Request("d d.txt", WebRequestMethods.Ftp.DownloadFile);
+			Assert.Equal("downloaded through WebRequest", Read(request.EndGetResponse(request.BeginGetResponse(null, null))));
 		}
 
 		[Fact]
@@ -89,6 +92,9 @@ namespace Dalratra.Tests.Ftp
 			WebException ex = Assert.Throws<WebException>(() => request.GetResponse());
 			Assert.Equal(WebExceptionStatus.ProtocolError, ex.Status);
 			Assert.Equal(550, ((FtpException)ex.InnerException).Response.Code);
+			request = Request("missing/u.txt", WebRequestMethods.Ftp.UploadFile);
+			ex = Assert.Throws<WebException>(() => request.EndGetRequestStream(request.BeginGetRequestStream(null, null)));
+			Assert.Equal(WebExceptionStatus.ProtocolError, ex.Status);
 
 			request = Request("d.txt", WebRequestMethods.Ftp.DownloadFile);
 			request.Credentials = new NetworkCredential(User, "wrong-" + Pass);

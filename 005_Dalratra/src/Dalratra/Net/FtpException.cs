@@ -105,14 +105,6 @@ namespace Dalratra.Net
 		}
 
 		/// <summary>
-		/// Bytes transferred before the failure.
-		/// </summary>
-		public long Transferred
-		{
-			get { return transferred; }
-		}
-
-		/// <summary>
 		/// The same failure as a WebException, the form FtpWebRequest and its streams report.
 		/// </summary>
 		public Exception ToWebException()

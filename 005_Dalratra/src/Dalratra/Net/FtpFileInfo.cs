@@ -12,7 +12,6 @@ namespace Dalratra.Net
 	{
 		[NonSerialized]
 		private readonly FtpFileSystem fileSystem;
-		private readonly string rawLine;
 		private readonly FtpFileOs system;
 		private string fullName;
 		private string name;
@@ -20,8 +19,6 @@ namespace Dalratra.Net
 		private readonly FtpFileType type;
 		private readonly DateTime lastWriteTime;
 		private readonly string symlinkPath;
-		private readonly string group;
-		private readonly string owner;
 		private readonly string permissions;
 
 		/// <summary>
@@ -31,7 +28,6 @@ namespace Dalratra.Net
 		internal FtpFileInfo(FtpFileSystem fs, string line, FtpFileOs os, string path, string name, long size, FtpFileType type, DateTime modified, string symlinkTarget, string group, string owner, string permissions)
 		{
 			this.fileSystem = fs;
-			this.rawLine = line;
 			this.system = os;
 			this.fullName = path;
 			this.name = name;
@@ -39,8 +35,6 @@ namespace Dalratra.Net
 			this.type = type;
 			this.lastWriteTime = modified;
 			this.symlinkPath = symlinkTarget;
-			this.group = group;
-			this.owner = owner;
 			this.permissions = permissions;
 		}
 
@@ -85,14 +79,6 @@ namespace Dalratra.Net
 		public string LongName
 		{
 			get { return fullName; }
-		}
-
-		/// <summary>
-		/// The listing line the item was parsed from; null when there was none.
-		/// </summary>
-		public string RawLine
-		{
-			get { return rawLine; }
 		}
 
 		/// <summary>
@@ -177,16 +163,6 @@ namespace Dalratra.Net
 		public string SymlinkPath
 		{
 			get { return symlinkPath; }
-		}
-
-		public string Owner
-		{
-			get { return owner; }
-		}
-
-		public string Group
-		{
-			get { return group; }
 		}
 
 		/// <summary>

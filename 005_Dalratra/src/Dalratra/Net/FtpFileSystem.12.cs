@@ -139,7 +139,7 @@ namespace Dalratra.Net
 		/// </summary>
 		public void SetMultipleFilesPermissions(string remoteDirectory, string mode, bool recursive, string fileMask)
 		{
-			FileSystemPath.ValidateRemotePath(remoteDirectory, "remoteDirectory");
+			FileSystemPath.ValidateRemotePathCanBeEmpty(remoteDirectory, "remoteDirectory");
 			if (mode == null)
 				throw new ArgumentNullException("mode");
 			NameSearchCondition condition = new NameSearchCondition(fileMask == null ? "*" : fileMask);

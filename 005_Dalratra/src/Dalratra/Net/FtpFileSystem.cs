@@ -253,9 +253,8 @@ namespace Dalratra.Net
         /// </exception>
         public override void SetCurrentDirectory(string remotePath)
         {
-            // The requested path is recorded before validation, so it is stored even when the call
-            // then throws on a null or illegal path.
-            currentDirectory2 = FileSystemPath.IsPathRooted(remotePath) ? remotePath : null;
+            // The next listing asks the server with PWD unless the server accepts an absolute path.
+            currentDirectory2 = null;
 
             if (remotePath == null)
                 throw new ArgumentNullException("remotePath", "Path cannot be null.");
@@ -283,6 +282,7 @@ namespace Dalratra.Net
             }
 
             SendCommand2("CWD " + remotePath);
+            currentDirectory2 = FileSystemPath.IsPathRooted(remotePath) ? remotePath : null;
         }
 
         /// <summary>

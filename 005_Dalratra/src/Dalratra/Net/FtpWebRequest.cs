@@ -166,10 +166,6 @@ namespace Dalratra.Net
             {
                 if (pendingOperation != null || fileSystem != null)
                     throw new InvalidOperationException("Previous operation has not finished yet.");
-                // This repeats the upload check from BeginGetRequestStream, so a download request
-                // is refused on the asynchronous response path.
-                if (direction != TransferDirection.Upload)
-                    throw new System.Net.ProtocolViolationException("Cannot send data with this verb-type.");
                 pendingOperation = new ControlConnection(this, FtpMethodCache.WebRequestGetResponse,
                     callback, state, new object[0]);
                 pendingOperation.Begin();
@@ -203,7 +199,7 @@ namespace Dalratra.Net
                 try
                 {
                     Login();
-                    uploadStream = fileSystem.GetUploadStream(requestUri.PathAndQuery);
+                    uploadStream = fileSystem.GetUploadStream(Uri.UnescapeDataString(requestUri.PathAndQuery));
                     result = new FtpStreamWrapper(uploadStream, fileSystem);
                 }
                 catch (FtpException ftpException)
@@ -258,7 +254,7 @@ namespace Dalratra.Net
                 try
                 {
                     Login();
-                    downloadStream = fileSystem.GetDownloadStream(requestUri.PathAndQuery);
+                    downloadStream = fileSystem.GetDownloadStream(Uri.UnescapeDataString(requestUri.PathAndQuery));
                     result = new FtpWebResponse(new FtpStreamWrapper(downloadStream, fileSystem), requestUri);
                 }
                 catch (FtpException ftpException)
@@ -367,9 +363,10 @@ namespace Dalratra.Net
             exceptionResult = objectResult as Exception;
             if (exceptionResult != null)
             {
-                var ftpException = exceptionResult as FtpException;
-                // An FTP error keeps its own mapping. Any other failure, such as a cancellation by
-                // Abort, is reported as RequestCanceled.
+                // GetRequestStream has already wrapped the failure in a WebException; an FTP error
+                // in it gets the same mapping as in the synchronous form. Any other failure, such
+                // as a cancellation by Abort, is reported as RequestCanceled.
+                var ftpException = exceptionResult.InnerException as FtpException;
                 if (ftpException != null)
                     throw ftpException.ToWebException();
                 throw new System.Net.WebException("Asynchronous call exception.", exceptionResult,
@@ -398,7 +395,7 @@ namespace Dalratra.Net
             exceptionResult = objectResult as Exception;
             if (exceptionResult != null)
             {
-                var ftpException = exceptionResult as FtpException;
+                var ftpException = exceptionResult.InnerException as FtpException;
                 if (ftpException != null)
                     throw ftpException.ToWebException();
                 throw new System.Net.WebException("Asynchronous call exception.", exceptionResult,

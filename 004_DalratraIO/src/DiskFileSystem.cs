@@ -425,8 +425,8 @@ namespace Dalratra.IO
 			// Initialize the informations list.
 			DiskFileInfoCollection informations = new DiskFileInfoCollection();
 
-			// Initialize the directory information.
-			DirectoryInfo directory = new DirectoryInfo(path);
+			// Initialize the directory information; a null path is the current directory.
+			DirectoryInfo directory = new DirectoryInfo(path ?? GetCurrentDirectory());
 
 			// List all directories.
 			foreach (DirectoryInfo subDirectory in directory.GetDirectories())

@@ -329,8 +329,8 @@ namespace Dalratra.IO
         }
 
         /// <summary>
-        /// A cancel request is recorded only while the state is Idle. In any other state, including
-        /// one already Canceling, the call has no effect.
+        /// A cancel request is recorded only while an operation runs (the state is not Idle); while
+        /// Idle the call has no effect.
         /// </summary>
         public virtual void Cancel()
         {

@@ -112,8 +112,8 @@ namespace Dalratra.IO
 						IFileInfoCollection _infos = null;
 
 						// When the tree was built beforehand, nothing is listed here, so _infos
-						// stays null and the folder gets created only if CreateEmptyDirectory is
-						// set.
+						// stays null and the folder is created if CreateEmptyDirectory is set or
+						// an entry of the tree lies beneath it.
 						if (!ce.bp.BuildDirectoryTreeBeforeTransfer) 
 						{
 							if (!this.ᜂ.ChangeDirectoryBeforeListing) 
@@ -134,7 +134,7 @@ namespace Dalratra.IO
 						if (!ce.bp.Recursive) 
 							return true;
 
-						if (ce.bp.CreateEmptyDirectory || (_infos != null && _infos.Count > 0)) 
+						if (ce.bp.CreateEmptyDirectory || (_infos != null && _infos.Count > 0) || (_infos == null && ce.Aggregate.Exists(delegate(FileSystem.Entry e) { return e.bn == item; }))) 
 						{
 							// The lock on the item keeps two workers from creating the same target
 							// folder at once, and the bm flag makes the creation happen only once.

@@ -57,6 +57,7 @@ namespace Dalratra.Tests.IO
 					fs.SetCurrentDirectory(t.P("sub2"));
 					Assert.Equal(Path.GetFullPath(t.P("sub2")), fs.GetCurrentDirectory());
 					Assert.Equal(new[] { "c.txt", "d.tmp" }, Names(fs.ListDirectory()).ToArray());
+					Assert.Equal(new[] { "c.txt", "d.tmp" }, Names(fs.EndListDirectory(fs.BeginListDirectory((object)"s"))).ToArray());
 				}
 				finally { fs.SetCurrentDirectory(old); }
 

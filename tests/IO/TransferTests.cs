@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Dalratra.IO;
 using Xunit;
 
@@ -37,6 +38,14 @@ namespace Dalratra.Tests.IO
 				Assert.False(File.Exists(t.P("dst", "b.log")));
 				Assert.Contains(TransferState.BuildingDirectoryStructure, states);
 				Assert.Contains(TransferState.DirectoryStructureBuilt, states);
+
+				// The tree built first, without empty folders: the folders holding files are made.
+				Directory.CreateDirectory(t.P("src", "empty"));
+				options = new TransferOptions(true, true, false, (SearchCondition)null, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, false);
+				Assert.True(Task.Run(() => FileSystem.TransferFiles(src, t.P("src"), (IFileInfo[])null, dst, t.P("tree"), options)).Wait(30000), "transfer did not end");
+				Assert.Equal("dddd", File.ReadAllText(t.P("tree", "sub", "deep", "d.txt")));
+				Assert.True(File.Exists(t.P("tree", "b.log")));
+				Assert.False(Directory.Exists(t.P("tree", "empty")));
 
 				// Not recursive: only the top-level files; an explicit file list by name.
 				options = new TransferOptions(true, false, true, (SearchCondition)null, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, false);

@@ -173,8 +173,10 @@ namespace Dalratra.Tests.Toolbox
 					+ "</components>");
 				ProductConfiguration configuration = ProductConfiguration.FromFile(dir, config);
 				StandInDte dte = new StandInDte();
-				// An earlier install left its copies in the tab, whose name differs in case only.
-				dte.ToolBox.ToolBoxTabs.Add("dalratra tools").ToolBoxItems.Add("Dalratra.Tests", assembly, vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
+				// Two earlier installs left their copies in the tab, whose name differs in case only.
+				ToolBoxItems earlier = dte.ToolBox.ToolBoxTabs.Add("dalratra tools").ToolBoxItems;
+				earlier.Add("Dalratra.Tests", assembly, vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
+				earlier.Add("Dalratra.Tests", assembly, vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
 				string[] installed = { "Pointer", "SampleChart", "SampleGrid" };
 
 				using (Progress frm = new Progress())

@@ -80,7 +80,7 @@ namespace Dalratra
 		{
 			targetTab.Activate();
 			targetTab.ToolBoxItems.Item(1).Select();
-			for (int cntr = 1; cntr <= targetTab.ToolBoxItems.Count; ++cntr)
+			for (int cntr = targetTab.ToolBoxItems.Count; cntr >= 1; --cntr)
 			{
 				ToolBoxItem child = targetTab.ToolBoxItems.Item(cntr);
 

@@ -171,8 +171,10 @@ namespace Dalratra.Tests.Sftp
 				Assert.Equal(Convert.ToInt32("700", 8), (int)((SftpFileInfo)fs.GetFileInfo(folder + "/sub")).FilePermissions);
 
 				DateTime time = new DateTime(2020, 2, 3, 4, 5, 6, DateTimeKind.Local);
+				DateTime accessed = fs.GetFileInfo(folder + "/b.log").LastAccessTime;
 				fs.SetLastWriteTime(folder + "/b.log", time);
 				Assert.Equal(time, fs.GetLastWriteTime(folder + "/b.log"));
+				Assert.Equal(accessed, fs.GetFileInfo(folder + "/b.log").LastAccessTime);
 				SftpFileAttributes attributes = new SftpFileAttributes();
 				attributes.LastWriteTime = time.AddDays(1);
 				fs.SetFileAttributes(folder + "/a.txt", attributes);

@@ -191,6 +191,11 @@ namespace Dalratra.Net
 		public DateTime Accessed
 		{
 			get { return Has(SftpAttributeFlags.SSH_FILEXFER_ATTR_ACCESSTIME) ? ToDateTime(this.accessTime) : DateTime.MinValue; }
+			internal set
+			{
+				this.accessTime = (long)Math.Floor((value.ToUniversalTime() - Epoch).TotalSeconds);
+				this.flags |= SftpAttributeFlags.SSH_FILEXFER_ATTR_ACCESSTIME;
+			}
 		}
 
 		/// <summary>

@@ -182,9 +182,11 @@ namespace Dalratra.Net
                     remotePath = this.GetAbsolutePath(remotePath);
                 }
 
-                // A new attribute set has only LastWriteTime assigned, so the last access time and
-                // the other attributes are left unchanged on the server.
+                // A new attribute set has only the two times assigned, so the other attributes are
+                // left unchanged on the server. Version 3 sends both times together, so the file's
+                // current access time goes with the new write time.
                 SftpFileAttributes attributes = new SftpFileAttributes();
+                attributes.Accessed = this.GetFileInfo(remotePath, true, true).LastAccessTime;
                 attributes.LastWriteTime = newDateTime;
 
                 session.SetAttributes(remotePath, attributes);

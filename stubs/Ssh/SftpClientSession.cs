@@ -82,12 +82,6 @@ namespace Dalratra.Net
 			}
 		}
 
-		/// <summary>The SSH.NET client, for exec channels (SCP).</summary>
-		internal SshClient Client
-		{
-			get { return client; }
-		}
-
 		public void OnAuthenticationBanner(BannerEventHandler h)
 		{
 			banner += h;
@@ -198,6 +192,14 @@ namespace Dalratra.Net
 			if (client == null || !client.IsConnected)
 				throw new SshException("Not connected to the server.", SshExceptionStatus.ConnectionClosed);
 			return new ShellChannel(this, SessionProperty.GetValue(client, null));
+		}
+
+		/// <summary>
+		/// Runs a remote command (e.g. SCP's "scp -t") on a new exec channel.
+		/// </summary>
+		public CommandChannel CreateCommandChannel(string command)
+		{
+			return new CommandChannel(client, command);
 		}
 
 		public void Disconnect()

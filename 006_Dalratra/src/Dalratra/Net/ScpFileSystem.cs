@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Dalratra.IO;
 using Dalratra.Licensing.Scp;
-using Renci.SshNet;
 
 
 namespace Dalratra.Net
@@ -361,7 +360,7 @@ namespace Dalratra.Net
 		/// </summary>
 		private void Run(ScpDirection remoteRole, string remotePath, bool recursive, Action<ScpChannel> exchange)
 			{
-			SshClient client;
+			SftpClientSession current;
 			lock(syncRoot)
 				{
 				CheckDisposed();
@@ -369,12 +368,12 @@ namespace Dalratra.Net
 					throw new InvalidOperationException(ErrorMessages.NotConnectedMessage);
 				if(!isAuthenticated)
 					throw new InvalidOperationException(ErrorMessages.NotAuthenticatedMessage);
-				client=session.Client;
+				current=session;
 				}
 
 			try
 				{
-				ScpChannel channel=new ScpChannel(client, remoteRole, remotePath, recursive, timeout, encoding);
+				ScpChannel channel=new ScpChannel(current, remoteRole, remotePath, recursive, timeout, encoding);
 				try
 					{
 					exchange(channel);
@@ -412,23 +411,21 @@ namespace Dalratra.Net
 		private sealed class ScpChannel : IDisposable
 			{
 			private readonly ScpDirection remoteRole;
-			private readonly SshCommand command;
-			private readonly IAsyncResult execution;
+			private readonly CommandChannel command;
 			private readonly Stream input;
 			private readonly Stream output;
 			private readonly int timeout;
 			private readonly Encoding encoding;
 
-			internal ScpChannel(SshClient client, ScpDirection remoteRole, string remotePath, bool recursive, int timeout, Encoding encoding)
+			internal ScpChannel(SftpClientSession session, ScpDirection remoteRole, string remotePath, bool recursive, int timeout, Encoding encoding)
 				{
 				this.remoteRole=remoteRole;
 				this.timeout=timeout;
 				this.encoding=encoding;
 				string path="'" + remotePath.Replace("'", "'\\''") + "'";
-				command=client.CreateCommand("scp " + (recursive ? "-r " : "") + (remoteRole==ScpDirection.Sink ? "-t " : "-f ") + path);
-				execution=command.BeginExecute();
-				input=command.CreateInputStream();
-				output=command.OutputStream;
+				command=session.CreateCommandChannel("scp " + (recursive ? "-r " : "") + (remoteRole==ScpDirection.Sink ? "-t " : "-f ") + path);
+				input=command.Input;
+				output=command.Output;
 				}
 
 			internal void Send(ScpCommand record)
@@ -535,8 +532,7 @@ namespace Dalratra.Net
 				{
 				if(remoteRole==ScpDirection.Sink)
 					input.Dispose();
-				if(execution.AsyncWaitHandle.WaitOne(timeout))
-					command.EndExecute(execution);
+				command.WaitForExit(timeout);
 				}
 
 			public void Dispose()

@@ -185,6 +185,11 @@ namespace Dalratra.Net
 			return Epoch.AddSeconds(seconds).ToLocalTime();
 		}
 
+		static long ToSeconds(DateTime value)
+		{
+			return (long)Math.Floor((value.ToUniversalTime() - Epoch).TotalSeconds);
+		}
+
 		/// <summary>
 		/// Gets the last access time (local time), or DateTime.MinValue when the server sent none.
 		/// </summary>
@@ -193,7 +198,7 @@ namespace Dalratra.Net
 			get { return Has(SftpAttributeFlags.SSH_FILEXFER_ATTR_ACCESSTIME) ? ToDateTime(this.accessTime) : DateTime.MinValue; }
 			internal set
 			{
-				this.accessTime = (long)Math.Floor((value.ToUniversalTime() - Epoch).TotalSeconds);
+				this.accessTime = ToSeconds(value);
 				this.flags |= SftpAttributeFlags.SSH_FILEXFER_ATTR_ACCESSTIME;
 			}
 		}
@@ -206,7 +211,7 @@ namespace Dalratra.Net
 			get { return Has(SftpAttributeFlags.SSH_FILEXFER_ATTR_MODIFYTIME) ? ToDateTime(this.modifyTime) : DateTime.MinValue; }
 			set
 			{
-				this.modifyTime = (long)Math.Floor((value.ToUniversalTime() - Epoch).TotalSeconds);
+				this.modifyTime = ToSeconds(value);
 				this.flags |= SftpAttributeFlags.SSH_FILEXFER_ATTR_MODIFYTIME;
 			}
 		}

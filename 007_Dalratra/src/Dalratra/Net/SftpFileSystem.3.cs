@@ -186,7 +186,7 @@ namespace Dalratra.Net
                 // left unchanged on the server. Version 3 sends both times together, so the file's
                 // current access time goes with the new write time.
                 SftpFileAttributes attributes = new SftpFileAttributes();
-                attributes.Accessed = this.GetFileInfo(remotePath, true, true).LastAccessTime;
+                attributes.Accessed = session.GetFileInfo(remotePath, true, true, true, this.serverOs).LastAccessTime;
                 attributes.LastWriteTime = newDateTime;
 
                 session.SetAttributes(remotePath, attributes);

@@ -41,10 +41,9 @@ namespace Dalratra.Security
 			this.serverCertificate=serverCertificate;
 			this.status=status;
 			this.errorCode=errorCode;
-			Accept=status==CertificateVerificationStatus.CERT_IS_VALID;
 		}
 
-		/// <summary>Whether to accept the certificate; initially true only for a valid one.</summary>
+		/// <summary>Whether to accept the certificate; initially false (a valid one is not asked about).</summary>
 		public bool Accept{get;set;}
 
 		/// <summary>Add the certificate to the current user's trusted root store (and accept it).</summary>

@@ -245,6 +245,8 @@ namespace Dalratra
 
 			string path = System.IO.Path.GetTempFileName();
 			string name = System.IO.Path.GetFileNameWithoutExtension(path);
+			// Only the name is needed: the empty file itself is removed.
+			System.IO.File.Delete(path);
 			
 			// The project folder reuses the temp file's name, so tmp1A2B.tmp gives %TEMP%\tmp1A2B.
 			string projLocation = System.IO.Path.GetTempPath() + name;

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using Dalratra.IO;
 using Dalratra.Licensing.Sftp;
 using Dalratra.Net;
@@ -87,6 +90,67 @@ namespace Dalratra.Tests.Sftp
 				// A closed port is a connection failure too.
 				Assert.Throws<SftpException>(() => SftpServer.Create().Connect(SftpServer.Host, 1));
 			});
+		}
+
+		[Fact]
+		public void ConnectWhileConnectingOrConnectedIsRefusedAndKeepsTheSession()
+		{
+			SftpServer.Run(() =>
+			{
+				SftpFileSystem fs = SftpServer.Create();
+				ManualResetEvent inHostKeyCheck = new ManualResetEvent(false);
+				ManualResetEvent release = new ManualResetEvent(false);
+				fs.HostKeyVerifying += (s, e) => { inHostKeyCheck.Set(); release.WaitOne(30000); };
+				Exception error = null;
+				Thread first = new Thread(() => { try { fs.Connect(SftpServer.Host, SftpServer.Port); } catch (Exception e) { error = e; } });
+				first.Start();
+				Assert.True(inHostKeyCheck.WaitOne(30000));
+
+				// A second connect while the first is still running is refused and leaves it alone.
+				Assert.Throws<InvalidOperationException>(() => fs.Connect(SftpServer.Host, SftpServer.Port));
+				Assert.Throws<InvalidOperationException>(() => fs.Connect(SftpServer.Host, SftpServer.Port));
+				Assert.Equal(RemoteFileSystemState.Connecting, fs.State);
+				release.Set();
+				Assert.True(first.Join(30000));
+				Assert.Null(error);
+				Assert.True(fs.IsConnected);
+
+				// Once connected, another connect is refused and the session stays up and usable.
+				Assert.Throws<InvalidOperationException>(() => fs.Connect("localhost", 1));
+				Assert.True(fs.IsConnected);
+				Assert.Equal(new object[] { SftpServer.Host, SftpServer.Port }, fs.GetConnectionParameters());
+				fs.Authenticate(SftpServer.User, SftpServer.Password);
+				Assert.True(fs.DirectoryExists("."));
+				fs.Disconnect();
+			});
+		}
+
+		[Fact]
+		public void FailedSessionStartLeavesTheInstanceUnconnected()
+		{
+			// The server end closes at once, so the SFTP session start fails; a second try is
+			// not refused as already connected.
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				SftpFileSystem fs = SftpServer.Create();
+				for (int i = 0; i < 2; i++)
+				{
+					SessionChannel channel = new WebProxyEx().Connect();
+					channel.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+					listener.BeginAcceptSocket(ar => listener.EndAcceptSocket(ar).Close(), null);
+					Exception e = Assert.ThrowsAny<Exception>(() => fs.InitializeSession(channel));
+					Assert.IsNotType<InvalidOperationException>(e);
+					Assert.False(fs.IsConnected);
+					Assert.Throws<InvalidOperationException>(() => fs.ListDirectory());
+					channel.Close();
+				}
+			}
+			finally
+			{
+				listener.Stop();
+			}
 		}
 
 		[Fact]

@@ -67,7 +67,7 @@ namespace Dalratra.Net
 		/// <summary>
 		/// Sets up the SFTP session over an already open channel. It fails if the instance is
 		/// connected or still connecting, and marks the instance connected before the session is
-		/// initialized.
+		/// initialized; a failed start leaves it unconnected, without a session.
 		/// </summary>
 		internal void InitializeSession(SessionChannel channel)
 		{
@@ -109,9 +109,11 @@ namespace Dalratra.Net
 
 					ResolveHomeDirectory();
 				}
-				catch (SocketException exc) { throw ProcessException(exc); }
+				catch (SocketException exc) { isConnected = false; encodingBinder = null; throw ProcessException(exc); }
 				catch (Exception exc)
 				{
+					isConnected = false;
+					encodingBinder = null;
 					ProcessException(exc);
 					throw;
 				}
@@ -330,8 +332,6 @@ namespace Dalratra.Net
 				throw new ArgumentOutOfRangeException("serverPort", serverPort, "Port is out of range of valid values.");
 			}
 
-			connectionParameters = new object[] { serverName, serverPort };
-
 			// Compression is turned off only when no options were passed; options supplied by the
 			// caller are used as given, even when enableCompression is false.
 			if (options == null && !enableCompression)
@@ -339,9 +339,9 @@ namespace Dalratra.Net
 				options = new ConnectOptions();
 				options.EnableCompression = false;
 			}
-			try{
-			// isConnecting is set under the lock so a second concurrent connect fails; the finally
-			// block clears it again on both success and failure.
+			// isConnecting is set under the lock so a second concurrent connect fails; a refused
+			// call throws before the try, so it leaves the running or live connection alone. The
+			// finally block clears isConnecting again on both success and failure.
 			lock (syncRoot)
 			{
 				if (state == RemoteFileSystemState.Disposed)
@@ -354,15 +354,15 @@ namespace Dalratra.Net
 					throw new InvalidOperationException("Already connecting to the server.");
 				}
 
+				if (isConnected)
+				{
+					throw new InvalidOperationException("Already connected to the server.");
+				}
+
 				isConnecting = true;
 			}
-
-			// This check runs outside the lock, after isConnecting has been set, so it also leads
-			// to the finally block that clears isConnecting.
-			if (isConnected)
-			{
-				throw new InvalidOperationException("Already connected to the server.");
-			}
+			try{
+			connectionParameters = new object[] { serverName, serverPort };
 
 			ConvertException(RemoteFileSystemState.Connecting);
 

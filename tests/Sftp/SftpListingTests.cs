@@ -74,6 +74,7 @@ namespace Dalratra.Tests.Sftp
 				{
 					IFileInfo info = fs.GetFileInfo(folder + "/link");
 					Assert.True(info.IsSymlink);
+					Assert.StartsWith("l", ((SftpFileInfo)info).LongName);
 					Assert.Equal(folder + "/a.txt", fs.GetSymlinkPath("link"));
 					Assert.Equal(5, fs.GetFileLength("link"));
 				}

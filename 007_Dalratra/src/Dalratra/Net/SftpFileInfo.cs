@@ -160,7 +160,7 @@ namespace Dalratra.Net
 			}
 			else if(fileType == SftpFileType.Symlink)
 			{
-				sb.Append("drwx------   1 ");
+				sb.Append("lrwx------   1 ");
 			}
 			else if(fileType == SftpFileType.File)
 			{

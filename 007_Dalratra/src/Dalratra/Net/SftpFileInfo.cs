@@ -266,7 +266,7 @@ namespace Dalratra.Net
 				byte firstByte = buffer[position];
 				int charLength;
 
-				if(firstByte < 0x7f)
+				if(firstByte < 0x80)
 				{
 					charLength = 1;
 				}

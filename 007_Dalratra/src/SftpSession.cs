@@ -483,7 +483,11 @@ internal partial class SftpSession
                 // The reply may already have been parked by another thread's receive loop.
                 if (nameReply != null)
                 {
-                    _outstandingRequests.Remove(requestId);
+                    lock (_outstandingRequests.SyncRoot)
+                    {
+                        _outstandingRequests.Remove(requestId);
+                    }
+
                     return nameReply;
                 }
 

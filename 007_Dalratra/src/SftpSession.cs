@@ -402,8 +402,9 @@ internal partial class SftpSession
         // Total frame size including the length prefix, e.g. length 9 gives 13 bytes.
         int packetLength = ((int)length) + 4;
         // Frames over 1 MiB are rejected so a corrupt length cannot make the buffer grow without
-        // limit.
-        if (packetLength > 1048576)
+        // limit. The unsigned length is compared, since a length with the high bit set wraps
+        // packetLength negative or small.
+        if (length > 1048576 - 4)
         {
             throw new SftpException(
                 string.Format("Message with invalid length {0} was received.", length),

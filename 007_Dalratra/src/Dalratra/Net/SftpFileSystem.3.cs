@@ -491,19 +491,20 @@ namespace Dalratra.Net
         protected virtual void OnConnectCompleted(IAsyncResult asyncResult)
         {
             // With no subscribers the completed call raises nothing.
-            if (this.connectCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.connectCompleted;
+            if (handler != null)
             {
                 // When a synchronizing object is set, the handler is queued to its thread with
                 // BeginInvoke and this method does not wait for it to run.
                 if (this.SynchronizingObject != null)
                 {
                     this.SynchronizingObject.BeginInvoke(
-                        this.connectCompleted,
+                        handler,
                         new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 }
                 else
                 {
-                    this.connectCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
                 }
             }
         }
@@ -642,17 +643,18 @@ namespace Dalratra.Net
         /// <param name="asyncResult">Contains information about the completed asynchronous call.</param>
         protected virtual void OnDisconnectCompleted(IAsyncResult asyncResult)
         {
-            if (this.disconnectCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.disconnectCompleted;
+            if (handler != null)
             {
                 if (this.SynchronizingObject != null)
                 {
                     this.SynchronizingObject.BeginInvoke(
-                        this.disconnectCompleted,
+                        handler,
                         new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 }
                 else
                 {
-                    this.disconnectCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
                 }
             }
         }
@@ -726,17 +728,18 @@ namespace Dalratra.Net
         /// <param name="asyncResult">Contains information about the completed asynchronous call.</param>
         protected virtual void OnDownloadFileCompleted(IAsyncResult asyncResult)
         {
-            if (this.downloadFileCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.downloadFileCompleted;
+            if (handler != null)
             {
                 if (this.SynchronizingObject != null)
                 {
                     this.SynchronizingObject.BeginInvoke(
-                        this.downloadFileCompleted,
+                        handler,
                         new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 }
                 else
                 {
-                    this.downloadFileCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
                 }
             }
         }
@@ -1033,17 +1036,18 @@ namespace Dalratra.Net
         /// <param name="asyncResult">Contains information about the completed asynchronous call.</param>
         protected virtual void OnAuthenticateCompleted(IAsyncResult asyncResult)
         {
-            if (this.authenticateCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.authenticateCompleted;
+            if (handler != null)
             {
                 if (this.SynchronizingObject != null)
                 {
                     this.SynchronizingObject.BeginInvoke(
-                        this.authenticateCompleted,
+                        handler,
                         new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 }
                 else
                 {
-                    this.authenticateCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
                 }
             }
         }

@@ -119,18 +119,19 @@ namespace Dalratra.Net
 
 		protected virtual void OnUploadFilesCompleted(IAsyncResult asyncResult)
 		{
-			// The handler field is read again after this check, so a subscriber removed on another
-			// thread in between can still leave it null when invoked.
-			if (uploadFilesCompletedHandler != null)
+			// The handler field is read once into a local, so a subscriber removed on another
+			// thread cannot leave it null between the check and the call.
+			EventHandler<AsyncMethodCompletedEventArgs> handler = uploadFilesCompletedHandler;
+			if (handler != null)
 			{
 				// With no SynchronizingObject the handlers run on whichever thread finished the
 				// transfer. Otherwise BeginInvoke queues them on that object's thread and returns
 				// without waiting, so handlers must not assume the transfer thread is still inside
 				// this call.
 				if (SynchronizingObject == null)
-					uploadFilesCompletedHandler.Invoke(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler.Invoke(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				else
-					SynchronizingObject.BeginInvoke(uploadFilesCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 			}
 		}
 		#endregion
@@ -228,17 +229,18 @@ namespace Dalratra.Net
 
 		protected virtual void OnDownloadFilesCompleted(IAsyncResult asyncResult)
 		{
-			// The handler field is read again after this check, so a subscriber removed on another
-			// thread in between can still leave it null when invoked.
-			if (downloadFilesCompletedHandler != null)
+			// The handler field is read once into a local, so a subscriber removed on another
+			// thread cannot leave it null between the check and the call.
+			EventHandler<AsyncMethodCompletedEventArgs> handler = downloadFilesCompletedHandler;
+			if (handler != null)
 			{
 				// With no SynchronizingObject the handlers run on the thread that completed the
 				// download. Otherwise the call is queued through BeginInvoke and this method
 				// returns before any handler runs.
 				if (SynchronizingObject == null)
-					downloadFilesCompletedHandler.Invoke(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler.Invoke(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				else
-					SynchronizingObject.BeginInvoke(downloadFilesCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 			}
 		}
 		#endregion

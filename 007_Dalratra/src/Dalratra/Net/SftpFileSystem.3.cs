@@ -451,6 +451,12 @@ namespace Dalratra.Net
                     this.DeleteFile(originalPath);
                 }
             }
+            // An SFTP error (a dropped connection, a denied or failed upload) passes on as it is;
+            // anything else is reported as unsupported.
+            catch (SftpException)
+            {
+                throw;
+            }
             catch
             {
                 throw new SftpException("Operation is not supported", SftpExceptionStatus.Unsupported);

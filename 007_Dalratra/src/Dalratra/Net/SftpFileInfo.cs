@@ -160,7 +160,7 @@ namespace Dalratra.Net
 			}
 			else if(fileType == SftpFileType.Symlink)
 			{
-				sb.Append("drwx------   1 ");
+				sb.Append("lrwx------   1 ");
 			}
 			else if(fileType == SftpFileType.File)
 			{
@@ -266,7 +266,7 @@ namespace Dalratra.Net
 				byte firstByte = buffer[position];
 				int charLength;
 
-				if(firstByte < 0x7f)
+				if(firstByte < 0x80)
 				{
 					charLength = 1;
 				}

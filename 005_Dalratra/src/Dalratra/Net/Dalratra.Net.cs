@@ -337,7 +337,8 @@ namespace Dalratra.Net {
         protected virtual void OnUploadFilesCompleted(IAsyncResult asyncResult) {
             // Returning early when nobody subscribed avoids building event args and, when a
             // SynchronizingObject is set, a needless cross-thread post.
-            if (this.uploadFilesCompletedHandler == null) {
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.uploadFilesCompletedHandler;
+            if (handler == null) {
                 return;
             }
 
@@ -346,13 +347,13 @@ namespace Dalratra.Net {
             // Handlers can therefore run after the transfer thread has moved on, and an exception
             // they throw does not reach this thread.
             if (this.SynchronizingObject != null) {
-                this.SynchronizingObject.BeginInvoke(this.uploadFilesCompletedHandler, new object[] {this, new AsyncMethodCompletedEventArgs(asyncResult)});
+                this.SynchronizingObject.BeginInvoke(handler, new object[] {this, new AsyncMethodCompletedEventArgs(asyncResult)});
                 return;
             }
 
             // With no SynchronizingObject the handlers run on whichever thread completed the
             // operation, which for Begin calls is not the caller's thread.
-            this.uploadFilesCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+            handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
         }
 
         [Description("Occurs after a BeginDownloadFiles call has been completed.")]
@@ -370,18 +371,19 @@ namespace Dalratra.Net {
         }
 
         protected virtual void OnDownloadFilesCompleted(IAsyncResult asyncResult) {
-            if (this.downloadFilesCompletedHandler == null) {
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.downloadFilesCompletedHandler;
+            if (handler == null) {
                 return;
             }
 
             // Same marshalling rule as for uploads: handlers are posted, not run inline, when a
             // SynchronizingObject exists.
             if (this.SynchronizingObject != null) {
-                this.SynchronizingObject.BeginInvoke(this.downloadFilesCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult)});
+                this.SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult)});
                 return;
             }
 
-            this.downloadFilesCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+            handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
         }
 
 

@@ -55,7 +55,8 @@ namespace Dalratra.Net
 		{
 			// The handler list is null when nobody has subscribed. In that case the completion is
 			// not reported, and the caller must still call EndConnect to see any result or error.
-			if (this.connectCompletedHandler2 != null)
+			EventHandler<AsyncMethodCompletedEventArgs> handler = this.connectCompletedHandler2;
+			if (handler != null)
 			{
 				if (base.SynchronizingObject != null)
 				{
@@ -63,14 +64,14 @@ namespace Dalratra.Net
 					// returns without waiting, so they may run after this method has returned. The
 					// sender and event data are packed into an object array in the order the
 					// handler signature expects.
-					base.SynchronizingObject.BeginInvoke(connectCompletedHandler2, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					base.SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else
 				{
 					// With no synchronizing object, the handlers run on whatever thread completed
 					// the operation, so subscribers that touch UI state must marshal the call
 					// themselves.
-					this.connectCompletedHandler2(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -266,15 +267,16 @@ namespace Dalratra.Net
 		/// <param name="asyncResult">The event data.</param>
 		protected virtual void OnDisconnectCompleted(IAsyncResult asyncResult)
 		{
-			if (this.disconnectCompletedHandler2 != null)
+			EventHandler<AsyncMethodCompletedEventArgs> handler = this.disconnectCompletedHandler2;
+			if (handler != null)
 			{
 				if (base.SynchronizingObject != null)
 				{
-					base.SynchronizingObject.BeginInvoke(disconnectCompletedHandler2, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					base.SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else
 				{
-					this.disconnectCompletedHandler2(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -348,15 +350,16 @@ namespace Dalratra.Net
 		/// <param name="asyncResult">The event data.</param>
 		protected virtual void OnGetCurrentDirectoryCompleted(IAsyncResult asyncResult)
 		{
-			if (this.appendCompletedHandler != null)
+			EventHandler<AsyncMethodCompletedEventArgs> handler = this.appendCompletedHandler;
+			if (handler != null)
 			{
 				if (base.SynchronizingObject != null)
 				{
-					base.SynchronizingObject.BeginInvoke(appendCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					base.SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else
 				{
-					appendCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -463,15 +466,16 @@ namespace Dalratra.Net
 		/// <param name="asyncResult">The event data.</param>
 		protected virtual void OnDownloadFileCompleted(IAsyncResult asyncResult)
 		{
-			if (this.downloadFileCompletedHandler != null)
+			EventHandler<AsyncMethodCompletedEventArgs> handler = this.downloadFileCompletedHandler;
+			if (handler != null)
 			{
 				if (base.SynchronizingObject != null)
 				{
-					base.SynchronizingObject.BeginInvoke(downloadFileCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					base.SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else
 				{
-					downloadFileCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -702,15 +706,16 @@ namespace Dalratra.Net
 		/// <param name="asyncResult">The event data.</param>
 		protected virtual void OnAppendFileCompleted(IAsyncResult asyncResult)
 		{
-			if (this.appendFileCompletedHandler != null)
+			EventHandler<AsyncMethodCompletedEventArgs> handler = this.appendFileCompletedHandler;
+			if (handler != null)
 			{
 				if (base.SynchronizingObject != null)
 				{
-					base.SynchronizingObject.BeginInvoke(appendFileCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					base.SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else
 				{
-					this.appendFileCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -943,15 +948,16 @@ namespace Dalratra.Net
 		{
 			// The pattern matches the other completion raisers: nothing is raised when there are
 			// no subscribers, and the handlers are marshaled when a synchronizing object is set.
-			if (this.permissionsCompletedHandler != null)
+			EventHandler<AsyncMethodCompletedEventArgs> handler = this.permissionsCompletedHandler;
+			if (handler != null)
 			{
 				if (base.SynchronizingObject != null)
 				{
-					base.SynchronizingObject.BeginInvoke(permissionsCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					base.SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else
 				{
-					permissionsCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}

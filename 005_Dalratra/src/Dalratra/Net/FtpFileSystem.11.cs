@@ -957,7 +957,8 @@ namespace Dalratra.Net
 		protected virtual void OnResumeUploadFileCompleted(IAsyncResult asyncResult)
 		{
 			// Nothing is raised when no handler is attached.
-			if (this.authenticateCompletedHandler2 == null)
+			EventHandler<AsyncMethodCompletedEventArgs> eventHandler = this.authenticateCompletedHandler2;
+			if (eventHandler == null)
 			{
 				return;
 			}
@@ -965,11 +966,10 @@ namespace Dalratra.Net
 			// operation.
 			if (this.SynchronizingObject == null)
 			{
-				this.authenticateCompletedHandler2.Invoke(this, new AsyncMethodCompletedEventArgs(asyncResult));
+				eventHandler.Invoke(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				return;
 			}
 			ISynchronizeInvoke synchronizingObject = this.SynchronizingObject;
-			EventHandler<AsyncMethodCompletedEventArgs> eventHandler = this.authenticateCompletedHandler2;
 			object[] objArray = new object[2] { this, new AsyncMethodCompletedEventArgs(asyncResult) };
 			// With a SynchronizingObject the handler is queued through BeginInvoke, so completion
 			// does not wait for the UI thread to run it.

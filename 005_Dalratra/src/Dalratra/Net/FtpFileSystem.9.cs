@@ -204,7 +204,8 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnKeepAliveCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            if (connectCompletedHandler != null) {
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.connectCompletedHandler;
+            if (handler != null) {
                 // With a SynchronizingObject, the handlers are posted through BeginInvoke and this
                 // method returns at once. The handlers run later on that object's thread, and
                 // exceptions they throw do not reach this method. Without one, the handlers run on
@@ -212,10 +213,10 @@ namespace Dalratra.Net {
                 if (SynchronizingObject != null) {
                     // Each handler receives the sender and event args in this order, to match the
                     // EventHandler signature.
-                    SynchronizingObject.BeginInvoke(connectCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                     return;
                 }
-                connectCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -292,14 +293,15 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnAuthenticateCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            if (authenticateCompletedHandler != null) {
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.authenticateCompletedHandler;
+            if (handler != null) {
                 // Same dispatch rule as the other completion events: handlers are posted to the
                 // SynchronizingObject when one is set, and called directly otherwise.
                 if (SynchronizingObject != null) {
-                    SynchronizingObject.BeginInvoke(authenticateCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                     return;
                 }
-                authenticateCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -379,14 +381,15 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnUploadFileCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            if (disconnectCompletedHandler != null) {
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.disconnectCompletedHandler;
+            if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
                 if (SynchronizingObject != null) {
-                    SynchronizingObject.BeginInvoke(disconnectCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                     return;
                 }
-                disconnectCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -675,14 +678,15 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnUploadUniqueFileCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            if (listCompletedHandler != null) {
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.listCompletedHandler;
+            if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
                 if (SynchronizingObject != null) {
-                    SynchronizingObject.BeginInvoke(listCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                     return;
                 }
-                listCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -806,14 +810,15 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnReadResponseCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            if (createDirectoryCompletedHandler != null) {
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.createDirectoryCompletedHandler;
+            if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
                 if (SynchronizingObject != null) {
-                    SynchronizingObject.BeginInvoke(createDirectoryCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                     return;
                 }
-                createDirectoryCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -885,14 +890,15 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnSendCommandCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            if (deleteCompletedHandler != null) {
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.deleteCompletedHandler;
+            if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
                 if (SynchronizingObject != null) {
-                    SynchronizingObject.BeginInvoke(deleteCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                     return;
                 }
-                deleteCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -982,14 +988,15 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnClearCommandChannelCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            if (clearCommandChannelCompletedHandler != null) {
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.clearCommandChannelCompletedHandler;
+            if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
                 if (SynchronizingObject != null) {
-                    SynchronizingObject.BeginInvoke(clearCommandChannelCompletedHandler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                     return;
                 }
-                clearCommandChannelCompletedHandler(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 

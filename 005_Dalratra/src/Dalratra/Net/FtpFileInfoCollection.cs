@@ -148,8 +148,11 @@ namespace Dalratra.Net
 
 		public void Clear()
 		{
-			this.itemList.Clear();
-			this.itemTable.Clear();
+			lock (this.itemList)
+			{
+				this.itemList.Clear();
+				this.itemTable.Clear();
+			}
 		}
 
 		public bool Contains(FtpFileInfo item)

@@ -304,7 +304,7 @@ namespace Dalratra.Net {
 						}
 
 						if (count > 0) {
-							args = new FileSystemProgressEventArgs(null, transferState, transferred, count, sourceFileSystem, sourcePath, this, remotePath, sourceStream, remoteOffset, sourceOffset, length, null);
+							args = new FileSystemProgressEventArgs(null, transferState, transferred, count, sourceFileSystem, sourcePath, this, remotePath, sourceStream, sourceOffset, remoteOffset, length, null);
 							OnProgress(args);
 						}
 

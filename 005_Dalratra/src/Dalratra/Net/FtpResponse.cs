@@ -65,7 +65,7 @@ namespace Dalratra.Net
 			}
 			if (code < 100 || code >= 600)
 			{
-				throw new FtpException(string.Format("Invalid FTP response ({0}).", "D"), FtpExceptionStatus.InvalidResponse);
+				throw new FtpException(string.Format("Invalid FTP response ({0}).", code), FtpExceptionStatus.InvalidResponse);
 			}
 		}
 

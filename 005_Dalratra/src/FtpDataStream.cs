@@ -131,7 +131,7 @@ internal abstract partial class FtpDataStream:Stream
 	/// <param name="localEP">Endpoint to connect to.</param>
 	public void Connect(EndPoint localEP)
 	{
-		fileSystem.GetTickCount();
+		connectStartTick=fileSystem.GetTickCount();
 		IAsyncResult asyncResult=dataSocket.BeginConnect(localEP,null,null);
 		try
 		{
@@ -206,7 +206,7 @@ internal abstract partial class FtpDataStream:Stream
 	public EndPoint AcceptConnection(DataSocket activeSocket)
 	{
 		fileSystem.TraceMessage(TraceEventType.Verbose,LogCategory.Info,"Listening.");
-		fileSystem.GetTickCount();
+		connectStartTick=fileSystem.GetTickCount();
 		EndPoint result;
 		IAsyncResult asyncResult=dataSocket.BeginListen(activeSocket,null,null);
 		try
@@ -310,6 +310,7 @@ internal abstract partial class FtpDataStream:Stream
 		if(secureChannel!=null)
 		{
 			secureChannel.Close();
+			secureChannel=null;
 			dataSocket=null;
 		}
 		else if(dataSocket!=null)

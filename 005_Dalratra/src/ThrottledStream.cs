@@ -164,7 +164,7 @@ internal class ThrottledStream : Stream
             return;
         }
 
-        long bytesPerSec = limit * 1024;
+        long bytesPerSec = (long)limit * 1024;
         if (direction == Direction.Read2)
         {
             downloadSpeedLimit = limit;

@@ -343,11 +343,17 @@ internal static class FtpResponseParser
 
                             passiveEndpoint = new IPEndPoint(serverEP.Address, port);
                         }
+                        catch (FtpException)
+                        {
+                            throw;
+                        }
                         catch
                         {
                         }
 
-                        return passiveEndpoint;
+                        // A port that does not parse falls through to the error below.
+                        if (passiveEndpoint != null)
+                            return passiveEndpoint;
                     }
                 }
             }
@@ -391,7 +397,7 @@ internal class Crc32
         // use may build it twice.
         if (_crcTable == null)
         {
-            _crcTable = new uint[byte.MaxValue + 1];
+            uint[] table = new uint[byte.MaxValue + 1];
 
             for (uint value = 0; (value < (byte.MaxValue + 1)); value++)
             {
@@ -410,8 +416,10 @@ internal class Crc32
                     crc = (crc ^ 0xEDB88320); // polynome
                 }
 
-                _crcTable[value] = crc;
+                table[value] = crc;
             }
+            // Published only once filled, so a concurrent first use never sees a half-built table.
+            _crcTable = table;
         }
 
     }

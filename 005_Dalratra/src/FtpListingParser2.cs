@@ -80,7 +80,9 @@ internal class FtpListingParser2 : FtpListingStream
 
     public override void AddEntry(string line)
     {
-        if (line.Length == 0)
+        // An empty line, such as the one Close passes at the end of the data, still flushes a
+        // held entry.
+        if (line.Length == 0 && fRawInfo == null)
             return;
 
         FtpFileInfo info;

@@ -62,9 +62,11 @@ internal class FtpListingStream : System.IO.MemoryStream
             return;
         }
 
-        // The buffer holds the last line when it was not ended by a line break. It may be empty,
-        // and AddEntry ignores an empty line.
+        // The buffer holds the last line when it was not ended by a line break. It may be empty.
+        // An empty line adds no entry, but it ends the listing, so an entry a subclass still
+        // holds is added too.
         ProcessLine(GetBuffer(), 0, (int)Length);
+        AddEntry(string.Empty);
 
         base.Close();
     }

@@ -53,6 +53,8 @@ namespace Dalratra.Tests.Ftp
 		[InlineData("12-01-99  12:00AM       <DIR>          old", FtpFileOs.Dos, "old", 0L, FtpFileType.Directory, "1999-12-01 00:00")]
 		[InlineData("+i8388621.29609,m824255902,/,\tdev", FtpFileOs.EpLf, "dev", 0L, FtpFileType.Directory, null)]
 		[InlineData("+r,s1024,\tfile.bin", FtpFileOs.EpLf, "file.bin", 1024L, FtpFileType.File, null)]
+		[InlineData("+r,s3000000000,\tbig.iso", FtpFileOs.EpLf, "big.iso", 3000000000L, FtpFileType.File, null)]
+		[InlineData("04-27-21  12:30                 2048 noon.txt", FtpFileOs.Dos, "noon.txt", 2048L, FtpFileType.File, "2021-04-27 12:30")]
 		[InlineData("DATA.DIR;1                1  1-JAN-2020 08:15:00 [GROUP,OWNER] (RWED,RWED,RE,)", FtpFileOs.Vms, "DATA", 512L, FtpFileType.Directory, "2020-01-01 08:15")]
 		[InlineData("type=file;size=42;modify=20200102030405; a b.txt", FtpFileOs.Mlsd, "a b.txt", 42L, FtpFileType.File, null)]
 		[InlineData("plainname", FtpFileOs.Unknown, "plainname", 0L, FtpFileType.File, null)]
@@ -101,6 +103,14 @@ namespace Dalratra.Tests.Ftp
 			Assert.Equal(1, items.Count);
 			Assert.Equal("LONGFILENAME.TXT", items[0].Name);
 			Assert.Equal(2048, items[0].Length);
+
+			// A line held for a second line that never comes is still added at the end.
+			Assert.Equal(2, new FtpFileInfoCollection(new[] { "a.txt", "LAST.TXT;3" }).Count);
+			FtpListingParser2 listing = new FtpListingParser2(NewFtp(), null, false, null, null, FtpListingCommand.List);
+			byte[] data = System.Text.Encoding.ASCII.GetBytes("a.txt\r\nLAST.TXT;3");
+			listing.Write(data, 0, data.Length);
+			listing.Close();
+			Assert.Equal(2, listing.IsCancelled().Count);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Dalratra.IO;
 using Dalratra.Net;
 using Dalratra.Security;
@@ -52,6 +53,19 @@ namespace Dalratra.Tests.Ftp
 			Ftp.DeleteDirectory("d", true);
 			Assert.False(Ftp.DirectoryExists("d"));
 			Assert.Equal(home, Ftp.GetCurrentDirectory());
+		}
+
+		[Fact]
+		public void FileInfoFallsBackToTheParentListing()
+		{
+			Open();
+			Upload("f.txt", "hello");
+			// As on a server without MLST (vsftpd has none), MDTM and SIZE.
+			foreach (string name in new[] { "dataChannelType", "dataStream" })
+				typeof(FtpFileSystem).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ftp, ConnectionState2.Closed);
+			typeof(FtpFileSystem).GetField("commandSupport", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ftp, DataChannelMode.Default);
+			Assert.Equal(5, Ftp.GetFileInfo("f.txt").Length);
+			Assert.Null(Ftp.GetFileInfo("none.txt"));
 		}
 
 		[Fact]

@@ -54,6 +54,9 @@ namespace Dalratra.Tests.Ftp
 			Assert.Equal(6, Ftp.ResumeUploadFile(new MemoryStream(Encoding.ASCII.GetBytes("0123456789")), "r.txt"));
 			Assert.Equal("0123456789", Download("r.txt"));
 			Assert.Equal(-1, Ftp.ResumeUploadFile(LocalFile("short.txt", "01"), "r.txt"));
+			MemoryStream tail = new MemoryStream();
+			Ftp.TransferDataFromFileToStream("r.txt", 10, 4, null, null, tail, -1);
+			Assert.Equal("456789", Encoding.ASCII.GetString(tail.ToArray()));
 
 			string partial = LocalFile("d.txt", "012");
 			Assert.Equal(7, Ftp.ResumeDownloadFile("r.txt", partial));
@@ -74,7 +77,12 @@ namespace Dalratra.Tests.Ftp
 			using (Stream up = Ftp.GetUploadStream("s.txt"))
 				up.Write(Encoding.ASCII.GetBytes("line1\nline2\n"), 0, 12);
 			using (StreamReader down = new StreamReader(Ftp.GetDownloadStream("s.txt")))
+			{
+				// The open stream holds the connection: a second one is refused before it sends
+				// anything.
+				Assert.Equal(FtpExceptionStatus.NotFinished, Assert.Throws<FtpException>(() => Ftp.GetDownloadStream("s.txt")).Status);
 				Assert.Equal("line1\nline2\n", down.ReadToEnd());
+			}
 			using (Stream tail = Ftp.GetDownloadStream("s.txt", SeekOrigin.End, -6))
 				Assert.Equal("line2\n", new StreamReader(tail).ReadToEnd());
 			Assert.Throws<FtpException>(() => Ftp.GetDownloadStream("s.txt", SeekOrigin.Begin, -1));

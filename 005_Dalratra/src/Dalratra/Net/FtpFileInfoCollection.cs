@@ -56,6 +56,8 @@ namespace Dalratra.Net
 			{
 				parser.AddEntry(rawList[i]);
 			}
+			// An empty line ends the listing, so an entry the parser still holds is added.
+			parser.AddEntry(string.Empty);
 		}
 
 		private FtpFileInfoCollection(ArrayList itemList, Hashtable itemTable)

@@ -11,7 +11,7 @@ namespace Dalratra.Net
 	{
 		public override long TransferDataFromFileToStream(string sourceFilePath, long sourceFileSize, long sourceOffset, IFileSystem destinationFileSystem, string destinationFilePath, Stream destinationStream, long length)
 		{
-			return TransferFile("RETR " + sourceFilePath, sourceFilePath, sourceFileSize, (FileSystem)destinationFileSystem, destinationFilePath, destinationStream, 0L);
+			return TransferFile("RETR " + sourceFilePath, sourceFilePath, sourceFileSize, (FileSystem)destinationFileSystem, destinationFilePath, destinationStream, sourceOffset);
 		}
 
 		public override long TransferDataFromFileToStream(string sourceFilePath, long sourceFileSize, IFileSystem destinationFileSystem, string destinationFilePath, Stream destinationStream)

@@ -34,7 +34,9 @@ namespace Dalratra.Net
 
 			EnsureConnected();
 
-			long length	= GetFileSize(remotePath);
+			// The size is asked under the lock, like any other command, before the transfer
+			// takes the lock again.
+			long length	= GetFileLength(remotePath);
 
 			// With SeekOrigin.End the offset is taken relative to the remote size, so a file of
 			// 1000 bytes with offset -100 starts reading at byte 900.
@@ -352,6 +354,8 @@ namespace Dalratra.Net
 			// The parser itself is the output stream of the transfer, so entries are collected
 			// while the data arrives.
 			TransferFile(command, null, 0L, null, null, fileInfoCollection, 0L);
+			// Closing the parser adds the last line and any entry it still holds.
+			fileInfoCollection.Close();
 
 			return fileInfoCollection.IsCancelled();
 		}

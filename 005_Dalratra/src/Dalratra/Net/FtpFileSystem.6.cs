@@ -236,9 +236,9 @@ namespace Dalratra.Net
         }
       }
 
-      // A definite "does not exist" returns null only when a server command actually answered;
-      // otherwise the result cannot be trusted and the check below throws.
-      if(exists == DataChannelMode.Default && response != null)
+      // A definite "does not exist", from a command's reply or from the parent listing, returns
+      // null; an existence still unknown throws below.
+      if(exists == DataChannelMode.Default)
         return null;
 
       if(exists != DataChannelMode.Active || isFile == DataChannelMode.Passive)

@@ -243,7 +243,8 @@ namespace Dalratra.Net
       if (token == null)
         return (FtpFileInfo) null;
       bool isPm = false;
-      if (token.EndsWith("M"))
+      bool isAmPm = token.EndsWith("M");
+      if (isAmPm)
       {
         isPm = token.EndsWith("PM");
         token = token.Substring(0, token.Length - 2);
@@ -256,8 +257,9 @@ namespace Dalratra.Net
       int hour = FtpListingParser.ParseInt(timeParts[0]);
       int minute = FtpListingParser.ParseInt(timeParts[1]);
       int second = FtpListingParser.ParseInt(timeParts[2]);
-      // Converts 12-hour time: 12AM becomes 0, 12PM becomes 12, and 3PM becomes 15.
-      if (hour == 12)
+      // Converts 12-hour time: 12AM becomes 0, 12PM becomes 12, and 3PM becomes 15. A 24-hour
+      // time is kept as it is.
+      if (hour == 12 && isAmPm)
         hour = 0;
       if (isPm)
         hour += 12;
@@ -336,7 +338,7 @@ namespace Dalratra.Net
             type = FtpFileType.File;
             break;
           case 's':
-            size = (long) FtpListingParser.ParseInt(line.Substring(factStart + 1, index - factStart - 1));
+            size = FtpListingParser.ParseLong(line.Substring(factStart + 1, index - factStart - 1));
             break;
         }
         factStart = index + 1;

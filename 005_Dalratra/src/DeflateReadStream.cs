@@ -16,6 +16,11 @@ internal class DeflateReadStream : System.IO.Stream
     /// </summary>
     private readonly System.IO.Stream source;
     private long bytesConsumed;
+    /// <summary>
+    /// The two sums of the Adler-32 checksum of the source data, for the zlib trailer.
+    /// </summary>
+    private uint adlerA = 1;
+    private uint adlerB;
 
     /// <summary>
     /// The source is read in blocks of at most this many bytes.
@@ -74,8 +79,13 @@ internal class DeflateReadStream : System.IO.Stream
 
     private void FinishCompression()
     {
-        // Closing the deflater writes its remaining compressed bytes into output.
+        // Closing the deflater writes its remaining compressed bytes into output. The zlib
+        // trailer follows: the Adler-32 of the source data, most significant byte first.
         deflater.Close();
+        output.WriteByte((byte)(adlerB >> 8));
+        output.WriteByte((byte)adlerB);
+        output.WriteByte((byte)(adlerA >> 8));
+        output.WriteByte((byte)adlerA);
     }
 
     /// <summary>
@@ -122,6 +132,12 @@ internal class DeflateReadStream : System.IO.Stream
             }
 
             bytesConsumed += num;
+
+            for (int i = 0; i < num; i++)
+            {
+                adlerA = (adlerA + chunk[i]) % 65521;
+                adlerB = (adlerB + adlerA) % 65521;
+            }
 
             deflater.Write(chunk, 0, num);
         }

@@ -5,9 +5,17 @@ using Dalratra.Net;
 internal class HeaderedDeflateStream : DeflateStream
 {
     private readonly Stream baseStream;
+    private readonly bool leaveBaseOpen;
+    /// <summary>
+    /// The two sums of the Adler-32 checksum of the data written, for the zlib trailer.
+    /// </summary>
+    private uint adlerA = 1;
+    private uint adlerB;
 
+    // The base stream is left open by DeflateStream so that Dispose can still write the trailer
+    // after the deflate data; Dispose closes it unless leaveOpen is set.
     public HeaderedDeflateStream(Stream stream, CompressionMode mode, bool leaveOpen)
-        : base(stream, mode, leaveOpen)
+        : base(stream, mode, true)
     {
         // A two-byte header is written before compressed data or skipped before extraction;
         // DeflateStream itself neither writes nor expects it.
@@ -23,6 +31,35 @@ internal class HeaderedDeflateStream : DeflateStream
         }
 
         this.baseStream = stream;
+        this.leaveBaseOpen = leaveOpen;
+    }
+
+    public override void Write(byte[] buffer, int offset, int count)
+    {
+        base.Write(buffer, offset, count);
+        for (int i = offset; i < offset + count; i++)
+        {
+            adlerA = (adlerA + buffer[i]) % 65521;
+            adlerB = (adlerB + adlerA) % 65521;
+        }
+    }
+
+    /// <summary>
+    /// Ends the deflate data, then, when compressing, writes the zlib trailer: the Adler-32 of
+    /// the data written, most significant byte first.
+    /// </summary>
+    protected override void Dispose(bool disposing)
+    {
+        bool compressing = disposing && CanWrite;
+        base.Dispose(disposing);
+        if (compressing)
+        {
+            baseStream.Write(new byte[] { (byte)(adlerB >> 8), (byte)adlerB, (byte)(adlerA >> 8), (byte)adlerA }, 0, 4);
+        }
+        if (disposing && !leaveBaseOpen)
+        {
+            baseStream.Close();
+        }
     }
 
     public override int Read(byte[] buffer, int offset, int count)

@@ -38,6 +38,17 @@ namespace Dalratra.Tests.Ftp
 			Assert.True(packed.Length < 1000);
 			Assert.Equal(new byte[] { 0x58, 0x85 }, new[] { packed[0], packed[1] });
 			Assert.Equal(plain, ReadAll(new HeaderedDeflateStream(new MemoryStream(packed), System.IO.Compression.CompressionMode.Decompress, false)));
+			// Both compressors end with the zlib trailer, the Adler-32 of the data.
+			uint a = 1, b = 0;
+			foreach (byte x in plain) { a = (a + x) % 65521; b = (b + a) % 65521; }
+			byte[] adler = { (byte)(b >> 8), (byte)b, (byte)(a >> 8), (byte)a };
+			Assert.Equal(adler, packed.Skip(packed.Length - 4).ToArray());
+			MemoryStream written = new MemoryStream();
+			using (Stream z = new HeaderedDeflateStream(written, System.IO.Compression.CompressionMode.Compress, true))
+				z.Write(plain, 0, plain.Length);
+			byte[] writtenBytes = written.ToArray();
+			Assert.Equal(adler, writtenBytes.Skip(writtenBytes.Length - 4).ToArray());
+			Assert.Equal(plain, ReadAll(new HeaderedDeflateStream(new MemoryStream(writtenBytes), System.IO.Compression.CompressionMode.Decompress, false)));
 
 			// A limit stops the compressor reading the source.
 			DeflateReadStream part = new DeflateReadStream(new MemoryStream(plain), 100);

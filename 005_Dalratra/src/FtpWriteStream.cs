@@ -41,6 +41,7 @@ internal class FtpWriteStream : FtpDataStream
                     this.transferBuffer[1] = 0;
                     this.transferBuffer[2] = 0;
                     this.SendData(this.transferBuffer, 0, 3);
+                    this.transferredBytes -= 3;
                     connectStartTick = Environment.TickCount;
 
                     completed = true;
@@ -232,6 +233,8 @@ internal class FtpWriteStream : FtpDataStream
                     Array.Copy(buffer, offset, this.transferBuffer, 3, length);
 
                     this.SendData(this.transferBuffer, 0, length + 3);
+                    // The 3 header bytes are not file data.
+                    this.transferredBytes -= 3;
                 }
                 else
                 {

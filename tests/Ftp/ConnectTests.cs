@@ -72,6 +72,25 @@ namespace Dalratra.Tests.Ftp
 			FtpException ex = Assert.Throws<FtpException>(() => Ftp.Authenticate(User, "wrong-" + Pass));
 			Assert.Equal(FtpExceptionStatus.LoginFailed, ex.Status);
 			Assert.Equal(530, ex.Response.Code);
+
+			// vsftpd answers a wrong password after a second: Flush waits for it in seconds.
+			Ftp.SendCommand("USER " + User);
+			Assert.Equal(331, Ftp.ReadResponse().Code);
+			Ftp.SendCommand("PASS wrong-" + Pass);
+			FtpResponse late = Ftp.Flush(10);
+			Assert.Equal(530, late.Code);
+		}
+
+		[Fact]
+		public void ExplicitTlsWithoutACertificateObjectStillNegotiates()
+		{
+			Ftp = NewFtp();
+			List<string> commands = new List<string>();
+			Ftp.CommandResponse += delegate(object s, CommandResponseEventArgs e) { if (e.Command != null) commands.Add(e.Command); };
+			// Nobody accepts the self-signed certificate here, so the handshake may fail.
+			Exception ex = Record.Exception(() => Ftp.Connect2(Host, Port, null, SecurityMode.Explicit));
+			Assert.False(ex is NullReferenceException, ex == null ? null : ex.ToString());
+			Assert.Contains("AUTH TLS", commands);
 		}
 
 		[Fact]

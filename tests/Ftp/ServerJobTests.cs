@@ -32,6 +32,18 @@ namespace Dalratra.Tests.Ftp
 			DateTime stamp = new DateTime(2020, 5, 6, 7, 8, 9);
 			Ftp.SetLastWriteTime("f.txt", stamp);
 			Assert.Equal(stamp, Ftp.GetLastWriteTime("f.txt"));
+			// A culture with another calendar (Thai Buddhist: 2020 is 2563) changes nothing.
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+			try
+			{
+				Ftp.SetLastWriteTime("f.txt", stamp.AddDays(1));
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+			Assert.Equal(stamp.AddDays(1), Ftp.GetLastWriteTime("f.txt"));
 			Assert.Equal(5, Ftp.GetFileLength("f.txt"));
 
 			Ftp.Rename("f.txt", "d/g.txt");

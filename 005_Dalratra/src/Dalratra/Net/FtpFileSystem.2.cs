@@ -413,7 +413,7 @@ namespace Dalratra.Net
 					{
 						NegotiateSecurity(
 							certificate,
-							certificate.GetValidationResult() == ValidationResult.Accepted ? AccessFlags.Write : AccessFlags.ReadWrite);
+							certificate != null && certificate.GetValidationResult() == ValidationResult.Accepted ? AccessFlags.Write : AccessFlags.ReadWrite);
 						this.securityMode = securityMode;
 					}
 
@@ -595,9 +595,9 @@ namespace Dalratra.Net
 						}
 					}
 
-					// timeLimit is given in seconds and Poll takes microseconds, so 5 becomes 5000
-					// here. Values above about 2147 seconds overflow Int32.
-					if (!socket.Poll(timeLimit * 1000, SelectMode.SelectRead))
+					// timeLimit is given in seconds and Poll takes microseconds, so 5 becomes
+					// 5000000 here. Values above about 2147 seconds overflow Int32.
+					if (!socket.Poll(timeLimit * 1000000, SelectMode.SelectRead))
 					{
 						if (socket.GetState() == 0)
 						{

@@ -28,7 +28,7 @@ namespace Dalratra.Net
 					{
 						// MFMT takes UTC as 14 digits, year down to seconds, followed by the
 						// quoted path.
-						SendCommand3("MFMT " + newDateTime.ToUniversalTime().ToString("yyyyMMddHHmmss") + " " + FileSystemPath.EncloseWithQuotes(remotePath));
+						SendCommand3("MFMT " + newDateTime.ToUniversalTime().ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + " " + FileSystemPath.EncloseWithQuotes(remotePath));
 						ReadResponse3(2);
 					}
 					else
@@ -38,7 +38,7 @@ namespace Dalratra.Net
 						// treated as unsupported.
 						SendCommand3("MDTM " + remotePath);
 						ReadResponse3(2);
-						SendCommand3("MDTM " + newDateTime.ToString("yyyyMMddHHmmss") + " " + remotePath);
+						SendCommand3("MDTM " + newDateTime.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + " " + remotePath);
 						if (ReadResponse3(0).CodeClass != 2)
 							throw new FtpException("The requested operation is not supported.", FtpExceptionStatus.OperationFailed);
 					}

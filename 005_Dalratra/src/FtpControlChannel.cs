@@ -418,11 +418,14 @@ internal partial class FtpControlChannel:IDisposable
 				return;
 			}
 			certificateCallback=null;
+			session.CertificateRequested=null;
 			session.SetProtectionLevel(ProtectionLevel.Unspecified);
 		}
 		else if(handler!=null)
 		{
 			certificateCallback=new CertificateCallback(OnCertificateRequest);
+			// The session tells of a certificate request through the callback.
+			session.CertificateRequested=delegate(string host){certificateCallback(session,new ByteSource(0,host,session));};
 			session.SetProtectionLevel(level);
 		}
 	}

@@ -74,6 +74,12 @@ internal class ChannelSession:DataSocket
 	/// <summary>TLS settings: names, certificate decision, client certificate, flags.</summary>
 	public ClientCertificate Certificate{get;set;}
 
+	/// <summary>
+	/// Told, with the name the server is checked against, when the server asks for a client
+	/// certificate; null for nobody.
+	/// </summary>
+	public Action<string> CertificateRequested{get;set;}
+
 	public ClientCertificate GetCertificate()
 	{
 		return Certificate;
@@ -320,6 +326,8 @@ internal class ChannelSession:DataSocket
 		if(!clientCertificateAsked)
 		{
 			clientCertificateAsked=true;
+			Action<string> requested=CertificateRequested;
+			if(requested!=null) requested(targetHost);
 			clientCertificate=Certificate.RequestCertificate();
 		}
 		return clientCertificate;

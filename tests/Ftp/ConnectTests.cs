@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Dalratra.IO;
 using Dalratra.Net;
 using Dalratra.Security;
@@ -91,6 +92,22 @@ namespace Dalratra.Tests.Ftp
 			Exception ex = Record.Exception(() => Ftp.Connect2(Host, Port, null, SecurityMode.Explicit));
 			Assert.False(ex is NullReferenceException, ex == null ? null : ex.ToString());
 			Assert.Contains("AUTH TLS", commands);
+		}
+
+		[Fact]
+		public void TheControlChannelHandlerHearsOfCertificateRequests()
+		{
+			Ftp = NewFtp();
+			Ftp.Connect(Host, Port);
+			FtpControlChannel channel = (FtpControlChannel)typeof(FtpFileSystem).GetField("controlChannel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Ftp);
+			int told = 0;
+			channel.ConfigureSecurity(ProtectionLevel.Private, delegate(object s, ContextualTransferBlock b) { told++; });
+			// vsftpd asks for a client certificate in the handshake (ssl_request_cert).
+			ClientCertificate certificate = new ClientCertificate();
+			certificate.SetListener(new CertificateReceivedProxy(Ftp, delegate(object s, CertificateReceivedEventArgs e) { e.Accept = true; }));
+			typeof(FtpFileSystem).GetMethod("NegotiateSecurity", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Ftp, new object[] { certificate, AccessFlags.ReadWrite });
+			Assert.True(Ftp.IsConnectionSecured);
+			Assert.Equal(1, told);
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Dalratra.IO;
 using Dalratra.Net;
 using Dalratra.Security;
@@ -72,6 +73,41 @@ namespace Dalratra.Tests.Ftp
 			FtpException ex = Assert.Throws<FtpException>(() => Ftp.Authenticate(User, "wrong-" + Pass));
 			Assert.Equal(FtpExceptionStatus.LoginFailed, ex.Status);
 			Assert.Equal(530, ex.Response.Code);
+
+			// vsftpd answers a wrong password after a second: Flush waits for it in seconds.
+			Ftp.SendCommand("USER " + User);
+			Assert.Equal(331, Ftp.ReadResponse().Code);
+			Ftp.SendCommand("PASS wrong-" + Pass);
+			FtpResponse late = Ftp.Flush(10);
+			Assert.Equal(530, late.Code);
+		}
+
+		[Fact]
+		public void ExplicitTlsWithoutACertificateObjectStillNegotiates()
+		{
+			Ftp = NewFtp();
+			List<string> commands = new List<string>();
+			Ftp.CommandResponse += delegate(object s, CommandResponseEventArgs e) { if (e.Command != null) commands.Add(e.Command); };
+			// Nobody accepts the self-signed certificate here, so the handshake may fail.
+			Exception ex = Record.Exception(() => Ftp.Connect2(Host, Port, null, SecurityMode.Explicit));
+			Assert.False(ex is NullReferenceException, ex == null ? null : ex.ToString());
+			Assert.Contains("AUTH TLS", commands);
+		}
+
+		[Fact]
+		public void TheControlChannelHandlerHearsOfCertificateRequests()
+		{
+			Ftp = NewFtp();
+			Ftp.Connect(Host, Port);
+			FtpControlChannel channel = (FtpControlChannel)typeof(FtpFileSystem).GetField("controlChannel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Ftp);
+			int told = 0;
+			channel.ConfigureSecurity(ProtectionLevel.Private, delegate(object s, ContextualTransferBlock b) { told++; });
+			// vsftpd asks for a client certificate in the handshake (ssl_request_cert).
+			ClientCertificate certificate = new ClientCertificate();
+			certificate.SetListener(new CertificateReceivedProxy(Ftp, delegate(object s, CertificateReceivedEventArgs e) { e.Accept = true; }));
+			typeof(FtpFileSystem).GetMethod("NegotiateSecurity", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Ftp, new object[] { certificate, AccessFlags.ReadWrite });
+			Assert.True(Ftp.IsConnectionSecured);
+			Assert.Equal(1, told);
 		}
 
 		[Fact]

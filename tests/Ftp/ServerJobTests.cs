@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Dalratra.IO;
 using Dalratra.Net;
 using Dalratra.Security;
@@ -31,6 +32,18 @@ namespace Dalratra.Tests.Ftp
 			DateTime stamp = new DateTime(2020, 5, 6, 7, 8, 9);
 			Ftp.SetLastWriteTime("f.txt", stamp);
 			Assert.Equal(stamp, Ftp.GetLastWriteTime("f.txt"));
+			// A culture with another calendar (Thai Buddhist: 2020 is 2563) changes nothing.
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+			try
+			{
+				Ftp.SetLastWriteTime("f.txt", stamp.AddDays(1));
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+			Assert.Equal(stamp.AddDays(1), Ftp.GetLastWriteTime("f.txt"));
 			Assert.Equal(5, Ftp.GetFileLength("f.txt"));
 
 			Ftp.Rename("f.txt", "d/g.txt");
@@ -52,6 +65,19 @@ namespace Dalratra.Tests.Ftp
 			Ftp.DeleteDirectory("d", true);
 			Assert.False(Ftp.DirectoryExists("d"));
 			Assert.Equal(home, Ftp.GetCurrentDirectory());
+		}
+
+		[Fact]
+		public void FileInfoFallsBackToTheParentListing()
+		{
+			Open();
+			Upload("f.txt", "hello");
+			// As on a server without MLST (vsftpd has none), MDTM and SIZE.
+			foreach (string name in new[] { "dataChannelType", "dataStream" })
+				typeof(FtpFileSystem).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ftp, ConnectionState2.Closed);
+			typeof(FtpFileSystem).GetField("commandSupport", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ftp, DataChannelMode.Default);
+			Assert.Equal(5, Ftp.GetFileInfo("f.txt").Length);
+			Assert.Null(Ftp.GetFileInfo("none.txt"));
 		}
 
 		[Fact]

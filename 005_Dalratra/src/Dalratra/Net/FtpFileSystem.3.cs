@@ -437,6 +437,8 @@ namespace Dalratra.Net
 			}catch(Exception exception){ProcessException(exception);throw;}
 
 			TransferFile(command, null, 0L, null, null, namelistCollection, 0L);
+			// Closing the stream adds a last name that no line break ended.
+			namelistCollection.Close();
 			return (string[])list.ToArray(typeof(string));
 		}
 

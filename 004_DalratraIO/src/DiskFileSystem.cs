@@ -147,9 +147,9 @@ namespace Dalratra.IO
 		}
 
 		/// <summary>
-		/// Copies from the current position of source into the destination file until length
-		/// reaches zero or a read comes back short. OpenOrCreate does not truncate, so bytes of an
-		/// existing file beyond those written stay in place.
+		/// Copies from the current position of source into the destination file, from
+		/// destinationOffset on, until length reaches zero or the source ends. OpenOrCreate does not
+		/// truncate, so bytes of an existing file beyond those written stay in place.
 		/// </summary>
 		public override long TransferDataFromStreamToFile(
 			IFileSystem sourceFileSystem, string sourcePath, Stream source, long sourceOffset,
@@ -158,9 +158,12 @@ namespace Dalratra.IO
 			// Get the destination stream.
 			Stream destination =
 				new FileStream(destinationFilePath, FileMode.OpenOrCreate, FileAccess.Write);
+			long transferred = 0;
 
 			try
 			{
+				destination.Seek(destinationOffset, SeekOrigin.Begin);
+
 				// The buffer is never larger than length: length 3000 gives a 3000-byte buffer,
 				// 100000 gives 8192. Length 0 gives an empty buffer and skips the loop; a negative
 				// length makes the allocation throw.
@@ -169,8 +172,8 @@ namespace Dalratra.IO
 
 				while (length > 0)
 				{
-					// Read data from the source buffer.
-					int bytesRead = source.Read(buffer, 0, bufferSize);
+					// Read data from the source buffer, never more than what is left of length.
+					int bytesRead = source.Read(buffer, 0, (int)Math.Min(length, bufferSize));
 
 					// End of the file is detected.
 					if (bytesRead <= 0)
@@ -179,10 +182,7 @@ namespace Dalratra.IO
 					// Write data to the destination stream.
 					destination.Write(buffer, 0, bytesRead);
 					length -= bytesRead;
-
-					// Less data than requested means the end of the source.
-					if (bytesRead < bufferSize)
-						break;
+					transferred += bytesRead;
 				}
 			}
 			finally
@@ -190,7 +190,7 @@ namespace Dalratra.IO
 				// Dispose the destination stream.
 				destination.Close();
 			}
-			return 0;
+			return transferred;
 		}
 
 		/// <summary>
@@ -207,6 +207,7 @@ namespace Dalratra.IO
 			// Get the destination stream.
 			Stream destination =
 				new FileStream(destinationFilePath, FileMode.Create, FileAccess.Write);
+			long transferred = 0;
 
 			// The destination was opened with FileMode.Create, so an existing file is truncated
 			// before the copy begins.
@@ -226,10 +227,7 @@ namespace Dalratra.IO
 
 					// Write data to the destination stream.
 					destination.Write(buffer, 0, bytesRead);
-
-					// Less data than requested means the end of the source.
-					if (bytesRead < bufferSize)
-						break;
+					transferred += bytesRead;
 				}
 			}
 			finally
@@ -237,7 +235,7 @@ namespace Dalratra.IO
 				// Dispose the destination stream.
 				destination.Close();
 			}
-			return 0;
+			return transferred;
 		}
 
 		/// <summary>
@@ -252,6 +250,7 @@ namespace Dalratra.IO
 			// Get the source stream.
 			Stream source =
 				new FileStream(sourceFilePath, FileMode.Open, FileAccess.Read);
+			long transferred = 0;
 
 			try
 			{
@@ -265,8 +264,8 @@ namespace Dalratra.IO
 
 				while (length > 0)
 				{
-					// Read data to the destination buffer.
-					int bytesRead = source.Read(buffer, 0, bufferSize);
+					// Read data to the destination buffer, never more than what is left of length.
+					int bytesRead = source.Read(buffer, 0, (int)Math.Min(length, bufferSize));
 
 					// End of the file is detected.
 					if (bytesRead <= 0)
@@ -275,10 +274,7 @@ namespace Dalratra.IO
 					// Write data to destination stream.
 					destinationStream.Write(buffer, 0, bytesRead);
 					length -= bytesRead;
-
-					// Less data than requested means the end of the source.
-					if (bytesRead < bufferSize)
-						break;
+					transferred += bytesRead;
 				}
 			}
 			finally
@@ -286,7 +282,7 @@ namespace Dalratra.IO
 				// Close the source stream.
 				source.Close();
 			}
-			return 0;
+			return transferred;
 		}
 
 		public override long TransferDataFromFileToStream(
@@ -296,6 +292,7 @@ namespace Dalratra.IO
 			// Get the source stream.
 			Stream source =
 				new FileStream(sourceFilePath, FileMode.Open, FileAccess.Read);
+			long transferred = 0;
 
 			// Copies from the start of the file; destinationStream is left open for the caller.
 			try
@@ -314,10 +311,7 @@ namespace Dalratra.IO
 
 					// Write data to destination stream.
 					destinationStream.Write(buffer, 0, bytesRead);
-
-					// Less data than requested means the end of the source.
-					if (bytesRead < bufferSize)
-						break;
+					transferred += bytesRead;
 				}
 			}
 			finally
@@ -325,7 +319,7 @@ namespace Dalratra.IO
 				// Close the source stream.
 				source.Close();
 			}
-			return 0;
+			return transferred;
 		}
 
 		/// <summary>

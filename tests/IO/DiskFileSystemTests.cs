@@ -73,6 +73,42 @@ namespace Dalratra.Tests.IO
 			}
 		}
 
+		/// <summary>A stream that hands out at most 100 bytes a read, as a socket or pipe may.</summary>
+		class TrickleStream : MemoryStream
+		{
+			public TrickleStream(byte[] data) : base(data) { }
+			public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 100)); }
+		}
+
+		[Fact]
+		public void TransferDataKeepsToLengthOffsetAndShortReads()
+		{
+			using (IoTemp t = new IoTemp())
+			{
+				DiskFileSystem fs = new DiskFileSystem();
+				byte[] data = new byte[20000];
+				for (int i = 0; i < data.Length; i++) data[i] = (byte)(i % 251);
+				File.WriteAllBytes(t.P("big.bin"), data);
+
+				// A range of 10000 bytes copies those 10000 bytes, either way.
+				MemoryStream range = new MemoryStream();
+				Assert.Equal(10000, fs.TransferDataFromFileToStream(t.P("big.bin"), data.Length, 5, null, null, range, 10000));
+				Assert.Equal(10000, range.Length);
+				Assert.Equal(data[5], range.ToArray()[0]);
+				Assert.Equal(10000, fs.TransferDataFromStreamToFile(null, null, new MemoryStream(data), 0, t.P("range.bin"), 0, 10000));
+				Assert.Equal(10000, new FileInfo(t.P("range.bin")).Length);
+
+				// The bytes go to the destination offset; short reads do not end the copy.
+				t.Write("resume.txt", "0123456789");
+				fs.TransferDataFromStreamToFile(null, null, new MemoryStream(new byte[] { 97, 98 }), 0, t.P("resume.txt"), 5, 2);
+				Assert.Equal("01234ab789", File.ReadAllText(t.P("resume.txt")));
+				fs.TransferDataFromStreamToFile(null, null, new TrickleStream(data), 0, t.P("trickle1.bin"), 0, data.Length);
+				fs.TransferDataFromStreamToFile(new TrickleStream(data), t.P("trickle2.bin"));
+				Assert.Equal(data, File.ReadAllBytes(t.P("trickle1.bin")));
+				Assert.Equal(data, File.ReadAllBytes(t.P("trickle2.bin")));
+			}
+		}
+
 		[Fact]
 		public void BadPathsAreRefused()
 		{

@@ -148,14 +148,12 @@ namespace Dalratra.IO
                 {
                     this.TransferDataFromFileToStream(sourceFilePath, sourceFileSize, destinationFileSystem, destinationFileName, memoryStream);
                     memoryStream.Seek(0, SeekOrigin.Begin);
-                    destinationFileSystem.TransferDataFromStreamToFile(this, sourceFilePath, memoryStream, destinationFileName);
+                    return destinationFileSystem.TransferDataFromStreamToFile(this, sourceFilePath, memoryStream, destinationFileName);
                 }
                 finally
                 {
                     memoryStream.Close();
                 }
-
-                throw new FileOperationException("Both source file system and destination file system do not support data transfer.", FileOperationExceptionStatus.BothSourceAndDestinationDoNotSupportDataTransfer);
             }
 
             // Exactly one stream is opened here: either a write stream on the destination, filled
@@ -249,14 +247,12 @@ namespace Dalratra.IO
                 {
                     sourceFileSystem.TransferDataFromFileToStream(sourceFilePath, sourceFileSize, this, destinationFilePath, memoryStream);
                     memoryStream.Seek(0, SeekOrigin.Begin);
-                    this.TransferDataFromStreamToFile(sourceFileSystem, sourceFilePath, memoryStream, destinationFilePath);
+                    return this.TransferDataFromStreamToFile(sourceFileSystem, sourceFilePath, memoryStream, destinationFilePath);
                 }
                 finally
                 {
                     memoryStream.Close();
                 }
-
-                throw new FileOperationException("Both source file system and destination file system do not support data transfer.", FileOperationExceptionStatus.BothSourceAndDestinationDoNotSupportDataTransfer);
             }
 
             // When true, the source provides a read stream and this file system writes the file.

@@ -136,19 +136,32 @@ namespace Dalratra.Tests.IO
 			Assert.Equal(new[] { TransferConfirmReason.SymlinkDetected, TransferConfirmReason.SymlinkDetected }, reasons.ToArray());
 		}
 
+		/// <summary>A disk file system that hands out no streams.</summary>
+		class NoStreamDiskFileSystem : DiskFileSystem
+		{
+			public override CanGetStreamResult CanGetStreamForReading { get { return CanGetStreamResult.No; } }
+			public override CanGetStreamResult CanGetStreamForWriting { get { return CanGetStreamResult.No; } }
+		}
+
 		[Fact]
 		public void CopyToAndCopyFrom()
 		{
 			using (IoTemp t = Tree())
 			{
 				DiskFileSystem src = new DiskFileSystem(), dst = new DiskFileSystem();
-				src.CopyTo(t.P("src", "a.txt"), dst, t.P("copy1.txt"));
+				Assert.Equal(3, src.CopyTo(t.P("src", "a.txt"), dst, t.P("copy1.txt")));
 				dst.CopyFrom(src, t.P("src", "sub", "c.txt"), t.P("copy2.txt"));
 				src.CopyTo(src.GetFileInfo(t.P("src", "b.log")), dst, t.P("copy3.txt"));
 				Assert.Equal("aaa", File.ReadAllText(t.P("copy1.txt")));
 				Assert.Equal("ccc", File.ReadAllText(t.P("copy2.txt")));
 				Assert.Equal("bb", File.ReadAllText(t.P("copy3.txt")));
 				Assert.Throws<FileNotFoundException>(() => src.CopyTo(t.P("src", "missing.txt"), dst, t.P("copy4.txt")));
+
+				// Neither side hands out a stream: the copy goes through memory.
+				NoStreamDiskFileSystem a = new NoStreamDiskFileSystem(), b = new NoStreamDiskFileSystem();
+				Assert.Equal(3, a.CopyTo(t.P("src", "a.txt"), b, t.P("copy5.txt")));
+				Assert.Equal(3, b.CopyFrom(a, t.P("src", "sub", "c.txt"), t.P("copy6.txt")));
+				Assert.Equal("ccc", File.ReadAllText(t.P("copy6.txt")));
 			}
 		}
 

@@ -36,12 +36,13 @@ namespace Dalratra.IO
 
 		public DiskFileInfo(string path)
 		{
-			// The path is always wrapped as a FileInfo, so a directory path still goes through the
-			// file branch of this constructor.
-			this._fsi = new FileInfo(path);
-			this._attrs = this._fsi.Attributes;
+			// A directory path is wrapped as a DirectoryInfo; a missing entry keeps no attributes
+			// and the size -1.
+			this._fsi = Directory.Exists(path) ? (FileSystemInfo)new DirectoryInfo(path) : new FileInfo(path);
+			if (this._fsi.Exists)
+				this._attrs = this._fsi.Attributes;
 			FileInfo fi = this._fsi as FileInfo;
-			if (fi != null)
+			if (fi != null && fi.Exists)
 				this._size = fi.Length;
 			this._fullPath = this._fsi.FullName;
 			this._name = this._fsi.Name;

@@ -19,10 +19,10 @@ namespace Dalratra.IO {
         }
         
         /// <summary>
-        /// The body runs after the chained constructor, so this argument replaces the case setting
-        /// taken from a leading ':'.
+        /// The body runs after the chained constructor; a leading ':' keeps the match
+        /// case-sensitive whatever this argument says.
         /// </summary>
-        public NameSearchCondition(string fileMasks, bool ignoreCase) : this(fileMasks, SearchConditionFileTypes.Any) { this.ignoreCase = ignoreCase; }
+        public NameSearchCondition(string fileMasks, bool ignoreCase) : this(fileMasks, SearchConditionFileTypes.Any) { this.ignoreCase = this.ignoreCase && ignoreCase; }
         public NameSearchCondition(string fileMasks, SearchConditionFileTypes fileTypes) : base(fileTypes) {
             if(fileMasks != null) {
                 // Only trailing whitespace is trimmed, so a leading ':' is still seen below.

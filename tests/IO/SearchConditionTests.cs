@@ -21,6 +21,8 @@ namespace Dalratra.Tests.IO
 
 				Assert.True(new NameSearchCondition("*.txt").Matches(txt));
 				Assert.False(new NameSearchCondition(":*.txt", SearchConditionFileTypes.Any).Matches(txt));
+				Assert.False(new NameSearchCondition(":*.txt").Matches(txt));
+				Assert.False(new NameSearchCondition(":*.txt", true).Matches(txt));
 				Assert.False(new NameSearchCondition("*.txt", false).Matches(txt));
 				Assert.True(new NameSearchCondition("A?.TXT").Matches(txt));
 				Assert.True(new NameSearchCondition("*.log;*.*").Matches(log));
@@ -34,6 +36,8 @@ namespace Dalratra.Tests.IO
 
 				Assert.True(new AttributeSearchCondition(FileAttributes.Directory).Matches(dir));
 				Assert.False(new AttributeSearchCondition(FileAttributes.Directory).Matches(txt));
+				Assert.True(new AttributeSearchCondition(FileAttributes.Directory).Matches(new DiskFileInfo(t.P("dir"))));
+				Assert.True(new NameSearchCondition("*.bak").Matches(new DiskFileInfo(t.P("new.bak"))));
 
 				SearchCondition bigTxt = new AndSearchCondition("*.txt", new SizeSearchCondition(10, 100));
 				Assert.True(bigTxt.Matches(txt));

@@ -118,6 +118,7 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 	workerContext.bp = options;
 	sourceFileSystem.BeginLoop();
 	destinationFileSystem.BeginLoop();
+	bool threadsStarted = false;
 	try {
 		if(filePaths != null) {
 			// transfer from specified paths
@@ -270,6 +271,7 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 			return null;
 		} else {
 			sourceFileSystem.bl = LoopState.Running;
+			threadsStarted = true;
 			SourceDestinationFileSystemsPair[] trasferFileSystems = new SourceDestinationFileSystemsPair[maxConcurrency];
 			for(int index = 0; index < maxConcurrency; index++) {
 				FileSystem.WorkerThread wt = new FileSystem.WorkerThread();
@@ -315,8 +317,8 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 			return trasferFileSystems;
 		}
 	} finally {
-		// put them back...
-		if(maxConcurrency == 0) {
+		// put them back; started threads do this themselves when the last one ends.
+		if(maxConcurrency == 0 || !threadsStarted) {
 			if(!disconnectSource) {
 				if(sourceFileSystem.ChangeDirectoryBeforeFileOperation || sourceFileSystem.ChangeDirectoryBeforeListing) {
 					// Errors while restoring the directory are swallowed so they cannot replace an

@@ -76,8 +76,12 @@ namespace Dalratra.IO
 							this.ᜃ.bl = LoopState.Running;
 							// The counter is decremented when an idle worker takes a new item, so
 							// it must have been incremented when this worker went idle, or the
-							// exit test would count the worker twice.
-							this.ce.InitializedThreads--;
+							// exit test would count the worker twice. The context lock is the one
+							// the increment takes, so concurrent changes are not lost.
+							lock (this.ce)
+							{
+								this.ce.InitializedThreads--;
+							}
 						}
 
 						if (!TransferFile(item))

@@ -60,6 +60,11 @@ namespace Dalratra.Tests.IO
 				Assert.Throws<DirectoryNotFoundException>(() => FileSystem.TransferFiles(src, t.P("missing"), (IFileInfo[])null, dst, t.P("x"), new TransferOptions()));
 				FileOperationException x = Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(src, t.P("src"), new[] { "nope.txt" }, dst, t.P("x"), new TransferOptions(), 0, true));
 				Assert.Equal(FileOperationExceptionStatus.FileOrDirectoryNotFound, x.Status);
+
+				// With threads, a call that fails before they start still ends its operation.
+				Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(src, t.P("src"), new[] { "nope.txt" }, dst, t.P("x"), new TransferOptions(), 2, true));
+				dst.Cancel();
+				Assert.False(dst.IsCanceling());
 			}
 		}
 

@@ -179,9 +179,12 @@ namespace Dalratra.IO
 
 													// SplitPath gives the parent and the leaf name, so
 													// the folder is created by its name from within its
-													// parent.
+													// parent, which becomes the cached current folder.
 													if (_dir.Length > 0 && _dir != cb) 
-														this.ᜃ.SetCurrentDirectory(_dir);
+													{
+														cb = _dir;
+														this.ᜃ.SetCurrentDirectory(cb);
+													}
 
 													this.ᜃ.CreateDirectory(_name);
 												}
@@ -457,7 +460,6 @@ namespace Dalratra.IO
 								_srcFile = item.ᜀ.Name;
 							}
 
-							this.ᜂ.CopyTo(_srcFile, item.ᜀ.Length, this.ᜃ, _destFile);
 							// The file system counters are set to the running totals from before
 							// this file is added, so the progress that CopyTo reports is measured
 							// from where the whole transfer stood.
@@ -465,6 +467,7 @@ namespace Dalratra.IO
 							this.ᜂ.ay = cf.ay;
 							this.ᜃ.az = cg.az;
 							this.ᜃ.ay = cg.ay;
+							this.ᜂ.CopyTo(_srcFile, item.ᜀ.Length, this.ᜃ, _destFile);
 
 							if (ce.bp.SetFileDateTime) 
 								this.ᜃ.SetLastWriteTime(_destFile, item.ᜀ.LastWriteTime);

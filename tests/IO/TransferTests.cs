@@ -68,6 +68,26 @@ namespace Dalratra.Tests.IO
 			}
 		}
 
+		/// <summary>A disk file system that changes into the folder before each file operation.</summary>
+		class CdDiskFileSystem : DiskFileSystem
+		{
+			public override bool ChangeDirectoryBeforeFileOperation { get { return true; } set { } }
+		}
+
+		[Fact]
+		public void ChangingDirectoryDestinationKeepsFilesInTheirFolders()
+		{
+			using (IoTemp t = Tree())
+			{
+				// A folder is made in another parent between two files of the same folder.
+				Directory.CreateDirectory(t.P("dst", "sub"));
+				TransferOptions options = new TransferOptions(false, true, true, (SearchCondition)null, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, false);
+				FileSystem.TransferFiles(new DiskFileSystem(), t.P("src"), new[] { "a.txt", "sub/deep", "b.log" }, new CdDiskFileSystem(), t.P("dst"), options, 0, true);
+				Assert.Equal("bb", File.ReadAllText(t.P("dst", "b.log")));
+				Assert.Equal("dddd", File.ReadAllText(t.P("dst", "sub", "deep", "d.txt")));
+			}
+		}
+
 		static string RunExisting(FileExistsResolveAction action, TransferConfirmNextActions answer, List<TransferConfirmReason> reasons)
 		{
 			using (IoTemp t = Tree())

@@ -418,12 +418,13 @@ namespace Dalratra.IO
         /// </summary>
         protected virtual void OnCreateDirectoryCompleted(IAsyncResult asyncResult)
         {
-            if (CreateDirectoryCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = CreateDirectoryCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(CreateDirectoryCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    CreateDirectoryCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -467,13 +468,14 @@ namespace Dalratra.IO
         public event EventHandler<AsyncMethodCompletedEventArgs> SetCurrentDirectoryCompleted;
         protected virtual void OnSetCurrentDirectoryCompleted(IAsyncResult asyncResult)
         {
-            if (SetCurrentDirectoryCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = SetCurrentDirectoryCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(SetCurrentDirectoryCompleted, 
+                    SynchronizingObject.BeginInvoke(handler, 
                         new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    SetCurrentDirectoryCompleted(this, 
+                    handler(this, 
                         new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
@@ -506,12 +508,13 @@ namespace Dalratra.IO
         public event EventHandler<AsyncMethodCompletedEventArgs> DeleteFileCompleted;
         protected virtual void OnDeleteFileCompleted(IAsyncResult asyncResult)
         {
-            if (DeleteFileCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = DeleteFileCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(DeleteFileCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    DeleteFileCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -542,12 +545,13 @@ namespace Dalratra.IO
         public event EventHandler<AsyncMethodCompletedEventArgs> DirectoryExistsCompleted;
         protected virtual void OnDirectoryExistsCompleted(IAsyncResult asyncResult)
         {
-            if (DirectoryExistsCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = DirectoryExistsCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(DirectoryExistsCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    DirectoryExistsCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -582,12 +586,13 @@ namespace Dalratra.IO
         public event EventHandler<AsyncMethodCompletedEventArgs> FileExistsCompleted;
         protected virtual void OnFileExistsCompleted(IAsyncResult asyncResult)
         {
-            if (FileExistsCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = FileExistsCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(FileExistsCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    FileExistsCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -621,12 +626,13 @@ namespace Dalratra.IO
         public event EventHandler<AsyncMethodCompletedEventArgs> GetLastWriteTimeCompleted;
         protected virtual void OnGetLastWriteTimeCompleted(IAsyncResult asyncResult)
         {
-            if (GetLastWriteTimeCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = GetLastWriteTimeCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(GetLastWriteTimeCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    GetLastWriteTimeCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 

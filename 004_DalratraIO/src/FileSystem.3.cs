@@ -16,20 +16,20 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="GetFileLengthCompleted"/> event.
 		/// </summary>
 		protected virtual void OnGetFileLengthCompleted(IAsyncResult asyncResult) {
-			// The delegate field is read several times here while add and remove may change it on
-			// other threads; a handler removed between the check and the call can make the field
-			// null at that point.
-			if(GetFileLengthCompleted != null) {
+			// The delegate field is read once into a local, so a handler removed on another thread
+			// between the check and the call cannot make it null.
+			EventHandler<AsyncMethodCompletedEventArgs> handler = GetFileLengthCompleted;
+			if(handler != null) {
 				if(bk != null) {
 					// BeginInvoke queues the handler on the synchronizing object's thread and
 					// returns without waiting, so this callback never blocks on the UI thread and
 					// handler exceptions are not seen here.
-					bk.BeginInvoke(GetFileLengthCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
 					// Without a synchronizing object the handler runs on the thread that completed
 					// the operation, so handlers touching UI controls must marshal themselves.
-					GetFileLengthCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -105,12 +105,13 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="GetFileInfoCompleted"/> event.
 		/// </summary>
 		protected virtual void OnGetFileInfoCompleted(IAsyncResult asyncResult) {
-			if(ᜉ != null) {
+			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜉ;
+			if(handler != null) {
 				if(bk != null) {
-					bk.BeginInvoke(ᜉ, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
-					ᜉ(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -178,12 +179,13 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="ListDirectoryCompleted"/> event.
 		/// </summary>
 		protected virtual void OnListDirectoryCompleted(IAsyncResult asyncResult) {
-			if(ᜊ != null) {
+			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜊ;
+			if(handler != null) {
 				if(bk != null) {
-					bk.BeginInvoke(ᜊ, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
-					ᜊ(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -270,12 +272,13 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="ListNameCompleted"/> event.
 		/// </summary>
 		protected virtual void OnListNameCompleted(IAsyncResult asyncResult) {
-			if(ᜋ != null) {
+			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜋ;
+			if(handler != null) {
 				if(bk != null) {
-					bk.BeginInvoke(ᜋ, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
-					ᜋ(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -342,12 +345,13 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="ListRawNameCompleted"/> event.
 		/// </summary>
 		protected virtual void OnListRawNameCompleted(IAsyncResult asyncResult) {
-			if(ᜌ != null) {
+			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜌ;
+			if(handler != null) {
 				if(bk != null) {
-					bk.BeginInvoke(ᜌ, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
-					ᜌ(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -414,12 +418,13 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="RenameCompleted"/> event.
 		/// </summary>
 		protected virtual void OnRenameCompleted(IAsyncResult asyncResult) {
-			if(ᜍ != null) {
+			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜍ;
+			if(handler != null) {
 				if(bk != null) {
-					bk.BeginInvoke(ᜍ, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
-					ᜍ(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -492,12 +497,13 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="SetLastWriteTimeCompleted"/> event.
 		/// </summary>
 		protected virtual void OnSetLastWriteTimeCompleted(IAsyncResult asyncResult) {
-			if(ᜎ != null) {
+			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜎ;
+			if(handler != null) {
 				if(bk != null) {
-					bk.BeginInvoke(ᜎ, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
-					ᜎ(this, new AsyncMethodCompletedEventArgs(asyncResult));
+					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
 				}
 			}
 		}
@@ -571,8 +577,9 @@ namespace Dalratra.IO {
 		protected virtual void OnThreadsCompleted(ThreadsCompletedEventArgs e) {
 			// Unlike the completion events, ThreadsCompleted is raised directly on the calling
 			// thread and ignores the synchronizing object.
-			if(bi != null) {
-				bi(this, e);
+			ThreadsCompletedEventHandler handler = bi;
+			if(handler != null) {
+				handler(this, e);
 			}
 		}
 		#endregion
@@ -599,8 +606,9 @@ namespace Dalratra.IO {
 		protected virtual void OnThreadCompleted(ThreadCompletedEventArgs e) {
 			// ThreadCompleted is also raised without marshalling, so handlers run on whichever
 			// thread calls this method.
-			if(bj != null) {
-				bj(this, e);
+			ThreadCompletedEventHandler handler = bj;
+			if(handler != null) {
+				handler(this, e);
 			}
 		}
 		#endregion

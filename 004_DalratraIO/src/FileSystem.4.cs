@@ -289,14 +289,15 @@ namespace Dalratra.IO
 
 		protected virtual void OnQuickSynchronizeCompleted(IAsyncResult asyncResult)
 		{
-			if (this.ᜏ != null)
+			EventHandler<Dalratra.Net.AsyncMethodCompletedEventArgs> handler = this.ᜏ;
+			if (handler != null)
 			{
 				Dalratra.Net.AsyncMethodCompletedEventArgs eventArgs = new Dalratra.Net.AsyncMethodCompletedEventArgs(asyncResult);
 
 				if (this.bk == null)
-					this.ᜏ(this, eventArgs);
+					handler(this, eventArgs);
 				else
-					this.bk.BeginInvoke(this.ᜏ, new object[] { this, eventArgs });
+					this.bk.BeginInvoke(handler, new object[] { this, eventArgs });
 			}
 		}
 

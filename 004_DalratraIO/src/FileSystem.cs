@@ -250,15 +250,16 @@ namespace Dalratra.IO
             // When a synchronizing object is set, the handler is queued to its thread with
             // BeginInvoke and does not block the worker. Otherwise it runs on the thread that
             // completed the operation.
-            if (GetDirectorySizeCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = GetDirectorySizeCompleted;
+            if (handler != null)
             {
                 if (bk != null)
                 {
-                    bk.BeginInvoke(GetDirectorySizeCompleted, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
+                    bk.BeginInvoke(handler, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
                     return;
                 }
 
-                GetDirectorySizeCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -415,15 +416,16 @@ namespace Dalratra.IO
         {
             // The same dispatch rules as OnGetDirectorySizeCompleted apply: marshal through the
             // synchronizing object if one is set, else invoke inline.
-            if (DeleteDirectoryCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = DeleteDirectoryCompleted;
+            if (handler != null)
             {
                 if (bk != null)
                 {
-                    bk.BeginInvoke(DeleteDirectoryCompleted, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
+                    bk.BeginInvoke(handler, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
                     return;
                 }
 
-                DeleteDirectoryCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 

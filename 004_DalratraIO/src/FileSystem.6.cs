@@ -158,9 +158,8 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 					char[] separators = sourceFileSystem.DirectorySeparators;
 					for(int separatorIndex = 0; separatorIndex < separators.Length; ++ separatorIndex) {
 						char separator = separators[separatorIndex];
-						// The match is case-insensitive and may occur anywhere in the full name,
-						// not only at its start.
-						if(file.FullName.IndexOf(rootDirectoryPath + separator, 0, System.StringComparison.InvariantCultureIgnoreCase) != -1) {
+						// The match is case-insensitive and must be at the start of the full name.
+						if(file.FullName.StartsWith(rootDirectoryPath + separator, System.StringComparison.InvariantCultureIgnoreCase)) {
 							isUnderRoot = true;
 							break;
 						}

@@ -979,10 +979,11 @@ namespace Dalratra.IO
             // returned, so each parent still counts it as deleted.
             if(deleted && deleteEmptyDirectory)
             {
-                // The directory removal is also announced and can be skipped. A skip still returns
-                // true, so the parent treats the directory as removed.
+                // The directory removal is also announced and can be skipped. A skip returns
+                // false, so the parent keeps itself too.
                 FileSystemProgressEventArgs directoryProgress = new FileSystemProgressEventArgs(null, TransferState.DeletingDirectory, 0, 0, this, path, null, null, null, 0, 0, 0, null);
                 OnProgress(directoryProgress);
+                deleted = !directoryProgress.Skip;
 
                 if(!directoryProgress.Skip)
                 {

@@ -148,14 +148,12 @@ namespace Dalratra.IO
                 {
                     this.TransferDataFromFileToStream(sourceFilePath, sourceFileSize, destinationFileSystem, destinationFileName, memoryStream);
                     memoryStream.Seek(0, SeekOrigin.Begin);
-                    destinationFileSystem.TransferDataFromStreamToFile(this, sourceFilePath, memoryStream, destinationFileName);
+                    return destinationFileSystem.TransferDataFromStreamToFile(this, sourceFilePath, memoryStream, destinationFileName);
                 }
                 finally
                 {
                     memoryStream.Close();
                 }
-
-                throw new FileOperationException("Both source file system and destination file system do not support data transfer.", FileOperationExceptionStatus.BothSourceAndDestinationDoNotSupportDataTransfer);
             }
 
             // Exactly one stream is opened here: either a write stream on the destination, filled
@@ -249,14 +247,12 @@ namespace Dalratra.IO
                 {
                     sourceFileSystem.TransferDataFromFileToStream(sourceFilePath, sourceFileSize, this, destinationFilePath, memoryStream);
                     memoryStream.Seek(0, SeekOrigin.Begin);
-                    this.TransferDataFromStreamToFile(sourceFileSystem, sourceFilePath, memoryStream, destinationFilePath);
+                    return this.TransferDataFromStreamToFile(sourceFileSystem, sourceFilePath, memoryStream, destinationFilePath);
                 }
                 finally
                 {
                     memoryStream.Close();
                 }
-
-                throw new FileOperationException("Both source file system and destination file system do not support data transfer.", FileOperationExceptionStatus.BothSourceAndDestinationDoNotSupportDataTransfer);
             }
 
             // When true, the source provides a read stream and this file system writes the file.
@@ -422,12 +418,13 @@ namespace Dalratra.IO
         /// </summary>
         protected virtual void OnCreateDirectoryCompleted(IAsyncResult asyncResult)
         {
-            if (CreateDirectoryCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = CreateDirectoryCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(CreateDirectoryCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    CreateDirectoryCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -471,13 +468,14 @@ namespace Dalratra.IO
         public event EventHandler<AsyncMethodCompletedEventArgs> SetCurrentDirectoryCompleted;
         protected virtual void OnSetCurrentDirectoryCompleted(IAsyncResult asyncResult)
         {
-            if (SetCurrentDirectoryCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = SetCurrentDirectoryCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(SetCurrentDirectoryCompleted, 
+                    SynchronizingObject.BeginInvoke(handler, 
                         new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    SetCurrentDirectoryCompleted(this, 
+                    handler(this, 
                         new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
@@ -510,12 +508,13 @@ namespace Dalratra.IO
         public event EventHandler<AsyncMethodCompletedEventArgs> DeleteFileCompleted;
         protected virtual void OnDeleteFileCompleted(IAsyncResult asyncResult)
         {
-            if (DeleteFileCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = DeleteFileCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(DeleteFileCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    DeleteFileCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -546,12 +545,13 @@ namespace Dalratra.IO
         public event EventHandler<AsyncMethodCompletedEventArgs> DirectoryExistsCompleted;
         protected virtual void OnDirectoryExistsCompleted(IAsyncResult asyncResult)
         {
-            if (DirectoryExistsCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = DirectoryExistsCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(DirectoryExistsCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    DirectoryExistsCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -586,12 +586,13 @@ namespace Dalratra.IO
         public event EventHandler<AsyncMethodCompletedEventArgs> FileExistsCompleted;
         protected virtual void OnFileExistsCompleted(IAsyncResult asyncResult)
         {
-            if (FileExistsCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = FileExistsCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(FileExistsCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    FileExistsCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -625,12 +626,13 @@ namespace Dalratra.IO
         public event EventHandler<AsyncMethodCompletedEventArgs> GetLastWriteTimeCompleted;
         protected virtual void OnGetLastWriteTimeCompleted(IAsyncResult asyncResult)
         {
-            if (GetLastWriteTimeCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = GetLastWriteTimeCompleted;
+            if (handler != null)
             {
                 if (SynchronizingObject != null)
-                    SynchronizingObject.BeginInvoke(GetLastWriteTimeCompleted, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+                    SynchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
                 else
-                    GetLastWriteTimeCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                    handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 

@@ -118,6 +118,7 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 	workerContext.bp = options;
 	sourceFileSystem.BeginLoop();
 	destinationFileSystem.BeginLoop();
+	bool threadsStarted = false;
 	try {
 		if(filePaths != null) {
 			// transfer from specified paths
@@ -157,9 +158,8 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 					char[] separators = sourceFileSystem.DirectorySeparators;
 					for(int separatorIndex = 0; separatorIndex < separators.Length; ++ separatorIndex) {
 						char separator = separators[separatorIndex];
-						// The match is case-insensitive and may occur anywhere in the full name,
-						// not only at its start.
-						if(file.FullName.IndexOf(rootDirectoryPath + separator, 0, System.StringComparison.InvariantCultureIgnoreCase) != -1) {
+						// The match is case-insensitive and must be at the start of the full name.
+						if(file.FullName.StartsWith(rootDirectoryPath + separator, System.StringComparison.InvariantCultureIgnoreCase)) {
 							isUnderRoot = true;
 							break;
 						}
@@ -270,6 +270,7 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 			return null;
 		} else {
 			sourceFileSystem.bl = LoopState.Running;
+			threadsStarted = true;
 			SourceDestinationFileSystemsPair[] trasferFileSystems = new SourceDestinationFileSystemsPair[maxConcurrency];
 			for(int index = 0; index < maxConcurrency; index++) {
 				FileSystem.WorkerThread wt = new FileSystem.WorkerThread();
@@ -315,8 +316,8 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 			return trasferFileSystems;
 		}
 	} finally {
-		// put them back...
-		if(maxConcurrency == 0) {
+		// put them back; started threads do this themselves when the last one ends.
+		if(maxConcurrency == 0 || !threadsStarted) {
 			if(!disconnectSource) {
 				if(sourceFileSystem.ChangeDirectoryBeforeFileOperation || sourceFileSystem.ChangeDirectoryBeforeListing) {
 					// Errors while restoring the directory are swallowed so they cannot replace an

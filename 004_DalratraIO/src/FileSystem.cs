@@ -250,15 +250,16 @@ namespace Dalratra.IO
             // When a synchronizing object is set, the handler is queued to its thread with
             // BeginInvoke and does not block the worker. Otherwise it runs on the thread that
             // completed the operation.
-            if (GetDirectorySizeCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = GetDirectorySizeCompleted;
+            if (handler != null)
             {
                 if (bk != null)
                 {
-                    bk.BeginInvoke(GetDirectorySizeCompleted, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
+                    bk.BeginInvoke(handler, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
                     return;
                 }
 
-                GetDirectorySizeCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -415,15 +416,16 @@ namespace Dalratra.IO
         {
             // The same dispatch rules as OnGetDirectorySizeCompleted apply: marshal through the
             // synchronizing object if one is set, else invoke inline.
-            if (DeleteDirectoryCompleted != null)
+            EventHandler<AsyncMethodCompletedEventArgs> handler = DeleteDirectoryCompleted;
+            if (handler != null)
             {
                 if (bk != null)
                 {
-                    bk.BeginInvoke(DeleteDirectoryCompleted, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
+                    bk.BeginInvoke(handler, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
                     return;
                 }
 
-                DeleteDirectoryCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
+                handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
             }
         }
 
@@ -977,10 +979,11 @@ namespace Dalratra.IO
             // returned, so each parent still counts it as deleted.
             if(deleted && deleteEmptyDirectory)
             {
-                // The directory removal is also announced and can be skipped. A skip still returns
-                // true, so the parent treats the directory as removed.
+                // The directory removal is also announced and can be skipped. A skip returns
+                // false, so the parent keeps itself too.
                 FileSystemProgressEventArgs directoryProgress = new FileSystemProgressEventArgs(null, TransferState.DeletingDirectory, 0, 0, this, path, null, null, null, 0, 0, 0, null);
                 OnProgress(directoryProgress);
+                deleted = !directoryProgress.Skip;
 
                 if(!directoryProgress.Skip)
                 {

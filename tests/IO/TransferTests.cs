@@ -60,6 +60,31 @@ namespace Dalratra.Tests.IO
 				Assert.Throws<DirectoryNotFoundException>(() => FileSystem.TransferFiles(src, t.P("missing"), (IFileInfo[])null, dst, t.P("x"), new TransferOptions()));
 				FileOperationException x = Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(src, t.P("src"), new[] { "nope.txt" }, dst, t.P("x"), new TransferOptions(), 0, true));
 				Assert.Equal(FileOperationExceptionStatus.FileOrDirectoryNotFound, x.Status);
+
+				// With threads, a call that fails before they start still ends its operation.
+				Assert.Throws<FileOperationException>(() => FileSystem.TransferFiles(src, t.P("src"), new[] { "nope.txt" }, dst, t.P("x"), new TransferOptions(), 2, true));
+				dst.Cancel();
+				Assert.False(dst.IsCanceling());
+			}
+		}
+
+		/// <summary>A disk file system that changes into the folder before each file operation.</summary>
+		class CdDiskFileSystem : DiskFileSystem
+		{
+			public override bool ChangeDirectoryBeforeFileOperation { get { return true; } set { } }
+		}
+
+		[Fact]
+		public void ChangingDirectoryDestinationKeepsFilesInTheirFolders()
+		{
+			using (IoTemp t = Tree())
+			{
+				// A folder is made in another parent between two files of the same folder.
+				Directory.CreateDirectory(t.P("dst", "sub"));
+				TransferOptions options = new TransferOptions(false, true, true, (SearchCondition)null, FileExistsResolveAction.OverwriteAll, SymlinksResolveAction.Skip, false);
+				FileSystem.TransferFiles(new DiskFileSystem(), t.P("src"), new[] { "a.txt", "sub/deep", "b.log" }, new CdDiskFileSystem(), t.P("dst"), options, 0, true);
+				Assert.Equal("bb", File.ReadAllText(t.P("dst", "b.log")));
+				Assert.Equal("dddd", File.ReadAllText(t.P("dst", "sub", "deep", "d.txt")));
 			}
 		}
 
@@ -136,19 +161,32 @@ namespace Dalratra.Tests.IO
 			Assert.Equal(new[] { TransferConfirmReason.SymlinkDetected, TransferConfirmReason.SymlinkDetected }, reasons.ToArray());
 		}
 
+		/// <summary>A disk file system that hands out no streams.</summary>
+		class NoStreamDiskFileSystem : DiskFileSystem
+		{
+			public override CanGetStreamResult CanGetStreamForReading { get { return CanGetStreamResult.No; } }
+			public override CanGetStreamResult CanGetStreamForWriting { get { return CanGetStreamResult.No; } }
+		}
+
 		[Fact]
 		public void CopyToAndCopyFrom()
 		{
 			using (IoTemp t = Tree())
 			{
 				DiskFileSystem src = new DiskFileSystem(), dst = new DiskFileSystem();
-				src.CopyTo(t.P("src", "a.txt"), dst, t.P("copy1.txt"));
+				Assert.Equal(3, src.CopyTo(t.P("src", "a.txt"), dst, t.P("copy1.txt")));
 				dst.CopyFrom(src, t.P("src", "sub", "c.txt"), t.P("copy2.txt"));
 				src.CopyTo(src.GetFileInfo(t.P("src", "b.log")), dst, t.P("copy3.txt"));
 				Assert.Equal("aaa", File.ReadAllText(t.P("copy1.txt")));
 				Assert.Equal("ccc", File.ReadAllText(t.P("copy2.txt")));
 				Assert.Equal("bb", File.ReadAllText(t.P("copy3.txt")));
 				Assert.Throws<FileNotFoundException>(() => src.CopyTo(t.P("src", "missing.txt"), dst, t.P("copy4.txt")));
+
+				// Neither side hands out a stream: the copy goes through memory.
+				NoStreamDiskFileSystem a = new NoStreamDiskFileSystem(), b = new NoStreamDiskFileSystem();
+				Assert.Equal(3, a.CopyTo(t.P("src", "a.txt"), b, t.P("copy5.txt")));
+				Assert.Equal(3, b.CopyFrom(a, t.P("src", "sub", "c.txt"), t.P("copy6.txt")));
+				Assert.Equal("ccc", File.ReadAllText(t.P("copy6.txt")));
 			}
 		}
 

@@ -8,7 +8,7 @@ using System.IO.Compression;
 internal class DeflateReadStream : System.IO.Stream
 {
     private readonly System.IO.MemoryStream output;
-    private readonly System.IO.Compression.DeflateStream deflater;
+    private readonly HeaderedDeflateStream deflater;
     private bool finished;
     private readonly long limit;
     /// <summary>
@@ -16,11 +16,6 @@ internal class DeflateReadStream : System.IO.Stream
     /// </summary>
     private readonly System.IO.Stream source;
     private long bytesConsumed;
-    /// <summary>
-    /// The two sums of the Adler-32 checksum of the source data, for the zlib trailer.
-    /// </summary>
-    private uint adlerA = 1;
-    private uint adlerB;
 
     /// <summary>
     /// The source is read in blocks of at most this many bytes.
@@ -50,13 +45,11 @@ internal class DeflateReadStream : System.IO.Stream
         this.limit = limit;
 
         output = new System.IO.MemoryStream();
-        // These two bytes are placed in the output before any compressed data, so they are the
-        // first bytes returned by Read.
-        output.WriteByte(88);
-        output.WriteByte(133);
-        // The last argument leaves output open when the deflater is closed, so the final
-        // compressed bytes can still be read from output afterwards.
-        deflater = new System.IO.Compression.DeflateStream(output, System.IO.Compression.CompressionMode.Compress, true);
+        // The deflater places the zlib header in the output before any compressed data, so it
+        // is the first bytes returned by Read. The last argument leaves output open when the
+        // deflater is closed, so the final compressed bytes can still be read from output
+        // afterwards.
+        deflater = new HeaderedDeflateStream(output, System.IO.Compression.CompressionMode.Compress, true);
     }
 
     /// <summary>
@@ -79,13 +72,9 @@ internal class DeflateReadStream : System.IO.Stream
 
     private void FinishCompression()
     {
-        // Closing the deflater writes its remaining compressed bytes into output. The zlib
-        // trailer follows: the Adler-32 of the source data, most significant byte first.
+        // Closing the deflater writes its remaining compressed bytes and the zlib trailer into
+        // output.
         deflater.Close();
-        output.WriteByte((byte)(adlerB >> 8));
-        output.WriteByte((byte)adlerB);
-        output.WriteByte((byte)(adlerA >> 8));
-        output.WriteByte((byte)adlerA);
     }
 
     /// <summary>
@@ -132,12 +121,6 @@ internal class DeflateReadStream : System.IO.Stream
             }
 
             bytesConsumed += num;
-
-            for (int i = 0; i < num; i++)
-            {
-                adlerA = (adlerA + chunk[i]) % 65521;
-                adlerB = (adlerB + adlerA) % 65521;
-            }
 
             deflater.Write(chunk, 0, num);
         }

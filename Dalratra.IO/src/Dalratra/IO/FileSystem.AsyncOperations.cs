@@ -20,11 +20,11 @@ namespace Dalratra.IO {
 			// between the check and the call cannot make it null.
 			EventHandler<AsyncMethodCompletedEventArgs> handler = GetFileLengthCompleted;
 			if(handler != null) {
-				if(bk != null) {
+				if(synchronizingObject != null) {
 					// BeginInvoke queues the handler on the synchronizing object's thread and
 					// returns without waiting, so this callback never blocks on the UI thread and
 					// handler exceptions are not seen here.
-					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+					synchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
 					// Without a synchronizing object the handler runs on the thread that completed
@@ -93,11 +93,11 @@ namespace Dalratra.IO {
 			// cannot lose a handler through a racing read-modify-write.
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				ᜉ += value;
+				getFileInfoCompleted += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				ᜉ -= value;
+				getFileInfoCompleted -= value;
 			}
 		}
 		
@@ -105,10 +105,10 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="GetFileInfoCompleted"/> event.
 		/// </summary>
 		protected virtual void OnGetFileInfoCompleted(IAsyncResult asyncResult) {
-			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜉ;
+			EventHandler<AsyncMethodCompletedEventArgs> handler = getFileInfoCompleted;
 			if(handler != null) {
-				if(bk != null) {
-					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+				if(synchronizingObject != null) {
+					synchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
 					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
@@ -167,11 +167,11 @@ namespace Dalratra.IO {
 		public event EventHandler<AsyncMethodCompletedEventArgs> ListDirectoryCompleted {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				ᜊ += value;
+				listDirectoryCompleted += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				ᜊ -= value;
+				listDirectoryCompleted -= value;
 			}
 		}
 		
@@ -179,10 +179,10 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="ListDirectoryCompleted"/> event.
 		/// </summary>
 		protected virtual void OnListDirectoryCompleted(IAsyncResult asyncResult) {
-			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜊ;
+			EventHandler<AsyncMethodCompletedEventArgs> handler = listDirectoryCompleted;
 			if(handler != null) {
-				if(bk != null) {
-					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+				if(synchronizingObject != null) {
+					synchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
 					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
@@ -260,11 +260,11 @@ namespace Dalratra.IO {
 		public event EventHandler<AsyncMethodCompletedEventArgs> ListNameCompleted {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				ᜋ += value;
+				listNameCompleted += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				ᜋ -= value;
+				listNameCompleted -= value;
 			}
 		}
 		
@@ -272,10 +272,10 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="ListNameCompleted"/> event.
 		/// </summary>
 		protected virtual void OnListNameCompleted(IAsyncResult asyncResult) {
-			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜋ;
+			EventHandler<AsyncMethodCompletedEventArgs> handler = listNameCompleted;
 			if(handler != null) {
-				if(bk != null) {
-					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+				if(synchronizingObject != null) {
+					synchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
 					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
@@ -333,11 +333,11 @@ namespace Dalratra.IO {
 		public event EventHandler<AsyncMethodCompletedEventArgs> ListRawNameCompleted {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				ᜌ += value;
+				listRawNameCompleted += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				ᜌ -= value;
+				listRawNameCompleted -= value;
 			}
 		}
 		
@@ -345,10 +345,10 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="ListRawNameCompleted"/> event.
 		/// </summary>
 		protected virtual void OnListRawNameCompleted(IAsyncResult asyncResult) {
-			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜌ;
+			EventHandler<AsyncMethodCompletedEventArgs> handler = listRawNameCompleted;
 			if(handler != null) {
-				if(bk != null) {
-					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+				if(synchronizingObject != null) {
+					synchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
 					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
@@ -406,11 +406,11 @@ namespace Dalratra.IO {
 		public event EventHandler<AsyncMethodCompletedEventArgs> RenameCompleted {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				ᜍ += value;
+				renameCompleted += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				ᜍ -= value;
+				renameCompleted -= value;
 			}
 		}
 		
@@ -418,10 +418,10 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="RenameCompleted"/> event.
 		/// </summary>
 		protected virtual void OnRenameCompleted(IAsyncResult asyncResult) {
-			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜍ;
+			EventHandler<AsyncMethodCompletedEventArgs> handler = renameCompleted;
 			if(handler != null) {
-				if(bk != null) {
-					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+				if(synchronizingObject != null) {
+					synchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
 					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
@@ -485,11 +485,11 @@ namespace Dalratra.IO {
 		public event EventHandler<AsyncMethodCompletedEventArgs> SetLastWriteTimeCompleted {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				ᜎ += value;
+				setLastWriteTimeCompleted += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				ᜎ -= value;
+				setLastWriteTimeCompleted -= value;
 			}
 		}
 		
@@ -497,10 +497,10 @@ namespace Dalratra.IO {
 		/// Raises the <see cref="SetLastWriteTimeCompleted"/> event.
 		/// </summary>
 		protected virtual void OnSetLastWriteTimeCompleted(IAsyncResult asyncResult) {
-			EventHandler<AsyncMethodCompletedEventArgs> handler = ᜎ;
+			EventHandler<AsyncMethodCompletedEventArgs> handler = setLastWriteTimeCompleted;
 			if(handler != null) {
-				if(bk != null) {
-					bk.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
+				if(synchronizingObject != null) {
+					synchronizingObject.BeginInvoke(handler, new Object[] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 				}
 				else {
 					handler(this, new AsyncMethodCompletedEventArgs(asyncResult));
@@ -562,11 +562,11 @@ namespace Dalratra.IO {
 		public event ThreadsCompletedEventHandler ThreadsCompleted {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				bi += value;
+				threadsCompleted += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				bi -= value;
+				threadsCompleted -= value;
 			}
 		}
 		
@@ -577,7 +577,7 @@ namespace Dalratra.IO {
 		protected virtual void OnThreadsCompleted(ThreadsCompletedEventArgs e) {
 			// Unlike the completion events, ThreadsCompleted is raised directly on the calling
 			// thread and ignores the synchronizing object.
-			ThreadsCompletedEventHandler handler = bi;
+			ThreadsCompletedEventHandler handler = threadsCompleted;
 			if(handler != null) {
 				handler(this, e);
 			}
@@ -591,11 +591,11 @@ namespace Dalratra.IO {
 		public event ThreadCompletedEventHandler ThreadCompleted {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				bj += value;
+				threadCompleted += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove {
-				bj -= value;
+				threadCompleted -= value;
 			}
 		}
 		
@@ -606,7 +606,7 @@ namespace Dalratra.IO {
 		protected virtual void OnThreadCompleted(ThreadCompletedEventArgs e) {
 			// ThreadCompleted is also raised without marshalling, so handlers run on whichever
 			// thread calls this method.
-			ThreadCompletedEventHandler handler = bj;
+			ThreadCompletedEventHandler handler = threadCompleted;
 			if(handler != null) {
 				handler(this, e);
 			}
@@ -624,23 +624,23 @@ namespace Dalratra.IO {
 				// marshalled to that form without explicit setup. The found object is stored in
 				// the field, so later reads return it even after leaving this branch, and the
 				// lookup runs only while the field is still null.
-				if(bk == null && DesignMode) {
+				if(synchronizingObject == null && DesignMode) {
 					// GetService returns null when the component is not sited, so the host is
 					// checked before use.
 					IDesignerHost host = (IDesignerHost) GetService(typeof(IDesignerHost));
 					if(host != null) {
 						Object value = host.RootComponent;
 						if(value is ISynchronizeInvoke) {
-							bk = (ISynchronizeInvoke) value;
+							synchronizingObject = (ISynchronizeInvoke) value;
 						}
 					}
 				}
-				return bk;
+				return synchronizingObject;
 			}
 			set {
 				// Setting null makes the completion methods call handlers directly on whichever
 				// thread completes the operation.
-				bk = value;
+				synchronizingObject = value;
 			}
 		}
 		#endregion

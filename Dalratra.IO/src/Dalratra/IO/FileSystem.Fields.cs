@@ -12,16 +12,16 @@ namespace Dalratra.IO
 		private TimeSpan progressInterval;
 		private TransferOptions transferOptions;
 		private Worker transferContext;
-		private LoopState bl;
+		private LoopState loopState;
 
-		private ThreadsCompletedEventHandler bi;
-		private ThreadCompletedEventHandler bj;
-		private EventHandler<AsyncMethodCompletedEventArgs> ᜉ;
-		private EventHandler<AsyncMethodCompletedEventArgs> ᜊ;
-		private EventHandler<AsyncMethodCompletedEventArgs> ᜋ;
-		private EventHandler<AsyncMethodCompletedEventArgs> ᜌ;
-		private EventHandler<AsyncMethodCompletedEventArgs> ᜍ;
-		private EventHandler<AsyncMethodCompletedEventArgs> ᜎ;
-		private EventHandler<AsyncMethodCompletedEventArgs> ᜏ;
+		private ThreadsCompletedEventHandler threadsCompleted;
+		private ThreadCompletedEventHandler threadCompleted;
+		private EventHandler<AsyncMethodCompletedEventArgs> getFileInfoCompleted;
+		private EventHandler<AsyncMethodCompletedEventArgs> listDirectoryCompleted;
+		private EventHandler<AsyncMethodCompletedEventArgs> listNameCompleted;
+		private EventHandler<AsyncMethodCompletedEventArgs> listRawNameCompleted;
+		private EventHandler<AsyncMethodCompletedEventArgs> renameCompleted;
+		private EventHandler<AsyncMethodCompletedEventArgs> setLastWriteTimeCompleted;
+		private EventHandler<AsyncMethodCompletedEventArgs> quickSynchronizeCompleted;
 	}
 }

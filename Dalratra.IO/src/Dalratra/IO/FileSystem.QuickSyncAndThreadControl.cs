@@ -278,26 +278,26 @@ namespace Dalratra.IO
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				this.ᜏ += value;
+				this.quickSynchronizeCompleted += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				this.ᜏ -= value;
+				this.quickSynchronizeCompleted -= value;
 			}
 		}
 
 		protected virtual void OnQuickSynchronizeCompleted(IAsyncResult asyncResult)
 		{
-			EventHandler<Dalratra.Net.AsyncMethodCompletedEventArgs> handler = this.ᜏ;
+			EventHandler<Dalratra.Net.AsyncMethodCompletedEventArgs> handler = this.quickSynchronizeCompleted;
 			if (handler != null)
 			{
 				Dalratra.Net.AsyncMethodCompletedEventArgs eventArgs = new Dalratra.Net.AsyncMethodCompletedEventArgs(asyncResult);
 
-				if (this.bk == null)
+				if (this.synchronizingObject == null)
 					handler(this, eventArgs);
 				else
-					this.bk.BeginInvoke(handler, new object[] { this, eventArgs });
+					this.synchronizingObject.BeginInvoke(handler, new object[] { this, eventArgs });
 			}
 		}
 
@@ -401,7 +401,7 @@ namespace Dalratra.IO
 		/// </summary>
 		public void StopThread()
 		{
-			this.bl			= LoopState.Stopped;
+			this.loopState			= LoopState.Stopped;
 
 			this.Cancel();
 		}
@@ -415,7 +415,7 @@ namespace Dalratra.IO
 		/// </summary>
 		public void PauseThread()
 		{
-			this.bl			= LoopState.Paused;
+			this.loopState			= LoopState.Paused;
 		}
 
 		#endregion 
@@ -427,7 +427,7 @@ namespace Dalratra.IO
 		/// </summary>
 		public bool IsThreadPaused()
 		{
-			return bl == LoopState.Paused;
+			return loopState == LoopState.Paused;
 		}
 
 		#endregion //IsThreadPaused
@@ -439,9 +439,9 @@ namespace Dalratra.IO
 		/// </summary>
 		public void UnpauseThread() 
 		{
-			if (bl == LoopState.Paused)
+			if (loopState == LoopState.Paused)
 			{
-				bl			= LoopState.Running;
+				loopState			= LoopState.Running;
 			}
 		}
 

@@ -210,20 +210,20 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 			return null;
 		}
 		if(options.BuildDirectoryTreeBeforeTransfer) {
-			sourceFileSystem.aw = workerContext.TotalSize;
-			sourceFileSystem.ax = workerContext.TotalFiles;
-			destinationFileSystem.aw = workerContext.TotalSize;
-			destinationFileSystem.ax = workerContext.TotalFiles;
+			sourceFileSystem.totalSize = workerContext.TotalSize;
+			sourceFileSystem.totalFiles = workerContext.TotalFiles;
+			destinationFileSystem.totalSize = workerContext.TotalSize;
+			destinationFileSystem.totalFiles = workerContext.TotalFiles;
 		} else {
-			sourceFileSystem.aw = 0;
-			sourceFileSystem.ax = 0;
-			destinationFileSystem.aw = 0;
-			destinationFileSystem.ax = 0;
+			sourceFileSystem.totalSize = 0;
+			sourceFileSystem.totalFiles = 0;
+			destinationFileSystem.totalSize = 0;
+			destinationFileSystem.totalFiles = 0;
 		}
-		sourceFileSystem.ay = 0;
-		sourceFileSystem.az = 0;
-		destinationFileSystem.ay = 0;
-		destinationFileSystem.az = 0;
+		sourceFileSystem.filesTransferred = 0;
+		sourceFileSystem.totalBytesTransferred = 0;
+		destinationFileSystem.filesTransferred = 0;
+		destinationFileSystem.totalBytesTransferred = 0;
 		// The destination root must exist before entries are created beneath it.
 		if(destinationDirectoryPath.Length > 0 && !destinationFileSystem.DirectoryExists(destinationDirectoryPath)) {
 			destinationFileSystem.CreateDirectory(destinationDirectoryPath);
@@ -269,7 +269,7 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 			}
 			return null;
 		} else {
-			sourceFileSystem.bl = LoopState.Running;
+			sourceFileSystem.loopState = LoopState.Running;
 			threadsStarted = true;
 			SourceDestinationFileSystemsPair[] trasferFileSystems = new SourceDestinationFileSystemsPair[maxConcurrency];
 			for(int index = 0; index < maxConcurrency; index++) {
@@ -348,14 +348,14 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 					rfsDestination.Disconnect();
 				}
 			}
-			sourceFileSystem.aw = 0;
-			sourceFileSystem.ax = 0;
-			sourceFileSystem.az = 0;
-			destinationFileSystem.aw = 0;
-			destinationFileSystem.ax = 0;
-			destinationFileSystem.az = 0;
-			sourceFileSystem.ay = 0;
-			destinationFileSystem.ay = 0;
+			sourceFileSystem.totalSize = 0;
+			sourceFileSystem.totalFiles = 0;
+			sourceFileSystem.totalBytesTransferred = 0;
+			destinationFileSystem.totalSize = 0;
+			destinationFileSystem.totalFiles = 0;
+			destinationFileSystem.totalBytesTransferred = 0;
+			sourceFileSystem.filesTransferred = 0;
+			destinationFileSystem.filesTransferred = 0;
 			sourceFileSystem.EndLoop();
 			destinationFileSystem.EndLoop();
 		}

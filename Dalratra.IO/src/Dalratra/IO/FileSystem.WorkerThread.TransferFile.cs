@@ -426,10 +426,10 @@ namespace Dalratra.IO
 							if (!_overwrite) 
 							{
 								// Count this file as skipped
-								cf.az += item.ᜀ.Length;
-								cg.az += item.ᜀ.Length;
-								cf.ay++;
-								cg.ay++;
+								cf.totalBytesTransferred += item.ᜀ.Length;
+								cg.totalBytesTransferred += item.ᜀ.Length;
+								cf.filesTransferred++;
+								cg.filesTransferred++;
 
 								FileSystemProgressEventArgs _skipArgs = new FileSystemProgressEventArgs(null, TransferState.FileSkipped, 0L, 0, this.ᜂ, item.ᜀ.FullName, 
 									this.ᜃ, _destName, null, 0L, 0L, item.ᜀ.Length, null);
@@ -463,19 +463,19 @@ namespace Dalratra.IO
 							// The file system counters are set to the running totals from before
 							// this file is added, so the progress that CopyTo reports is measured
 							// from where the whole transfer stood.
-							this.ᜂ.az = cf.az;
-							this.ᜂ.ay = cf.ay;
-							this.ᜃ.az = cg.az;
-							this.ᜃ.ay = cg.ay;
+							this.ᜂ.totalBytesTransferred = cf.totalBytesTransferred;
+							this.ᜂ.filesTransferred = cf.filesTransferred;
+							this.ᜃ.totalBytesTransferred = cg.totalBytesTransferred;
+							this.ᜃ.filesTransferred = cg.filesTransferred;
 							this.ᜂ.CopyTo(_srcFile, item.ᜀ.Length, this.ᜃ, _destFile);
 
 							if (ce.bp.SetFileDateTime) 
 								this.ᜃ.SetLastWriteTime(_destFile, item.ᜀ.LastWriteTime);
 
-							cf.az += item.ᜀ.Length;
-							cg.az += item.ᜀ.Length;
-							cf.ay++;
-							cg.ay++;
+							cf.totalBytesTransferred += item.ᜀ.Length;
+							cg.totalBytesTransferred += item.ᜀ.Length;
+							cf.filesTransferred++;
+							cg.filesTransferred++;
 							#endregion
 
 							#region Move file
@@ -550,10 +550,10 @@ namespace Dalratra.IO
 								throw new FileOperationException(msg, exception, FileOperationExceptionStatus.TransferFailed);
 
 							// Count this file as skipped
-							cf.az += item.ᜀ.Length;
-							cg.az += item.ᜀ.Length;
-							cf.ay++;
-							cg.ay++;
+							cf.totalBytesTransferred += item.ᜀ.Length;
+							cg.totalBytesTransferred += item.ᜀ.Length;
+							cf.filesTransferred++;
+							cg.filesTransferred++;
 
 							FileSystemProgressEventArgs _skipArgs = new FileSystemProgressEventArgs(null, TransferState.FileSkipped, 0L, 0, this.ᜂ, item.ᜀ.FullName, 
 								this.ᜃ, _destName, null, 0L, 0L, item.ᜀ.Length, null);

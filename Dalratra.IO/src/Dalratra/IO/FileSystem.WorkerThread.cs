@@ -34,10 +34,10 @@ namespace Dalratra.IO
 				{
 					while (true)
 					{
-						if (this.ᜂ.bl == LoopState.Stopped || this.ᜃ.bl == LoopState.Stopped)
+						if (this.ᜂ.loopState == LoopState.Stopped || this.ᜃ.loopState == LoopState.Stopped)
 							break;
 
-						if (this.cf.bl == LoopState.Stopped || this.cg.bl == LoopState.Stopped)
+						if (this.cf.loopState == LoopState.Stopped || this.cg.loopState == LoopState.Stopped)
 							break;
 
 						// The loop stops once active plus finished workers reach the total, or
@@ -45,7 +45,7 @@ namespace Dalratra.IO
 						if (this.ce.InitializedThreads + this.ce.ThreadsWaiting >= this.ce.MaximumCount || this.ce.FileSystemsInitialized)
 							break;
 
-						if (this.ᜂ.bl != LoopState.Running && this.ᜂ.bl != LoopState.Idle)
+						if (this.ᜂ.loopState != LoopState.Running && this.ᜂ.loopState != LoopState.Idle)
 						{
 							Thread.Sleep(200);
 							continue;
@@ -57,10 +57,10 @@ namespace Dalratra.IO
 						{
 							// The first empty poll moves both file systems to the idle state, and
 							// the loop can end here; later empty polls only sleep.
-							if (this.ᜂ.bl != LoopState.Idle)
+							if (this.ᜂ.loopState != LoopState.Idle)
 							{
-								this.ᜂ.bl = LoopState.Idle;
-								this.ᜃ.bl = LoopState.Idle;
+								this.ᜂ.loopState = LoopState.Idle;
+								this.ᜃ.loopState = LoopState.Idle;
 
 								if (GetTransferThreadFileSystems())
 									break;
@@ -70,10 +70,10 @@ namespace Dalratra.IO
 							continue;
 						}
 
-						if (this.ᜂ.bl == LoopState.Idle)
+						if (this.ᜂ.loopState == LoopState.Idle)
 						{
-							this.ᜂ.bl = LoopState.Running;
-							this.ᜃ.bl = LoopState.Running;
+							this.ᜂ.loopState = LoopState.Running;
+							this.ᜃ.loopState = LoopState.Running;
 							// The counter is decremented when an idle worker takes a new item, so
 							// it must have been incremented when this worker went idle, or the
 							// exit test would count the worker twice. The context lock is the one
@@ -177,21 +177,21 @@ namespace Dalratra.IO
 					this.cf.OnThreadsCompleted(new ThreadsCompletedEventArgs());
 					this.cg.OnThreadsCompleted(new ThreadsCompletedEventArgs());
 
-					this.cf.aw = 0L;
-					this.cf.ax = 0;
-					this.cf.az = 0L;
-					this.cf.ay = 0;
+					this.cf.totalSize = 0L;
+					this.cf.totalFiles = 0;
+					this.cf.totalBytesTransferred = 0L;
+					this.cf.filesTransferred = 0;
 
-					this.cg.aw = 0L;
-					this.cg.ax = 0;
-					this.cg.az = 0L;
-					this.cg.ay = 0;
+					this.cg.totalSize = 0L;
+					this.cg.totalFiles = 0;
+					this.cg.totalBytesTransferred = 0L;
+					this.cg.filesTransferred = 0;
 
 					this.cf.EndLoop();
-					this.cf.bl = LoopState.Running;
+					this.cf.loopState = LoopState.Running;
 
 					this.cg.EndLoop();
-					this.cg.bl = LoopState.Running;
+					this.cg.loopState = LoopState.Running;
 
 					// Signalled last, after the directories and counters are reset, so waiting
 					// code sees the final state.

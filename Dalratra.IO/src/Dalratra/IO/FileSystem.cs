@@ -41,10 +41,10 @@ namespace Dalratra.IO
         }
 
         private int activeThreadCount;
-        internal long az;
-        internal int ay;
-        internal int ax;
-        internal long aw;
+        internal long totalBytesTransferred;
+        internal int filesTransferred;
+        internal int totalFiles;
+        internal long totalSize;
         private OperationState state;
         private int loopDepth;
         private int completedThreadCount;
@@ -74,7 +74,7 @@ namespace Dalratra.IO
         /// </summary>
         public static IComparer<IFileInfo> FileLastWriteTimeComparer;
 
-        private ISynchronizeInvoke bk;
+        private ISynchronizeInvoke synchronizingObject;
         #endregion
 
 
@@ -253,9 +253,9 @@ namespace Dalratra.IO
             EventHandler<AsyncMethodCompletedEventArgs> handler = GetDirectorySizeCompleted;
             if (handler != null)
             {
-                if (bk != null)
+                if (synchronizingObject != null)
                 {
-                    bk.BeginInvoke(handler, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
+                    synchronizingObject.BeginInvoke(handler, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
                     return;
                 }
 
@@ -419,9 +419,9 @@ namespace Dalratra.IO
             EventHandler<AsyncMethodCompletedEventArgs> handler = DeleteDirectoryCompleted;
             if (handler != null)
             {
-                if (bk != null)
+                if (synchronizingObject != null)
                 {
-                    bk.BeginInvoke(handler, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
+                    synchronizingObject.BeginInvoke(handler, new object[2]{this, new AsyncMethodCompletedEventArgs(asyncResult)});
                     return;
                 }
 

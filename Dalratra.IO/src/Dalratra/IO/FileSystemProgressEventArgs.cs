@@ -69,17 +69,17 @@ namespace Dalratra.IO
 			// destination; when both are null this throws NullReferenceException.
 			if (sourceFileSystem != null)
 			{
-				this.totalSize = sourceFileSystem.aw;
-				this.totalBytesTransferred = sourceFileSystem.az;
-				this._totalFiles = sourceFileSystem.ax;
-				this._filesTransferred = sourceFileSystem.ay;
+				this.totalSize = sourceFileSystem.totalSize;
+				this.totalBytesTransferred = sourceFileSystem.totalBytesTransferred;
+				this._totalFiles = sourceFileSystem.totalFiles;
+				this._filesTransferred = sourceFileSystem.filesTransferred;
 			}
 			else
 			{
-				this.totalSize = destinationFileSystem.aw;
-				this.totalBytesTransferred = destinationFileSystem.az;
-				this._totalFiles = destinationFileSystem.ax;
-				this._filesTransferred = destinationFileSystem.ay;
+				this.totalSize = destinationFileSystem.totalSize;
+				this.totalBytesTransferred = destinationFileSystem.totalBytesTransferred;
+				this._totalFiles = destinationFileSystem.totalFiles;
+				this._filesTransferred = destinationFileSystem.filesTransferred;
 			}
 		}
 

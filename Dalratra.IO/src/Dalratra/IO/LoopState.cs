@@ -1,7 +1,7 @@
 namespace Dalratra.IO
 {
 	/// <summary>
-	/// State of the transfer loop of a file system (field <c>bl</c>): set by StopThread,
+	/// State of the transfer loop of a file system (field <c>loopState</c>): set by StopThread,
 	/// PauseThread and UnpauseThread, and by the transfer threads while they wait for work.
 	/// </summary>
 	internal enum LoopState

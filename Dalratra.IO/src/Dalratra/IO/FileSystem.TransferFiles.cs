@@ -111,12 +111,12 @@ namespace Dalratra.IO
 			{
 				sourceFileSystem.SetCurrentDirectory(sourceDirectoryPath);
 				sourceFilesToTransfer =
-					sourceFileSystem.ListDirectory(backParams.bp.SearchCondition, true);
+					sourceFileSystem.ListDirectory(backParams.Options.SearchCondition, true);
 			}
 			else
 			{
 				sourceFilesToTransfer =
-					sourceFileSystem.ListDirectory(sourceDirectoryPath, backParams.bp.SearchCondition, true);
+					sourceFileSystem.ListDirectory(sourceDirectoryPath, backParams.Options.SearchCondition, true);
 			}
 
 			// The enumerator is handled by hand so that it can be disposed in the finally block
@@ -142,7 +142,7 @@ namespace Dalratra.IO
 					{
 						// Without the recursive option, subfolders are neither recorded nor
 						// counted.
-						if (!backParams.bp.Recursive)
+						if (!backParams.Options.Recursive)
 						{
 							continue;
 						}
@@ -159,7 +159,7 @@ namespace Dalratra.IO
 
 						// When the tree is not built up front, the folder is still recorded and
 						// counted here but its contents are not listed by this method.
-						if (backParams.bp.BuildDirectoryTreeBeforeTransfer)
+						if (backParams.Options.BuildDirectoryTreeBeforeTransfer)
 						{
 							BuildDirectoryStructure(
 								sourceFileSystem, 
@@ -180,8 +180,8 @@ namespace Dalratra.IO
 
 						// The listing already received the search condition, but each file is
 						// tested again here; a null condition accepts every file.
-						if ((backParams.bp.SearchCondition == null) ||
-							backParams.bp.SearchCondition.Matches(sourceFileToTransfer))
+						if ((backParams.Options.SearchCondition == null) ||
+							backParams.Options.SearchCondition.Matches(sourceFileToTransfer))
 						{
 							backParams.AggregateFile(sourceFileToTransfer, prefixedDirectoryToTransfer);
 						}

@@ -115,7 +115,7 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 	FileSystem.Worker workerContext = new FileSystem.Worker();
 	workerContext.Aggregate = new List<FileSystem.Entry>();
 	workerContext.MaximumCount = maxConcurrency;
-	workerContext.bp = options;
+	workerContext.Options = options;
 	sourceFileSystem.BeginLoop();
 	destinationFileSystem.BeginLoop();
 	bool threadsStarted = false;
@@ -240,22 +240,22 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 			destinationDirectoryPath[destinationDirectoryPath.Length - 1] != '\\') {
 			destinationDirectoryPath += destinationFileSystem.DirectorySeparators[0];
 		}
-		workerContext.SourceSourceCurrentDirectoryPath = sourceDirectoryPath;
-		workerContext.DestinationSourceCurrentDirectoryPath = destinationDirectoryPath;
+		workerContext.SourceDirectoryPath = sourceDirectoryPath;
+		workerContext.DestinationDirectoryPath = destinationDirectoryPath;
 		// When this call opened the connection itself, the saved directory is not passed on,
 		// because the connection is closed afterwards anyway.
-		workerContext.SourceSourceCurrentDirectory = disconnectSource ? null : sourceCurrentDirectory;
-		workerContext.DestinationSourceCurrentDirectory = disconnectDestination ? null : destinationCurrentDirectory;
+		workerContext.SourceCurrentDirectory = disconnectSource ? null : sourceCurrentDirectory;
+		workerContext.DestinationCurrentDirectory = disconnectDestination ? null : destinationCurrentDirectory;
 		// Zero concurrency runs every transfer on the calling thread and returns null.
 		if(maxConcurrency == 0) {
 			// read the files from one thread.
 			FileSystem.WorkerThread wt = new FileSystem.WorkerThread();
 			wt.ThreadId = -1;
-			wt.ce = workerContext;
-			wt.ᜂ = sourceFileSystem;
-			wt.ᜃ = destinationFileSystem;
-			wt.cf = sourceFileSystem;
-			wt.cg = destinationFileSystem;
+			wt.Context = workerContext;
+			wt.SourceFileSystem = sourceFileSystem;
+			wt.DestinationFileSystem = destinationFileSystem;
+			wt.MainSourceFileSystem = sourceFileSystem;
+			wt.MainDestinationFileSystem = destinationFileSystem;
 			int iterator = 0;
 			// Count is read again on every pass, so entries appended to Aggregate while earlier
 			// entries transfer are still processed.
@@ -275,15 +275,15 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 			for(int index = 0; index < maxConcurrency; index++) {
 				FileSystem.WorkerThread wt = new FileSystem.WorkerThread();
 				wt.ThreadId = index;
-				wt.ce = workerContext;
+				wt.Context = workerContext;
 				// Thread 0 reuses the caller's file systems and disconnects them only if this call
 				// connected them. Every other thread gets its own clones, which it always
 				// disconnects.
 				if(index == 0) {
 					// first one has to be the one specified as the source
 					// file system...
-					wt.ᜂ = sourceFileSystem;
-					wt.ᜃ = destinationFileSystem;
+					wt.SourceFileSystem = sourceFileSystem;
+					wt.DestinationFileSystem = destinationFileSystem;
 					wt.DisconnectSourceFileSystem = disconnectSource;
 					wt.DisconnectDestinationFileSystem = disconnectDestination;
 				} else {
@@ -293,19 +293,19 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 					cloneSourceFileSystemTemp.ThreadId = index;
 					FileSystem cloneDestinationFileSystemTemp = (FileSystem)destinationFileSystem.Clone();
 					cloneDestinationFileSystemTemp.ThreadId = index;
-					wt.ᜂ = cloneSourceFileSystemTemp;
-					wt.ᜃ =  cloneDestinationFileSystemTemp;
+					wt.SourceFileSystem = cloneSourceFileSystemTemp;
+					wt.DestinationFileSystem =  cloneDestinationFileSystemTemp;
 					wt.DisconnectSourceFileSystem = true;
 					wt.DisconnectDestinationFileSystem = true;
 				}
-				wt.cf = sourceFileSystem;
-				wt.cg = destinationFileSystem;
+				wt.MainSourceFileSystem = sourceFileSystem;
+				wt.MainDestinationFileSystem = destinationFileSystem;
 				// Threads are started one at a time while the loop is still running. Entries may
 				// therefore be taken before all threads exist, which is what the initialization
 				// count in WorkerThread accounts for.
 				Thread transferThread = new Thread(new ThreadStart(wt.StartBackgroundThread));
-				trasferFileSystems[index] = new SourceDestinationFileSystemsPair(wt.ᜂ,
-				        wt.ᜃ);
+				trasferFileSystems[index] = new SourceDestinationFileSystemsPair(wt.SourceFileSystem,
+				        wt.DestinationFileSystem);
 				transferThread.Start();
 			}
 			// wait for all threads...
@@ -366,11 +366,11 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 /// </summary>
 private class Worker
 {
-	public string SourceSourceCurrentDirectory;
-	public string SourceSourceCurrentDirectoryPath;
-	public string DestinationSourceCurrentDirectory;
-	public string DestinationSourceCurrentDirectoryPath;
-	public TransferOptions bp;
+	public string SourceCurrentDirectory;
+	public string SourceDirectoryPath;
+	public string DestinationCurrentDirectory;
+	public string DestinationDirectoryPath;
+	public TransferOptions Options;
 	public long TotalSize;
 	public int TotalFiles;
 	public int TransferedFiles;
@@ -407,13 +407,13 @@ private class Worker
 	/// </summary>
 	public void AggregateEntry(Entry entry) {
 		// track recursiveness
-		if(Temporal.ContainsKey(entry.ᜀ.FullName)) {
+		if(Temporal.ContainsKey(entry.File.FullName)) {
 			return;
 		}
 		Aggregate.Add(entry);
-		Temporal.Add(entry.ᜀ.FullName, true);
-		if(entry.ᜀ.IsFile) {
-			TotalSize += entry.ᜀ.Length;
+		Temporal.Add(entry.File.FullName, true);
+		if(entry.File.IsFile) {
+			TotalSize += entry.File.Length;
 		}
 	}
 	/// <summary>
@@ -454,22 +454,22 @@ private class Worker
 private class Entry
 {
 	public Entry(IFileInfo file, Entry parent) {
-		ᜀ = file;
-		bn = parent;
+		File = file;
+		Parent = parent;
 	}
 	/// <summary>
 	/// File entry info.
 	/// </summary>
-	public IFileInfo ᜀ;
+	public IFileInfo File;
 	/// <summary>
 	/// Whether the entry is done.
 	/// </summary>
-	public bool bm;
+	public bool Created;
 	/// <summary>
 	/// null if this is the entry we request the file system to perform recursive traversal with.
 	/// This is for tracking purposes only.
 	/// </summary>
-	public readonly Entry bn;
+	public readonly Entry Parent;
 }
 /// <summary>
 /// Transfer thread state.
@@ -477,28 +477,28 @@ private class Entry
 private partial class WorkerThread
 {
 	private bool GetTransferThreadFileSystems() {
-		lock(ce) {
-			++ ce.InitializedThreads;
+		lock(Context) {
+			++ Context.InitializedThreads;
 			// Counts this thread in under the context lock. Only the thread that brings the count
 			// up to MaximumCount minus ThreadsWaiting sets FileSystemsInitialized and gets true.
 			// For example, with MaximumCount 4 and ThreadsWaiting 1, the third call returns true
 			// and the first two return false.
-			if (ce.InitializedThreads != ce.MaximumCount - ce.ThreadsWaiting) {
+			if (Context.InitializedThreads != Context.MaximumCount - Context.ThreadsWaiting) {
 				return false;
 			}
-			ce.FileSystemsInitialized = true;
+			Context.FileSystemsInitialized = true;
 			return true;
 		}
 	}
-	private string ᜁ;
-	private string cb;
-	private Exception cc;
+	private string currentSourceDirectory;
+	private string currentDestinationDirectory;
+	private Exception lastException;
 	public int ThreadId;
-	public FileSystem.Worker ce;
-	public FileSystem cf;
-	public FileSystem cg;
-	public FileSystem ᜂ;
-	public FileSystem ᜃ;
+	public FileSystem.Worker Context;
+	public FileSystem MainSourceFileSystem;
+	public FileSystem MainDestinationFileSystem;
+	public FileSystem SourceFileSystem;
+	public FileSystem DestinationFileSystem;
 	public bool DisconnectSourceFileSystem;
 	public bool DisconnectDestinationFileSystem;
 }

@@ -22,30 +22,30 @@ namespace Dalratra.IO
 			{
 				// Both file systems are prepared with their own connection and authentication
 				// parameters before any check of the item.
-				FileSystem.ConnectFileSystemForBulkOperations(this.ᜂ, ce.bp.SrcConnectionParameters, ce.bp.SrcAuthenticationParameters);
-				FileSystem.ConnectFileSystemForBulkOperations(this.ᜃ, ce.bp.DestConnectionParameters, ce.bp.DestAuthenticationParameters);
+				FileSystem.ConnectFileSystemForBulkOperations(this.SourceFileSystem, Context.Options.SrcConnectionParameters, Context.Options.SrcAuthenticationParameters);
+				FileSystem.ConnectFileSystemForBulkOperations(this.DestinationFileSystem, Context.Options.DestConnectionParameters, Context.Options.DestAuthenticationParameters);
 
 				#region Check if file is a symbolic link
-				if (item.ᜀ.IsSymlink) 
+				if (item.File.IsSymlink) 
 				{
-					if (ce.bp.SymlinksResolveAction != SymlinksResolveAction.Follow) 
+					if (Context.Options.SymlinksResolveAction != SymlinksResolveAction.Follow) 
 					{
-						if (ce.bp.SymlinksResolveAction == SymlinksResolveAction.Skip) 
+						if (Context.Options.SymlinksResolveAction == SymlinksResolveAction.Skip) 
 							return true;
 
-						String _linkMsg = String.Format("Link '{0}' found.", item.ᜀ.FullName);
+						String _linkMsg = String.Format("Link '{0}' found.", item.File.FullName);
 
 						// The default answer is FollowLink, so if a handler leaves the choice
 						// unchanged the link is followed.
 						TransferConfirmEventArgs _linkConfirmArgs = new TransferConfirmEventArgs(
-							_linkMsg, this.ᜂ, item.ᜀ, this.ᜃ, null,
+							_linkMsg, this.SourceFileSystem, item.File, this.DestinationFileSystem, null,
 							TransferConfirmNextActions.FollowLink, 
 							TransferConfirmNextActions.FollowLink | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, 
 							null, 
 							TransferConfirmReason.SymlinkDetected);
 
-						this.ᜂ.OnTransferConfirm(this.ᜂ, _linkConfirmArgs);
-						this.ᜃ.OnTransferConfirm(this.ᜃ, _linkConfirmArgs);
+						this.SourceFileSystem.OnTransferConfirm(this.SourceFileSystem, _linkConfirmArgs);
+						this.DestinationFileSystem.OnTransferConfirm(this.DestinationFileSystem, _linkConfirmArgs);
 
 						if (_linkConfirmArgs.NextAction == TransferConfirmNextActions.Skip) 
 							return true;
@@ -56,7 +56,7 @@ namespace Dalratra.IO
 					}
 
 					// Links can be followed only if the source file system resolves them
-					if ((this.ᜂ.FileSystemFeatures & Dalratra.IO.FileSystemFeatures.ResolveSymlink) == 0) 
+					if ((this.SourceFileSystem.FileSystemFeatures & Dalratra.IO.FileSystemFeatures.ResolveSymlink) == 0) 
 						return true;
 
 					Boolean _followLink = true;
@@ -64,30 +64,30 @@ namespace Dalratra.IO
 					while (_followLink) 
 					{
 						_followLink = false;
-						String _srcName = item.ᜀ.FullName;
+						String _srcName = item.File.FullName;
 
 						try 
 						{
 							// The link entry is replaced with what it points to; any failure to
 							// resolve it goes to the user, who can retry, skip or cancel.
-							item.ᜀ = this.ᜂ.GetFileInfo(_srcName);
+							item.File = this.SourceFileSystem.GetFileInfo(_srcName);
 						} 
 						catch (System.Exception _xcp) 
 						{
-							NetTrace.WriteLine((TraceEventCache) null, this.ᜂ, TraceEventType.Verbose, 0, String.Format("Error while following the link '{0}': {1}", _srcName, _xcp.Message), "FileSystem");
+							NetTrace.WriteLine((TraceEventCache) null, this.SourceFileSystem, TraceEventType.Verbose, 0, String.Format("Error while following the link '{0}': {1}", _srcName, _xcp.Message), "FileSystem");
 
 							String msg = String.Format("Link '{0}' not found.", _srcName);
 
 							TransferConfirmEventArgs _tranConfirmArgs = new TransferConfirmEventArgs(
-								msg, this.ᜂ, item.ᜀ, this.ᜃ, 
+								msg, this.SourceFileSystem, item.File, this.DestinationFileSystem, 
 								null, 
 								TransferConfirmNextActions.Cancel, 
 								TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, 
 								_xcp, 
 								TransferConfirmReason.LinkNotFound);
 
-							this.ᜂ.OnTransferConfirm(this.ᜂ, _tranConfirmArgs);
-							this.ᜃ.OnTransferConfirm(this.ᜃ, _tranConfirmArgs);
+							this.SourceFileSystem.OnTransferConfirm(this.SourceFileSystem, _tranConfirmArgs);
+							this.DestinationFileSystem.OnTransferConfirm(this.DestinationFileSystem, _tranConfirmArgs);
 
 							if (_tranConfirmArgs.NextAction == TransferConfirmNextActions.Retry) 
 							{
@@ -105,7 +105,7 @@ namespace Dalratra.IO
 				#endregion
 
 				#region Directory transfer code
-				if (item.ᜀ.IsDirectory) 
+				if (item.File.IsDirectory) 
 				{
 					try 
 					{
@@ -114,50 +114,50 @@ namespace Dalratra.IO
 						// When the tree was built beforehand, nothing is listed here, so _infos
 						// stays null and the folder is created if CreateEmptyDirectory is set or
 						// an entry of the tree lies beneath it.
-						if (!ce.bp.BuildDirectoryTreeBeforeTransfer) 
+						if (!Context.Options.BuildDirectoryTreeBeforeTransfer) 
 						{
-							if (!this.ᜂ.ChangeDirectoryBeforeListing) 
+							if (!this.SourceFileSystem.ChangeDirectoryBeforeListing) 
 							{
-								_infos = this.ᜂ.ListDirectory(item.ᜀ.FullName, ce.bp.SearchCondition, ce.bp.Recursive);
+								_infos = this.SourceFileSystem.ListDirectory(item.File.FullName, Context.Options.SearchCondition, Context.Options.Recursive);
 							} 
 							else 
 							{
-								ᜁ = item.ᜀ.FullName;
-								this.ᜂ.SetCurrentDirectory(item.ᜀ.FullName);
-								_infos = this.ᜂ.ListDirectory(ce.bp.SearchCondition, ce.bp.Recursive);
+								currentSourceDirectory = item.File.FullName;
+								this.SourceFileSystem.SetCurrentDirectory(item.File.FullName);
+								_infos = this.SourceFileSystem.ListDirectory(Context.Options.SearchCondition, Context.Options.Recursive);
 							}
 						}
 
 						Boolean _skipped = false;
 
 						// Without Recursive, folders are not processed at all.
-						if (!ce.bp.Recursive) 
+						if (!Context.Options.Recursive) 
 							return true;
 
-						if (ce.bp.CreateEmptyDirectory || (_infos != null && _infos.Count > 0) || (_infos == null && ce.Aggregate.Exists(delegate(FileSystem.Entry e) { return e.bn == item; }))) 
+						if (Context.Options.CreateEmptyDirectory || (_infos != null && _infos.Count > 0) || (_infos == null && Context.Aggregate.Exists(delegate(FileSystem.Entry e) { return e.Parent == item; }))) 
 						{
 							// The lock on the item keeps two workers from creating the same target
-							// folder at once, and the bm flag makes the creation happen only once.
+							// folder at once, and the Created flag makes the creation happen only once.
 							lock (item) 
 							{
 								// Wait until the parent directory has been created
-								if (item.bn != null) 
+								if (item.Parent != null) 
 								{
 									// Spins in 20 ms steps until another worker marks the parent
 									// folder as created, so that no child folder is created before
 									// its parent; if the parent is never marked, this loop never
 									// ends.
-									while (!item.bn.bm) 
+									while (!item.Parent.Created) 
 										Thread.Sleep(20);
 								}
 
-								if (!item.bm) 
+								if (!item.Created) 
 								{
 									// The target path is the destination root plus the part of the
 									// source path that follows the source root. For example, root
 									// "/a" and source "/a/b/c" give the destination root plus
 									// "/b/c".
-									String _destName = ce.DestinationSourceCurrentDirectoryPath + this.ᜃ.NormalizePath(item.ᜀ.FullName.Substring(ce.SourceSourceCurrentDirectoryPath.Length));
+									String _destName = Context.DestinationDirectoryPath + this.DestinationFileSystem.NormalizePath(item.File.FullName.Substring(Context.SourceDirectoryPath.Length));
 									Boolean _retryOnError = true;
 
 									while (_retryOnError) 
@@ -166,11 +166,11 @@ namespace Dalratra.IO
 
 										try 
 										{
-											if (!this.ᜃ.DirectoryExists(_destName)) 
+											if (!this.DestinationFileSystem.DirectoryExists(_destName)) 
 											{
-												if (!this.ᜃ.ChangeDirectoryBeforeFileOperation) 
+												if (!this.DestinationFileSystem.ChangeDirectoryBeforeFileOperation) 
 												{
-													this.ᜃ.CreateDirectory(_destName);
+													this.DestinationFileSystem.CreateDirectory(_destName);
 												} 
 												else 
 												{
@@ -180,37 +180,37 @@ namespace Dalratra.IO
 													// SplitPath gives the parent and the leaf name, so
 													// the folder is created by its name from within its
 													// parent, which becomes the cached current folder.
-													if (_dir.Length > 0 && _dir != cb) 
+													if (_dir.Length > 0 && _dir != currentDestinationDirectory) 
 													{
-														cb = _dir;
-														this.ᜃ.SetCurrentDirectory(cb);
+														currentDestinationDirectory = _dir;
+														this.DestinationFileSystem.SetCurrentDirectory(currentDestinationDirectory);
 													}
 
-													this.ᜃ.CreateDirectory(_name);
+													this.DestinationFileSystem.CreateDirectory(_name);
 												}
 											}
 
 											// The folder is marked done even when it already
 											// existed, so that waiting children are released in
 											// either case.
-											item.bm = true;
+											item.Created = true;
 										} 
 										catch (System.Exception exception) 
 										{
-											NetTrace.WriteLine((TraceEventCache) null, this.ᜂ, TraceEventType.Verbose, 0, String.Format("Error while creating a new directory '{0}': {1}", _destName, exception.Message), "FileSystem");
+											NetTrace.WriteLine((TraceEventCache) null, this.SourceFileSystem, TraceEventType.Verbose, 0, String.Format("Error while creating a new directory '{0}': {1}", _destName, exception.Message), "FileSystem");
 
 											String msg = String.Format("Unable to create directory '{0}'.", _destName);
 
 											TransferConfirmEventArgs _confirmArgs = new TransferConfirmEventArgs(
-												msg, this.ᜂ, item.ᜀ, this.ᜃ, 
-												this.ᜃ.CreateFileInfo(_destName, System.IO.FileAttributes.Directory, 0L), 
+												msg, this.SourceFileSystem, item.File, this.DestinationFileSystem, 
+												this.DestinationFileSystem.CreateFileInfo(_destName, System.IO.FileAttributes.Directory, 0L), 
 												TransferConfirmNextActions.Cancel, 
 												TransferConfirmNextActions.Rename | TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, 
 												exception, 
 												TransferConfirmReason.CannotCreateDirectory);
 
-											this.ᜂ.OnTransferConfirm(this.ᜂ, _confirmArgs);
-											this.ᜃ.OnTransferConfirm(this.ᜃ, _confirmArgs);
+											this.SourceFileSystem.OnTransferConfirm(this.SourceFileSystem, _confirmArgs);
+											this.DestinationFileSystem.OnTransferConfirm(this.DestinationFileSystem, _confirmArgs);
 
 											if (_confirmArgs.NextAction == TransferConfirmNextActions.Retry) 
 											{
@@ -222,7 +222,7 @@ namespace Dalratra.IO
 											{
 												String _dir, _tmp;
 												FileSystemPath.SplitPath(_destName, out _dir, out _tmp);
-												_destName = this.ᜃ.CombinePath(_dir, _confirmArgs.NewName);
+												_destName = this.DestinationFileSystem.CombinePath(_dir, _confirmArgs.NewName);
 												_retryOnError = true;
 												continue;
 											}
@@ -244,12 +244,12 @@ namespace Dalratra.IO
 
 						// Child entries are queued while the shared state is locked, each with
 						// this folder as its parent, so that they wait for it.
-						lock (ce.Aggregate) 
+						lock (Context.Aggregate) 
 						{
 							foreach (IFileInfo _info in _infos) 
 							{
-								if (ce.bp.Recursive || !_info.IsDirectory) 
-									ce.AggregateFile(_info, item);
+								if (Context.Options.Recursive || !_info.IsDirectory) 
+									Context.AggregateFile(_info, item);
 							}
 						}
 					} 
@@ -268,7 +268,7 @@ namespace Dalratra.IO
 
 						// The error is stored and false is returned, so the caller can tell the
 						// item failed.
-						cc = exception;
+						lastException = exception;
 						return false;
 					}
 
@@ -277,18 +277,18 @@ namespace Dalratra.IO
 				#endregion
 
 				// Wait until the parent directory has been created
-				if (item.bn != null) 
+				if (item.Parent != null) 
 				{
 					// Files wait for the parent folder in the same way, because copying into a
 					// target folder that does not exist yet would fail.
-					while (!item.bn.bm) 
+					while (!item.Parent.Created) 
 						Thread.Sleep(20);
 				}
 
 				#region Normal file transfer code
 				try 
 				{
-					String _destName = ce.DestinationSourceCurrentDirectoryPath + this.ᜃ.NormalizePath(item.ᜀ.FullName.Substring(ce.SourceSourceCurrentDirectoryPath.Length));
+					String _destName = Context.DestinationDirectoryPath + this.DestinationFileSystem.NormalizePath(item.File.FullName.Substring(Context.SourceDirectoryPath.Length));
 					IFileInfo _destFileInfo = null;
 					Boolean _retryOnError = false;
 
@@ -304,29 +304,29 @@ namespace Dalratra.IO
 							#region Find destination file
 							if (!_retryOnError) 
 							{
-								if (this.ᜃ.ChangeDirectoryBeforeFileOperation) 
+								if (this.DestinationFileSystem.ChangeDirectoryBeforeFileOperation) 
 								{
-									String _destDir = this.ᜃ.GetDirectoryName(_destName);
+									String _destDir = this.DestinationFileSystem.GetDirectoryName(_destName);
 
-									// cb caches the current destination folder, so
+									// currentDestinationDirectory caches the current destination folder, so
 									// SetCurrentDirectory is called only when the folder changes
 									// between files.
-									if (_destDir != cb) 
+									if (_destDir != currentDestinationDirectory) 
 									{
-										cb = _destDir;
+										currentDestinationDirectory = _destDir;
 
-										if (cb.Length > 0) 
-											this.ᜃ.SetCurrentDirectory(cb);
+										if (currentDestinationDirectory.Length > 0) 
+											this.DestinationFileSystem.SetCurrentDirectory(currentDestinationDirectory);
 									}
 								}
 
-								if (ce.bp.FileExistsResolveAction == FileExistsResolveAction.OverwriteAll) 
+								if (Context.Options.FileExistsResolveAction == FileExistsResolveAction.OverwriteAll) 
 								{
 									_overwrite = true;
 								} 
 								else 
 								{
-									_destFileInfo = this.ᜃ.GetFileInfo(_destName);
+									_destFileInfo = this.DestinationFileSystem.GetFileInfo(_destName);
 
 									if (_destFileInfo == null) 
 									{
@@ -334,7 +334,7 @@ namespace Dalratra.IO
 									} 
 									else 
 									{
-										switch (ce.bp.FileExistsResolveAction) 
+										switch (Context.Options.FileExistsResolveAction) 
 										{
 											case FileExistsResolveAction.Confirm: 
 											{
@@ -342,7 +342,7 @@ namespace Dalratra.IO
 
 												TransferConfirmEventArgs _confirmArgs = new TransferConfirmEventArgs(
 													msg, 
-													this.ᜂ, item.ᜀ, this.ᜃ, 
+													this.SourceFileSystem, item.File, this.DestinationFileSystem, 
 													_destFileInfo, 
 													TransferConfirmNextActions.Cancel, 
 													TransferConfirmNextActions.Overwrite | TransferConfirmNextActions.CheckAndOverwriteFilesWithDifferentSizes | 
@@ -351,8 +351,8 @@ namespace Dalratra.IO
 													null, 
 													TransferConfirmReason.FileAlreadyExists);
 
-												this.ᜂ.OnTransferConfirm(this.ᜂ, _confirmArgs);
-												this.ᜃ.OnTransferConfirm(this.ᜃ, _confirmArgs);
+												this.SourceFileSystem.OnTransferConfirm(this.SourceFileSystem, _confirmArgs);
+												this.DestinationFileSystem.OnTransferConfirm(this.DestinationFileSystem, _confirmArgs);
 
 												if (_confirmArgs.NextAction == TransferConfirmNextActions.Retry) 
 													continue;
@@ -361,7 +361,7 @@ namespace Dalratra.IO
 												{
 													String _dir, _tmp;
 													FileSystemPath.SplitPath(_destName, out _dir, out _tmp);
-													_destName = this.ᜃ.CombinePath(_dir, _confirmArgs.NewName);
+													_destName = this.DestinationFileSystem.CombinePath(_dir, _confirmArgs.NewName);
 													continue;
 												}
 
@@ -371,9 +371,9 @@ namespace Dalratra.IO
 												if (_confirmArgs.NextAction == TransferConfirmNextActions.Overwrite) 
 													_overwrite = true;
 												else if (_confirmArgs.NextAction == TransferConfirmNextActions.CheckAndOverwriteFilesWithDifferentSizes) 
-													_overwrite = _destFileInfo.Length != item.ᜀ.Length;
+													_overwrite = _destFileInfo.Length != item.File.Length;
 												else if (_confirmArgs.NextAction == TransferConfirmNextActions.CheckAndOverwriteOlderFiles) 
-													_overwrite = !(_destFileInfo.LastWriteTime >= item.ᜀ.LastWriteTime);
+													_overwrite = !(_destFileInfo.LastWriteTime >= item.File.LastWriteTime);
 
 												break;
 											}
@@ -391,12 +391,12 @@ namespace Dalratra.IO
 											}
 											case FileExistsResolveAction.OverwriteOlderFiles: 
 											{
-												_overwrite = !(_destFileInfo.LastWriteTime >= item.ᜀ.LastWriteTime);
+												_overwrite = !(_destFileInfo.LastWriteTime >= item.File.LastWriteTime);
 												break;
 											}
 											case FileExistsResolveAction.OverwriteFilesWithDifferentSizes: 
 											{
-												_overwrite = _destFileInfo.Length != item.ᜀ.Length;
+												_overwrite = _destFileInfo.Length != item.File.Length;
 												break;
 											}
 											case FileExistsResolveAction.CustomCompare: 
@@ -404,10 +404,10 @@ namespace Dalratra.IO
 												// CustomCompare needs a comparer; a non-zero result
 												// from it means the files differ and the file is
 												// overwritten.
-												if (ce.bp.Comparer == null) 
+												if (Context.Options.Comparer == null) 
 													throw new ArgumentException("CustomCompare mode selected but the custom Comparer is null reference.");
 
-												_overwrite = ce.bp.Comparer.Compare(item.ᜀ, _destFileInfo) != 0;
+												_overwrite = Context.Options.Comparer.Compare(item.File, _destFileInfo) != 0;
 												break;
 											}
 											default: 
@@ -426,70 +426,70 @@ namespace Dalratra.IO
 							if (!_overwrite) 
 							{
 								// Count this file as skipped
-								cf.totalBytesTransferred += item.ᜀ.Length;
-								cg.totalBytesTransferred += item.ᜀ.Length;
-								cf.filesTransferred++;
-								cg.filesTransferred++;
+								MainSourceFileSystem.totalBytesTransferred += item.File.Length;
+								MainDestinationFileSystem.totalBytesTransferred += item.File.Length;
+								MainSourceFileSystem.filesTransferred++;
+								MainDestinationFileSystem.filesTransferred++;
 
-								FileSystemProgressEventArgs _skipArgs = new FileSystemProgressEventArgs(null, TransferState.FileSkipped, 0L, 0, this.ᜂ, item.ᜀ.FullName, 
-									this.ᜃ, _destName, null, 0L, 0L, item.ᜀ.Length, null);
+								FileSystemProgressEventArgs _skipArgs = new FileSystemProgressEventArgs(null, TransferState.FileSkipped, 0L, 0, this.SourceFileSystem, item.File.FullName, 
+									this.DestinationFileSystem, _destName, null, 0L, 0L, item.File.Length, null);
 
-								cf.OnProgress(_skipArgs);
-								cg.OnProgress(_skipArgs);
+								MainSourceFileSystem.OnProgress(_skipArgs);
+								MainDestinationFileSystem.OnProgress(_skipArgs);
 								break;
 							}
 
 							#region Copy file
-							String _destFile = this.ᜃ.ChangeDirectoryBeforeFileOperation ? this.ᜃ.GetFileName(_destName) : _destName;
-							String _srcFile = item.ᜀ.FullName;
+							String _destFile = this.DestinationFileSystem.ChangeDirectoryBeforeFileOperation ? this.DestinationFileSystem.GetFileName(_destName) : _destName;
+							String _srcFile = item.File.FullName;
 
-							if (this.ᜂ.ChangeDirectoryBeforeFileOperation) 
+							if (this.SourceFileSystem.ChangeDirectoryBeforeFileOperation) 
 							{
-								String _srcDir = this.ᜂ.GetDirectoryName(_srcFile);
+								String _srcDir = this.SourceFileSystem.GetDirectoryName(_srcFile);
 
-								// ᜁ caches the current source folder in the same way. Once the
+								// currentSourceDirectory caches the current source folder in the same way. Once the
 								// folder is entered, only the bare file name is passed on.
-								if (_srcDir != ᜁ) 
+								if (_srcDir != currentSourceDirectory) 
 								{
-									ᜁ = _srcDir;
+									currentSourceDirectory = _srcDir;
 
-									if (ᜁ.Length > 0) 
-										this.ᜂ.SetCurrentDirectory(ᜁ);
+									if (currentSourceDirectory.Length > 0) 
+										this.SourceFileSystem.SetCurrentDirectory(currentSourceDirectory);
 								}
 
-								_srcFile = item.ᜀ.Name;
+								_srcFile = item.File.Name;
 							}
 
 							// The file system counters are set to the running totals from before
 							// this file is added, so the progress that CopyTo reports is measured
 							// from where the whole transfer stood.
-							this.ᜂ.totalBytesTransferred = cf.totalBytesTransferred;
-							this.ᜂ.filesTransferred = cf.filesTransferred;
-							this.ᜃ.totalBytesTransferred = cg.totalBytesTransferred;
-							this.ᜃ.filesTransferred = cg.filesTransferred;
-							this.ᜂ.CopyTo(_srcFile, item.ᜀ.Length, this.ᜃ, _destFile);
+							this.SourceFileSystem.totalBytesTransferred = MainSourceFileSystem.totalBytesTransferred;
+							this.SourceFileSystem.filesTransferred = MainSourceFileSystem.filesTransferred;
+							this.DestinationFileSystem.totalBytesTransferred = MainDestinationFileSystem.totalBytesTransferred;
+							this.DestinationFileSystem.filesTransferred = MainDestinationFileSystem.filesTransferred;
+							this.SourceFileSystem.CopyTo(_srcFile, item.File.Length, this.DestinationFileSystem, _destFile);
 
-							if (ce.bp.SetFileDateTime) 
-								this.ᜃ.SetLastWriteTime(_destFile, item.ᜀ.LastWriteTime);
+							if (Context.Options.SetFileDateTime) 
+								this.DestinationFileSystem.SetLastWriteTime(_destFile, item.File.LastWriteTime);
 
-							cf.totalBytesTransferred += item.ᜀ.Length;
-							cg.totalBytesTransferred += item.ᜀ.Length;
-							cf.filesTransferred++;
-							cg.filesTransferred++;
+							MainSourceFileSystem.totalBytesTransferred += item.File.Length;
+							MainDestinationFileSystem.totalBytesTransferred += item.File.Length;
+							MainSourceFileSystem.filesTransferred++;
+							MainDestinationFileSystem.filesTransferred++;
 							#endregion
 
 							#region Move file
-							if (ce.bp.MoveFiles) 
+							if (Context.Options.MoveFiles) 
 							{
-								FileSystemProgressEventArgs _deleteArgs = new FileSystemProgressEventArgs(null, TransferState.DeletingFile, 0L, 0, this.ᜂ, item.ᜀ.FullName, 
-									this.ᜃ, _destName, null, 0L, 0L, item.ᜀ.Length, null);
+								FileSystemProgressEventArgs _deleteArgs = new FileSystemProgressEventArgs(null, TransferState.DeletingFile, 0L, 0, this.SourceFileSystem, item.File.FullName, 
+									this.DestinationFileSystem, _destName, null, 0L, 0L, item.File.Length, null);
 
-								cf.OnProgress(_deleteArgs);
+								MainSourceFileSystem.OnProgress(_deleteArgs);
 
 								// A progress handler can set Skip to keep the source file; in that
 								// case the copy stays and nothing is deleted.
 								if (!_deleteArgs.Skip) 
-									this.ᜂ.DeleteFile(_srcFile);
+									this.SourceFileSystem.DeleteFile(_srcFile);
 							}
 							#endregion
 
@@ -497,7 +497,7 @@ namespace Dalratra.IO
 						}  
 						catch (System.Exception exception) 
 						{
-							NetTrace.WriteLine((TraceEventCache) null, this.ᜂ, TraceEventType.Verbose, 0, String.Format("Error while transfer file '{0}': {1}", _destName, exception.Message), "FileSystem");
+							NetTrace.WriteLine((TraceEventCache) null, this.SourceFileSystem, TraceEventType.Verbose, 0, String.Format("Error while transfer file '{0}': {1}", _destName, exception.Message), "FileSystem");
 
 							// Errors that were already decided, such as a cancel, pass through
 							// without a second confirmation.
@@ -508,18 +508,18 @@ namespace Dalratra.IO
 
 							IFileInfo _confirmDestInfo = _destFileInfo;
 							if (_confirmDestInfo == null) 
-								_confirmDestInfo = this.ᜃ.CreateFileInfo(_destName, System.IO.FileAttributes.Normal, item.ᜀ.Length);
+								_confirmDestInfo = this.DestinationFileSystem.CreateFileInfo(_destName, System.IO.FileAttributes.Normal, item.File.Length);
 
 							TransferConfirmEventArgs _confirmArgs = new TransferConfirmEventArgs(
-								msg, this.ᜂ, item.ᜀ, this.ᜃ, 
+								msg, this.SourceFileSystem, item.File, this.DestinationFileSystem, 
 								_confirmDestInfo, 
 								TransferConfirmNextActions.Cancel, 
 								TransferConfirmNextActions.Rename | TransferConfirmNextActions.Retry | TransferConfirmNextActions.Skip | TransferConfirmNextActions.Cancel, 
 								exception,
 								TransferConfirmReason.FileTransferFailed);
 
-							this.ᜂ.OnTransferConfirm(this.ᜂ, _confirmArgs);
-							this.ᜃ.OnTransferConfirm(this.ᜃ, _confirmArgs);
+							this.SourceFileSystem.OnTransferConfirm(this.SourceFileSystem, _confirmArgs);
+							this.DestinationFileSystem.OnTransferConfirm(this.DestinationFileSystem, _confirmArgs);
 
 							if (_confirmArgs.NextAction == TransferConfirmNextActions.Retry) 
 							{
@@ -531,11 +531,11 @@ namespace Dalratra.IO
 							{
 								// A rooted new name replaces the whole path; a relative one is put
 								// in the same folder.
-								if (!this.ᜃ.IsPathRooted(_confirmArgs.NewName)) 
+								if (!this.DestinationFileSystem.IsPathRooted(_confirmArgs.NewName)) 
 								{
 									String _dir, _tmp;
 									FileSystemPath.SplitPath(_destName, out _dir, out _tmp);
-									_destName = this.ᜃ.CombinePath(_dir, _confirmArgs.NewName);
+									_destName = this.DestinationFileSystem.CombinePath(_dir, _confirmArgs.NewName);
 								} 
 								else 
 								{
@@ -550,16 +550,16 @@ namespace Dalratra.IO
 								throw new FileOperationException(msg, exception, FileOperationExceptionStatus.TransferFailed);
 
 							// Count this file as skipped
-							cf.totalBytesTransferred += item.ᜀ.Length;
-							cg.totalBytesTransferred += item.ᜀ.Length;
-							cf.filesTransferred++;
-							cg.filesTransferred++;
+							MainSourceFileSystem.totalBytesTransferred += item.File.Length;
+							MainDestinationFileSystem.totalBytesTransferred += item.File.Length;
+							MainSourceFileSystem.filesTransferred++;
+							MainDestinationFileSystem.filesTransferred++;
 
-							FileSystemProgressEventArgs _skipArgs = new FileSystemProgressEventArgs(null, TransferState.FileSkipped, 0L, 0, this.ᜂ, item.ᜀ.FullName, 
-								this.ᜃ, _destName, null, 0L, 0L, item.ᜀ.Length, null);
+							FileSystemProgressEventArgs _skipArgs = new FileSystemProgressEventArgs(null, TransferState.FileSkipped, 0L, 0, this.SourceFileSystem, item.File.FullName, 
+								this.DestinationFileSystem, _destName, null, 0L, 0L, item.File.Length, null);
 
-							cf.OnProgress(_skipArgs);
-							cg.OnProgress(_skipArgs);
+							MainSourceFileSystem.OnProgress(_skipArgs);
+							MainDestinationFileSystem.OnProgress(_skipArgs);
 							break;
 						}
 					}
@@ -577,7 +577,7 @@ namespace Dalratra.IO
 					if (_fileException != null && _fileException.Status == FileOperationExceptionStatus.OperationCanceled) 
 						return true;
 
-					cc = exception;
+					lastException = exception;
 					return false;
 				}
 				#endregion

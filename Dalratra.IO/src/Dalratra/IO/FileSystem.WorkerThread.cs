@@ -27,40 +27,40 @@ namespace Dalratra.IO
 			public void StartBackgroundThread()
 			{
 				FileSystem.Entry item;
-				IRemoteFileSystem remote;
-				IRemoteFileSystem remote2;
+				IRemoteFileSystem remoteSource;
+				IRemoteFileSystem remoteDestination;
 
 				try
 				{
 					while (true)
 					{
-						if (this.ᜂ.loopState == LoopState.Stopped || this.ᜃ.loopState == LoopState.Stopped)
+						if (this.SourceFileSystem.loopState == LoopState.Stopped || this.DestinationFileSystem.loopState == LoopState.Stopped)
 							break;
 
-						if (this.cf.loopState == LoopState.Stopped || this.cg.loopState == LoopState.Stopped)
+						if (this.MainSourceFileSystem.loopState == LoopState.Stopped || this.MainDestinationFileSystem.loopState == LoopState.Stopped)
 							break;
 
 						// The loop stops once active plus finished workers reach the total, or
 						// when the shared flag is set.
-						if (this.ce.InitializedThreads + this.ce.ThreadsWaiting >= this.ce.MaximumCount || this.ce.FileSystemsInitialized)
+						if (this.Context.InitializedThreads + this.Context.ThreadsWaiting >= this.Context.MaximumCount || this.Context.FileSystemsInitialized)
 							break;
 
-						if (this.ᜂ.loopState != LoopState.Running && this.ᜂ.loopState != LoopState.Idle)
+						if (this.SourceFileSystem.loopState != LoopState.Running && this.SourceFileSystem.loopState != LoopState.Idle)
 						{
 							Thread.Sleep(200);
 							continue;
 						}
 
-						item = this.ce.GetAggregateEntry();
+						item = this.Context.GetAggregateEntry();
 
 						if (item == null)
 						{
 							// The first empty poll moves both file systems to the idle state, and
 							// the loop can end here; later empty polls only sleep.
-							if (this.ᜂ.loopState != LoopState.Idle)
+							if (this.SourceFileSystem.loopState != LoopState.Idle)
 							{
-								this.ᜂ.loopState = LoopState.Idle;
-								this.ᜃ.loopState = LoopState.Idle;
+								this.SourceFileSystem.loopState = LoopState.Idle;
+								this.DestinationFileSystem.loopState = LoopState.Idle;
 
 								if (GetTransferThreadFileSystems())
 									break;
@@ -70,17 +70,17 @@ namespace Dalratra.IO
 							continue;
 						}
 
-						if (this.ᜂ.loopState == LoopState.Idle)
+						if (this.SourceFileSystem.loopState == LoopState.Idle)
 						{
-							this.ᜂ.loopState = LoopState.Running;
-							this.ᜃ.loopState = LoopState.Running;
+							this.SourceFileSystem.loopState = LoopState.Running;
+							this.DestinationFileSystem.loopState = LoopState.Running;
 							// The counter is decremented when an idle worker takes a new item, so
 							// it must have been incremented when this worker went idle, or the
 							// exit test would count the worker twice. The context lock is the one
 							// the increment takes, so concurrent changes are not lost.
-							lock (this.ce)
+							lock (this.Context)
 							{
-								this.ce.InitializedThreads--;
+								this.Context.InitializedThreads--;
 							}
 						}
 
@@ -93,7 +93,7 @@ namespace Dalratra.IO
 				}
 				catch (Exception e)
 				{
-					NetTrace.WriteLine((TraceEventCache) null, (object) this.ᜂ, TraceEventType.Verbose, 0, "Error while starting a thread: " + e.Message, "FileSystem");
+					NetTrace.WriteLine((TraceEventCache) null, this.SourceFileSystem, TraceEventType.Verbose, 0, "Error while starting a thread: " + e.Message, "FileSystem");
 
 					FileOperationException ex = e as FileOperationException;
 
@@ -101,7 +101,7 @@ namespace Dalratra.IO
 					// see a null error for a cancelled run.
 					if ((ex == null) || (ex.Status != FileOperationExceptionStatus.OperationCanceled))
 					{
-						this.cc = e;
+						this.lastException = e;
 					}
 				} // end of catch
 
@@ -111,13 +111,13 @@ namespace Dalratra.IO
 				// ignored so completion is still reported.
 				if (this.DisconnectSourceFileSystem)
 				{
-					remote = this.ᜂ as IRemoteFileSystem;
+					remoteSource = this.SourceFileSystem as IRemoteFileSystem;
 
-					if (remote != null)
+					if (remoteSource != null)
 					{
 						try
 						{
-							remote.Disconnect();
+							remoteSource.Disconnect();
 						}
 						catch
 						{ } // end of catch
@@ -126,13 +126,13 @@ namespace Dalratra.IO
 
 				if (this.DisconnectDestinationFileSystem)
 				{
-					remote2 = this.ᜃ as IRemoteFileSystem;
+					remoteDestination = this.DestinationFileSystem as IRemoteFileSystem;
 
-					if (remote2 != null)
+					if (remoteDestination != null)
 					{
 						try
 						{
-							remote2.Disconnect();
+							remoteDestination.Disconnect();
 						}
 						catch
 						{ } // end of catch
@@ -141,61 +141,61 @@ namespace Dalratra.IO
 
 				#endregion
 
-				this.cf.OnThreadCompleted(new ThreadCompletedEventArgs(this.ᜂ, this.cc));
-				this.cg.OnThreadCompleted(new ThreadCompletedEventArgs(this.ᜃ, this.cc));
+				this.MainSourceFileSystem.OnThreadCompleted(new ThreadCompletedEventArgs(this.SourceFileSystem, this.lastException));
+				this.MainDestinationFileSystem.OnThreadCompleted(new ThreadCompletedEventArgs(this.DestinationFileSystem, this.lastException));
 
-				lock (this.ce)
+				lock (this.Context)
 				{
-					this.ce.ThreadsWaiting++;
+					this.Context.ThreadsWaiting++;
 
 					// Only the worker that brings the finished count up to the total thread count
 					// runs the shared cleanup below; the others leave after reporting their own
 					// completion.
-					if (this.ce.ThreadsWaiting != this.ce.MaximumCount)
+					if (this.Context.ThreadsWaiting != this.Context.MaximumCount)
 						return;
 
-					if (this.ce.SourceSourceCurrentDirectory != null && (this.cf.ChangeDirectoryBeforeFileOperation || this.cf.ChangeDirectoryBeforeListing))
+					if (this.Context.SourceCurrentDirectory != null && (this.MainSourceFileSystem.ChangeDirectoryBeforeFileOperation || this.MainSourceFileSystem.ChangeDirectoryBeforeListing))
 					{
 						try
 						{
-							this.cf.SetCurrentDirectory(this.ce.SourceSourceCurrentDirectory);
+							this.MainSourceFileSystem.SetCurrentDirectory(this.Context.SourceCurrentDirectory);
 						}
 						catch
 						{ }
 					}
 
-					if (this.ce.DestinationSourceCurrentDirectory != null && (this.cg.ChangeDirectoryBeforeFileOperation || this.cg.ChangeDirectoryBeforeListing))
+					if (this.Context.DestinationCurrentDirectory != null && (this.MainDestinationFileSystem.ChangeDirectoryBeforeFileOperation || this.MainDestinationFileSystem.ChangeDirectoryBeforeListing))
 					{
 						try
 						{
-							this.cg.SetCurrentDirectory(this.ce.DestinationSourceCurrentDirectory);
+							this.MainDestinationFileSystem.SetCurrentDirectory(this.Context.DestinationCurrentDirectory);
 						}
 						catch
 						{ }
 					}
 
-					this.cf.OnThreadsCompleted(new ThreadsCompletedEventArgs());
-					this.cg.OnThreadsCompleted(new ThreadsCompletedEventArgs());
+					this.MainSourceFileSystem.OnThreadsCompleted(new ThreadsCompletedEventArgs());
+					this.MainDestinationFileSystem.OnThreadsCompleted(new ThreadsCompletedEventArgs());
 
-					this.cf.totalSize = 0L;
-					this.cf.totalFiles = 0;
-					this.cf.totalBytesTransferred = 0L;
-					this.cf.filesTransferred = 0;
+					this.MainSourceFileSystem.totalSize = 0L;
+					this.MainSourceFileSystem.totalFiles = 0;
+					this.MainSourceFileSystem.totalBytesTransferred = 0L;
+					this.MainSourceFileSystem.filesTransferred = 0;
 
-					this.cg.totalSize = 0L;
-					this.cg.totalFiles = 0;
-					this.cg.totalBytesTransferred = 0L;
-					this.cg.filesTransferred = 0;
+					this.MainDestinationFileSystem.totalSize = 0L;
+					this.MainDestinationFileSystem.totalFiles = 0;
+					this.MainDestinationFileSystem.totalBytesTransferred = 0L;
+					this.MainDestinationFileSystem.filesTransferred = 0;
 
-					this.cf.EndLoop();
-					this.cf.loopState = LoopState.Running;
+					this.MainSourceFileSystem.EndLoop();
+					this.MainSourceFileSystem.loopState = LoopState.Running;
 
-					this.cg.EndLoop();
-					this.cg.loopState = LoopState.Running;
+					this.MainDestinationFileSystem.EndLoop();
+					this.MainDestinationFileSystem.loopState = LoopState.Running;
 
 					// Signalled last, after the directories and counters are reset, so waiting
 					// code sees the final state.
-					this.ce.Monitor.Set();
+					this.Context.Monitor.Set();
 				}
 			}
 		}

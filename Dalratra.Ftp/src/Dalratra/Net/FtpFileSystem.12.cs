@@ -216,7 +216,7 @@ namespace Dalratra.Net
 
 		public override char[] InvalidPathChars
 		{
-			get { return (char[])FileSystemPath.RemoteInvalidChars2.Clone(); }
+			get { return (char[])FileSystemPath.RemoteInvalidChars.Clone(); }
 		}
 
 		public override string CombinePath(string path1, string path2)

@@ -207,7 +207,7 @@ namespace Dalratra.Net {
 				throw new ArgumentException("Command has zero length.", "command");
 
 			if (remotePath != null) {
-				if (remotePath.IndexOfAny(FileSystemPath.RemoteInvalidChars2) >= 0)
+				if (remotePath.IndexOfAny(FileSystemPath.RemoteInvalidChars) >= 0)
 					throw new ArgumentException("Illegal characters in path.", "remotePath");
 				if (remotePath.Length == 0)
 					throw new ArgumentException("Path cannot be empty.", "remotePath");

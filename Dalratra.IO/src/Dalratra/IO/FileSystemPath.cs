@@ -13,7 +13,7 @@ namespace Dalratra.IO
         /// path check picks up the new set.
         /// </summary>
         internal static char[] LocalInvalidChars = Path.GetInvalidPathChars();
-        internal static readonly char[] RemoteInvalidChars2 = new char[] { '\0', '\b', '\x0010', '\x0011', '\x0012', '\x0014', '\x0015', '\x0016', '\x0017', '\x0018', '\x0019' };
+        internal static readonly char[] RemoteInvalidChars = new char[] { '\0', '\b', '\x0010', '\x0011', '\x0012', '\x0014', '\x0015', '\x0016', '\x0017', '\x0018', '\x0019' };
 
         /// <summary>
         /// Transforms mask into a <see cref="Regex"/> object, allowing to check whether a strings matches the pattern.
@@ -136,10 +136,10 @@ namespace Dalratra.IO
             // Both strings are non-blank here, so indexing the first and last characters cannot go
             // out of range.
             int length = path1.Length;
-            char ch = path2[0];
-            char ch2 = path1[length - 1];
-            bool path2Rooted = (ch == '/') || (ch == '\\');
-            if ((ch2 == '/') || (ch2 == '\\'))
+            char path2First = path2[0];
+            char path1Last = path1[length - 1];
+            bool path2Rooted = (path2First == '/') || (path2First == '\\');
+            if ((path1Last == '/') || (path1Last == '\\'))
             {
                 if (path2Rooted)
                 {
@@ -151,7 +151,7 @@ namespace Dalratra.IO
             }
             // A trailing '.' is treated as a current-directory mark only when alone or right after
             // a separator; "file." falls through to a normal join.
-            if (ch2 == '.')
+            if (path1Last == '.')
             {
                 if (length == 1)
                 {
@@ -162,8 +162,8 @@ namespace Dalratra.IO
                     }
                     return path2;
                 }
-                char ch3 = path1[length - 2];
-                if ((ch3 == '/') || (ch3 == '\\'))
+                char path1BeforeLast = path1[length - 2];
+                if ((path1BeforeLast == '/') || (path1BeforeLast == '\\'))
                 {
                     // path1 ends with a current directory mark which is dropped.
                     if (path2Rooted)
@@ -275,7 +275,7 @@ namespace Dalratra.IO
             }
             // Remote checks use a fixed table instead of the platform's local list, so remote
             // paths are judged the same on every host.
-            if (path.IndexOfAny(RemoteInvalidChars2) >= 0)
+            if (path.IndexOfAny(RemoteInvalidChars) >= 0)
             {
                 throw new ArgumentException("Illegal characters in path.", paramName);
             }
@@ -296,7 +296,7 @@ namespace Dalratra.IO
             {
                 throw new ArgumentNullException(paramName, "Path cannot be null.");
             }
-            if (path.IndexOfAny(RemoteInvalidChars2) >= 0)
+            if (path.IndexOfAny(RemoteInvalidChars) >= 0)
             {
                 throw new ArgumentException("Illegal characters in path.", paramName);
             }
@@ -352,25 +352,25 @@ namespace Dalratra.IO
         public static bool SplitPath(string path, out string directoryName, out string fileName)
         {
             ValidateRemotePath(path, "path");
-            int length = path.LastIndexOfAny(PathSeparators);
+            int separatorIndex = path.LastIndexOfAny(PathSeparators);
             // Returns false for a bare name, yet still fills both outputs so callers can use them
             // either way.
-            if (length == -1)
+            if (separatorIndex == -1)
             {
                 directoryName = string.Empty;
                 fileName = path;
                 return false;
             }
-            if (length == 0)
+            if (separatorIndex == 0)
             {
                 // Same root rule as GetRemoteDirectoryName: "/a" splits into "/" and "a".
                 directoryName = path.Substring(0, 1);
             }
             else
             {
-                directoryName = path.Substring(0, length);
+                directoryName = path.Substring(0, separatorIndex);
             }
-            fileName = path.Substring(length + 1);
+            fileName = path.Substring(separatorIndex + 1);
             return true;
         }
     }

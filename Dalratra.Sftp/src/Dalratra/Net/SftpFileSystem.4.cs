@@ -524,7 +524,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return FileSystemPath.RemoteInvalidChars2;
+				return FileSystemPath.RemoteInvalidChars;
 			}
 		}
 

@@ -72,7 +72,7 @@ namespace Dalratra.IO
 			FileSystem destinationFileSystem, 
 			Entry prefixedDirectoryToTransfer, 
 			string sourceDirectoryPath, 
-			Worker backParams)
+			Worker workerContext)
 		{
 			IFileInfoCollection sourceFilesToTransfer = null;
 			IFileInfo sourceFileToTransfer = null;
@@ -111,12 +111,12 @@ namespace Dalratra.IO
 			{
 				sourceFileSystem.SetCurrentDirectory(sourceDirectoryPath);
 				sourceFilesToTransfer =
-					sourceFileSystem.ListDirectory(backParams.Options.SearchCondition, true);
+					sourceFileSystem.ListDirectory(workerContext.Options.SearchCondition, true);
 			}
 			else
 			{
 				sourceFilesToTransfer =
-					sourceFileSystem.ListDirectory(sourceDirectoryPath, backParams.Options.SearchCondition, true);
+					sourceFileSystem.ListDirectory(sourceDirectoryPath, workerContext.Options.SearchCondition, true);
 			}
 
 			// The enumerator is handled by hand so that it can be disposed in the finally block
@@ -142,7 +142,7 @@ namespace Dalratra.IO
 					{
 						// Without the recursive option, subfolders are neither recorded nor
 						// counted.
-						if (!backParams.Options.Recursive)
+						if (!workerContext.Options.Recursive)
 						{
 							continue;
 						}
@@ -153,20 +153,20 @@ namespace Dalratra.IO
 							sourceFileToTransfer,
 							prefixedDirectoryToTransfer);
 
-						backParams.AggregateEntry(prefixedDirectoryToCreate);
+						workerContext.AggregateEntry(prefixedDirectoryToCreate);
 
-						backParams.DirectoryCount += 1;
+						workerContext.DirectoryCount += 1;
 
 						// When the tree is not built up front, the folder is still recorded and
 						// counted here but its contents are not listed by this method.
-						if (backParams.Options.BuildDirectoryTreeBeforeTransfer)
+						if (workerContext.Options.BuildDirectoryTreeBeforeTransfer)
 						{
 							BuildDirectoryStructure(
 								sourceFileSystem, 
 								destinationFileSystem, 
 								prefixedDirectoryToCreate, 
 								sourceFileToTransfer.FullName, 
-								backParams);
+								workerContext);
 						}
 					}
 					else
@@ -180,10 +180,10 @@ namespace Dalratra.IO
 
 						// The listing already received the search condition, but each file is
 						// tested again here; a null condition accepts every file.
-						if ((backParams.Options.SearchCondition == null) ||
-							backParams.Options.SearchCondition.Matches(sourceFileToTransfer))
+						if ((workerContext.Options.SearchCondition == null) ||
+							workerContext.Options.SearchCondition.Matches(sourceFileToTransfer))
 						{
-							backParams.AggregateFile(sourceFileToTransfer, prefixedDirectoryToTransfer);
+							workerContext.AggregateFile(sourceFileToTransfer, prefixedDirectoryToTransfer);
 						}
 					}
 				}

@@ -301,7 +301,7 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 				wt.MainSourceFileSystem = sourceFileSystem;
 				wt.MainDestinationFileSystem = destinationFileSystem;
 				// Threads are started one at a time while the loop is still running. Entries may
-				// therefore be taken before all threads exist, which is what the initialization
+				// therefore be taken before all threads exist, which is what the idle
 				// count in WorkerThread accounts for.
 				Thread transferThread = new Thread(new ThreadStart(wt.StartBackgroundThread));
 				trasferFileSystems[index] = new SourceDestinationFileSystemsPair(wt.SourceFileSystem,
@@ -375,9 +375,9 @@ private class Worker
 	public int TotalFiles;
 	public int TransferedFiles;
 	/// <summary>
-	/// Set once the transfer threads have their file systems ready.
+	/// Set once every running transfer thread is idle.
 	/// </summary>
-	public bool FileSystemsInitialized;
+	public bool AllThreadsIdle;
 	/// <summary>
 	/// Event the caller waits on until the transfer completes.
 	/// </summary>
@@ -387,15 +387,15 @@ private class Worker
 	/// same item given twice. The default string comparer is ordinal and case-sensitive, so names
 	/// that differ only in case count as different entries.
 	/// </summary>
-	private readonly Dictionary<string, bool> Temporal = new Dictionary<string, bool>();
+	private readonly Dictionary<string, bool> aggregatedNames = new Dictionary<string, bool>();
 	public void AggregateFile(IFileInfo file, Entry parent) {
 		// track recursiveness
-		if(Temporal.ContainsKey(file.FullName)) {
+		if(aggregatedNames.ContainsKey(file.FullName)) {
 			string message = string.Format("Recursive link or duplicate item '{0}' detected.", file.FullName);
 			throw new FileOperationException(message, FileOperationExceptionStatus.RecursiveLinkDetected);
 		}
 		Aggregate.Add(new Entry(file, parent));
-		Temporal.Add(file.FullName, true);
+		aggregatedNames.Add(file.FullName, true);
 		if(file.IsFile) {
 			TotalSize += file.Length;
 			++ TotalFiles;
@@ -407,11 +407,11 @@ private class Worker
 	/// </summary>
 	public void AggregateEntry(Entry entry) {
 		// track recursiveness
-		if(Temporal.ContainsKey(entry.File.FullName)) {
+		if(aggregatedNames.ContainsKey(entry.File.FullName)) {
 			return;
 		}
 		Aggregate.Add(entry);
-		Temporal.Add(entry.File.FullName, true);
+		aggregatedNames.Add(entry.File.FullName, true);
 		if(entry.File.IsFile) {
 			TotalSize += entry.File.Length;
 		}
@@ -435,13 +435,13 @@ private class Worker
 		}
 	}
 	/// <summary>
-	/// Number of transfer threads waiting.
+	/// Number of transfer threads that have finished.
 	/// </summary>
-	public int ThreadsWaiting;
+	public int FinishedThreads;
 	/// <summary>
-	/// Number of transfer threads that requested their file systems.
+	/// Number of idle transfer threads.
 	/// </summary>
-	public int InitializedThreads;
+	public int IdleThreads;
 	/// <summary>
 	/// Maximum concurrent transfer threads.
 	/// </summary>
@@ -476,17 +476,17 @@ private class Entry
 /// </summary>
 private partial class WorkerThread
 {
-	private bool GetTransferThreadFileSystems() {
+	private bool CountThreadAsIdle() {
 		lock(Context) {
-			++ Context.InitializedThreads;
+			++ Context.IdleThreads;
 			// Counts this thread in under the context lock. Only the thread that brings the count
-			// up to MaximumCount minus ThreadsWaiting sets FileSystemsInitialized and gets true.
-			// For example, with MaximumCount 4 and ThreadsWaiting 1, the third call returns true
+			// up to MaximumCount minus FinishedThreads sets AllThreadsIdle and gets true.
+			// For example, with MaximumCount 4 and FinishedThreads 1, the third call returns true
 			// and the first two return false.
-			if (Context.InitializedThreads != Context.MaximumCount - Context.ThreadsWaiting) {
+			if (Context.IdleThreads != Context.MaximumCount - Context.FinishedThreads) {
 				return false;
 			}
-			Context.FileSystemsInitialized = true;
+			Context.AllThreadsIdle = true;
 			return true;
 		}
 	}

@@ -42,7 +42,7 @@ namespace Dalratra.IO
 
 						// The loop stops once active plus finished workers reach the total, or
 						// when the shared flag is set.
-						if (this.Context.InitializedThreads + this.Context.ThreadsWaiting >= this.Context.MaximumCount || this.Context.FileSystemsInitialized)
+						if (this.Context.IdleThreads + this.Context.FinishedThreads >= this.Context.MaximumCount || this.Context.AllThreadsIdle)
 							break;
 
 						if (this.SourceFileSystem.loopState != LoopState.Running && this.SourceFileSystem.loopState != LoopState.Idle)
@@ -62,7 +62,7 @@ namespace Dalratra.IO
 								this.SourceFileSystem.loopState = LoopState.Idle;
 								this.DestinationFileSystem.loopState = LoopState.Idle;
 
-								if (GetTransferThreadFileSystems())
+								if (CountThreadAsIdle())
 									break;
 							}
 
@@ -80,13 +80,13 @@ namespace Dalratra.IO
 							// the increment takes, so concurrent changes are not lost.
 							lock (this.Context)
 							{
-								this.Context.InitializedThreads--;
+								this.Context.IdleThreads--;
 							}
 						}
 
 						if (!TransferFile(item))
 						{
-							GetTransferThreadFileSystems();
+							CountThreadAsIdle();
 							break;
 						}
 					}
@@ -146,12 +146,12 @@ namespace Dalratra.IO
 
 				lock (this.Context)
 				{
-					this.Context.ThreadsWaiting++;
+					this.Context.FinishedThreads++;
 
 					// Only the worker that brings the finished count up to the total thread count
 					// runs the shared cleanup below; the others leave after reporting their own
 					// completion.
-					if (this.Context.ThreadsWaiting != this.Context.MaximumCount)
+					if (this.Context.FinishedThreads != this.Context.MaximumCount)
 						return;
 
 					if (this.Context.SourceCurrentDirectory != null && (this.MainSourceFileSystem.ChangeDirectoryBeforeFileOperation || this.MainSourceFileSystem.ChangeDirectoryBeforeListing))

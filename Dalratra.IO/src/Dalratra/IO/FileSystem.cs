@@ -992,11 +992,11 @@ namespace Dalratra.IO
                     // name.
                     if(ChangeDirectoryBeforeFileOperation || ChangeDirectoryBeforeListing)
                     {
-                        string rootRemoteDirectory = GetDirectoryName(path);
-                        SetCurrentDirectory(rootRemoteDirectory);
+                        string parentDirectory = GetDirectoryName(path);
+                        SetCurrentDirectory(parentDirectory);
                         // If the parent is already the directory to return to, the restore at the
                         // end is not needed.
-                        returnedToOldDirectory = rootRemoteDirectory == oldDirectory;
+                        returnedToOldDirectory = parentDirectory == oldDirectory;
                         DeleteDirectory(GetFileName(path));
                     }
                     else

@@ -132,8 +132,7 @@ namespace Dalratra.IO
 			string path, FileAttributes attrs, long size)
 		{
 			// Builds the entry from the given values only; the disk is not consulted.
-			DiskFileInfo info = new DiskFileInfo(path, attrs, size);
-			return info;
+			return new DiskFileInfo(path, attrs, size);
 		}
 
 		/// <summary>
@@ -331,8 +330,7 @@ namespace Dalratra.IO
 		{
 			// FileMode.Create truncates an existing file. The caller owns the returned stream and
 			// must dispose it.
-			Stream stream = new FileStream(filePath, FileMode.Create, FileAccess.Write);
-			return stream;
+			return new FileStream(filePath, FileMode.Create, FileAccess.Write);
 		}
 
 		/// <summary>
@@ -343,8 +341,7 @@ namespace Dalratra.IO
 		public override Stream GetStreamForReading(string filePath)
 		{
 			// FileMode.Open throws when the file is missing. The caller must dispose the stream.
-			Stream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-			return stream;
+			return new FileStream(filePath, FileMode.Open, FileAccess.Read);
 		}
 
 		/// <summary>

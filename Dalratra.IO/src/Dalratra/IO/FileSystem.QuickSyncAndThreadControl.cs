@@ -4,8 +4,6 @@ using System.Collections;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using Dalratra.XFileSync;
-#if !BUILD_FX1
-#endif
 
 namespace Dalratra.IO
 {

@@ -19,8 +19,6 @@ namespace Dalratra.IO
 		/// </summary>
 		private partial class WorkerThread
 		{
-			// [Methods]
-
 			/// <summary>
 			/// Runs the background thread until its work is done or stopped, then completes it.
 			/// </summary>

@@ -140,7 +140,7 @@ internal class PacketWriter : MemoryStream
 /// Base of every SFTP packet: requests override WriteTo, replies parse themselves in their
 /// constructors. The static writers emit the wire types in big-endian order.
 /// </summary>
-internal abstract class ResponsePacket
+internal abstract class SftpPacket
 {
 	public virtual void WriteTo(PacketWriter data)
 	{
@@ -234,7 +234,7 @@ internal class PendingOperation
 	/// <summary>
 	/// Set when the operation has been asked to stop.
 	/// </summary>
-	public bool InstanceContext
+	public bool Canceled
 	{
 		get { return this.m_Canceled; }
 		set { this.m_Canceled = value; }

@@ -60,7 +60,7 @@ internal partial class SftpSession
     {
         uint id = GetNewRequestId();
         var closeRequest = new CloseRequest(id, handle.GetValue());
-        ResponsePacket replyResult;
+        SftpPacket replyResult;
         try
         {
             replyResult = SendRequest(closeRequest, id, null);
@@ -78,18 +78,18 @@ internal partial class SftpSession
         CheckResult(replyResult, null);
     }
 
-    public RemoteServerOs GetLoginReply(SessionChannel channel)
+    public RemoteServerOs Initialize(SessionChannel channel)
     {
         _sessionChannel = channel;
-        return GetLoginReply(RemoteServerOs.Unknown);
+        return Initialize(RemoteServerOs.Unknown);
     }
 
-    private RemoteServerOs GetLoginReply(RemoteServerOs serverOs)
+    private RemoteServerOs Initialize(RemoteServerOs serverOs)
     {
         var initRequest = new InitRequest(_maxSupportedVersion);
         SendPacket(initRequest);
 
-        ResponsePacket initPacket;
+        SftpPacket initPacket;
         GetPacket(out initPacket, null);
         _fileSystem.Trace(initRequest.GetType(), initPacket);
 
@@ -146,10 +146,10 @@ internal partial class SftpSession
         return detectedOs;
     }
 
-    public RemoteServerOs GetLoginReply(ShellChannel channel, RemoteServerOs initRemoteServerOs)
+    public RemoteServerOs Initialize(ShellChannel channel, RemoteServerOs initRemoteServerOs)
     {
         _shellChannel = channel;
-        return GetLoginReply(initRemoteServerOs);
+        return Initialize(initRemoteServerOs);
     }
 
     /// <summary>
@@ -179,7 +179,7 @@ internal partial class SftpSession
         return dataReply.Data;
     }
 
-    public ResponsePacket SendRequest(ResponsePacket request, uint requestId, string fileName)
+    public SftpPacket SendRequest(SftpPacket request, uint requestId, string fileName)
     {
         SetRequest(request, requestId);
         var replyResult = ReceiveResponse(requestId, fileName);
@@ -276,11 +276,11 @@ internal partial class SftpSession
     /// <summary>
     /// Returns null at end of directory. The caller repeats this call until then.
     /// </summary>
-    public SftpFileInfo[] GetNameLongReply(SftpHandle handle, string tracingFileName)
+    public SftpFileInfo[] ReadDirectory(SftpHandle handle, string tracingFileName)
     {
         uint nextId = GetNewRequestId();
-        var listPathRequest = new ReadDirectoryRequest(nextId, handle.GetValue());
-        var replyResult = SendRequest(listPathRequest, nextId, tracingFileName);
+        var readDirectoryRequest = new ReadDirectoryRequest(nextId, handle.GetValue());
+        var replyResult = SendRequest(readDirectoryRequest, nextId, tracingFileName);
         var statusReply = replyResult as StatusReply;
         if (statusReply != null && statusReply.Status == StatusEof)
         {
@@ -289,7 +289,7 @@ internal partial class SftpSession
 
         CheckResult(replyResult, typeof(NameReply));
         var nameReply = (NameReply)replyResult;
-        return nameReply.NamesLong;
+        return nameReply.Names;
     }
 
     /// <summary>
@@ -299,18 +299,18 @@ internal partial class SftpSession
     {
         var nextId = GetNewRequestId();
         var readLinkRequest = new ReadLinkRequest(nextId, fileName);
-        var replyResult1 = SendRequest(readLinkRequest, nextId, null);
-        CheckResult(replyResult1, typeof(NameReply));
-        var nameReply = (NameReply)replyResult1;
-        var namesLong = nameReply.NamesLong;
-        if (namesLong.Length != 1)
+        var replyResult = SendRequest(readLinkRequest, nextId, null);
+        CheckResult(replyResult, typeof(NameReply));
+        var nameReply = (NameReply)replyResult;
+        var names = nameReply.Names;
+        if (names.Length != 1)
         {
             throw new SftpException(
                 "A name reply with a single item was expected.",
                 SftpExceptionStatus.InvalidResponse);
         }
 
-        return namesLong[0].Name;
+        return names[0].Name;
     }
 
     /// <summary>
@@ -329,15 +329,15 @@ internal partial class SftpSession
 
         CheckResult(replyResult, typeof(NameReply));
         var nameReply = (NameReply)replyResult;
-        var nameArray1 = nameReply.NamesLong;
-        if (nameArray1.Length != 1)
+        var names = nameReply.Names;
+        if (names.Length != 1)
         {
             throw new SftpException(
                 "A name reply with a single item was expected.",
                 SftpExceptionStatus.InvalidResponse);
         }
 
-        return nameArray1[0].Name;
+        return names[0].Name;
     }
 
     /// <summary>
@@ -387,7 +387,7 @@ internal partial class SftpSession
     /// type byte. Returns the request id taken from the bytes after the type; a version reply
     /// carries no id, so 0 is returned for it.
     /// </summary>
-    private uint GetPacket(out ResponsePacket packet, string fileName)
+    private uint GetPacket(out SftpPacket packet, string fileName)
     {
         ReceiveData(4);
         uint length = ParseUInt32(_inputBuffer, 0);
@@ -464,7 +464,7 @@ internal partial class SftpSession
     /// are parked in the table under their own id. Their owners collect them later, which lets
     /// several reads and writes overlap.
     /// </summary>
-    private ResponsePacket ReceiveResponse(uint requestId, string fileName)
+    private SftpPacket ReceiveResponse(uint requestId, string fileName)
     {
         // TickCount can wrap, but the subtraction in int arithmetic still gives the elapsed
         // milliseconds across one wrap.
@@ -475,46 +475,46 @@ internal partial class SftpSession
             // two readers.
             lock (_receiveLock)
             {
-                ResponsePacket nameReply;
+                SftpPacket reply;
                 lock (_outstandingRequests.SyncRoot)
                 {
-                    nameReply = _outstandingRequests[requestId] as ResponsePacket;
+                    reply = _outstandingRequests[requestId] as SftpPacket;
                 }
 
                 // The reply may already have been parked by another thread's receive loop.
-                if (nameReply != null)
+                if (reply != null)
                 {
                     lock (_outstandingRequests.SyncRoot)
                     {
                         _outstandingRequests.Remove(requestId);
                     }
 
-                    return nameReply;
+                    return reply;
                 }
 
-                uint num = GetPacket(out nameReply, fileName);
-                if (num == requestId)
+                uint replyId = GetPacket(out reply, fileName);
+                if (replyId == requestId)
                 {
                     lock (_outstandingRequests.SyncRoot)
                     {
                         _outstandingRequests.Remove(requestId);
                     }
 
-                    return nameReply;
+                    return reply;
                 }
 
                 lock (_outstandingRequests.SyncRoot)
                 {
                     // A pending entry holds the boxed id, a uint, until its reply arrives.
                     // Anything else means the id was never sent or was already answered.
-                    if (!(_outstandingRequests[num] is uint))
+                    if (!(_outstandingRequests[replyId] is uint))
                     {
                         throw new SftpException(
                             "Reply for an unknown request was received.",
                             SftpExceptionStatus.InvalidResponse);
                     }
 
-                    _outstandingRequests[num] = nameReply;
+                    _outstandingRequests[replyId] = reply;
                 }
             }
 
@@ -537,8 +537,8 @@ internal partial class SftpSession
     public void Rename(string oldPath, string newPath)
     {
         uint nextId = GetNewRequestId();
-        var removeRequest = new RemoveRequest(nextId, oldPath, newPath);
-        CheckResult(SendRequest(removeRequest, nextId, null), null);
+        var renameRequest = new RenameRequest(nextId, oldPath, newPath);
+        CheckResult(SendRequest(renameRequest, nextId, null), null);
     }
 
     public void RmDir(string path)
@@ -553,7 +553,7 @@ internal partial class SftpSession
     /// big-endian body length. The output lock keeps concurrent senders from interleaving frames on
     /// the channel.
     /// </summary>
-    private void SendPacket(ResponsePacket outRequest)
+    private void SendPacket(SftpPacket outRequest)
     {
         lock (_outputLock)
         {
@@ -564,18 +564,18 @@ internal partial class SftpSession
             _outputStream.WriteByte(0);
             outRequest.WriteTo(_outputStream);
             byte[] buffer = _outputStream.GetBuffer();
-            int num = (int)(_outputStream.Length - 4L);
-            buffer[0] = (byte)((num >> 24) & 0xFF);
-            buffer[1] = (byte)((num >> 16) & 0xFF);
-            buffer[2] = (byte)((num >> 8) & 0xFF);
-            buffer[3] = (byte)(num & 0xFF);
+            int bodyLength = (int)(_outputStream.Length - 4L);
+            buffer[0] = (byte)((bodyLength >> 24) & 0xFF);
+            buffer[1] = (byte)((bodyLength >> 16) & 0xFF);
+            buffer[2] = (byte)((bodyLength >> 8) & 0xFF);
+            buffer[3] = (byte)(bodyLength & 0xFF);
             if (_shellChannel != null)
             {
-                _shellChannel.Write(buffer, 0, num + 4);
+                _shellChannel.Write(buffer, 0, bodyLength + 4);
             }
             else
             {
-                _sessionChannel.Send(buffer, 0, num + 4, SocketFlags.None);
+                _sessionChannel.Send(buffer, 0, bodyLength + 4, SocketFlags.None);
             }
 
             _outputStream.SetLength(0L);
@@ -589,7 +589,7 @@ internal partial class SftpSession
     /// recognised and parked instead of rejected. If the send fails, the entry is removed so it
     /// does not linger.
     /// </summary>
-    private void SetRequest(ResponsePacket outRequest, uint requestId)
+    private void SetRequest(SftpPacket outRequest, uint requestId)
     {
         lock (_outstandingRequests.SyncRoot)
         {
@@ -681,7 +681,7 @@ internal partial class SftpSession
     /// Passes when the reply has the expected type. With type null, only an OK status passes. A
     /// non-OK status throws that status. Any other mismatch is reported as an unexpected reply.
     /// </summary>
-    private static void CheckResult(ResponsePacket requestPacket, Type type)
+    private static void CheckResult(SftpPacket requestPacket, Type type)
     {
         if (requestPacket.GetType() == type)
         {

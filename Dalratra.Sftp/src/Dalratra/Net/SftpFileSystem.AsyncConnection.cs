@@ -357,7 +357,7 @@ namespace Dalratra.Net
             }
 
             // The session may replace the vendor-based guess with what it learns from the server.
-            generic = this.encodingBinder.GetLoginReply(this.shellChannel, generic);
+            generic = this.encodingBinder.Initialize(this.shellChannel, generic);
 
             // An OS already set explicitly is kept; the detected value fills it in only while it
             // is still Unknown.

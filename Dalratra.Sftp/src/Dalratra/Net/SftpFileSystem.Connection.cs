@@ -21,10 +21,10 @@ namespace Dalratra.Net
 			// Context is the same object reference as state.
 			lock (syncRoot)
   			{
-				foreach (PendingOperation channel in operations)
-				if (state == null || channel.Context == state)
+				foreach (PendingOperation operation in operations)
+				if (state == null || operation.Context == state)
 				{
-					channel.InstanceContext = true;
+					operation.Canceled = true;
 				}
 			}
 		}
@@ -51,10 +51,10 @@ namespace Dalratra.Net
 					 return true;
 				}
 
-				foreach (PendingOperation channel in operations)
-				if (state == null || channel.Context == state)
+				foreach (PendingOperation operation in operations)
+				if (state == null || operation.Context == state)
   				{
-					if (channel.InstanceContext)
+					if (operation.Canceled)
 					{
 						return true;
 					}
@@ -98,7 +98,7 @@ namespace Dalratra.Net
 
 					encodingBinder = new SftpSession(this, encoding, SftpServerVendor.Unknown);
 					encodingBinder.ReceivingTimeout = bufferSize;
-					detectedOs = encodingBinder.GetLoginReply(sessionChannel);
+					detectedOs = encodingBinder.Initialize(sessionChannel);
 
 					// A server OS that is already known is kept; the detected value is used only
 					// while it is Unknown.

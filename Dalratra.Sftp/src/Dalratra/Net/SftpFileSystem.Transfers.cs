@@ -278,7 +278,7 @@ namespace Dalratra.Net
 
 		private static void CheckCanceled(PendingOperation operation)
 		{
-			if (operation.InstanceContext)
+			if (operation.Canceled)
 				throw new FileOperationException("The operation was canceled.", FileOperationExceptionStatus.OperationCanceled);
 		}
 

@@ -3,11 +3,11 @@
 /// </summary>
 class OperationResult
 {
-	readonly bool m_Reversed;
+	readonly bool m_Succeeded;
 	readonly int m_Value;
-	internal OperationResult(bool reversed, int value)
+	internal OperationResult(bool succeeded, int value)
 	{
-		this.m_Reversed = reversed;
+		this.m_Succeeded = succeeded;
 		this.m_Value = value;
 	}
 
@@ -16,6 +16,6 @@ class OperationResult
 	/// </summary>
 	internal static readonly OperationResult Success = new OperationResult(true, 0);
 
-	public bool Reversed { get { return this.m_Reversed; } }
+	public bool Succeeded { get { return this.m_Succeeded; } }
 	public int Value { get { return this.m_Value; } }
 }

@@ -47,7 +47,7 @@ namespace Dalratra.Net
 
                     // Copy the session reference while holding the lock so the call below uses the
                     // same session even if another thread replaces or clears the field.
-                    session = this.encodingBinder;
+                    session = this.sftpSession;
 
                     remotePath = this.GetAbsolutePath(remotePath);
                 }
@@ -119,7 +119,7 @@ namespace Dalratra.Net
                 {
                     this.EnsureAuthenticated();
 
-                    session = this.encodingBinder;
+                    session = this.sftpSession;
 
                     remotePath = this.GetAbsolutePath(remotePath);
                 }
@@ -177,7 +177,7 @@ namespace Dalratra.Net
                 {
                     this.EnsureAuthenticated();
 
-                    session = this.encodingBinder;
+                    session = this.sftpSession;
 
                     remotePath = this.GetAbsolutePath(remotePath);
                 }
@@ -215,7 +215,7 @@ namespace Dalratra.Net
         /// Changes the state and raises StateChanged only when the state really changes; setting
         /// the same state again raises no event.
         /// </summary>
-        private void ConvertException(RemoteFileSystemState newState)
+        private void SetState(RemoteFileSystemState newState)
         {
             if (this.state == newState)
             {
@@ -308,7 +308,7 @@ namespace Dalratra.Net
             {
                 this.ReleaseResources();
 
-                this.ConvertException(RemoteFileSystemState.Disconnected);
+                this.SetState(RemoteFileSystemState.Disconnected);
             }
         }
         /// <summary>
@@ -317,15 +317,15 @@ namespace Dalratra.Net
         /// </summary>
         private void InitializeSession()
         {
-            RemoteServerOs generic;
+            RemoteServerOs detectedOs;
 
             this.shellChannel = this.clientSession.CreateChannel();
             // The subsystem is requested before the SftpSession is created, and the session then
             // runs over this channel.
             this.shellChannel.AddSubsystem("sftp");
 
-            this.encodingBinder = new SftpSession(this, this.encoding, this.serverSoftware);
-            this.encodingBinder.ReceivingTimeout = this.bufferSize;
+            this.sftpSession = new SftpSession(this, this.encoding, this.serverSoftware);
+            this.sftpSession.ReceivingTimeout = this.timeout;
 
             // The vendor picks a starting OS guess that UpdateConfiguration can revise after
             // talking to the server.
@@ -337,33 +337,33 @@ namespace Dalratra.Net
                 case SftpServerVendor.BitVise:
                 case SftpServerVendor.CoreFtp:
                     {
-                        generic = RemoteServerOs.Unix;
+                        detectedOs = RemoteServerOs.Unix;
 
                         break;
                     }
                 case SftpServerVendor.ShellFtp:
                 case SftpServerVendor.WsFtp:
                     {
-                        generic = RemoteServerOs.Unknown;
+                        detectedOs = RemoteServerOs.Unknown;
 
                         break;
                     }
                 default:
                     {
-                        generic = RemoteServerOs.Unknown;
+                        detectedOs = RemoteServerOs.Unknown;
 
                         break;
                     }
             }
 
             // The session may replace the vendor-based guess with what it learns from the server.
-            generic = this.encodingBinder.Initialize(this.shellChannel, generic);
+            detectedOs = this.sftpSession.Initialize(this.shellChannel, detectedOs);
 
             // An OS already set explicitly is kept; the detected value fills it in only while it
             // is still Unknown.
             if (this.serverOs == RemoteServerOs.Unknown)
             {
-                this.serverOs = generic;
+                this.serverOs = detectedOs;
             }
 
             // Runs last, after the session and the server OS are set up.

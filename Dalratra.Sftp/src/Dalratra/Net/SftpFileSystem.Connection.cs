@@ -96,9 +96,9 @@ namespace Dalratra.Net
 
 					isConnected = true;
 
-					encodingBinder = new SftpSession(this, encoding, SftpServerVendor.Unknown);
-					encodingBinder.ReceivingTimeout = bufferSize;
-					detectedOs = encodingBinder.Initialize(sessionChannel);
+					sftpSession = new SftpSession(this, encoding, SftpServerVendor.Unknown);
+					sftpSession.ReceivingTimeout = timeout;
+					detectedOs = sftpSession.Initialize(sessionChannel);
 
 					// A server OS that is already known is kept; the detected value is used only
 					// while it is Unknown.
@@ -109,11 +109,11 @@ namespace Dalratra.Net
 
 					ResolveHomeDirectory();
 				}
-				catch (SocketException exc) { isConnected = false; encodingBinder = null; throw ProcessException(exc); }
+				catch (SocketException exc) { isConnected = false; sftpSession = null; throw ProcessException(exc); }
 				catch (Exception exc)
 				{
 					isConnected = false;
-					encodingBinder = null;
+					sftpSession = null;
 					ProcessException(exc);
 					throw;
 				}
@@ -121,7 +121,7 @@ namespace Dalratra.Net
 
 			// The Ready state is set outside the lock, and only after the home directory has been
 			// resolved without an exception.
-			ConvertException(RemoteFileSystemState.Idle);
+			SetState(RemoteFileSystemState.Idle);
 		}
 
 		/// <summary>
@@ -155,7 +155,7 @@ namespace Dalratra.Net
 							remotePath += "/";
 						}
 
-						string directory = encodingBinder.RealPath(remotePath);
+						string directory = sftpSession.RealPath(remotePath);
 
 						if (directory != null)
 						{
@@ -181,7 +181,7 @@ namespace Dalratra.Net
 
 						// The resolved path must also exist as a directory; a file target is
 						// rejected with the same error as a missing path.
-						SftpFileInfo info = encodingBinder.GetFileInfo(remotePath, true, true, true, serverOs);
+						SftpFileInfo info = sftpSession.GetFileInfo(remotePath, true, true, true, serverOs);
 						if (!info.IsDirectory)
 						{
 							throw new SftpException(2u, "No such directory.");
@@ -201,7 +201,7 @@ namespace Dalratra.Net
 		}
 
 		/// <summary>
-		/// Requires a session, not just a connection: encodingBinder is set only by
+		/// Requires a session, not just a connection: sftpSession is set only by
 		/// InitializeSession.
 		/// </summary>
 		private void EnsureAuthenticated()
@@ -211,7 +211,7 @@ namespace Dalratra.Net
 				throw new ObjectDisposedException("SftpFileSystem");
 			}
 
-			if (encodingBinder == null)
+			if (sftpSession == null)
 			{
 				throw new InvalidOperationException("Not authenticated to the server.");
 			}
@@ -364,7 +364,7 @@ namespace Dalratra.Net
 			try{
 			connectionParameters = new object[] { serverName, serverPort };
 
-			ConvertException(RemoteFileSystemState.Connecting);
+			SetState(RemoteFileSystemState.Connecting);
 
 			ProxySettings proxy = proxySettings;
 			WebProxyEx webProxy = proxy as WebProxyEx;
@@ -383,17 +383,17 @@ namespace Dalratra.Net
 				serverName, serverPort, "RennoTo", GetType().Assembly.GetName().Version, proxyString);
 
 			SessionChannel channel = proxy.Connect();
-			channel.Timeout = bufferSize;
+			channel.Timeout = timeout;
 			channel.Connect(serverName, serverPort);
 
-			currentPath = serverName;
+			server = serverName;
 			port = serverPort;
 
 			SftpClientSession session = new SftpClientSession(channel);
 			session.OnAuthenticationBanner(new BannerEventHandler(OnBanner));
 			session.OnHostKeyVerifying(new HostKeyVerifyingEventHandler(OnHostKeyVerifying));
 			session.OnPasswordChangeRequest(new PasswordChangeRequestEventHandler(OnPasswordChangeRequest));
-			session.Timeout = bufferSize;
+			session.Timeout = timeout;
 			session.Options = options;
 			session.Connect();
 
@@ -461,7 +461,7 @@ namespace Dalratra.Net
 				serverSoftware = SftpServerVendor.ModSftp;
 			}
 
-			ConvertException(RemoteFileSystemState.Connected);
+			SetState(RemoteFileSystemState.Connected);
 
 			}
 			catch (ProxySocketException exc) { CloseSession(); throw ProcessException(exc); }
@@ -495,7 +495,7 @@ namespace Dalratra.Net
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
-			SftpSession directory;
+			SftpSession session;
 			string path;
 
 			try
@@ -505,7 +505,7 @@ namespace Dalratra.Net
 					EnsureAuthenticated();
 					// The session is copied under the lock, so the remote call below runs without
 					// holding syncRoot.
-					directory = encodingBinder;
+					session = sftpSession;
 
 					// A relative path is joined to the current directory with exactly one
 					// separator. For example, "/home" with "a" gives "/home/a", and "/" with "a"
@@ -523,13 +523,13 @@ namespace Dalratra.Net
 					}
 				}
 
-				directory.CreateDirectory(remotePath);
+				session.CreateDirectory(remotePath);
 				path = remotePath;
 
 				// The new directory is checked by resolving it. CoreFTP and mod-sftp may return
 				// null even after a successful create, so a null result is not treated as an error
 				// for them.
-				remotePath = directory.RealPath(path);
+				remotePath = session.RealPath(path);
 
 				if (remotePath == null && serverSoftware != SftpServerVendor.CoreFtp && serverSoftware != SftpServerVendor.ModSftp)
 				{
@@ -558,17 +558,17 @@ namespace Dalratra.Net
 
 			try
 			{
-				SftpSession directory;
+				SftpSession session;
 
 				lock (syncRoot)
 				{
 					EnsureAuthenticated();
-					directory = encodingBinder;
+					session = sftpSession;
 
 					remotePath = GetAbsolutePath(remotePath);
 				}
 
-				directory.DeleteFile(remotePath);
+				session.DeleteFile(remotePath);
 			}
 			catch (SocketException exc) { throw ProcessException(exc); }
 			catch (SshException exc) { throw ProcessException(exc); }
@@ -591,7 +591,7 @@ namespace Dalratra.Net
 				return;
 			}
 
-			path = encodingBinder.RealPath(".");
+			path = sftpSession.RealPath(".");
 
 			// If the home directory cannot be resolved, "/" is kept and only a warning is logged;
 			// the connection still succeeds.

@@ -27,18 +27,18 @@ namespace Dalratra.Net
 		{
 			add
 			{
-				changeDirectoryDone += value;
+				uploadFileCompleted += value;
 			}
 			remove
 			{
-				changeDirectoryDone -= value;
+				uploadFileCompleted -= value;
 			}
 		}
 
 		protected virtual void OnUploadFileCompleted(IAsyncResult asyncResult)
 		{
 			// With no subscribers the completion is dropped and no event args are built.
-			if (changeDirectoryDone == null)
+			if (uploadFileCompleted == null)
 			{
 				return;
 			}
@@ -48,12 +48,12 @@ namespace Dalratra.Net
 			if (SynchronizingObject != null)
 			{
 				SynchronizingObject.BeginInvoke(
-					changeDirectoryDone,
+					uploadFileCompleted,
 					new object[2] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 			}
 			else
 			{
-				changeDirectoryDone(this, new AsyncMethodCompletedEventArgs(asyncResult));
+				uploadFileCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
 			}
 		}
 
@@ -190,17 +190,17 @@ namespace Dalratra.Net
 		{
 			add
 			{
-				deleteFilesDone += value;
+				getSymlinkPathCompleted += value;
 			}
 			remove
 			{
-				deleteFilesDone -= value;
+				getSymlinkPathCompleted -= value;
 			}
 		}
 
 		protected virtual void OnGetSymlinkPathCompleted(IAsyncResult asyncResult)
 		{
-			if (deleteFilesDone == null)
+			if (getSymlinkPathCompleted == null)
 			{
 				return;
 			}
@@ -210,12 +210,12 @@ namespace Dalratra.Net
 			if (SynchronizingObject != null)
 			{
 				SynchronizingObject.BeginInvoke(
-					deleteFilesDone,
+					getSymlinkPathCompleted,
 					new object[2] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 			}
 			else
 			{
-				deleteFilesDone(this, new AsyncMethodCompletedEventArgs(asyncResult));
+				getSymlinkPathCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
 			}
 		}
 
@@ -307,17 +307,17 @@ namespace Dalratra.Net
 		{
 			add
 			{
-				createDirectoryDone += value;
+				setFileAttributesCompleted += value;
 			}
 			remove
 			{
-				createDirectoryDone -= value;
+				setFileAttributesCompleted -= value;
 			}
 		}
 
 		protected virtual void OnSetFileAttributesCompleted(IAsyncResult asyncResult)
 		{
-			if (createDirectoryDone == null)
+			if (setFileAttributesCompleted == null)
 			{
 				return;
 			}
@@ -327,12 +327,12 @@ namespace Dalratra.Net
 			if (SynchronizingObject != null)
 			{
 				SynchronizingObject.BeginInvoke(
-					createDirectoryDone,
+					setFileAttributesCompleted,
 					new object[2] { this, new AsyncMethodCompletedEventArgs(asyncResult) });
 			}
 			else
 			{
-				createDirectoryDone(this, new AsyncMethodCompletedEventArgs(asyncResult));
+				setFileAttributesCompleted(this, new AsyncMethodCompletedEventArgs(asyncResult));
 			}
 		}
 
@@ -692,19 +692,19 @@ namespace Dalratra.Net
 			// arrays, proxy settings and encoding object with this instance.
 			clone.authenticationParameters = authenticationParameters;
 			clone.userName = userName;
-			clone.currentPath = currentPath;
+			clone.server = server;
 			clone.port = port;
 			clone.connectionParameters = connectionParameters;
 			clone.downloadBlockSize = downloadBlockSize;
 			clone.downloadBlocks = downloadBlocks;
-			clone.autoAcceptKeys = autoAcceptKeys;
+			clone.enableSftp4 = enableSftp4;
 			clone.encoding = encoding;
 			clone.proxySettings = proxySettings;
 			clone.serverOs = serverOs;
-			clone.bufferSize = bufferSize;
+			clone.timeout = timeout;
 			clone.transferMode = transferMode;
-			clone.bufferSize2 = bufferSize2;
-			clone.maxThreads = maxThreads;
+			clone.uploadBlockSize = uploadBlockSize;
+			clone.uploadBlocks = uploadBlocks;
 			// Only the commandResponse, hostKeyVerifying and passwordChangeRequest handlers are
 			// carried over; the clone starts without the other event subscribers.
 			clone.commandResponse = commandResponse;
@@ -755,7 +755,7 @@ namespace Dalratra.Net
 			    encoding = value;
 			    // The session field is read once into a local so the null check and the
 			    // SetEncoding call act on the same reference.
-			    SftpSession session = encodingBinder;
+			    SftpSession session = sftpSession;
 			    if (session != null)
 			    {
 			        session.Encoding = value;

@@ -32,7 +32,7 @@ namespace Dalratra.Net
 		/// </summary>
 		private void ReleaseResources()
 		{
-			encodingBinder = null;
+			sftpSession = null;
 			shellChannel = null;
 			clientSession = null;
 			sessionChannel = null;
@@ -154,7 +154,7 @@ namespace Dalratra.Net
 				lock (syncRoot)
 				{
 					EnsureConnected();
-					if (encodingBinder != null)
+					if (sftpSession != null)
 						throw new InvalidOperationException("Already authenticated.");
 
 					clientSession.Authenticate(userName, password, privateKey, privateKeyPassphrase);
@@ -171,7 +171,7 @@ namespace Dalratra.Net
 				throw;
 			}
 
-			ConvertException(RemoteFileSystemState.Idle);
+			SetState(RemoteFileSystemState.Idle);
 		}
 
 		#endregion
@@ -234,7 +234,7 @@ namespace Dalratra.Net
 				EnsureAuthenticated();
 				if (remotePath != null)
 					remotePath = GetAbsolutePath(remotePath);
-				return encodingBinder;
+				return sftpSession;
 			}
 		}
 

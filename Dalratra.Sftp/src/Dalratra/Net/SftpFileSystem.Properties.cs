@@ -139,7 +139,7 @@ namespace Dalratra.Net
 		{
 			// Int32.MaxValue is the stored form of "no timeout", so it is reported back as -1 to
 			// match what the setter accepts.
-			get { return bufferSize == Int32.MaxValue ? -1 : bufferSize; }
+			get { return timeout == Int32.MaxValue ? -1 : timeout; }
 			set
 			{
 				if ( value < -1 )
@@ -153,12 +153,12 @@ namespace Dalratra.Net
 				// of them keeps an older timeout than the others.
 				lock ( syncRoot )
 				{
-					this.bufferSize = value;
+					this.timeout = value;
 
 					if ( clientSession != null )
 						clientSession.Timeout = value;
-					if ( encodingBinder != null )
-						encodingBinder.ReceivingTimeout = value;
+					if ( sftpSession != null )
+						sftpSession.ReceivingTimeout = value;
 					if ( sessionChannel != null )
 						sessionChannel.Timeout = value;
 				}
@@ -186,7 +186,7 @@ namespace Dalratra.Net
 		/// <summary>Gets the host name of remote server.</summary>
 		[Browsable( false )]
 		[DesignerSerializationVisibility( DesignerSerializationVisibility.Hidden )]
-		public string Server { get { return currentPath; } }
+		public string Server { get { return server; } }
 
 		/// <summary>Gets the port number of remote server.</summary>
 		[Browsable( false )]
@@ -204,7 +204,7 @@ namespace Dalratra.Net
 		[Description( "Specifies the number of concurrent threads used for uploading file. Use this and the property UploadBlockSize properly will speed up uploading files." )]
 		public int UploadBlocks
 		{
-			get { return maxThreads; }
+			get { return uploadBlocks; }
 			set
 			{
 				// The accepted range is 1 to 99 threads.
@@ -212,7 +212,7 @@ namespace Dalratra.Net
 					throw new ArgumentOutOfRangeException( "value", value, "The number of threads is out of range of valid values." );
 
 				lock ( syncRoot )
-					maxThreads = value;
+					uploadBlocks = value;
 			}
 		}
 
@@ -222,7 +222,7 @@ namespace Dalratra.Net
 		[Description( "Specifies the upload buffer size. Use this and the property UploadBlocks properly will speed up uploading files." )]
 		public int UploadBlockSize
 		{
-			get { return bufferSize2; }
+			get { return uploadBlockSize; }
 			set
 			{
 				// The accepted range is 1 to Int32.MaxValue - 2 bytes.
@@ -230,7 +230,7 @@ namespace Dalratra.Net
 					throw new ArgumentOutOfRangeException( "value", value, "Buffer size is out of range of valid values." );
 
 				lock ( syncRoot )
-					bufferSize2 = value;
+					uploadBlockSize = value;
 			}
 		}
 
@@ -278,8 +278,8 @@ namespace Dalratra.Net
 		[Category( "Behavior" )]
 		public bool EnableSftp4
 		{
-			get { return autoAcceptKeys; }
-			set { autoAcceptKeys = value; }
+			get { return enableSftp4; }
+			set { enableSftp4 = value; }
 		}
 
 		/// <summary>Gets or sets whether to enable data transfer compression if the server supports.</summary>
@@ -475,26 +475,26 @@ namespace Dalratra.Net
 			// Synchronized accessors lock the instance, so subscribing and unsubscribing from
 			// several threads do not lose handlers.
 			[MethodImpl( MethodImplOptions.Synchronized )]
-			add { moveFilesDone += value; }
+			add { resumeUploadFileCompleted += value; }
 			[MethodImpl( MethodImplOptions.Synchronized )]
-			remove { moveFilesDone -= value; }
+			remove { resumeUploadFileCompleted -= value; }
 		}
 
 		/// <summary>Raises the ResumeUploadFileCompleted event.</summary>
 		/// <param name="asyncResult">Specify the asynchronous operation result.</param>
 		protected virtual void OnResumeUploadFileCompleted( IAsyncResult asyncResult )
 		{
-			if ( moveFilesDone == null )
+			if ( resumeUploadFileCompleted == null )
 				return;
 
 			// With a SynchronizingObject, handlers are queued with BeginInvoke and run later on
 			// that object's thread, so this method returns before they run. Without one, they run
 			// on the thread that completed the operation.
 			if ( this.SynchronizingObject != null )
-				this.SynchronizingObject.BeginInvoke( moveFilesDone, new object[] {
+				this.SynchronizingObject.BeginInvoke( resumeUploadFileCompleted, new object[] {
 					this, new AsyncMethodCompletedEventArgs( asyncResult ) } );
 			else
-				moveFilesDone( this, new AsyncMethodCompletedEventArgs( asyncResult ) );
+				resumeUploadFileCompleted( this, new AsyncMethodCompletedEventArgs( asyncResult ) );
 		}
 
 		/// <summary>Occurs after a BeginResumeDownloadFile call has been completed.</summary>
@@ -502,25 +502,25 @@ namespace Dalratra.Net
 		public event EventHandler<AsyncMethodCompletedEventArgs> ResumeDownloadFileCompleted
 		{
 			[MethodImpl( MethodImplOptions.Synchronized )]
-			add { copyFilesDone += value; }
+			add { resumeDownloadFileCompleted += value; }
 			[MethodImpl( MethodImplOptions.Synchronized )]
-			remove { copyFilesDone -= value; }
+			remove { resumeDownloadFileCompleted -= value; }
 		}
 
 		/// <summary>Raises the ResumeDownloadFileCompleted event.</summary>
 		/// <param name="asyncResult">Specify the asynchronous operation result.</param>
 		protected virtual void OnResumeDownloadFileCompleted( IAsyncResult asyncResult )
 		{
-			if ( copyFilesDone == null )
+			if ( resumeDownloadFileCompleted == null )
 				return;
 
 			// With a SynchronizingObject, handlers are queued with BeginInvoke and run later on
 			// that object's thread. Without one, they run on the completing thread.
 			if ( this.SynchronizingObject != null )
-				this.SynchronizingObject.BeginInvoke( copyFilesDone, new object[] {
+				this.SynchronizingObject.BeginInvoke( resumeDownloadFileCompleted, new object[] {
 					this, new AsyncMethodCompletedEventArgs( asyncResult ) } );
 			else
-				copyFilesDone( this, new AsyncMethodCompletedEventArgs( asyncResult ) );
+				resumeDownloadFileCompleted( this, new AsyncMethodCompletedEventArgs( asyncResult ) );
 		}
 
 		#endregion

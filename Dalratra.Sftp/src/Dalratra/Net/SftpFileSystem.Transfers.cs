@@ -67,8 +67,8 @@ namespace Dalratra.Net
 				int blocks, blockSize;
 				lock (syncRoot)
 				{
-					blocks = maxThreads;
-					blockSize = bufferSize2;
+					blocks = uploadBlocks;
+					blockSize = uploadBlockSize;
 				}
 				SftpSession session = GetSession(ref destinationFilePath);
 				if (sourceOffset > 0 && source.CanSeek)

@@ -266,7 +266,7 @@ namespace Dalratra.Net
 		/// This is the standard SSH port.
 		/// </summary>
 		public const int DefaultPort = 22;
-		private int bufferSize = 60000;
+		private int timeout = 60000;
 		/// <summary>
 		/// ArrayList is untyped, so every element read back from this list needs a cast.
 		/// </summary>
@@ -274,17 +274,17 @@ namespace Dalratra.Net
 		/// <summary>
 		/// Four is the default thread cap.
 		/// </summary>
-		private int maxThreads = 4;
+		private int uploadBlocks = 4;
 		/// <summary>
 		/// 28672 bytes equals 28 × 1024.
 		/// </summary>
-		private int bufferSize2 = 28672;
+		private int uploadBlockSize = 28672;
 		/// <summary>
 		/// With the defaults, downloadBlocks × downloadBlockSize = 4 × 28672 = 114688 bytes.
 		/// </summary>
 		private int downloadBlocks = 4;
 		private int downloadBlockSize = 28672;
-		private bool autoAcceptKeys = true;
+		private bool enableSftp4 = true;
 		private bool enableCompression = true;
 
 		#endregion
@@ -505,7 +505,7 @@ namespace Dalratra.Net
 		private bool isConnecting;
 		private string currentDirectory;
 		private ProxySettings proxySettings;
-		private SftpSession encodingBinder;
+		private SftpSession sftpSession;
 		private SftpServerVendor serverSoftware;
 		private RemoteServerOs serverOs;
 		private SftpClientSession clientSession;
@@ -513,7 +513,7 @@ namespace Dalratra.Net
 		private object[] connectionParameters;
 		private object[] authenticationParameters;
 		private object stateValue;
-		private string currentPath;
+		private string server;
 		private int port;
 		private string userName;
 		#endregion
@@ -527,14 +527,14 @@ namespace Dalratra.Net
 		private EventHandler<AsyncMethodCompletedEventArgs> disconnectCompleted;
 		private EventHandler<AsyncMethodCompletedEventArgs> downloadFileCompleted;
 		private EventHandler<AsyncMethodCompletedEventArgs> authenticateCompleted;
-		private EventHandler<AsyncMethodCompletedEventArgs> changeDirectoryDone;
-		private EventHandler<AsyncMethodCompletedEventArgs> deleteFilesDone;
+		private EventHandler<AsyncMethodCompletedEventArgs> uploadFileCompleted;
+		private EventHandler<AsyncMethodCompletedEventArgs> getSymlinkPathCompleted;
 		private EventHandler<AsyncMethodCompletedEventArgs> getServerTimeDifferenceCompleted;
-		private EventHandler<AsyncMethodCompletedEventArgs> createDirectoryDone;
+		private EventHandler<AsyncMethodCompletedEventArgs> setFileAttributesCompleted;
 		private EventHandler<AsyncMethodCompletedEventArgs> uploadFilesCompletedHandler;
 		private EventHandler<AsyncMethodCompletedEventArgs> downloadFilesCompletedHandler;
-		private EventHandler<AsyncMethodCompletedEventArgs> moveFilesDone;
-		private EventHandler<AsyncMethodCompletedEventArgs> copyFilesDone;
+		private EventHandler<AsyncMethodCompletedEventArgs> resumeUploadFileCompleted;
+		private EventHandler<AsyncMethodCompletedEventArgs> resumeDownloadFileCompleted;
 		private EventHandler<AsyncMethodCompletedEventArgs> directoryActionCompleted;
 		#endregion
 

@@ -11,17 +11,14 @@ using Dalratra.Net;
 /// </summary>
 static class SftpMethods
 {
-	// 1
 	public static readonly MethodInfo SetFileAttributes = typeof(SftpFileSystem).GetMethod("SetFileAttributes", new Type[]
 	{
 		typeof(String),
 		typeof(SftpFileAttributes),
 	});
 
-	// 2
 	public static readonly MethodInfo GetServerTimeDifference = typeof(SftpFileSystem).GetMethod("GetServerTimeDifference", new Type[0]);
 
-	// 3
 	public static readonly MethodInfo SetMultipleFilesAttributes = typeof(SftpFileSystem).GetMethod("SetMultipleFilesAttributes", new Type[]
 	{
 		typeof(String),
@@ -30,7 +27,6 @@ static class SftpMethods
 		typeof(SearchCondition)
 	});
 
-	// 4
 	public static readonly MethodInfo UploadFilesOptions = typeof(SftpFileSystem).GetMethod("UploadFiles", new Type[]
 	{
 		typeof(String),
@@ -38,7 +34,6 @@ static class SftpMethods
 		typeof(TransferOptions)
 	});
 
-	// 5
 	public static readonly MethodInfo UploadFileNamesOptions = typeof(SftpFileSystem).GetMethod("UploadFiles", new Type[]
 	{
 		typeof(String),
@@ -47,7 +42,6 @@ static class SftpMethods
 		typeof(TransferOptions)
 	});
 
-	// 6
 	public static readonly MethodInfo UploadFileInfoOptions = typeof(SftpFileSystem).GetMethod("UploadFiles", new Type[]
 	{
 		typeof(String),
@@ -56,7 +50,6 @@ static class SftpMethods
 		typeof(TransferOptions)
 	});
 
-	// 7
 	public static readonly MethodInfo UploadFilesSimple = typeof(SftpFileSystem).GetMethod("UploadFiles", new Type[]
 	{
 		typeof(String),
@@ -64,7 +57,6 @@ static class SftpMethods
 		typeof(String)
 	});
 
-	// 8
 	public static readonly MethodInfo DownloadFilesOptions = typeof(SftpFileSystem).GetMethod("DownloadFiles", new Type[]
 	{
 		typeof(String),
@@ -72,7 +64,6 @@ static class SftpMethods
 		typeof(TransferOptions)
 	});
 
-	// 9
 	public static readonly MethodInfo DownloadFileNamesOptions = typeof(SftpFileSystem).GetMethod("DownloadFiles", new Type[]
 	{
 		typeof(String),
@@ -81,7 +72,6 @@ static class SftpMethods
 		typeof(TransferOptions)
 	});
 
-	// 10
 	public static readonly MethodInfo DownloadFileInfoOptions = typeof(SftpFileSystem).GetMethod("DownloadFiles", new Type[]
 	{
 		typeof(String),
@@ -90,7 +80,6 @@ static class SftpMethods
 		typeof(TransferOptions)
 	});
 
-	// 11
 	public static readonly MethodInfo DownloadFilesSimple = typeof(SftpFileSystem).GetMethod("DownloadFiles", new Type[]
 	{
 		typeof(String),
@@ -98,7 +87,6 @@ static class SftpMethods
 		typeof(String)
 	});
 
-	// 12
 	public static readonly MethodInfo DownloadFileInternalPlain = typeof(SftpFileSystem).GetMethod("DownloadFileInternal",
 		BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[]
 	{
@@ -112,7 +100,6 @@ static class SftpMethods
 		typeof(Int64),
 	}, null);
 
-	// 13
 	public static readonly MethodInfo DownloadFileInternalWithStream = typeof(SftpFileSystem).GetMethod("DownloadFileInternal",
 		BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[]
 	{
@@ -126,21 +113,18 @@ static class SftpMethods
 		typeof(Int64),
 	}, null);
 
-	// 14
 	public static readonly MethodInfo ResumeUploadFileStream = typeof(SftpFileSystem).GetMethod("ResumeUploadFile", new Type[]
 	{
 		typeof(Stream),
 		typeof(String)
 	});
 
-	// 15
 	public static readonly MethodInfo ResumeUploadFileByName = typeof(SftpFileSystem).GetMethod("ResumeUploadFile", new Type[]
 	{
 		typeof(String),
 		typeof(String)
 	});
 
-	// 16
 	public static readonly MethodInfo ResumeDownloadFile = typeof(SftpFileSystem).GetMethod("ResumeDownloadFile",
 		new Type[]
 	{
@@ -148,17 +132,14 @@ static class SftpMethods
 		typeof(String)
 	});
 
-	// 17
 	public static readonly MethodInfo Connect = typeof(SftpFileSystem).GetMethod("Connect", new Type[]
 	{
 		typeof(String),
 		typeof(int),
 	});
 
-	// 18
 	public static readonly MethodInfo Disconnect = typeof(SftpFileSystem).GetMethod("Disconnect", new Type[0]);
 
-	// 19
 	public static readonly MethodInfo AuthenticateFull = typeof(SftpFileSystem).GetMethod("Authenticate",
 		new Type[]
 	{
@@ -168,7 +149,6 @@ static class SftpMethods
 		typeof(String),
 	}, null);
 
-	// 20
 	public static readonly MethodInfo AuthenticateBasic = typeof(SftpFileSystem).GetMethod("Authenticate", new Type[]
 	{
 		typeof(String),
@@ -176,7 +156,6 @@ static class SftpMethods
 		typeof(String),
 	}, null);
 
-	// 21
 	public static readonly MethodInfo UploadFileInternalPlain = typeof(SftpFileSystem).GetMethod("UploadFileInternal",
 		BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[]
 	{
@@ -189,7 +168,6 @@ static class SftpMethods
 		typeof(Int64),
 	}, null);
 
-	// 22
 	public static readonly MethodInfo UploadFileInternalWithStream = typeof(SftpFileSystem).GetMethod("UploadFileInternal",
 		BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[]
 	{
@@ -204,7 +182,6 @@ static class SftpMethods
 		typeof(Int64),
 	}, null);
 
-	// 23
 	public static readonly MethodInfo GetSymlinkPath = typeof(SftpFileSystem).GetMethod("GetSymlinkPath", new Type[]
 	{
 		typeof(String)

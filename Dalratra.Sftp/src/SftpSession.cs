@@ -413,32 +413,32 @@ internal partial class SftpSession
 
         ReceiveData(packetLength);
         byte packetType = _inputBuffer[4];
-        uint requestId = packetType != 2 ? ParseUInt32(_inputBuffer, 5) : 0;
+        uint requestId = packetType != (byte)SftpPacketType.SSH_FXP_VERSION ? ParseUInt32(_inputBuffer, 5) : 0;
         try
         {
             switch (packetType)
             {
-            case 2:
+            case (byte)SftpPacketType.SSH_FXP_VERSION:
                 packet = new VersionResponse(_inputBuffer, 4, packetLength - 4, _encoding);
                 break;
 
-            case 101:
+            case (byte)SftpPacketType.SSH_FXP_STATUS:
                 packet = new StatusReply(_inputBuffer, 4, packetLength - 4, _encoding);
                 break;
 
-            case 102:
+            case (byte)SftpPacketType.SSH_FXP_HANDLE:
                 packet = new HandleReply(_inputBuffer, 4, packetLength - 4, _encoding);
                 break;
 
-            case 103:
+            case (byte)SftpPacketType.SSH_FXP_DATA:
                 packet = new DataReply(_inputBuffer, 4, packetLength - 4, _encoding);
                 break;
 
-            case 104:
+            case (byte)SftpPacketType.SSH_FXP_NAME:
                 packet = new NameReply(_fileSystem, fileName, _inputBuffer, 4, packetLength - 4, _encoding, _initReply.Version, _ignoreFileNameEncoding);
                 break;
 
-            case 105:
+            case (byte)SftpPacketType.SSH_FXP_ATTRS:
                 packet = new AttributesReply(_inputBuffer, 4, packetLength - 4, _encoding, _initReply.Version);
                 break;
 

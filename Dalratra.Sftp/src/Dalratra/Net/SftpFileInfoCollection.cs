@@ -261,12 +261,10 @@ namespace Dalratra.Net
 		/// </returns>
 		public SftpFileInfo[] Filter(SearchCondition searchConditions)
 		{
-			SftpFileInfo item;
 			List<SftpFileInfo> matchlist = new List<SftpFileInfo>();
 
-			foreach(SftpFileInfo fileInfo in this.items)
+			foreach(SftpFileInfo item in this.items)
 			{
-				item = fileInfo;
 				if (searchConditions == null || searchConditions.Matches(item))
 				{
 					matchlist.Add(item);
@@ -319,7 +317,7 @@ namespace Dalratra.Net
 					{
 						// Only regular files, including entries with no type bits, add to the
 						// total; directories, links and devices are skipped.
-						fTotalSize += (long)info.Length;
+						fTotalSize += info.Length;
 					}
 				}
 

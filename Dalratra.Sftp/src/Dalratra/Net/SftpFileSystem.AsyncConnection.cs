@@ -61,7 +61,7 @@ namespace Dalratra.Net
                 // status 2 rather than returned to the caller.
                 if (remotePath == null)
                 {
-                    throw new SftpException(2, "No such directory.");
+                    throw new SftpException((uint)SftpErrorCode.NoSuchFile, "No such directory.");
                 }
 
                 // Trailing slashes are removed so "/home/user/" and "/home/user" give the same
@@ -278,17 +278,11 @@ namespace Dalratra.Net
             }
             catch (Exception e)
             {
-                const TraceEventType eventType = TraceEventType.Error;
-                const SftpLogCategory category = SftpLogCategory.General;
-
-                const String format = "Error while closing the SSH session: {0}";
-                Object[] arguments = new Object[] { e };
-
                 this.TraceInternal(
-                    eventType,
-                    category,
-                    format,
-                    arguments);
+                    TraceEventType.Error,
+                    SftpLogCategory.General,
+                    "Error while closing the SSH session: {0}",
+                    new Object[] { e });
             }
 
             // The session channel is closed outside the try block, so this step runs even when
@@ -409,19 +403,13 @@ namespace Dalratra.Net
             // never written to the file.
             StreamWriter sw = new StreamWriter(fileName, true);
 
-            const TraceEventType eventType = TraceEventType.Verbose;
-            const SftpLogCategory category = SftpLogCategory.General;
-
-            const String format = "This is a temp file was uploaded by the RennoTo component\r\n" +
-                "The file is used to compute the time difference between this server and a client PC " +
-                "and should be deleted within seconds.\r\nThe user who uploaded it was {0} at {1} (client time).";
-            Object[] arguments = new Object[] { this.userName, DateTime.Now.ToLongTimeString() };
-
             this.TraceInternal(
-                eventType,
-                category,
-                format,
-                arguments);
+                TraceEventType.Verbose,
+                SftpLogCategory.General,
+                "This is a temp file was uploaded by the RennoTo component\r\n" +
+                "The file is used to compute the time difference between this server and a client PC " +
+                "and should be deleted within seconds.\r\nThe user who uploaded it was {0} at {1} (client time).",
+                new Object[] { this.userName, DateTime.Now.ToLongTimeString() });
 
             // The writer is closed before the upload so the local file is not held open while it
             // is read.
@@ -442,9 +430,7 @@ namespace Dalratra.Net
 
                     // A positive span means the client clock is ahead; for example, a client at
                     // 10:00:05 and a server stamp of 10:00:00 gives 5 seconds.
-                    TimeSpan span = clientTime - serverTime;
-
-                    return span;
+                    return clientTime - serverTime;
                 }
                 finally
                 {

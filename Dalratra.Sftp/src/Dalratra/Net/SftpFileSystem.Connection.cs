@@ -167,7 +167,7 @@ namespace Dalratra.Net
 						}
 						else
 						{
-							throw new SftpException(2u, "No such directory.");
+							throw new SftpException((uint)SftpErrorCode.NoSuchFile, "No such directory.");
 						}
 
 						// Trailing slashes are trimmed so the stored path has no trailing slash,
@@ -184,7 +184,7 @@ namespace Dalratra.Net
 						SftpFileInfo info = sftpSession.GetFileInfo(remotePath, true, true, true, serverOs);
 						if (!info.IsDirectory)
 						{
-							throw new SftpException(2u, "No such directory.");
+							throw new SftpException((uint)SftpErrorCode.NoSuchFile, "No such directory.");
 						}
 
 						currentDirectory = remotePath;
@@ -533,7 +533,7 @@ namespace Dalratra.Net
 
 				if (remotePath == null && serverSoftware != SftpServerVendor.CoreFtp && serverSoftware != SftpServerVendor.ModSftp)
 				{
-					throw new SftpException(2u, "No such directory.");
+					throw new SftpException((uint)SftpErrorCode.NoSuchFile, "No such directory.");
 				}
 			}
 			catch (SocketException exc) { throw ProcessException(exc); }

@@ -569,8 +569,7 @@ namespace Dalratra.Net
 			}
 
 			SftpFileAttributes fileAttrs = new SftpFileAttributes(permissions);
-			SftpFileInfo fileInfo = new SftpFileInfo(this, path, GetFileName(path), fileAttrs);
-			return fileInfo;
+			return new SftpFileInfo(this, path, GetFileName(path), fileAttrs);
 		}
 
 		protected override void ValidatePath(string path, string paramName)
@@ -647,7 +646,7 @@ namespace Dalratra.Net
 			{
 				// Every bit of the low 16 bits is set, so each feature flag that fits in that
 				// range reports as supported; a new flag above 0xFFFF would not be included.
-				return (FileSystemFeatures)0xFFFF;
+				return FileSystemFeatures.All;
 			}
 		}
 
@@ -720,9 +719,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-			    object res;
-			    res = stateValue;
-			    return res;
+			    return stateValue;
 			}
 			set
 			{
@@ -742,13 +739,13 @@ namespace Dalratra.Net
 			{
 			    // A null encoding is rejected before any state changes, so the field never holds
 			    // null through this setter.
-			    if ((object)value == null)
+			    if (value == null)
 			    {
 			        throw new ArgumentNullException("value");
 			    }
 			    // Assigning the same Encoding instance returns early, so the session is not told
 			    // to switch encodings for a no-op.
-			    if ((object)encoding == (object)value)
+			    if (encoding == value)
 			    {
 			        return;
 			    }

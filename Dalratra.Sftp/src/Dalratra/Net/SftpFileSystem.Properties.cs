@@ -460,7 +460,7 @@ namespace Dalratra.Net
 			// OpenOrCreate keeps the bytes already present locally, and the transfer starts at the
 			// local length. For example, local 400 bytes and remote 1000 bytes fetches bytes 400
 			// to 999. A missing local file starts at 0.
-			return DownloadFileInternal( FileMode.OpenOrCreate, (Stream)null, remotePath, remoteSize, localPath,
+			return DownloadFileInternal( FileMode.OpenOrCreate, null, remotePath, remoteSize, localPath,
 				fileSize, fileSize, -1L );
 		}
 

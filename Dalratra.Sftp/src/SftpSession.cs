@@ -181,7 +181,7 @@ internal partial class SftpSession
 
     public SftpPacket SendRequest(SftpPacket request, uint requestId, string fileName)
     {
-        SetRequest(request, requestId);
+        PostRequest(request, requestId);
         var replyResult = ReceiveResponse(requestId, fileName);
         _fileSystem.Trace(request.GetType(), replyResult);
         return replyResult;
@@ -589,7 +589,7 @@ internal partial class SftpSession
     /// recognised and parked instead of rejected. If the send fails, the entry is removed so it
     /// does not linger.
     /// </summary>
-    private void SetRequest(SftpPacket outRequest, uint requestId)
+    private void PostRequest(SftpPacket outRequest, uint requestId)
     {
         lock (_outstandingRequests.SyncRoot)
         {
@@ -624,7 +624,7 @@ internal partial class SftpSession
     {
         uint id = GetNewRequestId();
         var writeRequest = new WriteRequest(id, handle.GetValue(), offset, data, dataOffset, dataSize);
-        SetRequest(writeRequest, id);
+        PostRequest(writeRequest, id);
         return id;
     }
 
@@ -632,7 +632,7 @@ internal partial class SftpSession
     {
         uint id = GetNewRequestId();
         var readRequest = new ReadRequest(id, handle.GetValue(), offset, dataSize);
-        SetRequest(readRequest, id);
+        PostRequest(readRequest, id);
         return id;
     }
 

@@ -73,7 +73,7 @@ namespace Dalratra.Net
 		public string ServerIdentifier { get; private set; }
 
 		/// <summary>The socket of the SSH connection.</summary>
-		public Socket SocketStream
+		public Socket Socket
 		{
 			get
 			{

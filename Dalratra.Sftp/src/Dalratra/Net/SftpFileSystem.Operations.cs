@@ -45,7 +45,7 @@ namespace Dalratra.Net
 		{
 			try
 			{
-				Socket socket = clientSession.SocketStream;
+				Socket socket = clientSession.Socket;
 				if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
 					return new SocketException((int)SocketError.ConnectionReset);
 				return null;

@@ -33,7 +33,7 @@ namespace Dalratra.Net
 					if ( clientSession == null )
 						throw new InvalidOperationException( "Not connected to the server." );
 
-					return clientSession.SocketStream.LocalEndPoint;
+					return clientSession.Socket.LocalEndPoint;
 				}
 			}
 		}
@@ -52,7 +52,7 @@ namespace Dalratra.Net
 					if ( proxySettings == null )
 						proxySettings = new WebProxyEx();
 
-					// The field also accepts any ProxySettings through NetworkSocketFactory. The
+					// The field also accepts any ProxySettings through the ProxySettings property. The
 					// "as" cast yields null when the stored object is not a WebProxyEx.
 					return proxySettings as WebProxyEx;
 				}
@@ -83,7 +83,7 @@ namespace Dalratra.Net
 					if ( clientSession == null )
 						throw new InvalidOperationException( "Not connected to the server." );
 
-					return clientSession.SocketStream.RemoteEndPoint;
+					return clientSession.Socket.RemoteEndPoint;
 				}
 			}
 		}
@@ -296,7 +296,7 @@ namespace Dalratra.Net
 		
 		#region Internal Properties
 
-		internal ProxySettings NetworkSocketFactory
+		internal ProxySettings ProxySettings
 		{
 			get
 			{

@@ -32,7 +32,7 @@ namespace Dalratra.Net
 		/// </summary>
 		private void ReleaseResources()
 		{
-			encodingBinder = null;
+			sftpSession = null;
 			shellChannel = null;
 			clientSession = null;
 			sessionChannel = null;
@@ -45,7 +45,7 @@ namespace Dalratra.Net
 		{
 			try
 			{
-				Socket socket = clientSession.SocketStream;
+				Socket socket = clientSession.Socket;
 				if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
 					return new SocketException((int)SocketError.ConnectionReset);
 				return null;
@@ -154,7 +154,7 @@ namespace Dalratra.Net
 				lock (syncRoot)
 				{
 					EnsureConnected();
-					if (encodingBinder != null)
+					if (sftpSession != null)
 						throw new InvalidOperationException("Already authenticated.");
 
 					clientSession.Authenticate(userName, password, privateKey, privateKeyPassphrase);
@@ -171,7 +171,7 @@ namespace Dalratra.Net
 				throw;
 			}
 
-			ConvertException(RemoteFileSystemState.Idle);
+			SetState(RemoteFileSystemState.Idle);
 		}
 
 		#endregion
@@ -192,7 +192,7 @@ namespace Dalratra.Net
 		/// <summary>
 		/// Logs a request that was sent and reports it through CommandResponse.
 		/// </summary>
-		internal void Trace(ResponsePacket request)
+		internal void Trace(SftpPacket request)
 		{
 			string command = request.ToString();
 			TraceInternal(TraceEventType.Verbose, SftpLogCategory.Command, "{0}", new object[] { command });
@@ -202,7 +202,7 @@ namespace Dalratra.Net
 		/// <summary>
 		/// Logs the reply to a request of the given type and reports it through CommandResponse.
 		/// </summary>
-		internal void Trace(Type requestType, ResponsePacket reply)
+		internal void Trace(Type requestType, SftpPacket reply)
 		{
 			string response = reply.ToString();
 			TraceInternal(TraceEventType.Verbose, SftpLogCategory.Response, "{0} <- {1}", new object[] { response, requestType.Name });
@@ -234,7 +234,7 @@ namespace Dalratra.Net
 				EnsureAuthenticated();
 				if (remotePath != null)
 					remotePath = GetAbsolutePath(remotePath);
-				return encodingBinder;
+				return sftpSession;
 			}
 		}
 
@@ -376,7 +376,7 @@ namespace Dalratra.Net
 				try
 				{
 					SftpFileInfo[] names;
-					while (!done && (names = session.GetNameLongReply(handle, remotePath)) != null)
+					while (!done && (names = session.ReadDirectory(handle, remotePath)) != null)
 					{
 						foreach (SftpFileInfo item in names)
 						{

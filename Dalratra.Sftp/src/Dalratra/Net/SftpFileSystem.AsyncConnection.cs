@@ -47,7 +47,7 @@ namespace Dalratra.Net
 
                     // Copy the session reference while holding the lock so the call below uses the
                     // same session even if another thread replaces or clears the field.
-                    session = this.encodingBinder;
+                    session = this.sftpSession;
 
                     remotePath = this.GetAbsolutePath(remotePath);
                 }
@@ -61,7 +61,7 @@ namespace Dalratra.Net
                 // status 2 rather than returned to the caller.
                 if (remotePath == null)
                 {
-                    throw new SftpException(2, "No such directory.");
+                    throw new SftpException((uint)SftpErrorCode.NoSuchFile, "No such directory.");
                 }
 
                 // Trailing slashes are removed so "/home/user/" and "/home/user" give the same
@@ -119,7 +119,7 @@ namespace Dalratra.Net
                 {
                     this.EnsureAuthenticated();
 
-                    session = this.encodingBinder;
+                    session = this.sftpSession;
 
                     remotePath = this.GetAbsolutePath(remotePath);
                 }
@@ -177,7 +177,7 @@ namespace Dalratra.Net
                 {
                     this.EnsureAuthenticated();
 
-                    session = this.encodingBinder;
+                    session = this.sftpSession;
 
                     remotePath = this.GetAbsolutePath(remotePath);
                 }
@@ -215,7 +215,7 @@ namespace Dalratra.Net
         /// Changes the state and raises StateChanged only when the state really changes; setting
         /// the same state again raises no event.
         /// </summary>
-        private void ConvertException(RemoteFileSystemState newState)
+        private void SetState(RemoteFileSystemState newState)
         {
             if (this.state == newState)
             {
@@ -278,17 +278,11 @@ namespace Dalratra.Net
             }
             catch (Exception e)
             {
-                const TraceEventType eventType = TraceEventType.Error;
-                const SftpLogCategory category = SftpLogCategory.General;
-
-                const String format = "Error while closing the SSH session: {0}";
-                Object[] arguments = new Object[] { e };
-
                 this.TraceInternal(
-                    eventType,
-                    category,
-                    format,
-                    arguments);
+                    TraceEventType.Error,
+                    SftpLogCategory.General,
+                    "Error while closing the SSH session: {0}",
+                    new Object[] { e });
             }
 
             // The session channel is closed outside the try block, so this step runs even when
@@ -308,7 +302,7 @@ namespace Dalratra.Net
             {
                 this.ReleaseResources();
 
-                this.ConvertException(RemoteFileSystemState.Disconnected);
+                this.SetState(RemoteFileSystemState.Disconnected);
             }
         }
         /// <summary>
@@ -317,15 +311,15 @@ namespace Dalratra.Net
         /// </summary>
         private void InitializeSession()
         {
-            RemoteServerOs generic;
+            RemoteServerOs detectedOs;
 
             this.shellChannel = this.clientSession.CreateChannel();
             // The subsystem is requested before the SftpSession is created, and the session then
             // runs over this channel.
             this.shellChannel.AddSubsystem("sftp");
 
-            this.encodingBinder = new SftpSession(this, this.encoding, this.serverSoftware);
-            this.encodingBinder.ReceivingTimeout = this.bufferSize;
+            this.sftpSession = new SftpSession(this, this.encoding, this.serverSoftware);
+            this.sftpSession.ReceivingTimeout = this.timeout;
 
             // The vendor picks a starting OS guess that UpdateConfiguration can revise after
             // talking to the server.
@@ -337,33 +331,33 @@ namespace Dalratra.Net
                 case SftpServerVendor.BitVise:
                 case SftpServerVendor.CoreFtp:
                     {
-                        generic = RemoteServerOs.Unix;
+                        detectedOs = RemoteServerOs.Unix;
 
                         break;
                     }
                 case SftpServerVendor.ShellFtp:
                 case SftpServerVendor.WsFtp:
                     {
-                        generic = RemoteServerOs.Unknown;
+                        detectedOs = RemoteServerOs.Unknown;
 
                         break;
                     }
                 default:
                     {
-                        generic = RemoteServerOs.Unknown;
+                        detectedOs = RemoteServerOs.Unknown;
 
                         break;
                     }
             }
 
             // The session may replace the vendor-based guess with what it learns from the server.
-            generic = this.encodingBinder.GetLoginReply(this.shellChannel, generic);
+            detectedOs = this.sftpSession.Initialize(this.shellChannel, detectedOs);
 
             // An OS already set explicitly is kept; the detected value fills it in only while it
             // is still Unknown.
             if (this.serverOs == RemoteServerOs.Unknown)
             {
-                this.serverOs = generic;
+                this.serverOs = detectedOs;
             }
 
             // Runs last, after the session and the server OS are set up.
@@ -409,19 +403,13 @@ namespace Dalratra.Net
             // never written to the file.
             StreamWriter sw = new StreamWriter(fileName, true);
 
-            const TraceEventType eventType = TraceEventType.Verbose;
-            const SftpLogCategory category = SftpLogCategory.General;
-
-            const String format = "This is a temp file was uploaded by the RennoTo component\r\n" +
-                "The file is used to compute the time difference between this server and a client PC " +
-                "and should be deleted within seconds.\r\nThe user who uploaded it was {0} at {1} (client time).";
-            Object[] arguments = new Object[] { this.userName, DateTime.Now.ToLongTimeString() };
-
             this.TraceInternal(
-                eventType,
-                category,
-                format,
-                arguments);
+                TraceEventType.Verbose,
+                SftpLogCategory.General,
+                "This is a temp file was uploaded by the RennoTo component\r\n" +
+                "The file is used to compute the time difference between this server and a client PC " +
+                "and should be deleted within seconds.\r\nThe user who uploaded it was {0} at {1} (client time).",
+                new Object[] { this.userName, DateTime.Now.ToLongTimeString() });
 
             // The writer is closed before the upload so the local file is not held open while it
             // is read.
@@ -442,9 +430,7 @@ namespace Dalratra.Net
 
                     // A positive span means the client clock is ahead; for example, a client at
                     // 10:00:05 and a server stamp of 10:00:00 gives 5 seconds.
-                    TimeSpan span = clientTime - serverTime;
-
-                    return span;
+                    return clientTime - serverTime;
                 }
                 finally
                 {

@@ -127,7 +127,7 @@ namespace FtpSamples
 			LoginInfo config = new LoginInfo();
 			config.FtpServer = (string)Util.GetProperty("FtpServer", string.Empty);
 			// 21 is the standard FTP control port, used until a port has been saved.
-			config.FtpPort = Util.GetIntProperty("FtpPort", 21);
+			config.FtpPort = Util.GetIntProperty("FtpPort", FtpFileSystem.DefaultPort);
 			config.UserName = (string)Util.GetProperty("UserName", string.Empty);
 			config.Password = (string)Util.GetProperty("Password", string.Empty);
 			config.RemoteDir = (string)Util.GetProperty("RemoteDir", string.Empty);

@@ -289,7 +289,7 @@ namespace FtpSamples
 				switch (parameters.Length)
 				{
 					case 1:
-						port = 21;
+						port = FtpFileSystem.DefaultPort;
 						break;
 
 					case 2:

@@ -375,11 +375,11 @@ namespace Dalratra
 			frm.Show();
 			
 
-			string command = arguments[1];
+			string targetDir = arguments[1];
 			string configFile = arguments[2];
 			// Drops one trailing backslash, so "C:\App\" becomes "C:\App".
-			if (command[command.Length - 1] == '\\') command = command.Substring(0, command.Length - 1);
-			ProductConfiguration config = ProductConfiguration.FromFile(command, configFile);
+			if (targetDir[targetDir.Length - 1] == '\\') targetDir = targetDir.Substring(0, targetDir.Length - 1);
+			ProductConfiguration config = ProductConfiguration.FromFile(targetDir, configFile);
 			if (config != null)
 			{
 				// Both versions run in turn with the same config and form. Init skips a version

@@ -16,7 +16,7 @@ internal class ScpCommand
 
 	private readonly string _path;
 
-	private readonly byte[] _name;
+	private readonly byte[] _mode;
 
 	private readonly ScpCommandKind _command;
 
@@ -38,15 +38,15 @@ internal class ScpCommand
 	}
 
 	/// <summary>
-	/// Only CreateFile and CreateDirectory are accepted. Both require a non-null name and path, and
+	/// Only CreateFile and CreateDirectory are accepted. Both require a non-null mode and path, and
 	/// the length is not checked.
 	/// </summary>
-	public ScpCommand(ScpCommandKind cmd, byte[] name, long length, string path)
+	public ScpCommand(ScpCommandKind cmd, byte[] mode, long length, string path)
 	{
 		if ((cmd == ScpCommandKind.CreateFile)
 			|| (cmd == ScpCommandKind.CreateDirectory))
 		{
-			if (name == null)
+			if (mode == null)
 			{
 				throw new ArgumentNullException("mode");
 			}
@@ -61,7 +61,7 @@ internal class ScpCommand
 		}
 
 		_command = cmd;
-		_name = name;
+		_mode = mode;
 		_length = length;
 		_path = path;
 	}
@@ -81,9 +81,9 @@ internal class ScpCommand
 		{
 			case ScpCommandKind.CreateFile:
 				{
-					// Produces "C", the name bytes read as ASCII, then the length and the path,
+					// Produces "C", the mode bytes read as ASCII, then the length and the path,
 					// separated by spaces.
-					return "C" + System.Text.Encoding.ASCII.GetString(_name, 0, _name.Length) + " " + _length + " " + _path;
+					return "C" + System.Text.Encoding.ASCII.GetString(_mode, 0, _mode.Length) + " " + _length + " " + _path;
 				}
 			case ScpCommandKind.SetTime:
 				{
@@ -92,7 +92,7 @@ internal class ScpCommand
 				}
 			case ScpCommandKind.CreateDirectory:
 				{
-					return "D" + System.Text.Encoding.ASCII.GetString(_name, 0, _name.Length) + " 0 " + _path;
+					return "D" + System.Text.Encoding.ASCII.GetString(_mode, 0, _mode.Length) + " 0 " + _path;
 				}
 			case ScpCommandKind.FinishDirectory:
 				{

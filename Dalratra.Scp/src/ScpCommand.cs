@@ -76,8 +76,7 @@ internal class ScpCommand
 
 	public override string ToString()
 	{
-		ScpCommandKind x = _command;
-		switch (x)
+		switch (_command)
 		{
 			case ScpCommandKind.CreateFile:
 				{
@@ -115,8 +114,7 @@ internal class ScpCommand
 			return string.Format("({0:X2})", charval);
 		}
 
-		char @char = (char)charval;
-		return @char.ToString();
+		return ((char)charval).ToString();
 	}
 
 	#region Properties

@@ -1,4 +1,3 @@
-//ScpCommandKind (internal)
 enum ScpCommandKind : byte
 	{
 	/// <summary>

@@ -1,4 +1,3 @@
-//ScpMessageKind (internal)
 enum ScpMessageKind {
 	[Marker]
 	Info,
@@ -8,7 +7,6 @@ enum ScpMessageKind {
 	Response
 	}
 
-//ScpDirection (internal)
 enum ScpDirection {
 	/// <summary>
 	/// In SCP the sink receives files and the source sends them.

@@ -31,7 +31,7 @@ internal class FtpDownloadStream : FtpDataStream {
                 transferMode = FtpTransferMode.Stream;
                 if (this.dataSocket != null) {
                     fileSystem.TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Closing download stream...");
-                    this.dataSocket.ᜀ();
+                    this.dataSocket.Close();
                     this.dataSocket = null;
                     // The ABOR reply is read here only for this connection id. The state is set to
                     // Unconnected around the read and restored to Connected once the reply
@@ -62,20 +62,20 @@ internal class FtpDownloadStream : FtpDataStream {
                     // close call below. A failure here is only traced, so the close still goes
                     // ahead.
                     if (this.secureChannel == null && this.dataSocket != null) {
-                        this.dataSocket.ᜀ(SocketShutdown.Both);
+                        this.dataSocket.Shutdown(SocketShutdown.Both);
                     }
                 }
                 catch (Exception e) {
                     fileSystem.TraceMessage(TraceEventType.Transfer, LogCategory.Info, "Failed to close the data connection: {0}", e);
                 }
                 if (this.secureChannel != null) {
-                    this.secureChannel.ᜂ();
+                    this.secureChannel.Close();
                     this.secureChannel = null;
                     this.dataSocket = null;
                     this.isClosed = true;
                 }
                 else if (this.dataSocket != null) {
-                    this.dataSocket.ᜀ();
+                    this.dataSocket.Close();
                     this.dataSocket = null;
                     this.isClosed = true;
                 }
@@ -176,7 +176,7 @@ internal class FtpDownloadStream : FtpDataStream {
             // Waits in one-second slices for data to arrive, checking the control connection and
             // the operation timeout between slices so that a server error or a stall ends the
             // wait.
-            while (!socket.ᜀ(1000000, SelectMode.SelectRead)) {
+            while (!socket.Poll(1000000, SelectMode.SelectRead)) {
                 CheckTransferResponse();
                 fileSystem.WaitForOperationTimeout();
             }
@@ -187,9 +187,9 @@ internal class FtpDownloadStream : FtpDataStream {
                     while (remaining > 0) {
                         int received;
                         if (secureChannel == null) {
-                            received = dataSocket.ᜀ(header, header.Length - remaining, remaining, SocketFlags.None);
+                            received = dataSocket.Receive(header, header.Length - remaining, remaining, SocketFlags.None);
                         } else {
-                            received = secureChannel.ᜁ(header, header.Length - remaining, remaining, SocketFlags.None);
+                            received = secureChannel.Receive(header, header.Length - remaining, remaining, SocketFlags.None);
                         }
                         // A zero-byte receive in the middle of a header means the data connection
                         // ended before the header was complete.
@@ -221,9 +221,9 @@ internal class FtpDownloadStream : FtpDataStream {
                 count = Math.Min(blockRemaining, count);
             }
             if (secureChannel == null) {
-                count = dataSocket.ᜀ(buffer, offset, count, SocketFlags.None);
+                count = dataSocket.Receive(buffer, offset, count, SocketFlags.None);
             } else {
-                count = secureChannel.ᜁ(buffer, offset, count, SocketFlags.None);
+                count = secureChannel.Receive(buffer, offset, count, SocketFlags.None);
             }
             if (count == 0) {
                 fileSystem.TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Data transfer completed.");
@@ -241,7 +241,7 @@ internal class FtpDownloadStream : FtpDataStream {
             // On any failure the data socket is closed before the exception propagates, so a
             // broken transfer does not leave the connection open.
             if (dataSocket != null) {
-                dataSocket.ᜀ();
+                dataSocket.Close();
             }
             throw;
         }

@@ -2,7 +2,7 @@ using System.IO;
 using Dalratra.Net;
 
 /// <summary>
-/// Passes every call to the inner stream, turns FtpException through ᜀ on read, write and close,
+/// Passes every call to the inner stream, turns FtpException through ToWebException on read, write and close,
 /// and owns the file system connection.
 /// </summary>
 internal class FtpStreamWrapper : Stream

@@ -63,7 +63,7 @@ internal class FtpWriteStream : FtpDataStream
                         {
                             // Shutting down the send side before closing lets the server see end
                             // of data before the socket goes away.
-                            dataSocket.ᜀ(SocketShutdown.Send);
+                            dataSocket.Shutdown(SocketShutdown.Send);
                         }
                     }
                 }
@@ -76,13 +76,13 @@ internal class FtpWriteStream : FtpDataStream
 
                 if (secureChannel != null)
                 {
-                    secureChannel.ᜂ();
+                    secureChannel.Close();
                     secureChannel = null;
                     dataSocket = null;
                 }
                 else if (dataSocket != null)
                 {
-                    dataSocket.ᜀ();
+                    dataSocket.Close();
                     dataSocket = null;
                 }
 
@@ -141,23 +141,23 @@ internal class FtpWriteStream : FtpDataStream
         {
             if (this.secureChannel != null)
             {
-                this.secureChannel.ᜀ(buffer, offset, count, SocketFlags.None);
+                this.secureChannel.Send(buffer, offset, count, SocketFlags.None);
                 // Readable data on the socket during an upload is treated as an unexpected reply
                 // and aborts the write.
-                if (this.dataSocket.ᜀ(1, SelectMode.SelectRead) && this.secureChannel.ᜁ() > 0)
+                if (this.dataSocket.Poll(1, SelectMode.SelectRead) && this.secureChannel.Available > 0)
                 {
                     throw new FtpException("Incoming data detected during upload.", FtpExceptionStatus.SocketError);
                 }
             }
-            else if (this.fileSystem.capabilities.ᜅ())
+            else if (this.fileSystem.capabilities.SendBlocksAsynchronously())
             {
-                var result = this.dataSocket.ᜁ(buffer, offset, count, SocketFlags.None, null, null);
+                var result = this.dataSocket.BeginSend(buffer, offset, count, SocketFlags.None, null, null);
                 this.WaitWithKeepAlive(result, 0); // Wait for the transfer to complete.
-                this.dataSocket.ᜁ(result);
+                this.dataSocket.EndSend(result);
             }
             else
             {
-                this.dataSocket.ᜁ(buffer, offset, count, SocketFlags.None);
+                this.dataSocket.Send(buffer, offset, count, SocketFlags.None);
             }
 
             // Counted only after a send returns without error; the count is later added to the
@@ -175,7 +175,7 @@ internal class FtpWriteStream : FtpDataStream
                 // Reset and abort end the transfer quietly: the socket is dropped without a
                 // shutdown, the transfer is completed with the error flag set, and no exception
                 // reaches the caller.
-                this.dataSocket.ᜀ(); // Don't block, as the data connection is aborted.
+                this.dataSocket.Close(); // Don't block, as the data connection is aborted.
                 this.dataSocket = null;
                 this.completed = true;
 
@@ -186,7 +186,7 @@ internal class FtpWriteStream : FtpDataStream
 
             // Any other socket error discards the connection, so later sends throw
             // ObjectDisposedException.
-            this.dataSocket.ᜀ();
+            this.dataSocket.Close();
             this.dataSocket = null;
             throw;
         }

@@ -237,7 +237,7 @@ internal class ListingOptions
     /// Replies still pending on the control channel after a transfer are drained, and the
     /// SIZE check for a disputed upload or download result is not used (option 2).
     /// </summary>
-    public bool dg()
+    public bool DrainRepliesAfterTransfer()
     {
         return GetOption2();
     }
@@ -360,7 +360,7 @@ internal class ListingOptions
     /// Upload blocks are sent asynchronously, with the operation timeout checked while waiting
     /// (option 12).
     /// </summary>
-    public bool ᜅ()
+    public bool SendBlocksAsynchronously()
     {
         return GetOption12();
     }

@@ -257,28 +257,10 @@ internal class ChannelSession:DataSocket
 		base.Close();
 	}
 
-	/// <summary>Send encrypted.</summary>
-	public new void ᜀ(byte[] buffer,int offset,int count,SocketFlags flags)
-	{
-		Send(buffer,offset,count,flags);
-	}
-
 	/// <summary>Bytes waiting on the socket, not yet decrypted.</summary>
-	public int ᜁ()
+	public int Available
 	{
-		return socket.Available;
-	}
-
-	/// <summary>Receive decrypted.</summary>
-	public new int ᜁ(byte[] buffer,int offset,int count,SocketFlags flags)
-	{
-		return Receive(buffer,offset,count,flags);
-	}
-
-	/// <summary>Close.</summary>
-	public void ᜂ()
-	{
-		Close();
+		get{return socket.Available;}
 	}
 
 	/// <summary>

@@ -174,47 +174,19 @@ internal class DataSocket
 		}
 	}
 
-	/// <summary>Poll.</summary>
-	public bool ᜀ(int microSeconds,SelectMode mode)
-	{
-		return Poll(microSeconds,mode);
-	}
-
-	/// <summary>Receive.</summary>
-	public int ᜀ(byte[] buffer,int offset,int count,SocketFlags flags)
-	{
-		return Receive(buffer,offset,count,flags);
-	}
-
-	/// <summary>Close.</summary>
-	public void ᜀ()
-	{
-		Close();
-	}
-
-	/// <summary>Shutdown.</summary>
-	public void ᜀ(SocketShutdown how)
+	public void Shutdown(SocketShutdown how)
 	{
 		socket.Shutdown(how);
 	}
 
-	/// <summary>BeginSend.</summary>
-	public IAsyncResult ᜁ(byte[] buffer,int offset,int count,SocketFlags flags,AsyncCallback callback,object asyncState)
+	public IAsyncResult BeginSend(byte[] buffer,int offset,int count,SocketFlags flags,AsyncCallback callback,object asyncState)
 	{
 		return socket.BeginSend(buffer,offset,count,flags,callback,asyncState);
 	}
 
-	/// <summary>EndSend.</summary>
-	public void ᜁ(IAsyncResult asyncResult)
+	public void EndSend(IAsyncResult asyncResult)
 	{
 		socket.EndSend(asyncResult);
-	}
-
-	/// <summary>Send; returns the number of bytes sent.</summary>
-	public int ᜁ(byte[] buffer,int offset,int count,SocketFlags flags)
-	{
-		Send(buffer,offset,count,flags);
-		return count;
 	}
 
 	private void Connect(string host,int port)

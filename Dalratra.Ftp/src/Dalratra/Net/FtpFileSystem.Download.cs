@@ -179,7 +179,7 @@ namespace Dalratra.Net
 					TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Error code received after transferring data: {0}.", new object[] { response.Code });
 					// FileZilla can report 426 after an active-mode upload that did succeed. The
 					// transfer is accepted when SIZE matches the expected byte count.
-					if (serverType == ServerType.FileZilla && response.Code == 426 && dataChannelState == DataChannelMode.Active && transferState == TransferState.Uploading && remotePath != null && !capabilities.dg() && !command.StartsWith("APPE "))
+					if (serverType == ServerType.FileZilla && response.Code == 426 && dataChannelState == DataChannelMode.Active && transferState == TransferState.Uploading && remotePath != null && !capabilities.DrainRepliesAfterTransfer() && !command.StartsWith("APPE "))
 					{
 						SendCommand3("SIZE " + remotePath);
 						FtpResponse sizeResponse = ReadResponse3(0);
@@ -188,7 +188,7 @@ namespace Dalratra.Net
 							accepted = true;
 						}
 					}
-					else if (serverType == ServerType.Cerberus && response.Code == 550 && dataChannelState == DataChannelMode.Active && transferState == TransferState.Downloading && !capabilities.dg() && command.StartsWith("RETR "))
+					else if (serverType == ServerType.Cerberus && response.Code == 550 && dataChannelState == DataChannelMode.Active && transferState == TransferState.Downloading && !capabilities.DrainRepliesAfterTransfer() && command.StartsWith("RETR "))
 					{
 						SendCommand3(command.Replace("RETR ", "SIZE "));
 						FtpResponse sizeResponse = ReadResponse3(0);
@@ -210,7 +210,7 @@ namespace Dalratra.Net
 					throw new SocketException(10054);
 				}
 				TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Data transfer completed.", new object[0]);
-				if (capabilities.dg() && bytesSent > 0)
+				if (capabilities.DrainRepliesAfterTransfer() && bytesSent > 0)
 				{
 					// Pending control-channel replies are drained before the sent-byte count is
 					// reset.

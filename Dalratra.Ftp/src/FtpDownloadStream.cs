@@ -39,7 +39,7 @@ internal class FtpDownloadStream : FtpDataStream {
                     if (fileSystem.ConnectionId == 1) {
                         fileSystem.TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Waiting for ABOR successful response.");
                         fileSystem.State = RemoteFileSystemState.Reading;
-                        fileSystem.ReadResponse3(2);
+                        fileSystem.ReadReply(2);
                         fileSystem.State = RemoteFileSystemState.Idle;
                     }
                 }

@@ -89,7 +89,7 @@ namespace Dalratra.Tests.Ftp
 			List<string> commands = new List<string>();
 			Ftp.CommandResponse += delegate(object s, CommandResponseEventArgs e) { if (e.Command != null) commands.Add(e.Command); };
 			// Nobody accepts the self-signed certificate here, so the handshake may fail.
-			Exception ex = Record.Exception(() => Ftp.Connect2(Host, Port, null, SecurityMode.Explicit));
+			Exception ex = Record.Exception(() => Ftp.ConnectCore(Host, Port, null, SecurityMode.Explicit));
 			Assert.False(ex is NullReferenceException, ex == null ? null : ex.ToString());
 			Assert.Contains("AUTH TLS", commands);
 		}

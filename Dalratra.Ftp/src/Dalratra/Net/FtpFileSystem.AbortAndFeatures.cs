@@ -28,18 +28,18 @@ namespace Dalratra.Net
 					{
 						// MFMT takes UTC as 14 digits, year down to seconds, followed by the
 						// quoted path.
-						SendCommand3("MFMT " + newDateTime.ToUniversalTime().ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + " " + FileSystemPath.EncloseWithQuotes(remotePath));
-						ReadResponse3(2);
+						SendCommandLine("MFMT " + newDateTime.ToUniversalTime().ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + " " + FileSystemPath.EncloseWithQuotes(remotePath));
+						ReadReply(2);
 					}
 					else
 					{
 						// This fallback first checks with a plain MDTM that the file exists, then
 						// sends the two-argument form with local time. Any reply other than 2xx is
 						// treated as unsupported.
-						SendCommand3("MDTM " + remotePath);
-						ReadResponse3(2);
-						SendCommand3("MDTM " + newDateTime.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + " " + remotePath);
-						if (ReadResponse3(0).CodeClass != 2)
+						SendCommandLine("MDTM " + remotePath);
+						ReadReply(2);
+						SendCommandLine("MDTM " + newDateTime.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + " " + remotePath);
+						if (ReadReply(0).CodeClass != 2)
 							throw new FtpException("The requested operation is not supported.", FtpExceptionStatus.OperationFailed);
 					}
 				}
@@ -110,7 +110,7 @@ namespace Dalratra.Net
 						// Restarting this tick count makes WaitForOperationTimeout measure the
 						// wait for this reply from now, not from the start of the transfer.
 						failureCount = Environment.TickCount;
-						response = ReadResponse3(0);
+						response = ReadReply(0);
 						// A 4xx reply, or a 550 from a server detected as MsFtp7, means the ABOR
 						// reply was not the final answer, so the code falls through and waits for
 						// another reply.
@@ -145,7 +145,7 @@ namespace Dalratra.Net
 					try
 					{
 						failureCount = Environment.TickCount;
-						response = ReadResponse3(0);
+						response = ReadReply(0);
 					}
 					catch (FtpException ftpException)
 					{
@@ -162,7 +162,7 @@ namespace Dalratra.Net
 				try
 				{
 					failureCount = Environment.TickCount;
-					ReadResponse3(2);
+					ReadReply(2);
 				}
 				catch (FtpException ftpException)
 				{
@@ -238,9 +238,9 @@ namespace Dalratra.Net
 			FtpResponse response;
 			string currentDirectoryAbsolute;
 
-			SendCommand3("PWD");
+			SendCommandLine("PWD");
 
-			response = ReadResponse3(0);
+			response = ReadReply(0);
 			if (response.CodeClass != 2)
 				throw new FtpException(response);
 
@@ -248,16 +248,16 @@ namespace Dalratra.Net
 			if (currentDirectoryAbsolute == null)
 				throw new FtpException(string.Format("Unable to parse server response to {0} command.", "PWD"), FtpExceptionStatus.InvalidResponse);
 
-			SendCommand3("CWD " + path);
+			SendCommandLine("CWD " + path);
 			// A non-2xx reply returns false before restoring, because the working directory did
 			// not change.
-			if (ReadResponse3(0).CodeClass != 2)
+			if (ReadReply(0).CodeClass != 2)
 				return false;
 
 			if (currentDirectoryAbsolute != path)
 			{
-				SendCommand3("CWD " + currentDirectoryAbsolute);
-				ReadResponse3(0);
+				SendCommandLine("CWD " + currentDirectoryAbsolute);
+				ReadReply(0);
 			}
 
 			return true;
@@ -311,8 +311,8 @@ namespace Dalratra.Net
 
 		internal string CreateDirectory2(string path)
 		{
-			SendCommand3("MKD " + path);
-			return FtpResponseParser.ParseQuotedPath(ReadResponse3(2).RawResponse);
+			SendCommandLine("MKD " + path);
+			return FtpResponseParser.ParseQuotedPath(ReadReply(2).RawResponse);
 		}
 
 		private void DetectFeatures()
@@ -335,8 +335,8 @@ namespace Dalratra.Net
 				return;
 			}
 
-			SendCommand3("FEAT");
-			response = ReadResponse3(0);
+			SendCommandLine("FEAT");
+			response = ReadReply(0);
 			if (response.CodeClass != 2)
 			{
 				currentDirectory = "";
@@ -398,8 +398,8 @@ namespace Dalratra.Net
 			siteCommands = (";" + GetFeatureArgument("SITE") + ";").ToUpper();
 			if (siteCommands.IndexOf(";ABOUT;") >= 0)
 			{
-				SendCommand3("SITE ABOUT");
-				response = ReadResponse3(0);
+				SendCommandLine("SITE ABOUT");
+				response = ReadReply(0);
 				if (response.CodeClass == 2 && response.RawResponse.IndexOf("Nofeel FTP") >= 0)
 				{
 					serverType = ServerType.Nofeel;
@@ -411,8 +411,8 @@ namespace Dalratra.Net
 			// already known to be Gene6.
 			if (GetFeatureArgument("CLNT") == "" && serverType != ServerType.Gene6)
 			{
-				SendCommand3("SYST");
-				response = ReadResponse3(0);
+				SendCommandLine("SYST");
+				response = ReadReply(0);
 				if (response.CodeClass == 2 && response.RawResponse.IndexOf("FileZilla") >= 0)
 				{
 					serverType = ServerType.FileZilla;
@@ -428,8 +428,8 @@ namespace Dalratra.Net
 			// mentions DIRSTYLE.
 			if (authArgument == "TLS;TLS-C;SSL;TLS-P;")
 			{
-				SendCommand3("SITE");
-				response = ReadResponse3(0);
+				SendCommandLine("SITE");
+				response = ReadReply(0);
 				if (response.CodeClass == 2 && response.RawResponse.IndexOf("DIRSTYLE") >= 0)
 					serverType = ServerType.MsFtp7;
 				return;
@@ -437,8 +437,8 @@ namespace Dalratra.Net
 
 			if (authArgument == "" && siteCommands == ";;" && GetFeatureArgument("SYST") == "" && GetFeatureArgument("QUIT") == "")
 			{
-				SendCommand3("SITE FEAT");
-				response = ReadResponse3(0);
+				SendCommandLine("SITE FEAT");
+				response = ReadReply(0);
 				if (response.CodeClass == 2 && response.RawResponse.IndexOf("FEATURES") >= 0)
 					serverType = ServerType.Tumbleweed;
 			}
@@ -457,12 +457,12 @@ namespace Dalratra.Net
 			// A Gene6 server gets CLNT first, and its reply is ignored.
 			if (serverType == ServerType.Gene6)
 			{
-				SendCommand3("CLNT BelroRo");
-				ReadResponse3(0);
+				SendCommandLine("CLNT BelroRo");
+				ReadReply(0);
 			}
 
-			SendCommand3("OPTS UTF8 ON");
-			isCancelled = ReadResponse3(0).CodeClass == 2;
+			SendCommandLine("OPTS UTF8 ON");
+			isCancelled = ReadReply(0).CodeClass == 2;
 		}
 
 		private bool IsDirectory2(string path)
@@ -476,8 +476,8 @@ namespace Dalratra.Net
 			{
 				if ((serverFeatures & requiredFeatures & ListingFacts.FileType) != 0)
 				{
-					SendCommand3("MLST " + QuotePath(path));
-					response = ReadResponse3(0);
+					SendCommandLine("MLST " + QuotePath(path));
+					response = ReadReply(0);
 					// Any MLST reply other than 250 means the path is treated as not being a
 					// directory.
 					if (response.Code != 250)
@@ -496,15 +496,15 @@ namespace Dalratra.Net
 			// probe. FileZilla's root is always probed with CWD.
 			if (dataChannelType == ConnectionState2.Connecting && dataStream == ConnectionState2.Idle && (serverType != ServerType.FileZilla || path != "/"))
 			{
-				SendCommand3("MDTM " + path);
-				response = ReadResponse3(0);
+				SendCommandLine("MDTM " + path);
+				response = ReadReply(0);
 				if (response.Code != 500)
 				{
 					if (response.CodeClass != 2)
 						return false;
 
-					SendCommand3("SIZE " + path);
-					response = ReadResponse3(0);
+					SendCommandLine("SIZE " + path);
+					response = ReadReply(0);
 					if (response.CodeClass == 2)
 						return false;
 					if (response.Code != 500)

@@ -21,7 +21,7 @@ namespace Dalratra.Net
 	/// </remarks>
 	public partial class FtpFileSystem : FileSystem, IRemoteFileSystem
 	{
-		internal String Connect2(
+		internal String ConnectCore(
 			String serverName,
 			Int32 serverPort,
 			ClientCertificate certificate,
@@ -217,7 +217,7 @@ namespace Dalratra.Net
 					{
 						// Waits for a 2xx greeting. A timeout at this point usually means the
 						// security mode does not match what the server expects.
-						response = ReadResponse3(2);
+						response = ReadReply(2);
 					}
 					catch (FtpException ex)
 					{
@@ -251,8 +251,8 @@ namespace Dalratra.Net
 					{
 						case FtpProxyType.Site:
 						{
-							SendCommand3("SITE " + serverName);
-							response = ReadResponse3(2);
+							SendCommandLine("SITE " + serverName);
+							response = ReadReply(2);
 							// Once the proxy has been told the target, later commands go straight
 							// through. Only the proxy type is kept so that code later on still
 							// knows a proxy is in the path.
@@ -284,8 +284,8 @@ namespace Dalratra.Net
 						}
 						case FtpProxyType.Open:
 						{
-							SendCommand3("OPEN " + serverName);
-							response = ReadResponse3(2);
+							SendCommandLine("OPEN " + serverName);
+							response = ReadReply(2);
 							Proxy2 = new FtpProxy();
 							Proxy2.ProxyType = pt;
 							break;
@@ -401,8 +401,8 @@ namespace Dalratra.Net
 					// in step.
 					if ((serverFeatures & requiredFeatures & ListingFacts.Link) != 0)
 					{
-						SendCommand3("HOST " + serverName);
-						ReadResponse3(0);
+						SendCommandLine("HOST " + serverName);
+						ReadReply(0);
 					}
 
 					// Explicit TLS is negotiated over the plain control channel after the
@@ -503,8 +503,8 @@ namespace Dalratra.Net
 						// are ignored because the connection is closed in either case.
 						if (connectionState == RemoteFileSystemState.Idle || connectionState == RemoteFileSystemState.Processing)
 						{
-							SendCommand3("QUIT");
-							ReadResponse3(2);
+							SendCommandLine("QUIT");
+							ReadReply(2);
 						}
 					}
 					catch (InvalidOperationException)
@@ -608,13 +608,13 @@ namespace Dalratra.Net
 						return null;
 					}
 
-					response = ReadResponse3(0);
+					response = ReadReply(0);
 
 					// A 1xx or 3xx reply is preliminary or intermediate, so the reply that follows
 					// it is read and returned instead.
 					if (response.CodeClass == 1 || response.CodeClass == 3)
 					{
-						return ReadResponse3(0);
+						return ReadReply(0);
 					}
 
 					return response;
@@ -720,7 +720,7 @@ namespace Dalratra.Net
 		public override void DeleteFile(String remotePath)
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
-			SendCommand2("DELE " + remotePath);
+			ExecuteCommand("DELE " + remotePath);
 		}
 
 		/// <summary>
@@ -764,7 +764,7 @@ namespace Dalratra.Net
 		/// </returns>
 		public override String GetCurrentDirectory()
 		{
-			String posixPath = FtpResponseParser.ParseQuotedPath(SendCommand2("PWD").RawResponse);
+			String posixPath = FtpResponseParser.ParseQuotedPath(ExecuteCommand("PWD").RawResponse);
 
 			// A PWD reply without a quoted path cannot be turned into a directory name, so it is
 			// reported as an invalid response.

@@ -172,7 +172,7 @@ namespace Dalratra.Net
 					{
 						return;
 					}
-					response = ReadResponse3(0);
+					response = ReadReply(0);
 				}
 				if (response.CodeClass != 2)
 				{
@@ -181,8 +181,8 @@ namespace Dalratra.Net
 					// transfer is accepted when SIZE matches the expected byte count.
 					if (serverType == ServerType.FileZilla && response.Code == 426 && dataChannelState == DataChannelMode.Active && transferState == TransferState.Uploading && remotePath != null && !capabilities.DrainRepliesAfterTransfer() && !command.StartsWith("APPE "))
 					{
-						SendCommand3("SIZE " + remotePath);
-						FtpResponse sizeResponse = ReadResponse3(0);
+						SendCommandLine("SIZE " + remotePath);
+						FtpResponse sizeResponse = ReadReply(0);
 						if (sizeResponse.CodeClass == 2 && FtpResponseParser.ParseSize(sizeResponse.RawResponse) == expectedSize)
 						{
 							accepted = true;
@@ -190,8 +190,8 @@ namespace Dalratra.Net
 					}
 					else if (serverType == ServerType.Cerberus && response.Code == 550 && dataChannelState == DataChannelMode.Active && transferState == TransferState.Downloading && !capabilities.DrainRepliesAfterTransfer() && command.StartsWith("RETR "))
 					{
-						SendCommand3(command.Replace("RETR ", "SIZE "));
-						FtpResponse sizeResponse = ReadResponse3(0);
+						SendCommandLine(command.Replace("RETR ", "SIZE "));
+						FtpResponse sizeResponse = ReadReply(0);
 						if (sizeResponse.CodeClass == 2 && FtpResponseParser.ParseSize(sizeResponse.RawResponse) == expectedSize)
 						{
 							accepted = true;
@@ -245,7 +245,7 @@ namespace Dalratra.Net
 			}
 		}
 
-		private FtpResponse SendCommand2(string command)
+		private FtpResponse ExecuteCommand(string command)
 		{
 			// NOOP may go out during an abort. Every other command polls every 70 ms until the
 			// abort ends.
@@ -261,8 +261,8 @@ namespace Dalratra.Net
 			try
 			{
 				EnsureConnected();
-				SendCommand3(command);
-				response = ReadResponse3(2);
+				SendCommandLine(command);
+				response = ReadReply(2);
 			}
 			catch (Exception ex)
 			{
@@ -282,8 +282,8 @@ namespace Dalratra.Net
 			// fact type is "file", and false for any reply other than 250.
 			if (((long)serverFeatures & (long)requiredFeatures & 1L) != 0L)
 			{
-				SendCommand3("MLST " + QuotePath(path));
-				FtpResponse mlstResponse = ReadResponse3(0);
+				SendCommandLine("MLST " + QuotePath(path));
+				FtpResponse mlstResponse = ReadReply(0);
 				if (mlstResponse.Code != 250)
 				{
 					return false;
@@ -297,8 +297,8 @@ namespace Dalratra.Net
 			if (commandSupport != DataChannelMode.Default)
 			{
 				ProbeSizeSupport();
-				SendCommand3("SIZE " + path);
-				FtpResponse sizeResponse = ReadResponse3(0);
+				SendCommandLine("SIZE " + path);
+				FtpResponse sizeResponse = ReadReply(0);
 				// A successful SIZE while the data stream is idle also records that SIZE works.
 				if (sizeResponse.CodeClass == 2 && dataStream == ConnectionState2.Idle)
 				{
@@ -340,12 +340,12 @@ namespace Dalratra.Net
 					// and "a.txt".
 					string directory = (separatorIndex == 0) ? path[0].ToString() : path.Substring(0, separatorIndex);
 					name = path.Substring(separatorIndex + 1);
-					SendCommand3("PWD");
-					previousDirectory = FtpResponseParser.ParseQuotedPath(ReadResponse3(2).RawResponse);
+					SendCommandLine("PWD");
+					previousDirectory = FtpResponseParser.ParseQuotedPath(ReadReply(2).RawResponse);
 					if (directory != previousDirectory)
 					{
-						SendCommand3("CWD " + directory);
-						ReadResponse3(2);
+						SendCommandLine("CWD " + directory);
+						ReadReply(2);
 					}
 					else
 					{
@@ -363,8 +363,8 @@ namespace Dalratra.Net
 				// The earlier working directory is restored even when the listing throws.
 				if (previousDirectory != null)
 				{
-					SendCommand3("CWD " + previousDirectory);
-					ReadResponse3(2);
+					SendCommandLine("CWD " + previousDirectory);
+					ReadReply(2);
 				}
 				IsTransferring = false;
 			}
@@ -406,8 +406,8 @@ namespace Dalratra.Net
 				{
 					SetTransferType(FtpTransferType.Binary);
 				}
-				SendCommand3("SIZE " + path);
-				FtpResponse response = ReadResponse3(0);
+				SendCommandLine("SIZE " + path);
+				FtpResponse response = ReadReply(0);
 				if (response.CodeClass == 2)
 				{
 					commandSupport = DataChannelMode.Active;
@@ -434,12 +434,12 @@ namespace Dalratra.Net
 				{
 					string directory = (separatorIndex == 0) ? path[0].ToString() : path.Substring(0, separatorIndex);
 					name = path.Substring(separatorIndex + 1);
-					SendCommand3("PWD");
-					previousDirectory = FtpResponseParser.ParseQuotedPath(ReadResponse3(2).RawResponse);
+					SendCommandLine("PWD");
+					previousDirectory = FtpResponseParser.ParseQuotedPath(ReadReply(2).RawResponse);
 					if (directory != previousDirectory)
 					{
-						SendCommand3("CWD " + directory);
-						ReadResponse3(2);
+						SendCommandLine("CWD " + directory);
+						ReadReply(2);
 					}
 					else
 					{
@@ -459,8 +459,8 @@ namespace Dalratra.Net
 			{
 				if (previousDirectory != null)
 				{
-					SendCommand3("CWD " + previousDirectory);
-					ReadResponse3(2);
+					SendCommandLine("CWD " + previousDirectory);
+					ReadReply(2);
 				}
 				IsTransferring = false;
 			}

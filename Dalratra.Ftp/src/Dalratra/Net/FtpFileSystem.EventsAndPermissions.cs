@@ -112,7 +112,7 @@ namespace Dalratra.Net
 			if (mode.Length == 0)
 				throw new ArgumentException("Mode cannot be empty.", "mode");
 
-			SendCommand2("SITE CHMOD " + mode + " " + remotePath);
+			ExecuteCommand("SITE CHMOD " + mode + " " + remotePath);
 		}
 
 		/// <summary>

@@ -22,8 +22,8 @@ namespace Dalratra.Net
 
         if((serverFeatures & requiredFeatures & ListingFacts.All) != 0) {
 
-          SendCommand3("MLST " + QuotePath(remotePath));
-          response = ReadResponse3(0);
+          SendCommandLine("MLST " + QuotePath(remotePath));
+          response = ReadReply(0);
 
           if(response.Code != 500) {
 
@@ -57,8 +57,8 @@ namespace Dalratra.Net
 
         // MDTM and SIZE probes send the raw path, while MLST goes through QuotePath; quoting only
         // applies on the MLST route.
-        SendCommand3("MDTM " + remotePath);
-        response = ReadResponse3(0);
+        SendCommandLine("MDTM " + remotePath);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
@@ -88,8 +88,8 @@ namespace Dalratra.Net
 
       if(exists != DataChannelMode.Default && dataStream != ConnectionState2.Closed) {
 
-        SendCommand3("SIZE " + remotePath);
-        response = ReadResponse3(0);
+        SendCommandLine("SIZE " + remotePath);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
@@ -114,8 +114,8 @@ namespace Dalratra.Net
       if((exists == DataChannelMode.Passive || isFile == DataChannelMode.Passive)
       && commandSupport != DataChannelMode.Default) {
 
-        SendCommand3("SIZE " + remotePath);
-        response = ReadResponse3(0);
+        SendCommandLine("SIZE " + remotePath);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
@@ -188,15 +188,15 @@ namespace Dalratra.Net
 
               fileName = remotePath.Substring(index + 1);
 
-              SendCommand3("PWD");
-              currentDir = FtpResponseParser.ParseQuotedPath(ReadResponse3(2).RawResponse);
+              SendCommandLine("PWD");
+              currentDir = FtpResponseParser.ParseQuotedPath(ReadReply(2).RawResponse);
 
               // The working directory is changed only when it differs from the parent; currentDir
               // is cleared so the finally block does not restore a directory it never left.
               if(path != currentDir) {
 
-                SendCommand3("CWD " + path);
-                ReadResponse3(2);
+                SendCommandLine("CWD " + path);
+                ReadReply(2);
               }
               else {
 
@@ -227,8 +227,8 @@ namespace Dalratra.Net
 
             if(currentDir != null) {
 
-              SendCommand3("CWD " + currentDir);
-              ReadResponse3(2);
+              SendCommandLine("CWD " + currentDir);
+              ReadReply(2);
             }
 
             IsTransferring = false;
@@ -266,9 +266,9 @@ namespace Dalratra.Net
 
         FtpResponse response;
 
-        SendCommand3("MDTM .");
+        SendCommandLine("MDTM .");
 
-        response = ReadResponse3(0);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
@@ -297,9 +297,9 @@ namespace Dalratra.Net
 
         FtpResponse response;
 
-        SendCommand3("SIZE .");
+        SendCommandLine("SIZE .");
 
-        response = ReadResponse3(0);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
@@ -444,8 +444,8 @@ namespace Dalratra.Net
         ChannelSession session = controlChannel.Session;
         if(session != null && session.GetCertificate() != null) {
 
-          SendCommand3("SITE AUTH");
-          ReadResponse3(0);
+          SendCommandLine("SITE AUTH");
+          ReadReply(0);
         }
       }
     }
@@ -458,8 +458,8 @@ namespace Dalratra.Net
 
       string cmd = FtpResponseParser.FormatPortCommand(ipEndPoint);
 
-      SendCommand3(cmd);
-      ReadResponse3(2);
+      SendCommandLine(cmd);
+      ReadReply(2);
     }
 
     private void SendPret(string command)
@@ -468,9 +468,9 @@ namespace Dalratra.Net
 
       if(controlStream != DataChannelMode.Default) {
 
-        SendCommand3("PRET " + command);
+        SendCommandLine("PRET " + command);
 
-        response = ReadResponse3(0);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 

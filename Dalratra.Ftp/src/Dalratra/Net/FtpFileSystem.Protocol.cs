@@ -15,7 +15,7 @@ namespace Dalratra.Net
     /// </summary>
     public partial class FtpFileSystem : FileSystem, IRemoteFileSystem
     {
-        internal FtpResponse ReadResponse3(int expectedCode)
+        internal FtpResponse ReadReply(int expectedCode)
         {
             if (this.connectionState != RemoteFileSystemState.Reading && this.connectionState != RemoteFileSystemState.Aborting && this.connectionState != RemoteFileSystemState.Authenticating)
             {
@@ -101,8 +101,8 @@ namespace Dalratra.Net
             // a nonzero offset is always sent. A REST reply must be 3xx.
             if (this.bytesTransferred != position || position != 0L)
             {
-                this.SendCommand3("REST " + position);
-                this.ReadResponse3(3);
+                this.SendCommandLine("REST " + position);
+                this.ReadReply(3);
                 this.bytesTransferred = position;
             }
         }
@@ -226,10 +226,10 @@ namespace Dalratra.Net
             while (true)
             {
                 if (mode != AccessFlags.Write)
-                    this.SendCommand3("AUTH TLS");
+                    this.SendCommandLine("AUTH TLS");
                 else
-                    this.SendCommand3("AUTH SSL");
-                response = this.ReadResponse3(0);
+                    this.SendCommandLine("AUTH SSL");
+                response = this.ReadReply(0);
 
                 if (response.CodeClass == 2)
                     break;
@@ -298,9 +298,9 @@ namespace Dalratra.Net
                 default:
                     throw new ArgumentOutOfRangeException("transferMode", mode, "Argument is out of range of valid values.");
             }
-            SendCommand3("MODE " + value);
+            SendCommandLine("MODE " + value);
             // A rejected MODE keeps the previous mode, so the next call sends it again.
-            if (this.ReadResponse3(0).CodeClass != 2)
+            if (this.ReadReply(0).CodeClass != 2)
                 return;
             this.transferMode = mode;
         }
@@ -343,9 +343,9 @@ namespace Dalratra.Net
                 default:
                     throw new ArgumentOutOfRangeException("transferType", transferType, "Argument is out of range of valid values.");
             }
-            SendCommand3("TYPE " + value);
+            SendCommandLine("TYPE " + value);
             // The TYPE reply must be 2xx before the new type is recorded.
-            this.ReadResponse3(2);
+            this.ReadReply(2);
             this.authState = (int)transferType;
         }
         void CloseConnection()
@@ -375,18 +375,18 @@ namespace Dalratra.Net
             {
                 cmd = "EPSV";
             }
-            this.SendCommand3(cmd);
-            FtpResponse response = this.ReadResponse3(2);
+            this.SendCommandLine(cmd);
+            FtpResponse response = this.ReadReply(2);
 
             // Some servers of this type send a second reply after the passive reply; if one
             // arrives within the wait, it is read here so it is not taken as the reply to the next
             // command.
             if (this.serverType == ServerType.EdiPubnet && this.controlChannel.HasDataAvailable(500000))
             {
-                // ReadResponse3 only accepts the Reading state, and the previous read already
+                // ReadReply only accepts the Reading state, and the previous read already
                 // moved the state away from it.
                 this.connectionState = RemoteFileSystemState.Reading;
-                this.ReadResponse3(2);
+                this.ReadReply(2);
             }
 
             // The raw reply is parsed against the control endpoint, so the address the server

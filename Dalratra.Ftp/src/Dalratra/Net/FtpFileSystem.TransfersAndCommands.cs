@@ -215,12 +215,12 @@ namespace Dalratra.Net
 			// other servers are asked with MDTM and an unquoted path.
 			if(serverType==ServerType.VShell)
 			{
-				FtpResponse response	= SendCommand2("MLST " + QuotePath(remotePath));
+				FtpResponse response	= ExecuteCommand("MLST " + QuotePath(remotePath));
 				string pathInfo		= FtpResponseParser.ParseMlstResponse(response.RawResponse);
 				return FtpFileInfo.Create(this, pathInfo, FtpListingCommand.Mlsd).LastWriteTime;
 			}
 
-			return FtpResponseParser.ParseModifiedTime(SendCommand2("MDTM " + remotePath).RawResponse);
+			return FtpResponseParser.ParseModifiedTime(ExecuteCommand("MDTM " + remotePath).RawResponse);
 		}
 
 		/// <summary>
@@ -323,7 +323,7 @@ namespace Dalratra.Net
 				// argument is given, so listings of the current folder can report their folder
 				// path.
 				if( string.IsNullOrEmpty(arguments) && currentDirectory2==null )
-					currentDirectory2		= FtpResponseParser.ParseQuotedPath(SendCommand2("PWD").RawResponse);
+					currentDirectory2		= FtpResponseParser.ParseQuotedPath(ExecuteCommand("PWD").RawResponse);
 
 				command						= "LIST";
 				FtpListingCommand lc		= FtpListingCommand.List;
@@ -531,7 +531,7 @@ namespace Dalratra.Net
 
 				try
 				{
-					SendCommand2("NOOP");
+					ExecuteCommand("NOOP");
 				}finally
 				{
 					isAborting		= false;
@@ -581,10 +581,10 @@ namespace Dalratra.Net
 
 				// The server banner is appended to the USER line; when it is null nothing is
 				// appended.
-				SendCommand3("USER " + userName + serverBanner);
+				SendCommandLine("USER " + userName + serverBanner);
 
 				if( serverBanner==null )
-					response	= ReadResponse3(0);
+					response	= ReadReply(0);
 				else
 				{
 					// When a banner was appended, replies that fail to parse are discarded and
@@ -594,7 +594,7 @@ namespace Dalratra.Net
 					{
 						try
 						{
-							response		= ReadResponse3(0);
+							response		= ReadReply(0);
 						}
 						catch(FtpException exception)
 						{
@@ -621,7 +621,7 @@ namespace Dalratra.Net
 						return;
 
 					SetState(RemoteFileSystemState.Authenticating);
-					response			= ReadResponse3(0);
+					response			= ReadReply(0);
 				}
 				else if( response.CodeClass!=3 )
 					throw new FtpException(response);
@@ -636,8 +636,8 @@ namespace Dalratra.Net
 				// length, so a 6 character password shows as "PASS ******".
 				string passwordForDisplay = "PASS ".PadRight(actualPassword.Length, '*');
 
-				SendCommandWithArgument(actualPassword, passwordForDisplay);
-				response				= ReadResponse3(0);
+				SendCommandLine(actualPassword, passwordForDisplay);
+				response				= ReadReply(0);
 
 				if( response.CodeClass==2 )
 				{
@@ -655,8 +655,8 @@ namespace Dalratra.Net
 					string account
 						= String.IsNullOrEmpty(accountName) ? "unknown" : accountName;
 
-					SendCommand3("ACCT " + account);
-					response			= ReadResponse3(0);
+					SendCommandLine("ACCT " + account);
+					response			= ReadReply(0);
 
 					if( response.CodeClass!=2 )
 						throw new FtpException(response);
@@ -818,7 +818,7 @@ namespace Dalratra.Net
 			try
 			{
 				EnsureConnected();
-				return ReadResponse3(0);
+				return ReadReply(0);
 			}
 			catch(Exception exception)
 			{
@@ -841,7 +841,7 @@ namespace Dalratra.Net
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
 			// RMD is sent without quoting the path, as with MDTM.
-			SendCommand2("RMD " + remotePath);
+			ExecuteCommand("RMD " + remotePath);
 		}
 
 		/// <summary>
@@ -861,10 +861,10 @@ namespace Dalratra.Net
 				EnsureConnected();
 				// Each step must get its expected reply class, 3xx after RNFR and 2xx after RNTO,
 				// or it throws and RNTO is never sent.
-				SendCommand3("RNFR " + fromPath);
-				ReadResponse3(3);
-				SendCommand3("RNTO " + toPath);
-				ReadResponse3(2);
+				SendCommandLine("RNFR " + fromPath);
+				ReadReply(3);
+				SendCommandLine("RNTO " + toPath);
+				ReadReply(2);
 			}
 			catch(Exception exception)
 			{
@@ -895,7 +895,7 @@ namespace Dalratra.Net
 			try
 			{
 				EnsureConnected();
-				SendCommand3(command);
+				SendCommandLine(command);
 			}
 			catch(Exception exception)
 			{

@@ -47,8 +47,8 @@ namespace Dalratra.Net {
 				if (channelOpen) {
 					SetRestOffset(command, remoteOffset);
 					RaiseProgress(download, fileTransfer, state, remotePath, localStream, localFileSystem, localPath, remoteOffset, localOffset, length, outputStream);
-					SendCommand3(command);
-					response = ReadResponse3(0);
+					SendCommandLine(command);
+					response = ReadReply(0);
 					if (response.CodeClass != 1 && response.CodeClass != 2)
 						throw new FtpException(response);
 				} else {
@@ -77,18 +77,18 @@ namespace Dalratra.Net {
 						if (dataChannelState == DataChannelMode.Active && secureBeforeCommand)
 							dataStream.SecureDataChannel(clientCertificate, lastTransferName, capabilities, state);
 
-						SendCommand3(command);
-						response = ReadResponse3(0);
+						SendCommandLine(command);
+						response = ReadReply(0);
 						if (response.CodeClass != 1 && response.CodeClass != 2)
 							throw new FtpException(response);
 					} else {
 						EndPoint endPoint = dataStream.AcceptConnection(controlChannel.ControlSocket);
 						SendPortCommand(endPoint);
 						SetRestOffset(command, remoteOffset);
-						SendCommand3(command);
+						SendCommandLine(command);
 
 						try {
-							response = ReadResponse3(0);
+							response = ReadReply(0);
 						} catch (FtpException ex) {
 							// A timeout here usually means the server could not reach the
 							// listening socket, so it is reported with a more specific message.
@@ -109,7 +109,7 @@ namespace Dalratra.Net {
 							// control channel means the server gave up; anything other than 2xx
 							// aborts the accept and fails the transfer.
 							if (response.CodeClass == 1 && controlChannel.HasDataAvailable(1)) {
-								response = ReadResponse3(0);
+								response = ReadReply(0);
 								if (response.CodeClass != 2) {
 									dataStream.FinishAccept(asyncResult, true);
 									throw new FtpException(response);
@@ -134,7 +134,7 @@ namespace Dalratra.Net {
 							// explaining why; that reply is preferred over the generic
 							// closed-connection error.
 							if (controlChannel.HasDataAvailable(1000)) {
-								response = ReadResponse3(0);
+								response = ReadReply(0);
 								if (response.CodeClass == 4 || response.CodeClass == 5)
 									throw new FtpException(response);
 							}
@@ -162,19 +162,19 @@ namespace Dalratra.Net {
 			if (mode == dataChannelState)
 				return;
 
-			SendCommand3("PBSZ 0");
-			FtpResponse response = ReadResponse3(0);
+			SendCommandLine("PBSZ 0");
+			FtpResponse response = ReadReply(0);
 			// A failed PBSZ is tolerated in implicit security mode or when the connection mode is
 			// write.
 			if (connectionMode != AccessFlags.Write && securityMode != SecurityMode.Implicit && response.CodeClass != 2)
 				throw new FtpException(response);
 
 			if (secure)
-				SendCommand3("PROT P");
+				SendCommandLine("PROT P");
 			else
-				SendCommand3("PROT C");
+				SendCommandLine("PROT C");
 
-			response = ReadResponse3(0);
+			response = ReadReply(0);
 			if (securityMode != SecurityMode.Implicit && response.CodeClass != 2)
 				throw new FtpException(response);
 
@@ -376,11 +376,11 @@ namespace Dalratra.Net {
 			return result;
 		}
 
-		private void SendCommand3(string command) {
-			this.SendCommandWithArgument(command, null);
+		private void SendCommandLine(string command) {
+			this.SendCommandLine(command, null);
 		}
 
-		private void SendCommandWithArgument(string command, string logText) {
+		private void SendCommandLine(string command, string logText) {
 			if (connectionState == RemoteFileSystemState.Disposed)
 				throw new ObjectDisposedException("FtpFileSystem");
 

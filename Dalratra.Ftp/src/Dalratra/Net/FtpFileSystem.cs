@@ -239,9 +239,9 @@ namespace Dalratra.Net
         /// </summary>
         internal bool TryChangeDirectory(string newDirectory)
         {
-            SendCommand3("CWD " + newDirectory);
+            SendCommandLine("CWD " + newDirectory);
 
-            return ReadResponse3(0).CodeClass == 2;
+            return ReadReply(0).CodeClass == 2;
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace Dalratra.Net
             // An empty path sends a bare CWD with no argument.
             if (remotePath.Length == 0)
             {
-                SendCommand2("CWD");
+                ExecuteCommand("CWD");
                 return;
             }
 
@@ -277,11 +277,11 @@ namespace Dalratra.Net
             // ".." is mapped to CDUP instead of "CWD ..".
             if (remotePath == "..")
             {
-                SendCommand2("CDUP");
+                ExecuteCommand("CDUP");
                 return;
             }
 
-            SendCommand2("CWD " + remotePath);
+            ExecuteCommand("CWD " + remotePath);
             currentDirectory2 = FileSystemPath.IsPathRooted(remotePath) ? remotePath : null;
         }
 
@@ -340,8 +340,8 @@ namespace Dalratra.Net
 
                     // CCC must get a 2xx reply before the control socket is switched to plain
                     // text; any other reply throws and the socket stays encrypted.
-                    SendCommand3("CCC");
-                    ReadResponse3(2);
+                    SendCommandLine("CCC");
+                    ReadReply(2);
                     controlChannel.UnsecureConnection();
                     // Clearing session here marks success; the finally block then keeps the
                     // changed flags instead of restoring savedFlags on a channel that is no longer
@@ -373,7 +373,7 @@ namespace Dalratra.Net
         {
             // These overloads pass no certificate object, so no certificate events are raised for
             // the connection.
-            Connect2(serverName, DefaultPort, null, SecurityMode.None);
+            ConnectCore(serverName, DefaultPort, null, SecurityMode.None);
         }
 
         /// <summary>
@@ -383,7 +383,7 @@ namespace Dalratra.Net
         /// <param name="serverPort">Port of the server.</param>
         public void Connect(string serverName, int serverPort)
         {
-            Connect2(serverName, serverPort, null, SecurityMode.None);
+            ConnectCore(serverName, serverPort, null, SecurityMode.None);
         }
 
         /// <summary>
@@ -405,7 +405,7 @@ namespace Dalratra.Net
             // port, security mode.
             commandArgs = new object[] { serverName, serverPort, security };
 
-            Connect2(serverName, serverPort, certificate, security);
+            ConnectCore(serverName, serverPort, certificate, security);
         }
 
         /// <summary>

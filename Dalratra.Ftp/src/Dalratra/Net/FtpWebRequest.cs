@@ -110,7 +110,7 @@ namespace Dalratra.Net
             // ignored here.
             if (proxy is FtpProxy)
                 fileSystem.Proxy = (FtpProxy)proxy;
-            fileSystem.Connect2(requestUri.Host, requestUri.Port, clientCertificate, security);
+            fileSystem.ConnectCore(requestUri.Host, requestUri.Port, clientCertificate, security);
             if (credentials != null)
             {
                 username = credentials.UserName;

@@ -113,7 +113,7 @@ internal partial class FtpControlChannel:IDisposable
 				serverPort=port;
 				break;
 		}
-		ftp.GetTickCount();
+		ftp.RestartTimeout();
 		IAsyncResult asyncResult=socket.BeginConnect(server,serverPort,null,null);
 		try
 		{

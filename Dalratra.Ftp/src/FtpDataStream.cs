@@ -131,7 +131,7 @@ internal abstract partial class FtpDataStream:Stream
 	/// <param name="localEP">Endpoint to connect to.</param>
 	public void Connect(EndPoint localEP)
 	{
-		connectStartTick=fileSystem.GetTickCount();
+		connectStartTick=fileSystem.RestartTimeout();
 		IAsyncResult asyncResult=dataSocket.BeginConnect(localEP,null,null);
 		try
 		{
@@ -206,7 +206,7 @@ internal abstract partial class FtpDataStream:Stream
 	public EndPoint AcceptConnection(DataSocket activeSocket)
 	{
 		fileSystem.TraceMessage(TraceEventType.Verbose,LogCategory.Info,"Listening.");
-		connectStartTick=fileSystem.GetTickCount();
+		connectStartTick=fileSystem.RestartTimeout();
 		EndPoint result;
 		IAsyncResult asyncResult=dataSocket.BeginListen(activeSocket,null,null);
 		try

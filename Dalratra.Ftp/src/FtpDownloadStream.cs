@@ -33,10 +33,10 @@ internal class FtpDownloadStream : FtpDataStream {
                     fileSystem.TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Closing download stream...");
                     this.dataSocket.Close();
                     this.dataSocket = null;
-                    // The ABOR reply is read here only for this connection id. The state is set to
+                    // The ABOR reply is read here only while it is still pending. The state is set to
                     // Unconnected around the read and restored to Connected once the reply
                     // arrives.
-                    if (fileSystem.ConnectionId == 1) {
+                    if (fileSystem.AbortReplyPending == 1) {
                         fileSystem.TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Waiting for ABOR successful response.");
                         fileSystem.State = RemoteFileSystemState.Reading;
                         fileSystem.ReadReply(2);
@@ -164,7 +164,7 @@ internal class FtpDownloadStream : FtpDataStream {
             if (secureChannel != null) {
                 socket = secureChannel;
             }
-            int now = fileSystem.GetTickCount();
+            int now = fileSystem.RestartTimeout();
             int elapsed = now - lastResponseCheckTick;
             // Control responses are polled at most about every 5000 ms. A negative difference
             // occurs when the tick counter wraps around, and it forces a check so polling does not

@@ -163,7 +163,7 @@ internal class FtpWriteStream : FtpDataStream
             // Counted only after a send returns without error; the count is later added to the
             // start offset for the transfer total.
             this.transferredBytes += count;
-            this.fileSystem.GetTickCount();
+            this.fileSystem.RestartTimeout();
         }
         catch (SocketException exception)
         {

@@ -334,7 +334,7 @@ internal class ListingOptions
     /// A call made while another operation runs waits instead of failing with NotFinished
     /// (option 9).
     /// </summary>
-    public bool SuppressDisposedError()
+    public bool WaitForRunningOperation()
     {
         return GetOption9();
     }

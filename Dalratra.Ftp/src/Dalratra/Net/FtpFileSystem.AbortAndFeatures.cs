@@ -16,7 +16,7 @@ namespace Dalratra.Net
 		public override void SetLastWriteTime(string remotePath, DateTime newDateTime)
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
-			WaitForLookup();
+			Lock();
 			try
 			{
 				try
@@ -63,7 +63,7 @@ namespace Dalratra.Net
 		/// </summary>
 		internal void ReadResponse2(FtpCommand command)
 		{
-			WaitForLookup();
+			Lock();
 			currentOperation = command;
 			Unlock();
 		}
@@ -89,7 +89,7 @@ namespace Dalratra.Net
 			if (connectionState == RemoteFileSystemState.Disconnected)
 				return;
 
-			ConnectionId = 0;
+			AbortReplyPending = 0;
 			TraceMessage(TraceEventType.Information, LogCategory.Info, "Aborting...", new object[0]);
 
 			try
@@ -109,7 +109,7 @@ namespace Dalratra.Net
 					{
 						// Restarting this tick count makes WaitForOperationTimeout measure the
 						// wait for this reply from now, not from the start of the transfer.
-						failureCount = Environment.TickCount;
+						waitStart = Environment.TickCount;
 						response = ReadReply(0);
 						// A 4xx reply, or a 550 from a server detected as MsFtp7, means the ABOR
 						// reply was not the final answer, so the code falls through and waits for
@@ -144,7 +144,7 @@ namespace Dalratra.Net
 					stream.CloseConnection();
 					try
 					{
-						failureCount = Environment.TickCount;
+						waitStart = Environment.TickCount;
 						response = ReadReply(0);
 					}
 					catch (FtpException ftpException)
@@ -161,12 +161,12 @@ namespace Dalratra.Net
 				SetState(RemoteFileSystemState.Aborting);
 				try
 				{
-					failureCount = Environment.TickCount;
+					waitStart = Environment.TickCount;
 					ReadReply(2);
 				}
 				catch (FtpException ftpException)
 				{
-					ConnectionId = 1;
+					AbortReplyPending = 1;
 					abortException = ftpException;
 					TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Exception encountered when waiting for ABOR successful response: {0}. Trying to close the socket and wait again.", new object[] { ftpException.Message });
 				}
@@ -265,9 +265,9 @@ namespace Dalratra.Net
 
 		private bool CanStartOperation()
 		{
-			if (isDisposed)
+			if (isLocked)
 			{
-				if (capabilities.SuppressDisposedError())
+				if (capabilities.WaitForRunningOperation())
 					return false;
 
 				TraceMessage(TraceEventType.Error, LogCategory.Info, "Previous operation has not finished yet.", new object[0]);
@@ -284,7 +284,7 @@ namespace Dalratra.Net
 		}
 
 		/// <summary>
-		/// failureCount holds the tick count at which the current wait began. For example, with
+		/// waitStart holds the tick count at which the current wait began. For example, with
 		/// operationTimeout 30000, a waitTime of 30001 ticks throws.
 		/// </summary>
 		internal void WaitForOperationTimeout()
@@ -292,7 +292,7 @@ namespace Dalratra.Net
 			Monitor.Enter(syncLock);
 			try
 			{
-				int waitTime = Environment.TickCount - failureCount;
+				int waitTime = Environment.TickCount - waitStart;
 
 				// When activeOperation is set and capabilities suppress it, the general timeout is
 				// skipped. A value of zero or less disables either timeout.

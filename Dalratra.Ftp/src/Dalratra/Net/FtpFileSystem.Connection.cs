@@ -87,7 +87,7 @@ namespace Dalratra.Net
 				throw new ArgumentOutOfRangeException("serverPort", serverPort, "Port is out of range of valid values.");
 			}
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -486,7 +486,7 @@ namespace Dalratra.Net
 		/// </remarks>
 		public void Disconnect()
 		{
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -547,7 +547,7 @@ namespace Dalratra.Net
 				throw new ArgumentOutOfRangeException("timeLimit", timeLimit, "Timeout is out of range of valid values.");
 			}
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -653,7 +653,7 @@ namespace Dalratra.Net
 				return false;
 			}
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -687,7 +687,7 @@ namespace Dalratra.Net
 		public override Boolean DirectoryExists(String remotePath)
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -735,7 +735,7 @@ namespace Dalratra.Net
 		public override void CreateDirectory(String remotePath)
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
-			WaitForLookup();
+			Lock();
 
 			try
 			{

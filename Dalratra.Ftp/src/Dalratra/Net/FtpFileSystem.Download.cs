@@ -67,7 +67,7 @@ namespace Dalratra.Net
 					return 0L;
 				}
 			}
-			WaitForLookup();
+			Lock();
 			try
 			{
 				currentTransfer = new FtpDownloadStream(this, currentTransfer, command, offset, 0L);
@@ -104,7 +104,7 @@ namespace Dalratra.Net
 					}
 					destination.Write(downloadBuffer, 0, read);
 					total += read;
-					GetTickCount();
+					RestartTimeout();
 					if (isRetrieve)
 					{
 						e = new FileSystemProgressEventArgs(null, TransferState.Downloading, total, read, this, name, fileSystem, path, null, offset, 0L, length, destination);
@@ -210,7 +210,7 @@ namespace Dalratra.Net
 					throw new SocketException(10054);
 				}
 				TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Data transfer completed.", new object[0]);
-				if (capabilities.DrainRepliesAfterTransfer() && bytesSent > 0)
+				if (capabilities.DrainRepliesAfterTransfer() && pendingNoOps > 0)
 				{
 					// Pending control-channel replies are drained before the sent-byte count is
 					// reset.
@@ -218,7 +218,7 @@ namespace Dalratra.Net
 					{
 						controlChannel.ProcessIncomingData();
 					}
-					bytesSent = 0;
+					pendingNoOps = 0;
 				}
 				if (dataChannelState == DataChannelMode.Active)
 				{
@@ -251,12 +251,12 @@ namespace Dalratra.Net
 			// abort ends.
 			if (command != "NOOP")
 			{
-				while (isAborting)
+				while (sendingKeepAlive)
 				{
 					Thread.Sleep(70);
 				}
 			}
-			WaitForLookup();
+			Lock();
 			FtpResponse response;
 			try
 			{
@@ -354,7 +354,7 @@ namespace Dalratra.Net
 						previousDirectory = null;
 					}
 				}
-				IsTransferring = true;
+				LockHeldByCaller = true;
 				FtpFileInfoCollection items = (FtpFileInfoCollection)ListDirectory(new NameSearchCondition(name));
 				found = items.Count != 0;
 			}
@@ -366,7 +366,7 @@ namespace Dalratra.Net
 					SendCommandLine("CWD " + previousDirectory);
 					ReadReply(2);
 				}
-				IsTransferring = false;
+				LockHeldByCaller = false;
 			}
 			return found;
 		}
@@ -446,7 +446,7 @@ namespace Dalratra.Net
 						previousDirectory = null;
 					}
 				}
-				IsTransferring = true;
+				LockHeldByCaller = true;
 				FtpFileInfoCollection items = (FtpFileInfoCollection)ListDirectory(new NameSearchCondition(name));
 				if (items.Count == 0)
 				{
@@ -462,7 +462,7 @@ namespace Dalratra.Net
 					SendCommandLine("CWD " + previousDirectory);
 					ReadReply(2);
 				}
-				IsTransferring = false;
+				LockHeldByCaller = false;
 			}
 			return size;
 		}

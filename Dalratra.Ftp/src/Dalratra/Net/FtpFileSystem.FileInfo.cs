@@ -204,9 +204,9 @@ namespace Dalratra.Net
               }
             }
 
-            // Set while listing so WaitForLookup and ProcessException take their early return for
+            // Set while listing so Lock and ProcessException take their early return for
             // this nested call.
-            IsTransferring = true;
+            LockHeldByCaller = true;
             FtpFileInfoCollection items = (FtpFileInfoCollection)ListDirectory(new NameSearchCondition(fileName));
 
             if(items.Count != 0) {
@@ -231,7 +231,7 @@ namespace Dalratra.Net
               ReadReply(2);
             }
 
-            IsTransferring = false;
+            LockHeldByCaller = false;
           }
         }
       }
@@ -325,9 +325,9 @@ namespace Dalratra.Net
 
         controlChannel = null;
         activeOperation = null;
-        isDisposed = false;
+        isLocked = false;
         cancelRequested = false;
-        failureCount = 0;
+        waitStart = 0;
         isConnected = false;
 
         currentDirectory = null;
@@ -342,8 +342,8 @@ namespace Dalratra.Net
 
         serverBanner = null;
         passwordSuffix = null;
-        bytesReceived = 0;
-        bytesSent = 0;
+        lastKeepAliveTick = 0;
+        pendingNoOps = 0;
         serverType = ServerType.Unknown;
         FeatureLevel = 0;
         // Connected is the "not yet probed" state that ProbeSizeSupport and ProbeMdtmSupport test
@@ -402,9 +402,9 @@ namespace Dalratra.Net
       return false;
     }
 
-    private void WaitForLookup()
+    private void Lock()
     {
-      if(IsTransferring)
+      if(LockHeldByCaller)
         return;
 
       for(;;) {
@@ -418,7 +418,7 @@ namespace Dalratra.Net
 
             // Claimed under syncLock so only one caller passes the check; others keep polling
             // every millisecond until CanStartOperation allows them or the object is disposed.
-            isDisposed = true;
+            isLocked = true;
             return;
           }
         }
@@ -489,7 +489,7 @@ namespace Dalratra.Net
 
     protected override Exception ProcessException(Exception x)
     {
-      if(IsTransferring)
+      if(LockHeldByCaller)
         return x;
 
       TraceMessage(TraceEventType.Error, LogCategory.Info, x.Message);

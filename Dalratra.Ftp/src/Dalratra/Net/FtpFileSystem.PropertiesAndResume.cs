@@ -103,7 +103,7 @@ namespace Dalratra.Net
 		/// </summary>
 		public void SetLocalPortRange(int min, int max)
 		{
-			this.WaitForLookup();
+			this.Lock();
 			// Passing -1 for both bounds clears the range; any other pair, including one -1,
 			// builds a new ConnectRequest.
 			if (min == -1 && max == -1)
@@ -469,7 +469,7 @@ namespace Dalratra.Net
 				{
 					// Assigning a proxy clears currentOperation, so the getter returns this proxy
 					// again afterwards.
-					this.WaitForLookup();
+					this.Lock();
 					this.proxySettings = value;
 					this.currentOperation = null;
 					this.Unlock();
@@ -581,10 +581,10 @@ namespace Dalratra.Net
 					{
 						value = 1000;
 					}
-					// The timeout is changed while the lock from WaitForLookup is held, so it
+					// The timeout is changed while the lock from Lock is held, so it
 					// never changes in the middle of a running operation step; Unlock must follow
-					// every WaitForLookup.
-					this.WaitForLookup();
+					// every Lock.
+					this.Lock();
 					this.operationTimeout = value;
 					this.Unlock();
 					return;
@@ -617,7 +617,7 @@ namespace Dalratra.Net
 					default:
 						throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
-				this.WaitForLookup();
+				this.Lock();
 				this.transferMode2 = value;
 				this.Unlock();
 			}
@@ -647,7 +647,7 @@ namespace Dalratra.Net
 					default:
 						throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
-				this.WaitForLookup();
+				this.Lock();
 				this.transferType = value;
 				this.Unlock();
 			}
@@ -673,7 +673,7 @@ namespace Dalratra.Net
 				{
 					throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
-				this.WaitForLookup();
+				this.Lock();
 				this.pendingConnectCount = value;
 				// The buffer is reallocated to the new size under the lock so its length always
 				// matches the stored block size.
@@ -700,7 +700,7 @@ namespace Dalratra.Net
 				{
 					throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
-				this.WaitForLookup();
+				this.Lock();
 				this.bufferSize = value;
 				// Same rule as the upload buffer: size and buffer are replaced together under the
 				// lock.
@@ -720,7 +720,7 @@ namespace Dalratra.Net
 			{
 				// A disposed instance is always reported as busy, so callers never start new work
 				// on it.
-				if (!this.isDisposed)
+				if (!this.isLocked)
 				{
 					// Ready, Disconnected and Disposed are idle states; every other state means an
 					// operation is in progress.

@@ -28,7 +28,7 @@ namespace Dalratra.Net
             {
                 // Resets the timeout reference before waiting, so WaitForOperationTimeout measures
                 // from the start of this read.
-                this.GetTickCount();
+                this.RestartTimeout();
                 while (true)
                 {
                     response = controlChannel.ReadResponse();
@@ -80,13 +80,13 @@ namespace Dalratra.Net
             this.OnCommandResponse(new CommandResponseEventArgs(null, response));
         }
 
-        internal int GetTickCount()
+        internal int RestartTimeout()
         {
             // Once cancellation is requested the stored tick count is kept, so the timeout
             // reference is no longer moved forward.
             if (!this.cancelRequested)
-                this.failureCount = Environment.TickCount;
-            return this.failureCount;
+                this.waitStart = Environment.TickCount;
+            return this.waitStart;
         }
         void SetRestOffset(string command, long position)
         {
@@ -123,15 +123,15 @@ namespace Dalratra.Net
                 int now = Environment.TickCount;
                 // Subtracting tick counts keeps the elapsed time correct when
                 // Environment.TickCount wraps past Int32.MaxValue.
-                int elapsed = now - this.bytesReceived;
+                int elapsed = now - this.lastKeepAliveTick;
                 if (elapsed > this.idleTimeout)
                 {
                     this.LogCommand("NOOP");
                     this.controlChannel.SendNoOp();
-                    this.bytesReceived = now;
+                    this.lastKeepAliveTick = now;
                     // Counts NOOPs whose replies have not yet arrived; each discarded keep-alive
                     // reply below decrements it.
-                    this.bytesSent++;
+                    this.pendingNoOps++;
                 }
             }
             // A poll checks without waiting; otherwise the channel waits up to 1 for data. No data
@@ -166,9 +166,9 @@ namespace Dalratra.Net
                     || (response.Code == 451 && response.InfoText.StartsWith("Another command is currently pending"));
                 // A matching reply is discarded only while a sent NOOP is still unanswered, so a
                 // real 2xx reply with no NOOP outstanding is still returned.
-                if (noOpReply && this.bytesSent > 0)
+                if (noOpReply && this.pendingNoOps > 0)
                 {
-                    this.bytesSent--;
+                    this.pendingNoOps--;
                     response = null;
                 }
             }

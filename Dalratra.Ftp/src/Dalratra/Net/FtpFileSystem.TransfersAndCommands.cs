@@ -49,7 +49,7 @@ namespace Dalratra.Net
 				throw new FtpException("Invalid offset.", FtpExceptionStatus.OperationFailed);
 
 			string command = "RETR " + remotePath;
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -155,13 +155,13 @@ namespace Dalratra.Net
 		}
 
 		/// <summary>
-		/// When append is true, IsTransferring is raised for the whole call and always cleared in
+		/// When append is true, LockHeldByCaller is raised for the whole call and always cleared in
 		/// the finally block, even if opening the file or the transfer fails.
 		/// </summary>
 		internal long TransferToLocalFile(string remotePath, string localPath, long remoteOffset, long localOffset, bool append)
 		{
 			if( append )
-				IsTransferring				= true;
+				LockHeldByCaller				= true;
 
 			FileStream outputStream = null;
 			try
@@ -194,7 +194,7 @@ namespace Dalratra.Net
 			finally
 			{
 				if( append )
-					IsTransferring			= false;
+					LockHeldByCaller			= false;
 				// The local file is closed on every path, including when TransferFile throws.
 				if( outputStream!=null )
 					outputStream.Close();
@@ -232,9 +232,9 @@ namespace Dalratra.Net
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
-			// WaitForLookup is called before the try block, so Unlock in the finally block runs
+			// Lock is called before the try block, so Unlock in the finally block runs
 			// only once the lock has been taken.
-			WaitForLookup();
+			Lock();
 			try
 			{
 				EnsureConnected();
@@ -464,7 +464,7 @@ namespace Dalratra.Net
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -518,23 +518,23 @@ namespace Dalratra.Net
 		/// </summary>
 		public void KeepAlive()
 		{
-			if( isDisposed )
+			if( isLocked )
 				return;
 
 			// NOOP is sent only while the connection is idle, so it never interleaves with a
 			// running transfer.
 			if( connectionState==RemoteFileSystemState.Idle )
 			{
-				// isAborting is raised for the NOOP and always reset in the finally block, even if
+				// sendingKeepAlive is raised for the NOOP and always reset in the finally block, even if
 				// the command throws.
-				isAborting			= true;
+				sendingKeepAlive			= true;
 
 				try
 				{
 					ExecuteCommand("NOOP");
 				}finally
 				{
-					isAborting		= false;
+					sendingKeepAlive		= false;
 				}
 			}
 		}
@@ -557,7 +557,7 @@ namespace Dalratra.Net
 		/// <param name="accountName">Account name.</param>
 		public void Authenticate(string userName, string password, string accountName)
 		{
-			WaitForLookup();
+			Lock();
 
 			// The credentials are stored before connecting, so EnsureConnected can use them.
 			authParameters = new object[] { userName, password, accountName };
@@ -813,7 +813,7 @@ namespace Dalratra.Net
 		/// <returns>A <see cref="FtpResponse"/> object containing data read from control channel.</returns>
 		public FtpResponse ReadResponse()
 		{
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -854,7 +854,7 @@ namespace Dalratra.Net
 			FileSystemPath.ValidateRemotePath(fromPath, "fromPath");
 			FileSystemPath.ValidateRemotePath(toPath, "toPath");
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -890,7 +890,7 @@ namespace Dalratra.Net
 			if( command.Length==0 )
 				throw new ArgumentException("Command cannot be empty.", "command");
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{

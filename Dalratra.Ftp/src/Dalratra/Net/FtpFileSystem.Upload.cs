@@ -102,7 +102,7 @@ namespace Dalratra.Net {
 
 						// In active mode the server connects only after it has accepted the
 						// command, so the accept is started after a 1xx or 2xx reply.
-						GetTickCount();
+						RestartTimeout();
 						IAsyncResult asyncResult = dataStream.BeginAccept();
 						while (!asyncResult.IsCompleted) {
 							// While waiting for the server to connect, a final reply on the
@@ -143,9 +143,9 @@ namespace Dalratra.Net {
 					}
 				}
 
-				bytesSent = 0;
+				pendingNoOps = 0;
 				// The tick count is stored as the transfer start time, despite the field name.
-				bytesReceived = Environment.TickCount;
+				lastKeepAliveTick = Environment.TickCount;
 				dataStream.SetResponse(response);
 			} catch (Exception ex) {
 				TraceMessage(TraceEventType.Verbose, LogCategory.Info, "An error has encountered: {0}", new object[] { ex.Message });
@@ -185,17 +185,17 @@ namespace Dalratra.Net {
 
 		internal void Unlock() {
 			// A transfer that spans several calls keeps the object locked; Unlock does nothing
-			// until IsTransferring is cleared.
-			if (IsTransferring)
+			// until LockHeldByCaller is cleared.
+			if (LockHeldByCaller)
 				return;
 
 			lock (syncLock) {
-				if (!isDisposed && connectionState != RemoteFileSystemState.Disconnected && connectionState != RemoteFileSystemState.Disposed) {
+				if (!isLocked && connectionState != RemoteFileSystemState.Disconnected && connectionState != RemoteFileSystemState.Disposed) {
 					TraceMessage(TraceEventType.Error, LogCategory.Info, "FtpFileSystem object is not locked.", new object[0]);
 					throw new InvalidOperationException("FtpFileSystem object is not locked.");
 				}
 
-				isDisposed = false;
+				isLocked = false;
 				cancelRequested = false;
 			}
 		}
@@ -240,7 +240,7 @@ namespace Dalratra.Net {
 				return skipped;
 			}
 
-			WaitForLookup();
+			Lock();
 
 			try {
 				EnsureConnected();
@@ -281,7 +281,7 @@ namespace Dalratra.Net {
 								break;
 
 							bufferedStream.Write(receiveBuffer, 0, count);
-							GetTickCount();
+							RestartTimeout();
 							transferred = deflateStream.BytesConsumed();
 							// Progress is the change in source bytes consumed, not the compressed
 							// size written; for example, 4096 compressed bytes may stand for 10000
@@ -300,7 +300,7 @@ namespace Dalratra.Net {
 
 							bufferedStream.Write(receiveBuffer, 0, count);
 							transferred += count;
-							GetTickCount();
+							RestartTimeout();
 						}
 
 						if (count > 0) {
@@ -359,15 +359,15 @@ namespace Dalratra.Net {
 				if (localOffset > 0L)
 					stream.Seek(localOffset, SeekOrigin.Begin);
 
-				// Keeping IsTransferring set stops StoreRemoteFile's error path from unlocking the
+				// Keeping LockHeldByCaller set stops StoreRemoteFile's error path from unlocking the
 				// object between files.
 				if (keepTransferring)
-					IsTransferring = true;
+					LockHeldByCaller = true;
 
 				result = StoreRemoteFile(command, remotePath, DiskFileSystem.Default, localPath, stream, remoteOffset, localOffset, length);
 			} finally {
 				if (keepTransferring)
-					IsTransferring = false;
+					LockHeldByCaller = false;
 
 				if (stream != null)
 					stream.Close();
@@ -387,13 +387,13 @@ namespace Dalratra.Net {
 			if (command != "NOOP") {
 				// All commands except NOOP wait while an abort is in progress, so a keep-alive can
 				// still go out during an abort.
-				while (isAborting)
+				while (sendingKeepAlive)
 					Thread.Sleep(70);
 			}
 
 			try {
 				SetState(RemoteFileSystemState.Sending);
-				GetTickCount();
+				RestartTimeout();
 				byte[] data = GetEncoding().GetBytes(command + "\r\n");
 				controlChannel.SendBytes(data);
 

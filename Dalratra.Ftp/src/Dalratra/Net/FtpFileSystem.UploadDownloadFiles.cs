@@ -48,9 +48,9 @@ namespace Dalratra.Net {
         private FtpCommand currentOperation;
         private bool isBusy;
         private int instanceId;
-        internal bool IsTransferring;
+        internal bool LockHeldByCaller;
         private long bytesTransferred;
-        private bool isDisposed;
+        private bool isLocked;
         private int maxDownloadSpeedKb;
         private int connectTimeout;
         /// <summary>
@@ -58,8 +58,8 @@ namespace Dalratra.Net {
         /// kept per instance.
         /// </summary>
         private static int activeInstances;
-        private int bytesSent;
-        private int bytesReceived;
+        private int pendingNoOps;
+        private int lastKeepAliveTick;
         private ClientCertificate clientCertificate;
         private bool connectionSecured;
         private DataChannelMode dataChannelState;
@@ -70,13 +70,13 @@ namespace Dalratra.Net {
         private string lastTransferName;
         private RemoteFileSystemState connectionState;
         private ListingFacts serverFeatures;
-        private int failureCount;
+        private int waitStart;
         private TransferState transferState;
         private AccessFlags connectionMode;
-        private bool isAborting;
+        private bool sendingKeepAlive;
         private bool isCancelled;
         private string currentDirectory2;
-        internal int ConnectionId;
+        internal int AbortReplyPending;
         private EventHandler<AsyncMethodCompletedEventArgs> connectCompletedHandler;
         private EventHandler<AsyncMethodCompletedEventArgs> authenticateCompletedHandler;
         private EventHandler<AsyncMethodCompletedEventArgs> disconnectCompletedHandler;

@@ -106,9 +106,9 @@ namespace Dalratra.Net
 
                 // The flag is set only once; repeated calls while a cancel is pending leave it
                 // unchanged.
-                if (isDisposed && !cancelRequested)
+                if (isLocked && !cancelRequested)
                 {
-                    GetTickCount();
+                    RestartTimeout();
                     cancelRequested = true;
                 }
             }
@@ -300,7 +300,7 @@ namespace Dalratra.Net
             ChannelSession session = null;
             ChannelFlags savedFlags = 0;
 
-            WaitForLookup();
+            Lock();
             try
             {
                 try
@@ -360,7 +360,7 @@ namespace Dalratra.Net
                 if (session != null)
                     session.GetCertificate().SetFlags(savedFlags);
 
-                // Releases what WaitForLookup acquired, on both the success and the failure path.
+                // Releases what Lock acquired, on both the success and the failure path.
                 Unlock();
             }
         }

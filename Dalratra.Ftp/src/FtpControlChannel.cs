@@ -95,14 +95,14 @@ internal partial class FtpControlChannel:IDisposable
 		if(command!=null)
 			newSocket=command.CreateSocket();
 		else
-			newSocket=ftp.Proxy2.Connect((ConnectRequest)null);
+			newSocket=ftp.connectionProxy.Connect((ConnectRequest)null);
 		socket=newSocket;
 		fileSystem=ftp;
-		string server=ftp.Proxy2.Server;
-		int serverPort=ftp.Proxy2.Port;
+		string server=ftp.connectionProxy.Server;
+		int serverPort=ftp.connectionProxy.Port;
 		// With Site, User and Open proxies the connection goes to the proxy server, which is later
 		// told the real host. Every other type connects to host and port directly.
-		switch(ftp.Proxy2.ProxyType)
+		switch(ftp.connectionProxy.ProxyType)
 		{
 			case FtpProxyType.Site:
 			case FtpProxyType.User:

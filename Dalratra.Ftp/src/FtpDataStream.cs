@@ -323,7 +323,7 @@ internal abstract partial class FtpDataStream:Stream
 		if(command!=null)
 			dataSocket=command.CreateSocket();
 		else
-			dataSocket=fileSystem.Proxy2.Connect(fileSystem.portRange);
+			dataSocket=fileSystem.connectionProxy.Connect(fileSystem.portRange);
 		if(transferMode==FtpTransferMode.Block && transferBuffer==null)
 			transferBuffer=new byte[BufferSize+3];
 		return false;
@@ -348,8 +348,8 @@ internal abstract partial class FtpDataStream:Stream
 				servuSettings.Flags=servuSettings.Flags|ChannelFlags.NoSessionReuse;
 				break;
 			case ServerType.VsFtpd:
-				// The full-duplex flag is applied to vsftpd only when FeatureLevel is 20 or lower.
-				if(fileSystem.FeatureLevel<=20)
+				// The full-duplex flag is applied to vsftpd only when ServerVersion is 20 or lower.
+				if(fileSystem.ServerVersion<=20)
 				{
 					ClientCertificate vsFtpdSettings=secureChannel.Certificate;
 					vsFtpdSettings.Flags=vsFtpdSettings.Flags|ChannelFlags.UseFullDuplexConnection;

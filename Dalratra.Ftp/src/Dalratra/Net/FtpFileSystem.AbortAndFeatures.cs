@@ -323,15 +323,15 @@ namespace Dalratra.Net
 			ListingFacts features;
 			string mode;
 
-			// Detection runs only once, because isBusy is set after a successful FEAT or on
+			// Detection runs only once, because featuresDetected is set after a successful FEAT or on
 			// MsFtp5.
-			if (capabilities.SkipFeatureDetection() || isBusy)
+			if (capabilities.SkipFeatureDetection() || featuresDetected)
 				return;
 
 			if (serverType == ServerType.MsFtp5)
 			{
-				currentDirectory = "";
-				isBusy = true;
+				featureList = "";
+				featuresDetected = true;
 				return;
 			}
 
@@ -339,23 +339,23 @@ namespace Dalratra.Net
 			response = ReadReply(0);
 			if (response.CodeClass != 2)
 			{
-				currentDirectory = "";
-				isBusy = false;
+				featureList = "";
+				featuresDetected = false;
 			}
 			else
 			{
 				featureText = FtpResponseParser.StripResponseCodes(response);
-				currentDirectory = "";
+				featureList = "";
 				if (featureText != null)
 				{
-					// The first line of the FEAT text is dropped. isBusy is set only when a
+					// The first line of the FEAT text is dropped. featuresDetected is set only when a
 					// newline is found past position 0, so an empty or single-line reply leaves it
 					// false.
 					i = featureText.IndexOf('\n');
 					if (i > 0)
 					{
-						currentDirectory = featureText.Substring(i + 1);
-						isBusy = true;
+						featureList = featureText.Substring(i + 1);
+						featuresDetected = true;
 					}
 				}
 			}
@@ -447,10 +447,10 @@ namespace Dalratra.Net
 		private void ConfigureUtf8()
 		{
 			// UTF-8 is switched on only when the server advertises it and the client allows it.
-			// isCancelled records whether OPTS UTF8 ON succeeded.
+			// utf8Enabled records whether OPTS UTF8 ON succeeded.
 			if ((serverFeatures & requiredFeatures & ListingFacts.Media) == 0)
 			{
-				isCancelled = false;
+				utf8Enabled = false;
 				return;
 			}
 
@@ -462,7 +462,7 @@ namespace Dalratra.Net
 			}
 
 			SendCommandLine("OPTS UTF8 ON");
-			isCancelled = ReadReply(0).CodeClass == 2;
+			utf8Enabled = ReadReply(0).CodeClass == 2;
 		}
 
 		private bool IsDirectory2(string path)
@@ -472,7 +472,7 @@ namespace Dalratra.Net
 			/////////////////////////////////////////////////////////
 			// Try MLST command
 
-			if (serverType != ServerType.Gene6 || FeatureLevel >= 32)
+			if (serverType != ServerType.Gene6 || ServerVersion >= 32)
 			{
 				if ((serverFeatures & requiredFeatures & ListingFacts.FileType) != 0)
 				{
@@ -486,7 +486,7 @@ namespace Dalratra.Net
 				}
 			}
 
-			if (authState != 1)
+			if (currentTransferType != 1)
 				SetTransferType(FtpTransferType.Binary);
 			ProbeSizeSupport();
 			ProbeMdtmSupport();

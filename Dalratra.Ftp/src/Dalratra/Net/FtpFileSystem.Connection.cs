@@ -97,18 +97,18 @@ namespace Dalratra.Net
 					// host, a direct connection is used in place of the configured proxy.
 					if (proxySettings.IsBypassed(serverName, serverPort) || currentOperation != null)
 					{
-						Proxy2 = new FtpProxy();
+						connectionProxy = new FtpProxy();
 					}
 					else
 					{
-						Proxy2 = proxySettings;
+						connectionProxy = proxySettings;
 					}
 
 					// FTP-level proxies relay the control channel as plain commands, so TLS on the
 					// channel cannot be combined with them.
 					if (securityMode != SecurityMode.None)
 					{
-						switch (Proxy2.ProxyType)
+						switch (connectionProxy.ProxyType)
 						{
 							case FtpProxyType.Site:
 							case FtpProxyType.User:
@@ -145,7 +145,7 @@ namespace Dalratra.Net
 					Dalratra.Licensing.Ftp.DalratraLicenseManager.Validate();
 					controlChannel = new FtpControlChannel(this, currentOperation, serverName, serverPort);
 					hostName = serverName;
-					operationCounter = serverPort;
+					remotePort = serverPort;
 
 					// The certificate is cloned so that setting the target host does not change
 					// the caller's object. Implicit TLS starts before any FTP traffic is
@@ -233,9 +233,9 @@ namespace Dalratra.Net
 
 					// Both values are reset on every connect so that a previous connection's proxy
 					// logon suffixes are not reused.
-					serverBanner = "";
+					userNameSuffix = "";
 					passwordSuffix = "";
-					pt = Proxy2.ProxyType;
+					pt = connectionProxy.ProxyType;
 
 					// The host string sent to the proxy includes the port only when it is not the
 					// default. Port 2121 produces "host:2121", while the default port leaves it as
@@ -256,8 +256,8 @@ namespace Dalratra.Net
 							// Once the proxy has been told the target, later commands go straight
 							// through. Only the proxy type is kept so that code later on still
 							// knows a proxy is in the path.
-							Proxy2 = new FtpProxy();
-							Proxy2.ProxyType = pt;
+							connectionProxy = new FtpProxy();
+							connectionProxy.ProxyType = pt;
 							break;
 						}
 						case FtpProxyType.User:
@@ -266,28 +266,28 @@ namespace Dalratra.Net
 							// suffix for the login name, in the form "@proxyuser@host", and the
 							// proxy password becomes a suffix of the password, so the logon
 							// sequence must append them.
-							serverBanner = "@" + serverName;
+							userNameSuffix = "@" + serverName;
 
-							if (!String.IsNullOrEmpty(Proxy2.UserName))
+							if (!String.IsNullOrEmpty(connectionProxy.UserName))
 							{
-								serverBanner = "@" + Proxy2.UserName + serverBanner;
+								userNameSuffix = "@" + connectionProxy.UserName + userNameSuffix;
 
-								if (!String.IsNullOrEmpty(Proxy2.Password))
+								if (!String.IsNullOrEmpty(connectionProxy.Password))
 								{
-									passwordSuffix = "@" + Proxy2.Password;
+									passwordSuffix = "@" + connectionProxy.Password;
 								}
 							}
 
-							Proxy2 = new FtpProxy();
-							Proxy2.ProxyType = pt;
+							connectionProxy = new FtpProxy();
+							connectionProxy.ProxyType = pt;
 							break;
 						}
 						case FtpProxyType.Open:
 						{
 							SendCommandLine("OPEN " + serverName);
 							response = ReadReply(2);
-							Proxy2 = new FtpProxy();
-							Proxy2.ProxyType = pt;
+							connectionProxy = new FtpProxy();
+							connectionProxy.ProxyType = pt;
 							break;
 						}
 						default:
@@ -316,7 +316,7 @@ namespace Dalratra.Net
 
 							// A copy is kept so that later changes to the user's proxy settings do
 							// not affect this open connection.
-							Proxy2 = Proxy2.Clone();
+							connectionProxy = connectionProxy.Clone();
 							break;
 						}
 					}
@@ -368,11 +368,11 @@ namespace Dalratra.Net
 						{
 							serverType = ServerType.Gene6;
 
-							// FeatureLevel is set only for the listed versions. Any other version
+							// ServerVersion is set only for the listed versions. Any other version
 							// leaves the existing value unchanged.
 							if (welcome.IndexOf("v3.0") >= 0 || welcome.IndexOf("v3.1") >= 0)
 							{
-								FeatureLevel = 30;
+								ServerVersion = 30;
 							}
 						}
 						else if (welcome.IndexOf("vsFTPd") >= 0)
@@ -383,15 +383,15 @@ namespace Dalratra.Net
 							// version gives 21.
 							if (welcome.IndexOf("vsFTPd 1.") >= 0)
 							{
-								FeatureLevel = 10;
+								ServerVersion = 10;
 							}
 							else if (welcome.IndexOf("vsFTPd 2.0") >= 0)
 							{
-								FeatureLevel = 20;
+								ServerVersion = 20;
 							}
 							else
 							{
-								FeatureLevel = 21;
+								ServerVersion = 21;
 							}
 						}
 					}

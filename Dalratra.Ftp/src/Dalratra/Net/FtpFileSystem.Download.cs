@@ -177,9 +177,9 @@ namespace Dalratra.Net
 				if (response.CodeClass != 2)
 				{
 					TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Error code received after transferring data: {0}.", new object[] { response.Code });
-					// FileZilla can report 426 after an active-mode upload that did succeed. The
+					// FileZilla can report 426 after a protected upload that did succeed. The
 					// transfer is accepted when SIZE matches the expected byte count.
-					if (serverType == ServerType.FileZilla && response.Code == 426 && dataChannelState == DataChannelMode.Active && transferState == TransferState.Uploading && remotePath != null && !capabilities.DrainRepliesAfterTransfer() && !command.StartsWith("APPE "))
+					if (serverType == ServerType.FileZilla && response.Code == 426 && dataProtection == DataChannelMode.Active && transferState == TransferState.Uploading && remotePath != null && !capabilities.DrainRepliesAfterTransfer() && !command.StartsWith("APPE "))
 					{
 						SendCommandLine("SIZE " + remotePath);
 						FtpResponse sizeResponse = ReadReply(0);
@@ -188,7 +188,7 @@ namespace Dalratra.Net
 							accepted = true;
 						}
 					}
-					else if (serverType == ServerType.Cerberus && response.Code == 550 && dataChannelState == DataChannelMode.Active && transferState == TransferState.Downloading && !capabilities.DrainRepliesAfterTransfer() && command.StartsWith("RETR "))
+					else if (serverType == ServerType.Cerberus && response.Code == 550 && dataProtection == DataChannelMode.Active && transferState == TransferState.Downloading && !capabilities.DrainRepliesAfterTransfer() && command.StartsWith("RETR "))
 					{
 						SendCommandLine(command.Replace("RETR ", "SIZE "));
 						FtpResponse sizeResponse = ReadReply(0);
@@ -220,9 +220,9 @@ namespace Dalratra.Net
 					}
 					pendingNoOps = 0;
 				}
-				if (dataChannelState == DataChannelMode.Active)
+				if (dataProtection == DataChannelMode.Active)
 				{
-					lastTransferName = channel.ConnectionInfo;
+					lastDataSecurityInfo = channel.ConnectionInfo;
 				}
 			}
 			finally
@@ -290,7 +290,7 @@ namespace Dalratra.Net
 				}
 				return FtpListingParser.ParseFactType(FtpResponseParser.ParseMlstResponse(mlstResponse.RawResponse)) == "file";
 			}
-			if (authState != 1)
+			if (currentTransferType != 1)
 			{
 				SetTransferType(FtpTransferType.Binary);
 			}
@@ -373,9 +373,9 @@ namespace Dalratra.Net
 
 		internal Encoding GetEncoding()
 		{
-			if (isCancelled)
+			if (utf8Enabled)
 			{
-				// While isCancelled is set, UTF-8 is used whatever encoding is configured.
+				// While utf8Enabled is set, UTF-8 is used whatever encoding is configured.
 				return Encoding.UTF8;
 			}
 			return textEncoding;
@@ -383,14 +383,14 @@ namespace Dalratra.Net
 
 		private string GetFeatureArgument(string featureName)
 		{
-			if (currentDirectory == null)
+			if (featureList == null)
 			{
 				return null;
 			}
 			// Multiline matches the feature on any line: "MLST type*;size*" with "MLST" yields
 			// "type*;size*". A bare feature line yields an empty string, and an absent one yields
 			// null.
-			Match match = new Regex(string.Format(CultureInfo.InvariantCulture, "^{0}(?:\\x20(.*))?$", featureName), RegexOptions.IgnoreCase | RegexOptions.Multiline).Match(currentDirectory);
+			Match match = new Regex(string.Format(CultureInfo.InvariantCulture, "^{0}(?:\\x20(.*))?$", featureName), RegexOptions.IgnoreCase | RegexOptions.Multiline).Match(featureList);
 			if (!match.Success)
 			{
 				return null;
@@ -402,7 +402,7 @@ namespace Dalratra.Net
 		{
 			if (commandSupport != DataChannelMode.Default)
 			{
-				if (authState != 1)
+				if (currentTransferType != 1)
 				{
 					SetTransferType(FtpTransferType.Binary);
 				}

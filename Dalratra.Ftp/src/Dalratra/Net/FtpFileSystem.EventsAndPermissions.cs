@@ -290,9 +290,9 @@ namespace Dalratra.Net
 		/// </summary>
 		public object[] GetConnectionParameters()
 		{
-			if (commandArgs != null)
-				return commandArgs;
-			return new object[] { hostName, operationCounter };
+			if (connectionParameters != null)
+				return connectionParameters;
+			return new object[] { hostName, remotePort };
 		}
 
 		/// <summary>

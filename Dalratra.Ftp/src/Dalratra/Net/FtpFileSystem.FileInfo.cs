@@ -18,7 +18,7 @@ namespace Dalratra.Net
 
       // Servers that support MLST report everything we need in one go.
 
-      if(serverType != ServerType.Gene6 || FeatureLevel >= 32) {
+      if(serverType != ServerType.Gene6 || ServerVersion >= 32) {
 
         if((serverFeatures & requiredFeatures & ListingFacts.All) != 0) {
 
@@ -38,7 +38,7 @@ namespace Dalratra.Net
         }
       }
 
-      if(authState != 1)
+      if(currentTransferType != 1)
         SetTransferType(FtpTransferType.Binary);
 
       ProbeSizeSupport();
@@ -330,40 +330,40 @@ namespace Dalratra.Net
         waitStart = 0;
         isConnected = false;
 
-        currentDirectory = null;
-        isCancelled = false;
-        isBusy = false;
+        featureList = null;
+        utf8Enabled = false;
+        featuresDetected = false;
         serverFeatures = ListingFacts.None;
         transferType = FtpTransferType.Binary;
-        authState = -1;
-        transferMode2 = FtpTransferMode.Stream;
+        currentTransferType = -1;
+        requestedTransferMode = FtpTransferMode.Stream;
         transferMode = FtpTransferMode.Stream;
-        Proxy2 = null;
+        connectionProxy = null;
 
-        serverBanner = null;
+        userNameSuffix = null;
         passwordSuffix = null;
         lastKeepAliveTick = 0;
         pendingNoOps = 0;
         serverType = ServerType.Unknown;
-        FeatureLevel = 0;
+        ServerVersion = 0;
         // Connected is the "not yet probed" state that ProbeSizeSupport and ProbeMdtmSupport test
         // for, so a reset makes them probe again.
         dataStream = ConnectionState2.Connected;
         commandSupport = DataChannelMode.Passive;
         dataChannelType = ConnectionState2.Connected;
-        controlStream = DataChannelMode.Passive;
+        pretSupport = DataChannelMode.Passive;
 
         hostName = null;
         connectionSecured = false;
-        dataChannelState = DataChannelMode.Passive;
+        dataProtection = DataChannelMode.Passive;
         clientCertificate = null;
         connectionMode = AccessFlags.ReadWrite;
 
-        lastTransferName = null;
+        lastDataSecurityInfo = null;
         securityMode = SecurityMode.None;
 
         lastUserName = null;
-        operationCounter = 0;
+        remotePort = 0;
       }
     }
 
@@ -466,7 +466,7 @@ namespace Dalratra.Net
     {
       FtpResponse response;
 
-      if(controlStream != DataChannelMode.Default) {
+      if(pretSupport != DataChannelMode.Default) {
 
         SendCommandLine("PRET " + command);
 
@@ -474,14 +474,14 @@ namespace Dalratra.Net
 
         if(response.CodeClass == 2) {
 
-          controlStream = DataChannelMode.Active;
+          pretSupport = DataChannelMode.Active;
           return;
         }
 
         // A 5xx disables PRET for later calls, yet this reply still throws; any other non-2xx
         // reply throws without changing the state.
         if(response.CodeClass == 5)
-          controlStream = DataChannelMode.Default;
+          pretSupport = DataChannelMode.Default;
 
         throw new FtpException(response);
       }

@@ -86,8 +86,8 @@ namespace Dalratra.Net
 			ftpFileSystem.authParameters = this.authParameters;
 			ftpFileSystem.lastUserName = this.lastUserName;
 			ftpFileSystem.hostName = this.hostName;
-			ftpFileSystem.operationCounter = this.operationCounter;
-			ftpFileSystem.commandArgs = this.commandArgs;
+			ftpFileSystem.remotePort = this.remotePort;
+			ftpFileSystem.connectionParameters = this.connectionParameters;
 			ftpFileSystem.bufferSize = this.bufferSize;
 			ftpFileSystem.textEncoding = this.textEncoding;
 			ftpFileSystem.serverType = this.serverType;
@@ -602,7 +602,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.transferMode2;
+				return this.requestedTransferMode;
 			}
 			set
 			{
@@ -618,7 +618,7 @@ namespace Dalratra.Net
 						throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
 				this.Lock();
-				this.transferMode2 = value;
+				this.requestedTransferMode = value;
 				this.Unlock();
 			}
 		}
@@ -768,7 +768,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.operationCounter;
+				return this.remotePort;
 			}
 		}
 

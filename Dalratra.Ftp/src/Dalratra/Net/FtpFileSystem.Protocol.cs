@@ -99,11 +99,11 @@ namespace Dalratra.Net
             
             // REST is skipped only when both the stored offset and the requested offset are zero;
             // a nonzero offset is always sent. A REST reply must be 3xx.
-            if (this.bytesTransferred != position || position != 0L)
+            if (this.restOffset != position || position != 0L)
             {
                 this.SendCommandLine("REST " + position);
                 this.ReadReply(3);
-                this.bytesTransferred = position;
+                this.restOffset = position;
             }
         }
         internal FtpResponse AwaitResponse(bool poll)
@@ -255,8 +255,8 @@ namespace Dalratra.Net
             controlChannel.EnableTls(certificate);
 
             clientCertificate = certificate;
-            // After securing the control channel, data connections are passive.
-            dataChannelState = DataChannelMode.Passive;
+            // After securing the control channel, data protection is not yet negotiated.
+            dataProtection = DataChannelMode.Passive;
             connectionSecured = true;
         }
         private void AbortTransfer()
@@ -346,7 +346,7 @@ namespace Dalratra.Net
             SendCommandLine("TYPE " + value);
             // The TYPE reply must be 2xx before the new type is recorded.
             this.ReadReply(2);
-            this.authState = (int)transferType;
+            this.currentTransferType = (int)transferType;
         }
         void CloseConnection()
         {
@@ -395,7 +395,7 @@ namespace Dalratra.Net
 
             // Address correction applies only to a direct IPv4 connection; with a proxy or a
             // non-IPv4 control address the parsed endpoint is used as is.
-            if (serverEp == null || serverEp.AddressFamily != AddressFamily.InterNetwork || Proxy2.ProxyType != FtpProxyType.None)
+            if (serverEp == null || serverEp.AddressFamily != AddressFamily.InterNetwork || connectionProxy.ProxyType != FtpProxyType.None)
                 return endpoint;
 
             bool useControlIP = this.capabilities.AlwaysUseControlAddress();

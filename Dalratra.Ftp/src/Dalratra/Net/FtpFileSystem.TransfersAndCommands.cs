@@ -322,8 +322,8 @@ namespace Dalratra.Net
 				// The working directory is fetched with PWD once and cached, and only when no path
 				// argument is given, so listings of the current folder can report their folder
 				// path.
-				if( string.IsNullOrEmpty(arguments) && currentDirectory2==null )
-					currentDirectory2		= FtpResponseParser.ParseQuotedPath(ExecuteCommand("PWD").RawResponse);
+				if( string.IsNullOrEmpty(arguments) && workingDirectory==null )
+					workingDirectory		= FtpResponseParser.ParseQuotedPath(ExecuteCommand("PWD").RawResponse);
 
 				command						= "LIST";
 				FtpListingCommand lc		= FtpListingCommand.List;
@@ -341,7 +341,7 @@ namespace Dalratra.Net
 					command					+= " " + arguments;
 
 				// With no argument the listing is tied to the cached working directory.
-				string path					= arguments==null ? currentDirectory2 : arguments;		//<== if null path then PWD
+				string path					= arguments==null ? workingDirectory : arguments;		//<== if null path then PWD
 				fileInfoCollection
 					= new FtpListingParser2(this, searchCondition, alwaysIncludeDirectories, path, listingHandler, lc);
 			}
@@ -579,15 +579,15 @@ namespace Dalratra.Net
 
 				FtpResponse response = null;
 
-				// The server banner is appended to the USER line; when it is null nothing is
+				// The user name suffix is appended to the USER line; when it is null nothing is
 				// appended.
-				SendCommandLine("USER " + userName + serverBanner);
+				SendCommandLine("USER " + userName + userNameSuffix);
 
-				if( serverBanner==null )
+				if( userNameSuffix==null )
 					response	= ReadReply(0);
 				else
 				{
-					// When a banner was appended, replies that fail to parse are discarded and
+					// When a suffix was appended, replies that fail to parse are discarded and
 					// reading is retried until a valid reply arrives; any other FTP error still
 					// throws.
 					while( response==null )
@@ -611,7 +611,7 @@ namespace Dalratra.Net
 				// before PASS is sent.
 				if( response.CodeClass==2 )
 				{
-					serverBanner		= "";
+					userNameSuffix		= "";
 					passwordSuffix		= "";
 
 					if( proxySettings.ProxyType!=FtpProxyType.User )
@@ -665,11 +665,11 @@ namespace Dalratra.Net
 					throw new FtpException(response);
 
 				// Features, server type and UTF-8 are set up only after a full login, and the
-				// banner and password suffix are cleared so they are not sent again.
+				// user name and password suffixes are cleared so they are not sent again.
 				DetectFeatures();
 				DetectServerType();
 				ConfigureUtf8();
-				serverBanner			= "";
+				userNameSuffix			= "";
 				passwordSuffix			= "";
 			}
 			catch(Exception exception)

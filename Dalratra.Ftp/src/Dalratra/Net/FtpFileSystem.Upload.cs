@@ -34,13 +34,13 @@ namespace Dalratra.Net {
 			}
 
 			// The TYPE command is sent only when the wanted type differs from the current one.
-			if ((int) type != authState)
+			if ((int) type != currentTransferType)
 				SetTransferType(type);
 
-			if (transferMode2 != transferMode)
-				SetTransferMode(transferMode2);
+			if (requestedTransferMode != transferMode)
+				SetTransferMode(requestedTransferMode);
 
-			bool channelOpen = dataStream.TryOpenChannel(transferMode, currentOperation, dataChannelState);
+			bool channelOpen = dataStream.TryOpenChannel(transferMode, currentOperation, dataProtection);
 
 			try {
 				FtpResponse response;
@@ -59,7 +59,7 @@ namespace Dalratra.Net {
 					// Data connection is opened by the client (passive style) when data is
 					// encrypted or an HTTP CONNECT proxy is used; otherwise the client listens and
 					// announces its endpoint with PORT.
-					if (isDataEncrypted || Proxy2.ProxyType == FtpProxyType.HttpConnect) {
+					if (isDataEncrypted || connectionProxy.ProxyType == FtpProxyType.HttpConnect) {
 						// PRET is sent only when bit 8 is set in both the server features and the
 						// required features, so that the server can pick a data address before
 						// PASV.
@@ -74,8 +74,8 @@ namespace Dalratra.Net {
 						// TLS is started on the data channel before the command only in this
 						// server-specific case; the block below skips a second handshake when it
 						// already happened here.
-						if (dataChannelState == DataChannelMode.Active && secureBeforeCommand)
-							dataStream.SecureDataChannel(clientCertificate, lastTransferName, capabilities, state);
+						if (dataProtection == DataChannelMode.Active && secureBeforeCommand)
+							dataStream.SecureDataChannel(clientCertificate, lastDataSecurityInfo, capabilities, state);
 
 						SendCommandLine(command);
 						response = ReadReply(0);
@@ -126,9 +126,9 @@ namespace Dalratra.Net {
 
 					// The handshake runs here unless it already ran before the command for the
 					// server type above with encryption on.
-					if (dataChannelState == DataChannelMode.Active && (!secureBeforeCommand || !isDataEncrypted)) {
+					if (dataProtection == DataChannelMode.Active && (!secureBeforeCommand || !isDataEncrypted)) {
 						try {
-							dataStream.SecureDataChannel(clientCertificate, lastTransferName, capabilities, state);
+							dataStream.SecureDataChannel(clientCertificate, lastDataSecurityInfo, capabilities, state);
 						} catch (SecureSocketException ex) {
 							// A failed handshake is often followed by a 4xx or 5xx reply
 							// explaining why; that reply is preferred over the generic
@@ -159,7 +159,7 @@ namespace Dalratra.Net {
 
 		private void NegotiateDataSecurity(bool secure) {
 			DataChannelMode mode = secure ? DataChannelMode.Active : DataChannelMode.Default;
-			if (mode == dataChannelState)
+			if (mode == dataProtection)
 				return;
 
 			SendCommandLine("PBSZ 0");
@@ -180,7 +180,7 @@ namespace Dalratra.Net {
 
 			// The new mode is stored only after both commands succeed, so a failure causes a retry
 			// on the next transfer.
-			dataChannelState = mode;
+			dataProtection = mode;
 		}
 
 		internal void Unlock() {

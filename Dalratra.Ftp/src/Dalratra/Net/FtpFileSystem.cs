@@ -23,7 +23,7 @@ namespace Dalratra.Net
         private byte[] downloadBuffer = new byte[65536];
         private byte[] receiveBuffer = new byte[65536];
         internal ConnectRequest portRange = ConnectRequest.Default;
-        private FtpTransferMode transferMode2 = FtpTransferMode.Stream;
+        private FtpTransferMode requestedTransferMode = FtpTransferMode.Stream;
         private ListingFacts requiredFeatures = ListingFacts.All;
         private Encoding textEncoding = Encoding.Default;
         private int idleTimeout = 600000;
@@ -73,7 +73,7 @@ namespace Dalratra.Net
             }
 
             // Check for expired evaluation licenses
-            bytesTransferred = 0;
+            restOffset = 0;
 
             // Runs on every construction; an exception thrown here stops construction before the
             // instance is counted.
@@ -254,7 +254,7 @@ namespace Dalratra.Net
         public override void SetCurrentDirectory(string remotePath)
         {
             // The next listing asks the server with PWD unless the server accepts an absolute path.
-            currentDirectory2 = null;
+            workingDirectory = null;
 
             if (remotePath == null)
                 throw new ArgumentNullException("remotePath", "Path cannot be null.");
@@ -282,7 +282,7 @@ namespace Dalratra.Net
             }
 
             ExecuteCommand("CWD " + remotePath);
-            currentDirectory2 = FileSystemPath.IsPathRooted(remotePath) ? remotePath : null;
+            workingDirectory = FileSystemPath.IsPathRooted(remotePath) ? remotePath : null;
         }
 
         /// <summary>
@@ -403,7 +403,7 @@ namespace Dalratra.Net
 
             // The arguments are kept in the same order that Connect(object[]) accepts: server,
             // port, security mode.
-            commandArgs = new object[] { serverName, serverPort, security };
+            connectionParameters = new object[] { serverName, serverPort, security };
 
             ConnectCore(serverName, serverPort, certificate, security);
         }

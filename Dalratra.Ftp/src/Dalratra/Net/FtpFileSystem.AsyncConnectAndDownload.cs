@@ -38,12 +38,12 @@ namespace Dalratra.Net
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				connectCompletedHandler2 += value;
+				connectCompletedHandler += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				connectCompletedHandler2 -= value;
+				connectCompletedHandler -= value;
 			}
 		}
 
@@ -55,7 +55,7 @@ namespace Dalratra.Net
 		{
 			// The handler list is null when nobody has subscribed. In that case the completion is
 			// not reported, and the caller must still call EndConnect to see any result or error.
-			EventHandler<AsyncMethodCompletedEventArgs> handler = this.connectCompletedHandler2;
+			EventHandler<AsyncMethodCompletedEventArgs> handler = this.connectCompletedHandler;
 			if (handler != null)
 			{
 				if (base.SynchronizingObject != null)
@@ -252,12 +252,12 @@ namespace Dalratra.Net
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				disconnectCompletedHandler2 += value;
+				disconnectCompletedHandler += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				disconnectCompletedHandler2 -= value;
+				disconnectCompletedHandler -= value;
 			}
 		}
 
@@ -267,7 +267,7 @@ namespace Dalratra.Net
 		/// <param name="asyncResult">The event data.</param>
 		protected virtual void OnDisconnectCompleted(IAsyncResult asyncResult)
 		{
-			EventHandler<AsyncMethodCompletedEventArgs> handler = this.disconnectCompletedHandler2;
+			EventHandler<AsyncMethodCompletedEventArgs> handler = this.disconnectCompletedHandler;
 			if (handler != null)
 			{
 				if (base.SynchronizingObject != null)
@@ -335,12 +335,12 @@ namespace Dalratra.Net
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				appendCompletedHandler += value;
+				getCurrentDirectoryCompletedHandler += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				appendCompletedHandler -= value;
+				getCurrentDirectoryCompletedHandler -= value;
 			}
 		}
 
@@ -350,7 +350,7 @@ namespace Dalratra.Net
 		/// <param name="asyncResult">The event data.</param>
 		protected virtual void OnGetCurrentDirectoryCompleted(IAsyncResult asyncResult)
 		{
-			EventHandler<AsyncMethodCompletedEventArgs> handler = this.appendCompletedHandler;
+			EventHandler<AsyncMethodCompletedEventArgs> handler = this.getCurrentDirectoryCompletedHandler;
 			if (handler != null)
 			{
 				if (base.SynchronizingObject != null)

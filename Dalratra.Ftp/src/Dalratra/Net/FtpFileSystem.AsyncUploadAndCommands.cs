@@ -190,11 +190,11 @@ namespace Dalratra.Net {
             // running operation.
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                connectCompletedHandler += value;
+                keepAliveCompletedHandler += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                connectCompletedHandler -= value;
+                keepAliveCompletedHandler -= value;
             }
         }
 
@@ -204,7 +204,7 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnKeepAliveCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            EventHandler<AsyncMethodCompletedEventArgs> handler = this.connectCompletedHandler;
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.keepAliveCompletedHandler;
             if (handler != null) {
                 // With a SynchronizingObject, the handlers are posted through BeginInvoke and this
                 // method returns at once. The handlers run later on that object's thread, and
@@ -367,11 +367,11 @@ namespace Dalratra.Net {
         public event EventHandler<AsyncMethodCompletedEventArgs> UploadFileCompleted {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                disconnectCompletedHandler += value;
+                uploadFileCompletedHandler += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                disconnectCompletedHandler -= value;
+                uploadFileCompletedHandler -= value;
             }
         }
 
@@ -381,7 +381,7 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnUploadFileCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            EventHandler<AsyncMethodCompletedEventArgs> handler = this.disconnectCompletedHandler;
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.uploadFileCompletedHandler;
             if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
@@ -664,11 +664,11 @@ namespace Dalratra.Net {
         public event EventHandler<AsyncMethodCompletedEventArgs> UploadUniqueFileCompleted {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                listCompletedHandler += value;
+                uploadUniqueFileCompletedHandler += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                listCompletedHandler -= value;
+                uploadUniqueFileCompletedHandler -= value;
             }
         }
 
@@ -678,7 +678,7 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnUploadUniqueFileCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            EventHandler<AsyncMethodCompletedEventArgs> handler = this.listCompletedHandler;
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.uploadUniqueFileCompletedHandler;
             if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
@@ -796,11 +796,11 @@ namespace Dalratra.Net {
         public event EventHandler<AsyncMethodCompletedEventArgs> ReadResponseCompleted {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                createDirectoryCompletedHandler += value;
+                readResponseCompletedHandler += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                createDirectoryCompletedHandler -= value;
+                readResponseCompletedHandler -= value;
             }
         }
 
@@ -810,7 +810,7 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnReadResponseCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            EventHandler<AsyncMethodCompletedEventArgs> handler = this.createDirectoryCompletedHandler;
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.readResponseCompletedHandler;
             if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
@@ -876,11 +876,11 @@ namespace Dalratra.Net {
         public event EventHandler<AsyncMethodCompletedEventArgs> SendCommandCompleted {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                deleteCompletedHandler += value;
+                sendCommandCompletedHandler += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                deleteCompletedHandler -= value;
+                sendCommandCompletedHandler -= value;
             }
         }
 
@@ -890,7 +890,7 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnSendCommandCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            EventHandler<AsyncMethodCompletedEventArgs> handler = this.deleteCompletedHandler;
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.sendCommandCompletedHandler;
             if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.

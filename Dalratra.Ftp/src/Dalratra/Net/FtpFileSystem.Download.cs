@@ -73,7 +73,7 @@ namespace Dalratra.Net
 				currentTransfer = new FtpDownloadStream(this, currentTransfer, command, offset, 0L);
 				bufferedStream = new ThrottledStream(currentTransfer);
 				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(connectTimeout);
+				bufferedStream.SetWriteLimit(maxUploadSpeedKb);
 				RunTransfer(true, command, currentTransfer, fileSystem, path, offset, 0L, TransferState.Downloading, name, null, length, destination);
 			}
 			catch (Exception ex)

@@ -394,7 +394,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.connectTimeout;
+				return this.maxUploadSpeedKb;
 			}
 			set
 			{
@@ -405,11 +405,11 @@ namespace Dalratra.Net
 				}
 				lock (this.syncLock)
 				{
-					this.connectTimeout = value;
+					this.maxUploadSpeedKb = value;
 					ThrottledStream throttle = this.bufferedStream;
 					if (throttle != null)
 					{
-						throttle.SetWriteLimit(this.connectTimeout);
+						throttle.SetWriteLimit(this.maxUploadSpeedKb);
 					}
 				}
 			}
@@ -426,13 +426,13 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.isDataEncrypted;
+				return this.usePassive;
 			}
 			set
 			{
-				if (this.isDataEncrypted != value)
+				if (this.usePassive != value)
 				{
-					this.isDataEncrypted = value;
+					this.usePassive = value;
 				}
 			}
 		}
@@ -663,7 +663,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.pendingConnectCount;
+				return this.uploadBlockSize;
 			}
 			set
 			{
@@ -674,10 +674,10 @@ namespace Dalratra.Net
 					throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
 				this.Lock();
-				this.pendingConnectCount = value;
+				this.uploadBlockSize = value;
 				// The buffer is reallocated to the new size under the lock so its length always
 				// matches the stored block size.
-				this.receiveBuffer = new byte[value];
+				this.uploadBuffer = new byte[value];
 				this.Unlock();
 			}
 		}
@@ -945,19 +945,19 @@ namespace Dalratra.Net
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				this.authenticateCompletedHandler2 += value;
+				this.resumeUploadFileCompletedHandler += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				this.authenticateCompletedHandler2 -= value;
+				this.resumeUploadFileCompletedHandler -= value;
 			}
 		}
 
 		protected virtual void OnResumeUploadFileCompleted(IAsyncResult asyncResult)
 		{
 			// Nothing is raised when no handler is attached.
-			EventHandler<AsyncMethodCompletedEventArgs> eventHandler = this.authenticateCompletedHandler2;
+			EventHandler<AsyncMethodCompletedEventArgs> eventHandler = this.resumeUploadFileCompletedHandler;
 			if (eventHandler == null)
 			{
 				return;

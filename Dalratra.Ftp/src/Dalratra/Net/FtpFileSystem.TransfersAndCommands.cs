@@ -62,7 +62,7 @@ namespace Dalratra.Net
 								TransferState.Downloading, remotePath, null, 0L, null);
 				bufferedStream			= new ThrottledStream(currentTransfer);
 				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(connectTimeout);
+				bufferedStream.SetWriteLimit(maxUploadSpeedKb);
 
 				Stream stream;
 
@@ -492,7 +492,7 @@ namespace Dalratra.Net
 								TransferState.Uploading, remotePath, null, 0L, null);
 				bufferedStream				= new ThrottledStream(currentTransfer);
 				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(connectTimeout);
+				bufferedStream.SetWriteLimit(maxUploadSpeedKb);
 
 				Stream sstream					= bufferedStream;
 				// Compression sits outside the throttled stream, so the limit applies to

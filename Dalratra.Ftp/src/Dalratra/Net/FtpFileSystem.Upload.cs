@@ -59,7 +59,7 @@ namespace Dalratra.Net {
 					// Data connection is opened by the client (passive style) when data is
 					// encrypted or an HTTP CONNECT proxy is used; otherwise the client listens and
 					// announces its endpoint with PORT.
-					if (isDataEncrypted || connectionProxy.ProxyType == FtpProxyType.HttpConnect) {
+					if (usePassive || connectionProxy.ProxyType == FtpProxyType.HttpConnect) {
 						// PRET is sent only when bit 8 is set in both the server features and the
 						// required features, so that the server can pick a data address before
 						// PASV.
@@ -126,7 +126,7 @@ namespace Dalratra.Net {
 
 					// The handshake runs here unless it already ran before the command for the
 					// server type above with encryption on.
-					if (dataProtection == DataChannelMode.Active && (!secureBeforeCommand || !isDataEncrypted)) {
+					if (dataProtection == DataChannelMode.Active && (!secureBeforeCommand || !usePassive)) {
 						try {
 							dataStream.SecureDataChannel(clientCertificate, lastDataSecurityInfo, capabilities, state);
 						} catch (SecureSocketException ex) {
@@ -247,7 +247,7 @@ namespace Dalratra.Net {
 				currentTransfer = new FtpWriteStream(this, currentTransfer, command, remoteOffset, length, remotePath);
 				bufferedStream = new ThrottledStream(currentTransfer);
 				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(connectTimeout);
+				bufferedStream.SetWriteLimit(maxUploadSpeedKb);
 				RunTransfer(false, command, currentTransfer, sourceFileSystem, sourcePath, remoteOffset, sourceOffset, TransferState.Uploading, remotePath, sourceStream, length, null);
 			} catch (Exception ex) {
 				Unlock();
@@ -276,11 +276,11 @@ namespace Dalratra.Net {
 						int count = UploadBlockSize;
 
 						if (deflateStream != null) {
-							count = sourceStream.Read(receiveBuffer, 0, count);
+							count = sourceStream.Read(uploadBuffer, 0, count);
 							if (count == 0)
 								break;
 
-							bufferedStream.Write(receiveBuffer, 0, count);
+							bufferedStream.Write(uploadBuffer, 0, count);
 							RestartTimeout();
 							transferred = deflateStream.BytesConsumed();
 							// Progress is the change in source bytes consumed, not the compressed
@@ -294,11 +294,11 @@ namespace Dalratra.Net {
 							if (length >= 0L)
 								count = (int) Math.Min(length - transferred, (long) count);
 							if (count != 0)
-								count = sourceStream.Read(receiveBuffer, 0, count);
+								count = sourceStream.Read(uploadBuffer, 0, count);
 							if (count == 0)
 								break;
 
-							bufferedStream.Write(receiveBuffer, 0, count);
+							bufferedStream.Write(uploadBuffer, 0, count);
 							transferred += count;
 							RestartTimeout();
 						}

@@ -52,7 +52,7 @@ namespace Dalratra.Net {
         private long restOffset;
         private bool isLocked;
         private int maxDownloadSpeedKb;
-        private int connectTimeout;
+        private int maxUploadSpeedKb;
         /// <summary>
         /// This field is static, so it is shared by every FtpFileSystem in the process rather than
         /// kept per instance.
@@ -77,16 +77,16 @@ namespace Dalratra.Net {
         private bool utf8Enabled;
         private string workingDirectory;
         internal int AbortReplyPending;
-        private EventHandler<AsyncMethodCompletedEventArgs> connectCompletedHandler;
+        private EventHandler<AsyncMethodCompletedEventArgs> keepAliveCompletedHandler;
         private EventHandler<AsyncMethodCompletedEventArgs> authenticateCompletedHandler;
-        private EventHandler<AsyncMethodCompletedEventArgs> disconnectCompletedHandler;
-        private EventHandler<AsyncMethodCompletedEventArgs> listCompletedHandler;
-        private EventHandler<AsyncMethodCompletedEventArgs> createDirectoryCompletedHandler;
-        private EventHandler<AsyncMethodCompletedEventArgs> deleteCompletedHandler;
+        private EventHandler<AsyncMethodCompletedEventArgs> uploadFileCompletedHandler;
+        private EventHandler<AsyncMethodCompletedEventArgs> uploadUniqueFileCompletedHandler;
+        private EventHandler<AsyncMethodCompletedEventArgs> readResponseCompletedHandler;
+        private EventHandler<AsyncMethodCompletedEventArgs> sendCommandCompletedHandler;
         private EventHandler<AsyncMethodCompletedEventArgs> clearCommandChannelCompletedHandler;
-        private EventHandler<AsyncMethodCompletedEventArgs> connectCompletedHandler2;
-        private EventHandler<AsyncMethodCompletedEventArgs> disconnectCompletedHandler2;
-        private EventHandler<AsyncMethodCompletedEventArgs> appendCompletedHandler;
+        private EventHandler<AsyncMethodCompletedEventArgs> connectCompletedHandler;
+        private EventHandler<AsyncMethodCompletedEventArgs> disconnectCompletedHandler;
+        private EventHandler<AsyncMethodCompletedEventArgs> getCurrentDirectoryCompletedHandler;
         private EventHandler<AsyncMethodCompletedEventArgs> downloadFileCompletedHandler;
         private EventHandler<AsyncMethodCompletedEventArgs> appendFileCompletedHandler;
         private EventHandler<AsyncMethodCompletedEventArgs> permissionsCompletedHandler;
@@ -102,7 +102,7 @@ namespace Dalratra.Net {
         private bool fileOpChangesDirectory;
         private int remotePort;
         private string lastUserName;
-        private EventHandler<AsyncMethodCompletedEventArgs> authenticateCompletedHandler2;
+        private EventHandler<AsyncMethodCompletedEventArgs> resumeUploadFileCompletedHandler;
         private EventHandler<AsyncMethodCompletedEventArgs> sessionCompletedHandler;
         
         public void DownloadFiles(string remoteDirectoryPath, IFileInfo[] remoteFilesToTransfer, FileSystem destinationFileSystem, string destinationDirectoryPath, Dalratra.IO.TransferOptions options) {

@@ -21,19 +21,19 @@ namespace Dalratra.Net
         // Private fields
         private int abortTimeout = 3000;
         private byte[] downloadBuffer = new byte[65536];
-        private byte[] receiveBuffer = new byte[65536];
+        private byte[] uploadBuffer = new byte[65536];
         internal ConnectRequest portRange = ConnectRequest.Default;
         private FtpTransferMode requestedTransferMode = FtpTransferMode.Stream;
         private ListingFacts requiredFeatures = ListingFacts.All;
         private Encoding textEncoding = Encoding.Default;
         private int idleTimeout = 600000;
         internal ListingOptions capabilities = new ListingOptions();
-        private bool isDataEncrypted = true;
+        private bool usePassive = true;
         private FtpProxy proxySettings = new FtpProxy();
         private bool preferSecureData = true;
         private readonly object syncLock = new object();
         private int operationTimeout = 60000;
-        private int pendingConnectCount = 65536;
+        private int uploadBlockSize = 65536;
         private int bufferSize = 65536;
         private bool changeDirBeforeListing = true;
 

@@ -106,11 +106,11 @@ namespace Dalratra.Tests.Ftp
 
 			// A line held for a second line that never comes is still added at the end.
 			Assert.Equal(2, new FtpFileInfoCollection(new[] { "a.txt", "LAST.TXT;3" }).Count);
-			FtpListingParser2 listing = new FtpListingParser2(NewFtp(), null, false, null, null, FtpListingCommand.List);
+			FtpFileInfoListingStream listing = new FtpFileInfoListingStream(NewFtp(), null, false, null, null, FtpListingCommand.List);
 			byte[] data = System.Text.Encoding.ASCII.GetBytes("a.txt\r\nLAST.TXT;3");
 			listing.Write(data, 0, data.Length);
 			listing.Close();
-			Assert.Equal(2, listing.IsCancelled().Count);
+			Assert.Equal(2, listing.GetResult().Count);
 		}
 	}
 }

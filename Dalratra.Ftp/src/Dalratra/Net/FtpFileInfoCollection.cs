@@ -50,7 +50,7 @@ namespace Dalratra.Net
 
 			// The parser adds parsed entries straight into this collection while the loop feeds it
 			// one raw line at a time.
-			FtpListingParser2 parser = new FtpListingParser2(this, listingType);
+			FtpFileInfoListingStream parser = new FtpFileInfoListingStream(this, listingType);
 
 			for (int i = 0; i < rawList.Length; i++)
 			{

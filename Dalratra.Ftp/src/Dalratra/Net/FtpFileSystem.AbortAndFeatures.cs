@@ -233,7 +233,7 @@ namespace Dalratra.Net
 		/// The directory is probed with CWD. When the probe succeeds, the previous working
 		/// directory is restored, so the caller's working directory never changes.
 		/// </summary>
-		private bool EnsureWorkingDirectory(string path)
+		private bool CanEnterDirectory(string path)
 		{
 			FtpResponse response;
 			string currentDirectoryAbsolute;
@@ -309,7 +309,7 @@ namespace Dalratra.Net
 			}
 		}
 
-		internal string CreateDirectory2(string path)
+		internal string MakeDirectory(string path)
 		{
 			SendCommandLine("MKD " + path);
 			return FtpResponseParser.ParseQuotedPath(ReadReply(2).RawResponse);
@@ -465,7 +465,7 @@ namespace Dalratra.Net
 			utf8Enabled = ReadReply(0).CodeClass == 2;
 		}
 
-		private bool IsDirectory2(string path)
+		private bool IsDirectory(string path)
 		{
 			FtpResponse response;
 
@@ -512,7 +512,7 @@ namespace Dalratra.Net
 				}
 			}
 
-			return EnsureWorkingDirectory(path);
+			return CanEnterDirectory(path);
 		}
 	}
 }

@@ -660,7 +660,7 @@ namespace Dalratra.Net
 				try
 				{
 					EnsureConnected();
-					return IsDirectory(remotePath);
+					return IsFile(remotePath);
 				}
 				catch (Exception ex)
 				{
@@ -694,7 +694,7 @@ namespace Dalratra.Net
 				try
 				{
 					EnsureConnected();
-					return IsDirectory2(remotePath);
+					return IsDirectory(remotePath);
 				}
 				catch (Exception ex)
 				{
@@ -742,7 +742,7 @@ namespace Dalratra.Net
 				try
 				{
 					EnsureConnected();
-					CreateDirectory2(remotePath);
+					MakeDirectory(remotePath);
 				}
 				catch (System.Exception e)
 				{

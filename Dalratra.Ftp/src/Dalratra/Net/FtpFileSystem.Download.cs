@@ -276,7 +276,7 @@ namespace Dalratra.Net
 			return response;
 		}
 
-		private bool IsDirectory(string path)
+		private bool IsFile(string path)
 		{
 			// When both feature masks have bit 1 set, MLST decides the result: true only when the
 			// fact type is "file", and false for any reply other than 250.
@@ -321,7 +321,7 @@ namespace Dalratra.Net
 					{
 						return false;
 					}
-					return !EnsureWorkingDirectory(path);
+					return !CanEnterDirectory(path);
 				}
 			}
 			int separatorIndex = path.LastIndexOfAny(FileSystemPath.PathSeparators);

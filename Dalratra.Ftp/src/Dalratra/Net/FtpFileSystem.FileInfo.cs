@@ -139,7 +139,7 @@ namespace Dalratra.Net
 
           // Being able to enter the path as a working directory is taken as proof of a directory;
           // otherwise earlier findings decide.
-          if(EnsureWorkingDirectory(remotePath)) {
+          if(CanEnterDirectory(remotePath)) {
 
             exists = DataChannelMode.Active;
             isFile = DataChannelMode.Default;

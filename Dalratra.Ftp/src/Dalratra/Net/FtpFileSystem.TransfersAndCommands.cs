@@ -314,7 +314,7 @@ namespace Dalratra.Net
 		public override IFileInfoCollection ListDirectory(string arguments, SearchCondition searchCondition, bool alwaysIncludeDirectories)
 		{
 			string command;
-			FtpListingParser2 fileInfoCollection;
+			FtpFileInfoListingStream fileInfoCollection;
 			try
 			{
 				EnsureConnected();
@@ -343,7 +343,7 @@ namespace Dalratra.Net
 				// With no argument the listing is tied to the cached working directory.
 				string path					= arguments==null ? workingDirectory : arguments;		//<== if null path then PWD
 				fileInfoCollection
-					= new FtpListingParser2(this, searchCondition, alwaysIncludeDirectories, path, listingHandler, lc);
+					= new FtpFileInfoListingStream(this, searchCondition, alwaysIncludeDirectories, path, listingHandler, lc);
 			}
 			catch(Exception exception)
 			{
@@ -357,7 +357,7 @@ namespace Dalratra.Net
 			// Closing the parser adds the last line and any entry it still holds.
 			fileInfoCollection.Close();
 
-			return fileInfoCollection.IsCancelled();
+			return fileInfoCollection.GetResult();
 		}
 
 		/// <summary>
@@ -738,7 +738,7 @@ namespace Dalratra.Net
 		/// <returns>File size.</returns>
 		public long UploadFile(string localPath, string remotePath)
 		{
-			return DownloadFile2("STOR", remotePath, localPath, 0L, 0L, -1L, false).Length;
+			return UploadLocalFile("STOR", remotePath, localPath, 0L, 0L, -1L, false).Length;
 		}
 
 		/// <summary>
@@ -765,7 +765,7 @@ namespace Dalratra.Net
 		/// <returns>File size.</returns>
 		public long UploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length)
 		{
-			return DownloadFile2("STOR", remotePath, localPath, remoteOffset, localOffset, length, false).Length;
+			return UploadLocalFile("STOR", remotePath, localPath, remoteOffset, localOffset, length, false).Length;
 		}
 
 		/// <summary>
@@ -802,7 +802,7 @@ namespace Dalratra.Net
 			FileSystemPath.ValidateLocalPath(localPath, "localPath");
 
 			// The local-file variant also uses STOU, with no remote path and the whole file.
-			TransferResult result = DownloadFile2("STOU", null, localPath, 0L, 0L, -1L, false);
+			TransferResult result = UploadLocalFile("STOU", null, localPath, 0L, 0L, -1L, false);
 			return FtpResponseParser.ParseStouPath(result.Response.InfoText);
 		}
 		#endregion

@@ -345,7 +345,7 @@ namespace Dalratra.Net {
 			return result;
 		}
 
-		internal TransferResult DownloadFile2(string command, string remotePath, string localPath, long remoteOffset, long localOffset, long length, bool keepTransferring) {
+		internal TransferResult UploadLocalFile(string command, string remotePath, string localPath, long remoteOffset, long localOffset, long length, bool keepTransferring) {
 			FileSystemPath.ValidateLocalPath(localPath, "localPath");
 			if (localOffset < 0L)
 				throw new ArgumentOutOfRangeException("localOffset", localOffset, "Argument is out of range of valid values.");

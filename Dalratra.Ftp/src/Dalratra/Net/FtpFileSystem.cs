@@ -170,7 +170,7 @@ namespace Dalratra.Net
         public long AppendFile(string localPath, string remotePath)
         {
             // Uploads from the local file using APPE; a length of -1 means the whole file.
-            return DownloadFile2("APPE", remotePath, localPath, 0, 0, -1, false).Length;
+            return UploadLocalFile("APPE", remotePath, localPath, 0, 0, -1, false).Length;
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace Dalratra.Net
         {
             // Reading starts localOffset bytes into the local file; length limits the number of
             // bytes appended.
-            return DownloadFile2("APPE", remotePath, localPath, 0, localOffset, length, false).Length;
+            return UploadLocalFile("APPE", remotePath, localPath, 0, localOffset, length, false).Length;
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ using Dalratra.Net;
 /// <summary>
 /// Parses the lines of a directory listing into a FtpFileInfoCollection.
 /// </summary>
-internal class FtpListingParser2 : FtpListingStream
+internal class FtpFileInfoListingStream : FtpListingStream
 {
 	/// <summary>
 	/// Holds a parsed entry whose raw line may still be joined with the following indented line
@@ -21,7 +21,7 @@ internal class FtpListingParser2 : FtpListingStream
     /// <summary>
     /// Uses the caller's collection as the result, so parsed entries are added straight into it.
     /// </summary>
-    public FtpListingParser2(FtpFileInfoCollection result, FtpListingCommand cmd) : base(null, null,
+    public FtpFileInfoListingStream(FtpFileInfoCollection result, FtpListingCommand cmd) : base(null, null,
         false, null, null, FtpListingCommand.List, null)
     {
         fResult = result;
@@ -30,7 +30,7 @@ internal class FtpListingParser2 : FtpListingStream
 
 
 	/// <summary>
-	/// Create a new FtpListingParser2.
+	/// Create a new FtpFileInfoListingStream.
 	/// </summary>
 	/// <param name="ftp">FtpFileSystem to use.</param>
     /// <param name="cond">Searching options.</param>
@@ -38,7 +38,7 @@ internal class FtpListingParser2 : FtpListingStream
 	/// <param name="dir">Current directory.</param>
 	/// <param name="searchHandler">Listing event handler.</param>
 	/// <param name="cmd">Command.</param>
-    public FtpListingParser2(FtpFileSystem ftp, SearchCondition cond, bool deepSearch, string dir, FtpListingEventHandler searchHandler, FtpListingCommand cmd) : base(ftp, cond, deepSearch, dir, searchHandler, cmd, null)
+    public FtpFileInfoListingStream(FtpFileSystem ftp, SearchCondition cond, bool deepSearch, string dir, FtpListingEventHandler searchHandler, FtpListingCommand cmd) : base(ftp, cond, deepSearch, dir, searchHandler, cmd, null)
 	{
 		fResult = new FtpFileInfoCollection();
 		fCmd = cmd;
@@ -132,7 +132,7 @@ internal class FtpListingParser2 : FtpListingStream
     /// <summary>
     /// Returns the result collection, not a cancellation flag.
     /// </summary>
-    public new FtpFileInfoCollection IsCancelled()
+    public FtpFileInfoCollection GetResult()
     {
         return fResult;
     }

@@ -77,7 +77,7 @@ internal partial class FtpControlChannel:IDisposable
 	/// <summary>
 	/// Callback to the client application.
 	/// </summary>
-	private CommandResponseEventHandler2 responseHandler;
+	private TransferBlockEventHandler responseHandler;
 	/// <summary>
 	/// Protection level of the security session.
 	/// </summary>
@@ -86,16 +86,16 @@ internal partial class FtpControlChannel:IDisposable
 	/// Creates a new control connection.
 	/// </summary>
 	/// <param name="ftp">FTP session.</param>
-	/// <param name="command">Command that creates the socket, or null to use the session's proxy.</param>
+	/// <param name="factory">Factory that creates the socket, or null to use the session's proxy.</param>
 	/// <param name="host">Remote host to connect.</param>
 	/// <param name="port">Remote port to connect.</param>
-	public FtpControlChannel(FtpFileSystem ftp,FtpCommand command,string host,int port)
+	public FtpControlChannel(FtpFileSystem ftp,SocketFactory factory,string host,int port)
 	{
 		DataSocket newSocket;
-		if(command!=null)
-			newSocket=command.CreateSocket();
+		if(factory!=null)
+			newSocket=factory.CreateSocket();
 		else
-			newSocket=ftp.connectionProxy.Connect((ConnectRequest)null);
+			newSocket=ftp.connectionProxy.Connect(null);
 		socket=newSocket;
 		fileSystem=ftp;
 		string server=ftp.connectionProxy.Server;
@@ -155,7 +155,7 @@ internal partial class FtpControlChannel:IDisposable
 	/// <param name="source">Received data.</param>
 	private void OnCertificateRequest(object sender,ByteSource source)
 	{
-		CommandResponseEventHandler2 handler=responseHandler;
+		TransferBlockEventHandler handler=responseHandler;
 		if(handler==null) return;
 		byte[] data=source.GetData();
 		ContextualTransferBlock block;
@@ -403,7 +403,7 @@ internal partial class FtpControlChannel:IDisposable
 	/// </summary>
 	/// <param name="level">Protection level.</param>
 	/// <param name="handler">Callback to the client application.</param>
-	public void ConfigureSecurity(ProtectionLevel level,CommandResponseEventHandler2 handler)
+	public void ConfigureSecurity(ProtectionLevel level,TransferBlockEventHandler handler)
 	{
 		responseHandler=handler;
 		protectionLevel=level;

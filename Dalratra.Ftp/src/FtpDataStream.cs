@@ -289,10 +289,10 @@ internal abstract partial class FtpDataStream:Stream
 	/// Reuses the open data connection or prepares a new one.
 	/// </summary>
 	/// <param name="mode">Transfer mode.</param>
-	/// <param name="command">Command that creates the data socket, or null to use the session's proxy.</param>
+	/// <param name="factory">Factory that creates the data socket, or null to use the session's proxy.</param>
 	/// <param name="channelMode">Mode of the data channel.</param>
 	/// <returns>Whether the open data connection can be reused.</returns>
-	public bool TryOpenChannel(FtpTransferMode mode,FtpCommand command,DataChannelMode channelMode)
+	public bool TryOpenChannel(FtpTransferMode mode,SocketFactory factory,DataChannelMode channelMode)
 	{
 		// A connection is reused only in block mode, and only with the same mode and channel
 		// settings. In stream mode the end of the data is marked by closing the connection, so it
@@ -320,8 +320,8 @@ internal abstract partial class FtpDataStream:Stream
 		}
 		transferMode=mode;
 		transferSettings=channelMode;
-		if(command!=null)
-			dataSocket=command.CreateSocket();
+		if(factory!=null)
+			dataSocket=factory.CreateSocket();
 		else
 			dataSocket=fileSystem.connectionProxy.Connect(fileSystem.portRange);
 		if(transferMode==FtpTransferMode.Block && transferBuffer==null)

@@ -1,6 +1,6 @@
 using System;
 
-internal delegate void CommandResponseEventHandler2(object sender, ContextualTransferBlock block);
+internal delegate void TransferBlockEventHandler(object sender, ContextualTransferBlock block);
 
 internal enum LogCategory
 {
@@ -39,7 +39,7 @@ internal enum AccessFlags
     Read = 1,
 }
 
-internal enum ConnectionState2
+internal enum CommandProbeState
 {
     Idle = 0,
     Connecting = 1,

@@ -29,7 +29,7 @@ namespace Dalratra.Net
 	/// <summary>
 	/// Proxy settings of an SSH connection; the SSH part (Connect) is in stubs/Ssh.
 	/// </summary>
-	public partial class ProxySettings:FtpCommand
+	public partial class ProxySettings:SocketFactory
 	{
 		internal ProxySettings()
 		{
@@ -72,9 +72,9 @@ namespace Dalratra.Net
 		/// <summary>
 		/// Sets the local port range of the sockets this proxy makes.
 		/// </summary>
-		internal void AssignTimeoutHandler(ConnectRequest request)
+		internal void SetPortRange(PortRange range)
 		{
-			portRange=request;
+			portRange=range;
 		}
 
 		/// <summary>

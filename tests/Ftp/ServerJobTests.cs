@@ -74,7 +74,7 @@ namespace Dalratra.Tests.Ftp
 			Upload("f.txt", "hello");
 			// As on a server without MLST (vsftpd has none), MDTM and SIZE.
 			foreach (string name in new[] { "dataChannelType", "dataStream" })
-				typeof(FtpFileSystem).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ftp, ConnectionState2.Closed);
+				typeof(FtpFileSystem).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ftp, CommandProbeState.Closed);
 			typeof(FtpFileSystem).GetField("commandSupport", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ftp, DataChannelMode.Default);
 			Assert.Equal(5, Ftp.GetFileInfo("f.txt").Length);
 			Assert.Null(Ftp.GetFileInfo("none.txt"));

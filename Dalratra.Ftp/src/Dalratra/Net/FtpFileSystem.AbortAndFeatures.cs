@@ -58,13 +58,13 @@ namespace Dalratra.Net
 		}
 
 		/// <summary>
-		/// This records the command as the current operation under the lookup lock and does not
-		/// itself read anything from the server.
+		/// This records the socket factory under the lock and does not itself read anything from
+		/// the server.
 		/// </summary>
-		internal void ReadResponse2(FtpCommand command)
+		internal void SetSocketFactory(SocketFactory factory)
 		{
 			Lock();
-			currentOperation = command;
+			socketFactory = factory;
 			Unlock();
 		}
 
@@ -494,7 +494,7 @@ namespace Dalratra.Net
 			// Per this logic, an MDTM 2xx reply followed by a failing SIZE means a directory,
 			// while a 2xx SIZE means a file. A 500 reply on either command falls back to the CWD
 			// probe. FileZilla's root is always probed with CWD.
-			if (dataChannelType == ConnectionState2.Connecting && dataStream == ConnectionState2.Idle && (serverType != ServerType.FileZilla || path != "/"))
+			if (dataChannelType == CommandProbeState.Connecting && dataStream == CommandProbeState.Idle && (serverType != ServerType.FileZilla || path != "/"))
 			{
 				SendCommandLine("MDTM " + path);
 				response = ReadReply(0);

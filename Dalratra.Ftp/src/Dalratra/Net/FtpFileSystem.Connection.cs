@@ -93,9 +93,9 @@ namespace Dalratra.Net
 			{
 				try
 				{
-					// While an operation is in progress, or when the proxy is bypassed for this
-					// host, a direct connection is used in place of the configured proxy.
-					if (proxySettings.IsBypassed(serverName, serverPort) || currentOperation != null)
+					// While a socket factory is set, or when the proxy is bypassed for this host,
+					// a direct connection is used in place of the configured proxy.
+					if (proxySettings.IsBypassed(serverName, serverPort) || socketFactory != null)
 					{
 						connectionProxy = new FtpProxy();
 					}
@@ -121,9 +121,9 @@ namespace Dalratra.Net
 
 					SetState(RemoteFileSystemState.Connecting);
 
-					if (currentOperation != null)
+					if (socketFactory != null)
 					{
-						tr = currentOperation.ToString();
+						tr = socketFactory.ToString();
 					}
 					else
 					{
@@ -143,7 +143,7 @@ namespace Dalratra.Net
 							tr
 						});
 					Dalratra.Licensing.Ftp.DalratraLicenseManager.Validate();
-					controlChannel = new FtpControlChannel(this, currentOperation, serverName, serverPort);
+					controlChannel = new FtpControlChannel(this, socketFactory, serverName, serverPort);
 					hostName = serverName;
 					remotePort = serverPort;
 

@@ -300,7 +300,7 @@ namespace Dalratra.Net
 				SendCommandLine("SIZE " + path);
 				FtpResponse sizeResponse = ReadReply(0);
 				// A successful SIZE while the data stream is idle also records that SIZE works.
-				if (sizeResponse.CodeClass == 2 && dataStream == ConnectionState2.Idle)
+				if (sizeResponse.CodeClass == 2 && dataStream == CommandProbeState.Idle)
 				{
 					commandSupport = DataChannelMode.Active;
 					return true;
@@ -317,7 +317,7 @@ namespace Dalratra.Net
 					{
 						return false;
 					}
-					if (dataStream == ConnectionState2.Idle)
+					if (dataStream == CommandProbeState.Idle)
 					{
 						return false;
 					}

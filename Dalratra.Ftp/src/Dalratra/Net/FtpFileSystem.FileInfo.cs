@@ -53,7 +53,7 @@ namespace Dalratra.Net
 
       // Check for the existence of the file via MDTM
 
-      if(dataChannelType != ConnectionState2.Closed) {
+      if(dataChannelType != CommandProbeState.Closed) {
 
         // MDTM and SIZE probes send the raw path, while MLST goes through QuotePath; quoting only
         // applies on the MLST route.
@@ -64,19 +64,19 @@ namespace Dalratra.Net
 
           // Idle means the probe on "." was refused with 550, so this command answers only for
           // files; success here also proves the item is a file.
-          if(dataChannelType == ConnectionState2.Idle)
+          if(dataChannelType == CommandProbeState.Idle)
             isFile = DataChannelMode.Active;
 
           exists = DataChannelMode.Active;
           lastWriteTime = FtpResponseParser.ParseModifiedTime(response.RawResponse);
         }
-        else if(dataChannelType == ConnectionState2.Idle) {
+        else if(dataChannelType == CommandProbeState.Idle) {
 
           // Under Idle a failure can simply mean a directory, so it decides the kind but not
           // existence.
           isFile = DataChannelMode.Default;
         }
-        else if(dataChannelType == ConnectionState2.Connecting) {
+        else if(dataChannelType == CommandProbeState.Connecting) {
 
           // Connecting means the command also worked on ".", so a failure here means the item does
           // not exist at all.
@@ -86,24 +86,24 @@ namespace Dalratra.Net
 
       // Check for the existence of the file via SIZE
 
-      if(exists != DataChannelMode.Default && dataStream != ConnectionState2.Closed) {
+      if(exists != DataChannelMode.Default && dataStream != CommandProbeState.Closed) {
 
         SendCommandLine("SIZE " + remotePath);
         response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
-          if(dataStream == ConnectionState2.Idle)
+          if(dataStream == CommandProbeState.Idle)
             isFile = DataChannelMode.Active;
 
           exists = DataChannelMode.Active;
           length = FtpResponseParser.ParseSize(response.RawResponse);
         }
-        else if(dataStream == ConnectionState2.Idle) {
+        else if(dataStream == CommandProbeState.Idle) {
 
           isFile = DataChannelMode.Default;
         }
-        else if(dataStream == ConnectionState2.Connecting) {
+        else if(dataStream == CommandProbeState.Connecting) {
 
           exists = DataChannelMode.Default;
         }
@@ -262,7 +262,7 @@ namespace Dalratra.Net
     /// </summary>
     private void ProbeMdtmSupport()
     {
-      if(dataChannelType == ConnectionState2.Connected) {
+      if(dataChannelType == CommandProbeState.Connected) {
 
         FtpResponse response;
 
@@ -272,19 +272,19 @@ namespace Dalratra.Net
 
         if(response.CodeClass == 2) {
 
-          dataChannelType = ConnectionState2.Connecting;
+          dataChannelType = CommandProbeState.Connecting;
           return;
         }
 
         if(response.Code == 500
         || (response.InfoText.IndexOf("not supported") != -1 && response.CodeClass == 5)) {
 
-          dataChannelType = ConnectionState2.Closed;
+          dataChannelType = CommandProbeState.Closed;
           return;
         }
 
         if(response.Code == 550)
-          dataChannelType = ConnectionState2.Idle;
+          dataChannelType = CommandProbeState.Idle;
       }
     }
 
@@ -293,7 +293,7 @@ namespace Dalratra.Net
     /// </summary>
     private void ProbeSizeSupport()
     {
-      if(dataStream == ConnectionState2.Connected) {
+      if(dataStream == CommandProbeState.Connected) {
 
         FtpResponse response;
 
@@ -303,19 +303,19 @@ namespace Dalratra.Net
 
         if(response.CodeClass == 2) {
 
-          dataStream = ConnectionState2.Connecting;
+          dataStream = CommandProbeState.Connecting;
           return;
         }
 
         if(response.Code == 500
         || (response.InfoText.IndexOf("not supported") != -1 && response.CodeClass == 5)) {
 
-          dataStream = ConnectionState2.Closed;
+          dataStream = CommandProbeState.Closed;
           return;
         }
 
         if(response.Code == 550)
-          dataStream = ConnectionState2.Idle;
+          dataStream = CommandProbeState.Idle;
       }
     }
 
@@ -348,9 +348,9 @@ namespace Dalratra.Net
         ServerVersion = 0;
         // Connected is the "not yet probed" state that ProbeSizeSupport and ProbeMdtmSupport test
         // for, so a reset makes them probe again.
-        dataStream = ConnectionState2.Connected;
+        dataStream = CommandProbeState.Connected;
         commandSupport = DataChannelMode.Passive;
-        dataChannelType = ConnectionState2.Connected;
+        dataChannelType = CommandProbeState.Connected;
         pretSupport = DataChannelMode.Passive;
 
         hostName = null;

@@ -105,14 +105,14 @@ namespace Dalratra.Net
 		{
 			this.Lock();
 			// Passing -1 for both bounds clears the range; any other pair, including one -1,
-			// builds a new ConnectRequest.
+			// builds a new PortRange.
 			if (min == -1 && max == -1)
 			{
-				this.portRange = ConnectRequest.Empty;
+				this.portRange = PortRange.Empty;
 			}
 			else
 			{
-				ConnectRequest portRange = new ConnectRequest(min, max);
+				PortRange portRange = new PortRange(min, max);
 				this.portRange = portRange;
 			}
 			this.Unlock();
@@ -447,9 +447,9 @@ namespace Dalratra.Net
 			get
 			{
 				FtpProxy firewallProxy;
-				// While currentOperation is set the getter returns null instead of the stored
+				// While socketFactory is set the getter returns null instead of the stored
 				// proxy settings.
-				if (this.currentOperation != null)
+				if (this.socketFactory != null)
 				{
 					firewallProxy = null;
 				}
@@ -467,11 +467,11 @@ namespace Dalratra.Net
 				}
 				else
 				{
-					// Assigning a proxy clears currentOperation, so the getter returns this proxy
+					// Assigning a proxy clears socketFactory, so the getter returns this proxy
 					// again afterwards.
 					this.Lock();
 					this.proxySettings = value;
-					this.currentOperation = null;
+					this.socketFactory = null;
 					this.Unlock();
 					return;
 				}

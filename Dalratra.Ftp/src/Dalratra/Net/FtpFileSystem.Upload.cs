@@ -40,7 +40,7 @@ namespace Dalratra.Net {
 			if (requestedTransferMode != transferMode)
 				SetTransferMode(requestedTransferMode);
 
-			bool channelOpen = dataStream.TryOpenChannel(transferMode, currentOperation, dataProtection);
+			bool channelOpen = dataStream.TryOpenChannel(transferMode, socketFactory, dataProtection);
 
 			try {
 				FtpResponse response;

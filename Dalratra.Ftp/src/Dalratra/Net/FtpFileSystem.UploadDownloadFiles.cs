@@ -34,10 +34,10 @@ namespace Dalratra.Net {
         private int currentTransferType;
         private string passwordSuffix;
         private string userNameSuffix;
-        private ControlConnection activeOperation;
-        private ConnectionState2 dataChannelType;
+        private FtpAsyncCall activeOperation;
+        private CommandProbeState dataChannelType;
         private DataChannelMode pretSupport;
-        private ConnectionState2 dataStream;
+        private CommandProbeState dataStream;
         private DataChannelMode commandSupport;
         private bool isConnected;
         private FtpControlChannel controlChannel;
@@ -45,7 +45,7 @@ namespace Dalratra.Net {
         private ThrottledStream bufferedStream;
         private FtpTransferType transferType;
         private string featureList;
-        private FtpCommand currentOperation;
+        private SocketFactory socketFactory;
         private bool featuresDetected;
         private int instanceId;
         internal bool LockHeldByCaller;

@@ -22,7 +22,7 @@ namespace Dalratra.Net
         private int abortTimeout = 3000;
         private byte[] downloadBuffer = new byte[65536];
         private byte[] uploadBuffer = new byte[65536];
-        internal ConnectRequest portRange = ConnectRequest.Default;
+        internal PortRange portRange = PortRange.Default;
         private FtpTransferMode requestedTransferMode = FtpTransferMode.Stream;
         private ListingFacts requiredFeatures = ListingFacts.All;
         private Encoding textEncoding = Encoding.Default;

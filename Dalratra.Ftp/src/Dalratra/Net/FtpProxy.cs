@@ -112,7 +112,7 @@ namespace Dalratra.Net
 			return proxy;
 		}
 
-		internal DataSocket Connect(ConnectRequest request)
+		internal DataSocket Connect(PortRange portRange)
 		{
 			// FtpProxyType values without a case here (Site, User, Open) stay ProxyType.None.
 			Dalratra.Net.ProxyType type = Dalratra.Net.ProxyType.None;
@@ -156,8 +156,8 @@ namespace Dalratra.Net
 			}
 
 			WebProxyEx internalProxy = new WebProxyEx(type, authMethod, host, port, new NetworkCredential(username, password, domain));
-			internalProxy.AssignTimeoutHandler(request);
-			FtpCommand command = internalProxy;
+			internalProxy.SetPortRange(portRange);
+			SocketFactory command = internalProxy;
 			return command.Connect();
 		}
 

@@ -24,7 +24,7 @@ namespace Dalratra.Net
                 return new FtpWebRequest(uri);
             }
         }
-        private ControlConnection pendingOperation;
+        private FtpAsyncCall pendingOperation;
         /// <summary>
         /// Notes: initialized in constructor.
         /// </summary>
@@ -154,7 +154,7 @@ namespace Dalratra.Net
                     throw new System.Net.ProtocolViolationException("Cannot send data with this verb-type.");
                 // The lock stays held while Begin starts, so no other caller sees pendingOperation
                 // before it is fully set up.
-                pendingOperation = new ControlConnection(this, FtpMethodCache.WebRequestGetRequestStream,
+                pendingOperation = new FtpAsyncCall(this, FtpMethodCache.WebRequestGetRequestStream,
                     callback, state, new object[0]);
                 pendingOperation.Begin();
                 return pendingOperation;
@@ -166,7 +166,7 @@ namespace Dalratra.Net
             {
                 if (pendingOperation != null || fileSystem != null)
                     throw new InvalidOperationException("Previous operation has not finished yet.");
-                pendingOperation = new ControlConnection(this, FtpMethodCache.WebRequestGetResponse,
+                pendingOperation = new FtpAsyncCall(this, FtpMethodCache.WebRequestGetResponse,
                     callback, state, new object[0]);
                 pendingOperation.Begin();
                 return pendingOperation;
@@ -342,7 +342,7 @@ namespace Dalratra.Net
         {
             object objectResult;
             Exception exceptionResult;
-            var ar = asyncResult as ControlConnection;
+            var ar = asyncResult as FtpAsyncCall;
             // Rejects results from another request, or a second End call after pendingOperation
             // has been cleared.
             if (ar == null || ar != pendingOperation)
@@ -378,7 +378,7 @@ namespace Dalratra.Net
         {
             object objectResult;
             Exception exceptionResult;
-            var ar = asyncResult as ControlConnection;
+            var ar = asyncResult as FtpAsyncCall;
             if (ar == null || ar != pendingOperation)
             {
                 throw new ArgumentException(string.Format(

@@ -361,9 +361,9 @@ internal abstract partial class FtpDataStream:Stream
 		{
 			secureChannel.Authenticate();
 			connectionInfo=secureChannel.SecurityInfo;
-			// Only when flags equals 4 is dataSecured updated and the server-specific pause
+			// Only for an upload is dataSecured updated and the server-specific pause
 			// applied.
-			if(flags==(TransferState)4)
+			if(flags==TransferState.Uploading)
 			{
 				dataSecured=options.IsDataProtected();
 				ServerType serverType=fileSystem.ServerType;

@@ -367,17 +367,17 @@ internal static class FtpResponseParser
     /// <summary>
     /// Removes the response codes and surrounding white space from every line of the response.
     /// </summary>
-    public static string StripResponseCodes(FtpResponse A_0)
+    public static string StripResponseCodes(FtpResponse response)
     {
         Regex re;
-        if (A_0.RawResponse == null)
+        if (response.RawResponse == null)
         {
             return null;
         }
         // The code format item receives the response code; the second argument is empty.
         re = new Regex(string.Format(
-            CultureInfo.InvariantCulture, @"(?:^\x20*|(?:^{0}(?:-{1}| )|[ \t\r]*$))", A_0.Code, ""), RegexOptions.Multiline);
-        return re.Replace(A_0.RawResponse, "");
+            CultureInfo.InvariantCulture, @"(?:^\x20*|(?:^{0}(?:-{1}| )|[ \t\r]*$))", response.Code, ""), RegexOptions.Multiline);
+        return re.Replace(response.RawResponse, "");
     }
 }
 

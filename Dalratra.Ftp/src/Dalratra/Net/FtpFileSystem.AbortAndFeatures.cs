@@ -486,7 +486,7 @@ namespace Dalratra.Net
 				}
 			}
 
-			if (currentTransferType != 1)
+			if (currentTransferType != (int)FtpTransferType.Binary)
 				SetTransferType(FtpTransferType.Binary);
 			ProbeSizeSupport();
 			ProbeMdtmSupport();

@@ -280,7 +280,7 @@ namespace Dalratra.Net
 		{
 			// When both feature masks have bit 1 set, MLST decides the result: true only when the
 			// fact type is "file", and false for any reply other than 250.
-			if (((long)serverFeatures & (long)requiredFeatures & 1L) != 0L)
+			if ((serverFeatures & requiredFeatures & ListingFacts.FileType) != 0)
 			{
 				SendCommandLine("MLST " + QuotePath(path));
 				FtpResponse mlstResponse = ReadReply(0);
@@ -290,7 +290,7 @@ namespace Dalratra.Net
 				}
 				return FtpListingParser.ParseFactType(FtpResponseParser.ParseMlstResponse(mlstResponse.RawResponse)) == "file";
 			}
-			if (currentTransferType != 1)
+			if (currentTransferType != (int)FtpTransferType.Binary)
 			{
 				SetTransferType(FtpTransferType.Binary);
 			}
@@ -402,7 +402,7 @@ namespace Dalratra.Net
 		{
 			if (commandSupport != DataChannelMode.Default)
 			{
-				if (currentTransferType != 1)
+				if (currentTransferType != (int)FtpTransferType.Binary)
 				{
 					SetTransferType(FtpTransferType.Binary);
 				}

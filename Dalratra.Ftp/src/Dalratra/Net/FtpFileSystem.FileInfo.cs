@@ -38,7 +38,7 @@ namespace Dalratra.Net
         }
       }
 
-      if(currentTransferType != 1)
+      if(currentTransferType != (int)FtpTransferType.Binary)
         SetTransferType(FtpTransferType.Binary);
 
       ProbeSizeSupport();
@@ -429,12 +429,12 @@ namespace Dalratra.Net
 
     internal void TraceMessage(TraceEventType eventType, LogCategory category, string format, params object[] args)
     {
-      NetTrace.WriteLine((TraceEventCache)null, this, eventType, UniqueId, string.Format(format, args), category.ToString());
+      NetTrace.WriteLine(null, this, eventType, UniqueId, string.Format(format, args), category.ToString());
     }
 
     internal void TraceBytes(TraceEventType eventType, LogCategory category, string message, byte[] buffer, int offset, int count)
     {
-      NetTrace.WriteLine((TraceEventCache)null, this, eventType, UniqueId, message, category.ToString(), buffer, offset, count);
+      NetTrace.WriteLine(null, this, eventType, UniqueId, message, category.ToString(), buffer, offset, count);
     }
 
     private void SendSiteAuth()

@@ -82,7 +82,7 @@ namespace Dalratra.Net
 			// The clone copies settings and login details but not the connection, so it starts out
 			// unconnected.
 			FtpFileSystem ftpFileSystem = new FtpFileSystem();
-			base.CopyMembersToOtherSystem((FileSystem)ftpFileSystem);
+			base.CopyMembersToOtherSystem(ftpFileSystem);
 			ftpFileSystem.authParameters = this.authParameters;
 			ftpFileSystem.lastUserName = this.lastUserName;
 			ftpFileSystem.hostName = this.hostName;
@@ -112,8 +112,7 @@ namespace Dalratra.Net
 			}
 			else
 			{
-				PortRange portRange = new PortRange(min, max);
-				this.portRange = portRange;
+				this.portRange = new PortRange(min, max);
 			}
 			this.Unlock();
 		}
@@ -182,18 +181,15 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				bool b;
 				// UTF-8 support is kept as the Media flag in requiredFeatures; setting and
 				// clearing touch only that bit.
-				b = ((this.requiredFeatures & ListingFacts.Media) == 0 ? false : true);
-				return b;
+				return ((this.requiredFeatures & ListingFacts.Media) == 0 ? false : true);
 			}
 			set
 			{
 				if (value)
 				{
-					ListingFacts requiredFeatures = this.requiredFeatures;
-					this.requiredFeatures = requiredFeatures | ListingFacts.Media;
+					this.requiredFeatures = this.requiredFeatures | ListingFacts.Media;
 				}
 				else
 				{
@@ -212,18 +208,15 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				bool b;
 				// MLST support is kept as the FileType flag in requiredFeatures; the other flags
 				// are left unchanged.
-				b = ((this.requiredFeatures & ListingFacts.FileType) == 0 ? false : true);
-				return b;
+				return ((this.requiredFeatures & ListingFacts.FileType) == 0 ? false : true);
 			}
 			set
 			{
 				if (value)
 				{
-					ListingFacts requiredFeatures = this.requiredFeatures;
-					this.requiredFeatures = requiredFeatures | ListingFacts.FileType;
+					this.requiredFeatures = this.requiredFeatures | ListingFacts.FileType;
 				}
 				else
 				{

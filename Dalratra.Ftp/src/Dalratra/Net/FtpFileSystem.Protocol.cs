@@ -277,7 +277,7 @@ namespace Dalratra.Net
         {
             // Compressed mode is used only when feature bit 256 is set in both the server and
             // required features; otherwise the client falls back to Stream.
-            if (mode == FtpTransferMode.ZlibCompressed && ((long)this.serverFeatures & (long)this.requiredFeatures & 256L) == 0L)
+            if (mode == FtpTransferMode.ZlibCompressed && (this.serverFeatures & this.requiredFeatures & ListingFacts.Mode) == 0)
                 mode = FtpTransferMode.Stream;
             if (mode == FtpTransferMode.Block && this.serverType != ServerType.MsFtp7)
                 mode = FtpTransferMode.Stream;

@@ -329,7 +329,7 @@ namespace Dalratra.Net
 				FtpListingCommand lc		= FtpListingCommand.List;
 				// MLSD replaces LIST only when bit 1 is set both in the server features and in the
 				// required features.
-				if( ((long)serverFeatures & (long)requiredFeatures & 1L)!=0L )
+				if( (serverFeatures & requiredFeatures & ListingFacts.FileType) != 0 )
 				{
 					command					= "MLSD";
 					// Only MLSD arguments are quoted; a LIST argument is sent as given.

@@ -63,7 +63,7 @@ namespace Dalratra.Net {
 						// PRET is sent only when bit 8 is set in both the server features and the
 						// required features, so that the server can pick a data address before
 						// PASV.
-						if (((long) serverFeatures & (long) requiredFeatures & 8L) != 0L)
+						if ((serverFeatures & requiredFeatures & ListingFacts.Created) != 0)
 							SendPret(command);
 
 						EndPoint endPoint = GetPassiveEndPoint();

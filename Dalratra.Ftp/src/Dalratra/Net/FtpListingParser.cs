@@ -73,7 +73,7 @@ namespace Dalratra.Net
       // An empty name means the line didn't parse. Failed size parses give -1, which is stored as
       // 0.
       if (string.IsNullOrEmpty(name))
-        return (FtpFileInfo) null;
+        return null;
       if (size < 0L)
         size = 0L;
       return new FtpFileInfo(fileSystem, line, os, "!", name, size, type, modified, symlinkTarget, group, owner, permissions);
@@ -147,14 +147,14 @@ namespace Dalratra.Net
       if (index < 0 || index > line.Length)
       {
         index = -1;
-        return (string) null;
+        return null;
       }
       while (index < line.Length && (line[index] == ' ' || line[index] == '\t'))
         ++index;
       if (index == line.Length)
       {
         index = -1;
-        return (string) null;
+        return null;
       }
       int start = index;
       while (index < line.Length && line[index] != ' ' && line[index] != '\t')
@@ -169,13 +169,13 @@ namespace Dalratra.Net
       // for pdir/cdir, for a line with no facts, or for a fact with no '='.
       string facts = FtpListingParser.SplitFacts(line, out name);
       if (facts == null)
-        return (string) null;
+        return null;
       int start = 0;
       while (start < facts.Length)
       {
         int equals = facts.IndexOf('=', start);
         if (equals < 0)
-          return (string) null;
+          return null;
         int end = facts.IndexOf(';', equals);
         if (end < 0)
           end = facts.Length;
@@ -186,13 +186,13 @@ namespace Dalratra.Net
         {
           string type = value.ToLower(CultureInfo.InvariantCulture).Trim();
           if (type == "pdir" || type == "cdir")
-            return (string) null;
+            return null;
           if (type.StartsWith("os."))
             return "file";
           return type;
         }
       }
-      return (string) null;
+      return null;
     }
 
     /// <summary>
@@ -226,10 +226,10 @@ namespace Dalratra.Net
       int index = 0;
       string token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
+        return null;
       string[] dateParts = token.Split('-');
       if (dateParts.Length != 3)
-        return (FtpFileInfo) null;
+        return null;
       int month = FtpListingParser.ParseInt(dateParts[0]);
       int day = FtpListingParser.ParseInt(dateParts[1]);
       int year = FtpListingParser.ParseInt(dateParts[2]);
@@ -241,7 +241,7 @@ namespace Dalratra.Net
         year += 1900;
       token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
+        return null;
       bool isPm = false;
       bool isAmPm = token.EndsWith("M");
       if (isAmPm)
@@ -253,7 +253,7 @@ namespace Dalratra.Net
       // and "10:30:15" into four parts of which the third is used.
       string[] timeParts = (token + ":00").Split(':');
       if (timeParts.Length < 3 || timeParts.Length > 4)
-        return (FtpFileInfo) null;
+        return null;
       int hour = FtpListingParser.ParseInt(timeParts[0]);
       int minute = FtpListingParser.ParseInt(timeParts[1]);
       int second = FtpListingParser.ParseInt(timeParts[2]);
@@ -265,7 +265,7 @@ namespace Dalratra.Net
         hour += 12;
       token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
+        return null;
       long size = FtpListingParser.ParseLong(token);
       FtpFileType type;
       string name;
@@ -293,7 +293,7 @@ namespace Dalratra.Net
         // An impossible date keeps the entry and stamps it with the current time.
         modified = DateTime.Now;
       }
-      return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Dos, name, size, type, modified, (string) null, (string) null, (string) null, (string) null);
+      return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Dos, name, size, type, modified, null, null, null, null);
     }
 
     private static FtpFileInfo ParseEplfLine(FtpFileSystem fileSystem, string line)
@@ -301,7 +301,7 @@ namespace Dalratra.Net
       // line[0] exists because ParseListing rejects lines shorter than two characters before
       // calling this.
       if (line[0] != '+')
-        return (FtpFileInfo) null;
+        return null;
       FtpFileType type = FtpFileType.File;
       long size = 0L;
       DateTime modified = DateTime.Now;
@@ -311,7 +311,7 @@ namespace Dalratra.Net
         if (line[index] == '\t')
         {
           string name = line.Substring(index + 1, line.Length - index - 1);
-          return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.EpLf, name, size, type, modified, (string) null, (string) null, (string) null, (string) null);
+          return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.EpLf, name, size, type, modified, null, null, null, null);
         }
         if (line[index] != ',')
           continue;
@@ -343,7 +343,7 @@ namespace Dalratra.Net
         }
         factStart = index + 1;
       }
-      return (FtpFileInfo) null;
+      return null;
     }
 
     private static FtpFileInfo ParseIbm4690Line(FtpFileSystem fileSystem, string line)
@@ -351,10 +351,10 @@ namespace Dalratra.Net
       int index = 0;
       string token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
+        return null;
       long size = FtpListingParser.ParseLong(token);
       if (size < 0L)
-        return (FtpFileInfo) null;
+        return null;
       FtpFileType type = FtpFileType.File;
       token = FtpListingParser.NextToken(line, ref index);
       string[] dateParts = (string[]) null;
@@ -366,7 +366,7 @@ namespace Dalratra.Net
           type = FtpFileType.Directory;
         token = FtpListingParser.NextToken(line, ref index);
         if (token == null)
-          return (FtpFileInfo) null;
+          return null;
         if (token.Length == 10)
         {
           dateParts = token.Split('-');
@@ -383,10 +383,10 @@ namespace Dalratra.Net
         year += 1900;
       token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
+        return null;
       string[] timeParts = (token + ":00").Split(':');
       if (timeParts.Length < 3 || timeParts.Length > 4)
-        return (FtpFileInfo) null;
+        return null;
       int hour = FtpListingParser.ParseInt(timeParts[0]);
       int minute = FtpListingParser.ParseInt(timeParts[1]);
       int second = FtpListingParser.ParseInt(timeParts[2]);
@@ -401,7 +401,7 @@ namespace Dalratra.Net
       }
       // The name is everything after the time token, trimmed.
       string name = line.Substring(index + 1).Trim();
-      return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Ibm4690, name, size, type, modified, (string) null, (string) null, (string) null, (string) null);
+      return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Ibm4690, name, size, type, modified, null, null, null, null);
     }
 
     /// <summary>
@@ -412,11 +412,11 @@ namespace Dalratra.Net
     public static FtpFileInfo ParseListing(FtpFileSystem fileSystem, string line, FtpListingCommand command)
     {
       if (line == null)
-        return (FtpFileInfo) null;
+        return null;
       if (command == FtpListingCommand.Mlsd)
         return FtpListingParser.ParseMlsdEntry(fileSystem, line);
       if (line.Length < 2)
-        return (FtpFileInfo) null;
+        return null;
       FtpFileInfo fileInfo = FtpListingParser.ParseEplfLine(fileSystem, line);
       if (fileInfo != null)
         return fileInfo;
@@ -436,12 +436,12 @@ namespace Dalratra.Net
       if (fileInfo != null)
         return fileInfo;
       fileInfo = FtpListingParser.ParseNameOnlyLine(fileSystem, line);
-      return fileInfo != null ? fileInfo : (FtpFileInfo) null;
+      return fileInfo != null ? fileInfo : null;
     }
 
     private static string SplitFacts(string line, out string name)
     {
-      name = (string) null;
+      name = null;
       string facts;
       // "; " separates the facts from the name. Without it, the first space splits the line, and a
       // ';' is added so the fact loop finds a terminator.
@@ -455,14 +455,14 @@ namespace Dalratra.Net
       {
         length = line.IndexOf(' ');
         if (length == -1)
-          return (string) null;
+          return null;
         facts = line.Substring(0, length) + ";";
         name = line.Substring(length + 1, line.Length - length - 1);
       }
       // Current and parent directory entries yield null, so both MLSD parsing and ParseFactType
       // skip them.
       if (name == "." || name == "..")
-        return (string) null;
+        return null;
       return facts;
     }
 
@@ -471,7 +471,7 @@ namespace Dalratra.Net
       string name;
       string facts = FtpListingParser.SplitFacts(line, out name);
       if (facts == null)
-        return (FtpFileInfo) null;
+        return null;
       long size = 0L;
       FtpFileType type = FtpFileType.File;
       DateTime modified = DateTime.Now;
@@ -480,7 +480,7 @@ namespace Dalratra.Net
       {
         int equals = facts.IndexOf('=', start);
         if (equals < 0)
-          return (FtpFileInfo) null;
+          return null;
         int end = facts.IndexOf(';', equals);
         if (end < 0)
           end = facts.Length;
@@ -500,7 +500,7 @@ namespace Dalratra.Net
             else if (lower == "dir")
               type = FtpFileType.Directory;
             else
-              return (FtpFileInfo) null;
+              return null;
             break;
           case "modify":
             try
@@ -516,7 +516,7 @@ namespace Dalratra.Net
             break;
         }
       }
-      return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Mlsd, name, size, type, modified, (string) null, (string) null, (string) null, (string) null);
+      return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Mlsd, name, size, type, modified, null, null, null, null);
     }
 
     private static FtpFileInfo ParseNameOnlyLine(FtpFileSystem fileSystem, string line)
@@ -533,8 +533,8 @@ namespace Dalratra.Net
         '<',
         '>'
       }) >= 0)
-        return (FtpFileInfo) null;
-      return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Unknown, line, 0L, FtpFileType.File, DateTime.Now, (string) null, (string) null, (string) null, (string) null);
+        return null;
+      return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Unknown, line, 0L, FtpFileType.File, DateTime.Now, null, null, null, null);
     }
 
     private static FtpFileInfo ParseUnixLine(FtpFileSystem fileSystem, string line)
@@ -542,7 +542,7 @@ namespace Dalratra.Net
       // The first character must be a Unix file-type letter. This keeps DOS, VMS and other lines
       // out of this parser.
       if ("-bcdlpsI".IndexOf(line[0]) < 0)
-        return (FtpFileInfo) null;
+        return null;
       int escape;
       // Removes terminal colour sequences of the form ESC[...m. An unterminated one rejects the
       // line.
@@ -550,15 +550,15 @@ namespace Dalratra.Net
       {
         int end = line.IndexOf('m', escape);
         if (end < 0)
-          return (FtpFileInfo) null;
+          return null;
         line = line.Substring(0, escape) + line.Substring(end + 1);
       }
       int index = 0;
       int year = 0;
       int hour = 0;
       int minute = 0;
-      string owner = (string) null;
-      string group = (string) null;
+      string owner = null;
+      string group = null;
       FtpFileType type;
       char kind = line[0];
       if (kind == 'd')
@@ -569,19 +569,19 @@ namespace Dalratra.Net
         type = FtpFileType.File;
       string permissions = FtpListingParser.NextToken(line, ref index);
       if (permissions == null)
-        return (FtpFileInfo) null;
+        return null;
       string token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
-      string field1 = (string) null;
-      string field2 = (string) null;
-      string field3 = (string) null;
-      string field4 = (string) null;
+        return null;
+      string field1 = null;
+      string field2 = null;
+      string field3 = null;
+      string field4 = null;
       // In the "folder" form, one extra field follows and is discarded.
       if (token == "folder")
       {
         if (FtpListingParser.NextToken(line, ref index) == null)
-          return (FtpFileInfo) null;
+          return null;
       }
       else
       {
@@ -595,7 +595,7 @@ namespace Dalratra.Net
       {
         token = FtpListingParser.NextToken(line, ref index);
         if (token == null)
-          return (FtpFileInfo) null;
+          return null;
         month = FtpListingParser.ParseMonth(token);
         if (month != 0)
           break;
@@ -606,7 +606,7 @@ namespace Dalratra.Net
       }
       token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
+        return null;
       int day;
       // A token longer than two characters isn't a day. It is taken as the time or year, and the
       // day comes from the token before the month. Otherwise the window shifts once more because
@@ -620,11 +620,11 @@ namespace Dalratra.Net
         day = FtpListingParser.ParseInt(token);
         token = FtpListingParser.NextToken(line, ref index);
         if (token == null)
-          return (FtpFileInfo) null;
+          return null;
         field1 = field2;
         field2 = field3;
         field3 = field4;
-        field4 = (string) null;
+        field4 = null;
       }
       long size;
       long thirdValue = FtpListingParser.ParseLong(field3);
@@ -643,7 +643,7 @@ namespace Dalratra.Net
       else
         size = field3 != null && field3.EndsWith(",") ? 0L : fourthValue;
       if (day <= 0)
-        return (FtpFileInfo) null;
+        return null;
       // "9:05" and "09:05" are times with the year guessed. A token of four or more characters
       // without such a colon is the year.
       if (token.Length == 4 && token[1] == ':')
@@ -657,7 +657,7 @@ namespace Dalratra.Net
         minute = FtpListingParser.ParseInt(token.Substring(3, 2));
       }
       else if (token.Length < 4)
-        return (FtpFileInfo) null;
+        return null;
       else
         year = FtpListingParser.ParseInt(token);
       if (year <= 0)
@@ -681,7 +681,7 @@ namespace Dalratra.Net
         }
       }
       string name = line.Substring(index + 1);
-      string symlinkTarget = (string) null;
+      string symlinkTarget = null;
       if (type == FtpFileType.Symlink)
       {
         // A symlink's name and target are split at the last " -> ".
@@ -693,7 +693,7 @@ namespace Dalratra.Net
         }
       }
       if (name.Length == 0 || name == "." || name == "..")
-        return (FtpFileInfo) null;
+        return null;
       return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Unix, name, size, type, modified, symlinkTarget, permissions, group, owner);
     }
 
@@ -702,10 +702,10 @@ namespace Dalratra.Net
       int index = 0;
       string token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
+        return null;
       int semicolon = token.IndexOf(";");
       if (semicolon < 0)
-        return (FtpFileInfo) null;
+        return null;
       FtpFileType type = FtpFileType.File;
       string name = token.Substring(0, semicolon);
       if (name.EndsWith(".DIR"))
@@ -715,7 +715,7 @@ namespace Dalratra.Net
       }
       token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
+        return null;
       long size = 0L;
       long blocks = FtpListingParser.ParseLong(token);
       if (blocks >= 0L)
@@ -736,25 +736,25 @@ namespace Dalratra.Net
       }
       // A '%' status code in the size column becomes an error entry with no date.
       if (size == 0L && token[0] == '%')
-        return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.VmsError, name, 0L, type, DateTime.Now, (string) null, (string) null, (string) null, (string) null);
+        return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.VmsError, name, 0L, type, DateTime.Now, null, null, null, null);
       token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
+        return null;
       string[] dateParts = token.Split('-');
       // A malformed date still yields an error entry, not null.
       if (dateParts.Length != 3)
-        return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.VmsError, name, 0L, type, DateTime.Now, (string) null, (string) null, (string) null, (string) null);
+        return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.VmsError, name, 0L, type, DateTime.Now, null, null, null, null);
       int day = FtpListingParser.ParseInt(dateParts[0]);
       int month = FtpListingParser.ParseMonth(dateParts[1]);
       int year = FtpListingParser.ParseInt(dateParts[2]);
       token = FtpListingParser.NextToken(line, ref index);
       if (token == null)
-        return (FtpFileInfo) null;
+        return null;
       // The '.' split lets hundredths of a second follow the seconds, which allows up to five
       // parts.
       string[] timeParts = (token + ":00").Split(':', '.');
       if (timeParts.Length < 3 || timeParts.Length > 5)
-        return (FtpFileInfo) null;
+        return null;
       int hour = FtpListingParser.ParseInt(timeParts[0]);
       int minute = FtpListingParser.ParseInt(timeParts[1]);
       int second = FtpListingParser.ParseInt(timeParts[2]);
@@ -767,7 +767,7 @@ namespace Dalratra.Net
       {
         modified = DateTime.Now;
       }
-      return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Vms, name, size, type, modified, (string) null, (string) null, (string) null, (string) null);
+      return FtpListingParser.CreateFileInfo(fileSystem, line, FtpFileOs.Vms, name, size, type, modified, null, null, null, null);
     }
 
     private static FtpFileInfo ParseZosLine(FtpFileSystem fileSystem, string line)
@@ -775,21 +775,21 @@ namespace Dalratra.Net
       int index = 0;
       string volume = FtpListingParser.NextToken(line, ref index);
       if (volume == null)
-        return (FtpFileInfo) null;
+        return null;
       string unit = FtpListingParser.NextToken(line, ref index);
       if (unit == null)
-        return (FtpFileInfo) null;
+        return null;
       string referred = FtpListingParser.NextToken(line, ref index);
       if (referred == null)
-        return (FtpFileInfo) null;
+        return null;
       // The column header row is skipped.
       if (volume == "Volume" && unit == "Unit" && referred == "Referred")
-        return (FtpFileInfo) null;
+        return null;
       // The third column must be a ten-character date.
       if (referred.Length != 10)
-        return (FtpFileInfo) null;
-      string name = (string) null;
-      string organization = (string) null;
+        return null;
+      string name = null;
+      string organization = null;
       string token;
       // The last two tokens are the data set organization and the name.
       while ((token = FtpListingParser.NextToken(line, ref index)) != null)
@@ -798,13 +798,13 @@ namespace Dalratra.Net
         name = token;
       }
       if (organization == null)
-        return (FtpFileInfo) null;
+        return null;
       if (organization != "PS" && organization != "PO" && organization != "PO-E")
-        return (FtpFileInfo) null;
+        return null;
       // The date must start with a 19xx or 20xx year.
       if (!referred.StartsWith("20") && !referred.StartsWith("19"))
-        return (FtpFileInfo) null;
-      return new FtpFileInfo(fileSystem, line, FtpFileOs.Zos, "!", name, 0L, FtpFileType.File, DateTime.Now, (string) null, (string) null, (string) null, (string) null);
+        return null;
+      return new FtpFileInfo(fileSystem, line, FtpFileOs.Zos, "!", name, 0L, FtpFileType.File, DateTime.Now, null, null, null, null);
     }
   }
 }

@@ -25,43 +25,16 @@ namespace Dalratra.Net
             }
         }
         private FtpAsyncCall pendingOperation;
-        /// <summary>
-        /// Notes: initialized in constructor.
-        /// </summary>
         private System.Net.IWebProxy proxy = new FtpProxy();
         private string contentType;
-        /// <summary>
-        /// Notes: nullable class variable.
-        /// </summary>
         private System.Net.NetworkCredential credentials;
         private FtpFileSystem fileSystem;
-        /// <summary>
-        /// Notes: initialized in constructor.
-        /// </summary>
         private System.Net.WebHeaderCollection headers;
-        /// <summary>
-        /// Notes: non-nullable class variable.
-        /// </summary>
         private readonly ClientCertificate clientCertificate = new ClientCertificate();
-        /// <summary>
-        /// Notes: initialized in constructor.
-        /// </summary>
         private TransferDirection direction;
-        /// <summary>
-        /// value type.
-        /// </summary>
         private SecurityMode security;
-        /// <summary>
-        /// value type.
-        /// </summary>
         private int timeout;
-        /// <summary>
-        /// Notes: initialized in constructor.
-        /// </summary>
         private readonly Uri requestUri;
-        /// <summary>
-        /// Notes: value type.
-        /// </summary>
         private enum TransferDirection
         {
             Download = 0,

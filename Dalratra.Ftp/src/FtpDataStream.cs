@@ -21,9 +21,9 @@ internal abstract partial class FtpDataStream:Stream
 	/// </summary>
 	protected byte[] transferBuffer;
 	/// <summary>
-	/// Name of the file associated with the stream.
+	/// Command that started the transfer.
 	/// </summary>
-	protected string remotePath;
+	protected string command;
 	/// <summary>
 	/// Whether the data connection is closed.
 	/// </summary>
@@ -41,9 +41,9 @@ internal abstract partial class FtpDataStream:Stream
 	/// </summary>
 	protected bool dataSecured;
 	/// <summary>
-	/// Description of the transfer.
+	/// Remote path of the transfer.
 	/// </summary>
-	protected string description;
+	protected string remotePath;
 	/// <summary>
 	/// Response given by the server after the transfer is completed.
 	/// </summary>
@@ -74,19 +74,19 @@ internal abstract partial class FtpDataStream:Stream
 	/// </summary>
 	protected long transferredBytes;
 	/// <summary>
-	/// Mode of the data channel.
+	/// Protection of the data channel (PROT P or C).
 	/// </summary>
-	protected DataChannelMode transferSettings;
+	protected DataChannelMode dataProtection;
 	/// <summary>
 	/// Initializes the data stream, taking over the open data connection of a previous stream if possible.
 	/// </summary>
 	/// <param name="ftp">FTP session.</param>
 	/// <param name="cloneStream">Stream whose connection is taken over.</param>
-	/// <param name="fileName">FileName.</param>
+	/// <param name="command">Command that starts the transfer.</param>
 	/// <param name="rangeStart">Start of the data range.</param>
 	/// <param name="length">Length of the file.</param>
-	/// <param name="workingDirectory">Description of the transfer.</param>
-	public FtpDataStream(FtpFileSystem ftp,FtpDataStream cloneStream,string fileName,long rangeStart,long length,string workingDirectory)
+	/// <param name="remotePath">Remote path of the transfer.</param>
+	public FtpDataStream(FtpFileSystem ftp,FtpDataStream cloneStream,string command,long rangeStart,long length,string remotePath)
 	{
 		fileSystem=ftp;
 		if(cloneStream!=null)
@@ -96,7 +96,7 @@ internal abstract partial class FtpDataStream:Stream
 				connectStartTick=cloneStream.connectStartTick;
 				transferMode=cloneStream.transferMode;
 				transferBuffer=cloneStream.transferBuffer;
-				transferSettings=cloneStream.transferSettings;
+				dataProtection=cloneStream.dataProtection;
 				// Nulling the clone's fields and marking it closed hands ownership to this stream.
 				// Without it, the clone's CloseConnection or Dispose would close the socket this
 				// stream now uses.
@@ -113,9 +113,9 @@ internal abstract partial class FtpDataStream:Stream
 		}
 		//Read the properties from the parameters.
 		totalLength=length;
-		this.remotePath=fileName;
+		this.command=command;
 		startOffset=rangeStart;
-		description=workingDirectory;
+		this.remotePath=remotePath;
 	}
 	/// <summary>
 	/// Begins accepting the data connection.
@@ -137,7 +137,7 @@ internal abstract partial class FtpDataStream:Stream
 		{
 			// This polls every millisecond. WaitForOperationTimeout is what ends a connect that
 			// stalls.
-			WaitWithKeepAlive(asyncResult,1);
+			WaitForCompletion(asyncResult,1);
 			dataSocket.EndConnect(asyncResult);
 		}
 		catch(ProxySocketException exception)
@@ -201,19 +201,19 @@ internal abstract partial class FtpDataStream:Stream
 	/// <summary>
 	/// Starts listening for the data connection.
 	/// </summary>
-	/// <param name="activeSocket">Control connection socket.</param>
+	/// <param name="controlSocket">Control connection socket.</param>
 	/// <returns>Endpoint the data connection listens at.</returns>
-	public EndPoint AcceptConnection(DataSocket activeSocket)
+	public EndPoint Listen(DataSocket controlSocket)
 	{
 		fileSystem.TraceMessage(TraceEventType.Verbose,LogCategory.Info,"Listening.");
 		connectStartTick=fileSystem.RestartTimeout();
 		EndPoint result;
-		IAsyncResult asyncResult=dataSocket.BeginListen(activeSocket,null,null);
+		IAsyncResult asyncResult=dataSocket.BeginListen(controlSocket,null,null);
 		try
 		{
 			// Listening goes through the control socket, so a proxy can set up the listener; the
 			// wait uses the same timeout polling as Connect.
-			WaitWithKeepAlive(asyncResult,1);
+			WaitForCompletion(asyncResult,1);
 			result=dataSocket.EndListen(asyncResult);
 		}
 		catch(ProxySocketException exception)
@@ -290,14 +290,14 @@ internal abstract partial class FtpDataStream:Stream
 	/// </summary>
 	/// <param name="mode">Transfer mode.</param>
 	/// <param name="factory">Factory that creates the data socket, or null to use the session's proxy.</param>
-	/// <param name="channelMode">Mode of the data channel.</param>
+	/// <param name="protection">Protection of the data channel.</param>
 	/// <returns>Whether the open data connection can be reused.</returns>
-	public bool TryOpenChannel(FtpTransferMode mode,SocketFactory factory,DataChannelMode channelMode)
+	public bool TryOpenChannel(FtpTransferMode mode,SocketFactory factory,DataChannelMode protection)
 	{
 		// A connection is reused only in block mode, and only with the same mode and channel
 		// settings. In stream mode the end of the data is marked by closing the connection, so it
 		// cannot carry a second transfer.
-		if(transferMode==mode && transferSettings==channelMode && transferMode==FtpTransferMode.Block)
+		if(transferMode==mode && dataProtection==protection && transferMode==FtpTransferMode.Block)
 		{
 			// The idle limit is 300000 ms (5 minutes). Subtracting tick counts still gives the
 			// elapsed time after Environment.TickCount wraps around.
@@ -319,7 +319,7 @@ internal abstract partial class FtpDataStream:Stream
 			dataSocket=null;
 		}
 		transferMode=mode;
-		transferSettings=channelMode;
+		dataProtection=protection;
 		if(factory!=null)
 			dataSocket=factory.CreateSocket();
 		else
@@ -386,7 +386,7 @@ internal abstract partial class FtpDataStream:Stream
 	/// </summary>
 	/// <param name="asyncResult">Asynchronous result.</param>
 	/// <param name="milliseconds">Milliseconds.</param>
-	protected void WaitWithKeepAlive(IAsyncResult asyncResult,int milliseconds)
+	protected void WaitForCompletion(IAsyncResult asyncResult,int milliseconds)
 	{
 		while(true)
 		{

@@ -12,8 +12,8 @@ internal class FtpDownloadStream : FtpDataStream {
     /// <summary>
     /// Initializes a new instance of the FtpDownloadStream class for receiving a file.
     /// </summary>
-    public FtpDownloadStream(FtpFileSystem fileSystem, FtpDataStream op, string path, long length, long size)
-        : base(fileSystem, op, path, length, size, null) {
+    public FtpDownloadStream(FtpFileSystem fileSystem, FtpDataStream op, string command, long offset, long length)
+        : base(fileSystem, op, command, offset, length, null) {
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ internal class FtpDownloadStream : FtpDataStream {
             }
             finally {
                 this.closed = true;
-                fileSystem.CompleteDataTransfer(this, finalResponse, this.remotePath, 0L, this.description, false);
+                fileSystem.CompleteDataTransfer(this, finalResponse, this.command, 0L, this.remotePath, false);
             }
             fileSystem.TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Data connection closed.");
         }

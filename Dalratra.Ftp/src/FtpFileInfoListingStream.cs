@@ -34,11 +34,11 @@ internal class FtpFileInfoListingStream : FtpListingStream
 	/// </summary>
 	/// <param name="ftp">FtpFileSystem to use.</param>
     /// <param name="cond">Searching options.</param>
-	/// <param name="deepSearch">true, if do deep search.</param>
+	/// <param name="includeDirectories">Whether directories are kept when they do not match the condition.</param>
 	/// <param name="dir">Current directory.</param>
 	/// <param name="searchHandler">Listing event handler.</param>
 	/// <param name="cmd">Command.</param>
-    public FtpFileInfoListingStream(FtpFileSystem ftp, SearchCondition cond, bool deepSearch, string dir, FtpListingEventHandler searchHandler, FtpListingCommand cmd) : base(ftp, cond, deepSearch, dir, searchHandler, cmd, null)
+    public FtpFileInfoListingStream(FtpFileSystem ftp, SearchCondition cond, bool includeDirectories, string dir, FtpListingEventHandler searchHandler, FtpListingCommand cmd) : base(ftp, cond, includeDirectories, dir, searchHandler, cmd, null)
 	{
 		fResult = new FtpFileInfoCollection();
 		fCmd = cmd;

@@ -14,8 +14,8 @@ internal class FtpWriteStream : FtpDataStream
 
     private int lastResponseCheck;
 
-    public FtpWriteStream(FtpFileSystem fileSystem, FtpDataStream source, string path, long offset, long length, string text)
-        : base(fileSystem, source, path, offset, length, text)
+    public FtpWriteStream(FtpFileSystem fileSystem, FtpDataStream source, string command, long offset, long length, string remotePath)
+        : base(fileSystem, source, command, offset, length, remotePath)
     {
     }
 
@@ -93,7 +93,7 @@ internal class FtpWriteStream : FtpDataStream
                 // Runs even if closing the socket throws, so the control connection always gets
                 // the final reply handled and the byte total includes the start offset.
                 completed = true;
-                fileSystem.CompleteDataTransfer(this, finalResponse, remotePath, transferredBytes + startOffset, description, false);
+                fileSystem.CompleteDataTransfer(this, finalResponse, command, transferredBytes + startOffset, remotePath, false);
             }
 
             fileSystem.TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Data connection closed.", new object[0]);
@@ -152,7 +152,7 @@ internal class FtpWriteStream : FtpDataStream
             else if (this.fileSystem.capabilities.SendBlocksAsynchronously())
             {
                 var result = this.dataSocket.BeginSend(buffer, offset, count, SocketFlags.None, null, null);
-                this.WaitWithKeepAlive(result, 0); // Wait for the transfer to complete.
+                this.WaitForCompletion(result, 0); // Wait for the transfer to complete.
                 this.dataSocket.EndSend(result);
             }
             else
@@ -179,7 +179,7 @@ internal class FtpWriteStream : FtpDataStream
                 this.dataSocket = null;
                 this.completed = true;
 
-                this.fileSystem.CompleteDataTransfer(this, this.finalResponse, this.remotePath, this.transferredBytes + this.startOffset, this.description, true);
+                this.fileSystem.CompleteDataTransfer(this, this.finalResponse, this.command, this.transferredBytes + this.startOffset, this.remotePath, true);
 
                 return;
             }

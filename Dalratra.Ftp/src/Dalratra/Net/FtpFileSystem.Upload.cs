@@ -82,7 +82,7 @@ namespace Dalratra.Net {
 						if (response.CodeClass != 1 && response.CodeClass != 2)
 							throw new FtpException(response);
 					} else {
-						EndPoint endPoint = dataStream.AcceptConnection(controlChannel.ControlSocket);
+						EndPoint endPoint = dataStream.Listen(controlChannel.ControlSocket);
 						SendPortCommand(endPoint);
 						SetRestOffset(command, remoteOffset);
 						SendCommandLine(command);

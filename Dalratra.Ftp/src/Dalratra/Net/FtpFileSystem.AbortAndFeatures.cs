@@ -217,7 +217,7 @@ namespace Dalratra.Net
 				{
 					if (transferMode != FtpTransferMode.Block)
 						currentTransfer = null;
-					bufferedStream = null;
+					throttledStream = null;
 					cancelRequested = false;
 					RaiseProgress(false, false, default(TransferState), null, null, null, null, 0, 0, 0, null);
 				}

@@ -71,9 +71,9 @@ namespace Dalratra.Net
 			try
 			{
 				currentTransfer = new FtpDownloadStream(this, currentTransfer, command, offset, 0L);
-				bufferedStream = new ThrottledStream(currentTransfer);
-				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(maxUploadSpeedKb);
+				throttledStream = new ThrottledStream(currentTransfer);
+				throttledStream.SetReadLimit(maxDownloadSpeedKb);
+				throttledStream.SetWriteLimit(maxUploadSpeedKb);
 				RunTransfer(true, command, currentTransfer, fileSystem, path, offset, 0L, TransferState.Downloading, name, null, length, destination);
 			}
 			catch (Exception ex)
@@ -84,7 +84,7 @@ namespace Dalratra.Net
 				ProcessException(ex);
 				throw;
 			}
-			Stream stream = bufferedStream;
+			Stream stream = throttledStream;
 			if (transferMode == FtpTransferMode.ZlibCompressed)
 			{
 				// In zlib mode the payload is decompressed on top of the throttled stream, so the
@@ -140,10 +140,10 @@ namespace Dalratra.Net
 			}
 			finally
 			{
-				if (bufferedStream != null)
+				if (throttledStream != null)
 				{
-					bufferedStream.Close();
-					bufferedStream = null;
+					throttledStream.Close();
+					throttledStream = null;
 				}
 				// In block mode the transfer stream is kept for the next command.
 				if (transferMode != FtpTransferMode.Block)
@@ -235,7 +235,7 @@ namespace Dalratra.Net
 					{
 						currentTransfer = null;
 					}
-					bufferedStream = null;
+					throttledStream = null;
 					RaiseProgress(false, false, TransferState.None, null, null, null, null, 0L, 0L, 0L, null);
 				}
 				finally

@@ -292,7 +292,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.idleTimeout / 1000;
+				return this.keepAliveInterval / 1000;
 			}
 			set
 			{
@@ -312,7 +312,7 @@ namespace Dalratra.Net
 					}
 					// Stored in milliseconds; the getter divides by 1000, so 600 becomes 600000
 					// and reads back as 600.
-					this.idleTimeout = value * 1000;
+					this.keepAliveInterval = value * 1000;
 					return;
 				}
 			}
@@ -368,7 +368,7 @@ namespace Dalratra.Net
 				lock (this.syncLock)
 				{
 					this.maxDownloadSpeedKb = value;
-					ThrottledStream throttle = this.bufferedStream;
+					ThrottledStream throttle = this.throttledStream;
 					if (throttle != null)
 					{
 						throttle.SetReadLimit(this.maxDownloadSpeedKb);
@@ -399,7 +399,7 @@ namespace Dalratra.Net
 				lock (this.syncLock)
 				{
 					this.maxUploadSpeedKb = value;
-					ThrottledStream throttle = this.bufferedStream;
+					ThrottledStream throttle = this.throttledStream;
 					if (throttle != null)
 					{
 						throttle.SetWriteLimit(this.maxUploadSpeedKb);

@@ -124,7 +124,7 @@ namespace Dalratra.Net
                 // Subtracting tick counts keeps the elapsed time correct when
                 // Environment.TickCount wraps past Int32.MaxValue.
                 int elapsed = now - this.lastKeepAliveTick;
-                if (elapsed > this.idleTimeout)
+                if (elapsed > this.keepAliveInterval)
                 {
                     this.LogCommand("NOOP");
                     this.controlChannel.SendNoOp();

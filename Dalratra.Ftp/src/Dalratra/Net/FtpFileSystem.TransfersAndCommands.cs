@@ -60,15 +60,15 @@ namespace Dalratra.Net
 				// transfer and the returned stream refer to the same object.
 				RunTransfer(true, command, currentTransfer, null, null, offset, 0L,
 								TransferState.Downloading, remotePath, null, 0L, null);
-				bufferedStream			= new ThrottledStream(currentTransfer);
-				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(maxUploadSpeedKb);
+				throttledStream			= new ThrottledStream(currentTransfer);
+				throttledStream.SetReadLimit(maxDownloadSpeedKb);
+				throttledStream.SetWriteLimit(maxUploadSpeedKb);
 
 				Stream stream;
 
 				// Decompression wraps the throttled stream, so the speed limit counts bytes as
 				// they arrive on the wire, not decompressed bytes.
-				stream		= bufferedStream;
+				stream		= throttledStream;
 				if( transferMode==FtpTransferMode.ZlibCompressed )
 					stream		= new HeaderedDeflateStream(stream, System.IO.Compression.CompressionMode.Decompress, false);
 
@@ -490,11 +490,11 @@ namespace Dalratra.Net
 				currentTransfer				= new FtpWriteStream(this, currentTransfer, command, offset, 0L, remotePath);
 				RunTransfer(false, command, currentTransfer, null, null, offset, 0L,
 								TransferState.Uploading, remotePath, null, 0L, null);
-				bufferedStream				= new ThrottledStream(currentTransfer);
-				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(maxUploadSpeedKb);
+				throttledStream				= new ThrottledStream(currentTransfer);
+				throttledStream.SetReadLimit(maxDownloadSpeedKb);
+				throttledStream.SetWriteLimit(maxUploadSpeedKb);
 
-				Stream sstream					= bufferedStream;
+				Stream sstream					= throttledStream;
 				// Compression sits outside the throttled stream, so the limit applies to
 				// compressed bytes.
 				if( transferMode==FtpTransferMode.ZlibCompressed )

@@ -245,9 +245,9 @@ namespace Dalratra.Net {
 			try {
 				EnsureConnected();
 				currentTransfer = new FtpWriteStream(this, currentTransfer, command, remoteOffset, length, remotePath);
-				bufferedStream = new ThrottledStream(currentTransfer);
-				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(maxUploadSpeedKb);
+				throttledStream = new ThrottledStream(currentTransfer);
+				throttledStream.SetReadLimit(maxDownloadSpeedKb);
+				throttledStream.SetWriteLimit(maxUploadSpeedKb);
 				RunTransfer(false, command, currentTransfer, sourceFileSystem, sourcePath, remoteOffset, sourceOffset, TransferState.Uploading, remotePath, sourceStream, length, null);
 			} catch (Exception ex) {
 				Unlock();
@@ -280,7 +280,7 @@ namespace Dalratra.Net {
 							if (count == 0)
 								break;
 
-							bufferedStream.Write(uploadBuffer, 0, count);
+							throttledStream.Write(uploadBuffer, 0, count);
 							RestartTimeout();
 							transferred = deflateStream.BytesConsumed();
 							// Progress is the change in source bytes consumed, not the compressed
@@ -298,7 +298,7 @@ namespace Dalratra.Net {
 							if (count == 0)
 								break;
 
-							bufferedStream.Write(uploadBuffer, 0, count);
+							throttledStream.Write(uploadBuffer, 0, count);
 							transferred += count;
 							RestartTimeout();
 						}
@@ -329,9 +329,9 @@ namespace Dalratra.Net {
 					throw;
 				}
 			} finally {
-				if (bufferedStream != null) {
-					bufferedStream.Close();
-					bufferedStream = null;
+				if (throttledStream != null) {
+					throttledStream.Close();
+					throttledStream = null;
 				}
 
 				// In block mode the write stream is kept for reuse by the next transfer; in other

@@ -42,7 +42,7 @@ namespace Dalratra.Net {
         private bool isConnected;
         private FtpControlChannel controlChannel;
         private FtpDataStream currentTransfer;
-        private ThrottledStream bufferedStream;
+        private ThrottledStream throttledStream;
         private FtpTransferType transferType;
         private string featureList;
         private SocketFactory socketFactory;

@@ -26,7 +26,7 @@ namespace Dalratra.Net
         private FtpTransferMode requestedTransferMode = FtpTransferMode.Stream;
         private ListingFacts requiredFeatures = ListingFacts.All;
         private Encoding textEncoding = Encoding.Default;
-        private int idleTimeout = 600000;
+        private int keepAliveInterval = 600000;
         internal ListingOptions capabilities = new ListingOptions();
         private bool usePassive = true;
         private FtpProxy proxySettings = new FtpProxy();

@@ -432,8 +432,8 @@ internal partial class FtpControlChannel:IDisposable
 	/// <summary>
 	/// Secures the control connection.
 	/// </summary>
-	/// <param name="certificate">Security settings.</param>
-	public void EnableTls(ClientCertificate certificate)
+	/// <param name="settings">Security settings.</param>
+	public void EnableTls(TlsSettings settings)
 	{
 		fileSystem.TraceMessage(TraceEventType.Verbose,LogCategory.Info,"Securing the connection...");
 		session=new ChannelSession(socket);
@@ -441,7 +441,7 @@ internal partial class FtpControlChannel:IDisposable
 		// touching the new session.
 		secured=true;
 		ConfigureSecurity(protectionLevel,responseHandler);
-		session.Certificate=certificate;
+		session.Settings=settings;
 		session.SetTimeout(fileSystem.Timeout);
 		try
 		{

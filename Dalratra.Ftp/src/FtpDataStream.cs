@@ -331,19 +331,19 @@ internal abstract partial class FtpDataStream:Stream
 	/// <summary>
 	/// Secures the data connection.
 	/// </summary>
-	/// <param name="certificate">Security settings for the data connection.</param>
-	/// <param name="hostName">Name of the server host.</param>
+	/// <param name="settings">Security settings for the data connection.</param>
+	/// <param name="previousSessionInfo">Security information of the previous secured data connection.</param>
 	/// <param name="options">Options.</param>
-	/// <param name="flags">Transfer state.</param>
-	public void SecureDataChannel(ClientCertificate certificate,string hostName,ListingOptions options,TransferState flags)
+	/// <param name="state">Transfer state.</param>
+	public void SecureDataChannel(TlsSettings settings,string previousSessionInfo,ListingOptions options,TransferState state)
 	{
 		secureChannel=new ChannelSession(dataSocket);
-		secureChannel.Certificate=certificate;
-		secureChannel.Certificate.SetHostName(hostName);
+		secureChannel.Settings=settings;
+		secureChannel.Settings.SetPreviousSessionInfo(previousSessionInfo);
 		switch(fileSystem.ServerType)
 		{
 			case ServerType.Servu:
-				ClientCertificate servuSettings=secureChannel.Certificate;
+				TlsSettings servuSettings=secureChannel.Settings;
 				// For Serv-U the session is not resumed on the data connection.
 				servuSettings.Flags=servuSettings.Flags|ChannelFlags.NoSessionReuse;
 				break;
@@ -351,7 +351,7 @@ internal abstract partial class FtpDataStream:Stream
 				// The full-duplex flag is applied to vsftpd only when ServerVersion is 20 or lower.
 				if(fileSystem.ServerVersion<=20)
 				{
-					ClientCertificate vsFtpdSettings=secureChannel.Certificate;
+					TlsSettings vsFtpdSettings=secureChannel.Settings;
 					vsFtpdSettings.Flags=vsFtpdSettings.Flags|ChannelFlags.UseFullDuplexConnection;
 				}
 				break;
@@ -363,7 +363,7 @@ internal abstract partial class FtpDataStream:Stream
 			connectionInfo=secureChannel.SecurityInfo;
 			// Only for an upload is dataSecured updated and the server-specific pause
 			// applied.
-			if(flags==TransferState.Uploading)
+			if(state==TransferState.Uploading)
 			{
 				dataSecured=options.IsDataProtected();
 				ServerType serverType=fileSystem.ServerType;

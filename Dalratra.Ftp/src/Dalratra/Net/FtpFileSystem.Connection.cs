@@ -24,7 +24,7 @@ namespace Dalratra.Net
 		internal String ConnectCore(
 			String serverName,
 			Int32 serverPort,
-			ClientCertificate certificate,
+			TlsSettings settings,
 			SecurityMode securityMode
 			)
 		{
@@ -147,30 +147,30 @@ namespace Dalratra.Net
 					hostName = serverName;
 					remotePort = serverPort;
 
-					// The certificate is cloned so that setting the target host does not change
+					// The settings are cloned so that setting the target host does not change
 					// the caller's object. Implicit TLS starts before any FTP traffic is
 					// exchanged.
 					if (securityMode == SecurityMode.Implicit)
 					{
-						if (certificate == null)
+						if (settings == null)
 						{
-							certificate = new ClientCertificate();
+							settings = new TlsSettings();
 						}
 						else
 						{
-							certificate = certificate.Clone();
+							settings = settings.Clone();
 						}
 
 						// When no target host is given, the connected host name is used for the
 						// TLS handshake.
-						if (String.IsNullOrEmpty(certificate.GetTargetHost()))
+						if (String.IsNullOrEmpty(settings.GetTargetHost()))
 						{
-							certificate.SetTargetHost(hostName);
+							settings.SetTargetHost(hostName);
 						}
 
 						try
 						{
-							controlChannel.EnableTls(certificate);
+							controlChannel.EnableTls(settings);
 						}
 						catch (SecureSocketException ex)
 						{
@@ -206,7 +206,7 @@ namespace Dalratra.Net
 						}
 
 						connectionMode = AccessFlags.Write;
-						clientCertificate = certificate;
+						tlsSettings = settings;
 						this.securityMode = securityMode;
 						connectionSecured = true;
 					}
@@ -412,8 +412,8 @@ namespace Dalratra.Net
 					if (securityMode == SecurityMode.Explicit)
 					{
 						NegotiateSecurity(
-							certificate,
-							certificate != null && certificate.GetValidationResult() == ValidationResult.Accepted ? AccessFlags.Write : AccessFlags.ReadWrite);
+							settings,
+							settings != null && settings.GetValidationResult() == ValidationResult.Accepted ? AccessFlags.Write : AccessFlags.ReadWrite);
 						this.securityMode = securityMode;
 					}
 

@@ -356,7 +356,7 @@ namespace Dalratra.Net
         hostName = null;
         connectionSecured = false;
         dataProtection = DataChannelMode.Passive;
-        clientCertificate = null;
+        tlsSettings = null;
         connectionMode = AccessFlags.ReadWrite;
 
         lastDataSecurityInfo = null;
@@ -442,7 +442,7 @@ namespace Dalratra.Net
       if(serverType == ServerType.Tumbleweed && connectionSecured) {
 
         ChannelSession session = controlChannel.Session;
-        if(session != null && session.GetCertificate() != null) {
+        if(session != null && session.GetSettings() != null) {
 
           SendCommandLine("SITE AUTH");
           ReadReply(0);

@@ -212,13 +212,13 @@ namespace Dalratra.Net
             this.OnStateChanged(new RemoteFileSystemStateChangedEventArgs(oldState, state));
         }
 
-        void NegotiateSecurity(ClientCertificate certificate, AccessFlags mode)
+        void NegotiateSecurity(TlsSettings settings, AccessFlags mode)
         {
             FtpResponse response = null;
-            if (certificate == null)
-                certificate = new ClientCertificate();
+            if (settings == null)
+                settings = new TlsSettings();
             else
-                certificate = certificate.Clone();
+                settings = settings.Clone();
             // Only the read and write bits are kept. Write alone selects AUTH SSL; any other value
             // starts with AUTH TLS.
             mode &= AccessFlags.ReadWrite;
@@ -247,14 +247,14 @@ namespace Dalratra.Net
 
             this.connectionMode = mode == AccessFlags.Write ? AccessFlags.Write : AccessFlags.Read;
 
-            // The control host name is used as the TLS server name unless the certificate already
+            // The control host name is used as the TLS server name unless the settings already
             // names one.
-            if (string.IsNullOrEmpty(certificate.GetServerName()))
-                certificate.SetServerName(this.hostName);
+            if (string.IsNullOrEmpty(settings.GetServerName()))
+                settings.SetServerName(this.hostName);
 
-            controlChannel.EnableTls(certificate);
+            controlChannel.EnableTls(settings);
 
-            clientCertificate = certificate;
+            tlsSettings = settings;
             // After securing the control channel, data protection is not yet negotiated.
             dataProtection = DataChannelMode.Passive;
             connectionSecured = true;

@@ -75,7 +75,7 @@ namespace Dalratra.Net {
 						// server-specific case; the block below skips a second handshake when it
 						// already happened here.
 						if (dataProtection == DataChannelMode.Active && secureBeforeCommand)
-							dataStream.SecureDataChannel(clientCertificate, lastDataSecurityInfo, capabilities, state);
+							dataStream.SecureDataChannel(tlsSettings, lastDataSecurityInfo, capabilities, state);
 
 						SendCommandLine(command);
 						response = ReadReply(0);
@@ -128,7 +128,7 @@ namespace Dalratra.Net {
 					// server type above with encryption on.
 					if (dataProtection == DataChannelMode.Active && (!secureBeforeCommand || !usePassive)) {
 						try {
-							dataStream.SecureDataChannel(clientCertificate, lastDataSecurityInfo, capabilities, state);
+							dataStream.SecureDataChannel(tlsSettings, lastDataSecurityInfo, capabilities, state);
 						} catch (SecureSocketException ex) {
 							// A failed handshake is often followed by a 4xx or 5xx reply
 							// explaining why; that reply is preferred over the generic

@@ -60,7 +60,7 @@ namespace Dalratra.Net {
         private static int activeInstances;
         private int pendingNoOps;
         private int lastKeepAliveTick;
-        private ClientCertificate clientCertificate;
+        private TlsSettings tlsSettings;
         private bool connectionSecured;
         private DataChannelMode dataProtection;
         private SecurityMode securityMode;

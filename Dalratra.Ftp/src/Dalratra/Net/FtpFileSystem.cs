@@ -311,13 +311,13 @@ namespace Dalratra.Net
                     if (session == null)
                         throw new InvalidOperationException("TLS/SSL not present.");
 
-                    savedFlags = session.GetCertificate().GetFlags();
+                    savedFlags = session.GetSettings().GetFlags();
                     // Data channel protection is negotiated before CCC, while the command channel
                     // is still encrypted, so that file transfers stay protected afterwards.
                     NegotiateDataSecurity(preferSecureData);
 
-                    ClientCertificate certificate = session.GetCertificate();
-                    certificate.SetFlags(certificate.GetFlags() | ChannelFlags.ClearingChannel);
+                    TlsSettings settings = session.GetSettings();
+                    settings.SetFlags(settings.GetFlags() | ChannelFlags.ClearingChannel);
 
                     // Some servers close the connection without the TLS close-notify exchange; the
                     // listed server types are treated the same way even when the capabilities do
@@ -334,8 +334,8 @@ namespace Dalratra.Net
 
                     if (skipCloseNotify)
                     {
-                        certificate = session.GetCertificate();
-                        certificate.SetFlags(certificate.GetFlags() | ChannelFlags.SkipCloseNotify);
+                        settings = session.GetSettings();
+                        settings.SetFlags(settings.GetFlags() | ChannelFlags.SkipCloseNotify);
                     }
 
                     // CCC must get a 2xx reply before the control socket is switched to plain
@@ -358,7 +358,7 @@ namespace Dalratra.Net
             finally
             {
                 if (session != null)
-                    session.GetCertificate().SetFlags(savedFlags);
+                    session.GetSettings().SetFlags(savedFlags);
 
                 // Releases what Lock acquired, on both the success and the failure path.
                 Unlock();
@@ -371,7 +371,7 @@ namespace Dalratra.Net
         /// <param name="serverName">Name or address of the server.</param>
         public void Connect(string serverName)
         {
-            // These overloads pass no certificate object, so no certificate events are raised for
+            // These overloads pass no TLS settings, so no certificate events are raised for
             // the connection.
             ConnectCore(serverName, DefaultPort, null, SecurityMode.None);
         }
@@ -394,18 +394,18 @@ namespace Dalratra.Net
         /// <param name="security">The security mode to use.</param>
         public void Connect(string serverName, int serverPort, SecurityMode security)
         {
-            // A new certificate object is built for every connection, with the certificate events
+            // New TLS settings are built for every connection, with the certificate events
             // of this instance wired to it and the server name set for validation.
-            ClientCertificate certificate = new ClientCertificate();
-            certificate.SetRequestSink(new CertificateRequestProxy(this, new CertificateRequiredEventHandler(OnCertificateRequired)));
-            certificate.SetListener(new CertificateReceivedProxy(this, new CertificateReceivedEventHandler(OnCertificateReceived)));
-            certificate.SetServerName(serverName);
+            TlsSettings settings = new TlsSettings();
+            settings.SetRequestSink(new CertificateRequestProxy(this, new CertificateRequiredEventHandler(OnCertificateRequired)));
+            settings.SetListener(new CertificateReceivedProxy(this, new CertificateReceivedEventHandler(OnCertificateReceived)));
+            settings.SetServerName(serverName);
 
             // The arguments are kept in the same order that Connect(object[]) accepts: server,
             // port, security mode.
             connectionParameters = new object[] { serverName, serverPort, security };
 
-            ConnectCore(serverName, serverPort, certificate, security);
+            ConnectCore(serverName, serverPort, settings, security);
         }
 
         /// <summary>

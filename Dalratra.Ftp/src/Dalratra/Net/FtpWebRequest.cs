@@ -30,7 +30,7 @@ namespace Dalratra.Net
         private System.Net.NetworkCredential credentials;
         private FtpFileSystem fileSystem;
         private System.Net.WebHeaderCollection headers;
-        private readonly ClientCertificate clientCertificate = new ClientCertificate();
+        private readonly TlsSettings tlsSettings = new TlsSettings();
         private TransferDirection direction;
         private SecurityMode security;
         private int timeout;
@@ -83,7 +83,7 @@ namespace Dalratra.Net
             // ignored here.
             if (proxy is FtpProxy)
                 fileSystem.Proxy = (FtpProxy)proxy;
-            fileSystem.ConnectCore(requestUri.Host, requestUri.Port, clientCertificate, security);
+            fileSystem.ConnectCore(requestUri.Host, requestUri.Port, tlsSettings, security);
             if (credentials != null)
             {
                 username = credentials.UserName;

@@ -75,11 +75,11 @@ namespace Dalratra.Net
 	/// TLS settings of a connection: the names the server is checked against, who decides on the
 	/// server certificate and who gives the client certificate, and the session flags.
 	/// </summary>
-	internal class ClientCertificate
+	internal class TlsSettings
 	{
 		private string targetHost;
 		private string serverName;
-		private string hostName;
+		private string previousSessionInfo;
 		private ChannelFlags flags;
 		private CertificateReceivedProxy listener;
 		private CertificateRequestProxy requestSink;
@@ -87,9 +87,9 @@ namespace Dalratra.Net
 		/// <summary>Server certificate already accepted with these settings (raw data).</summary>
 		private byte[] acceptedCertificate;
 
-		internal ClientCertificate Clone()
+		internal TlsSettings Clone()
 		{
-			return (ClientCertificate)MemberwiseClone();
+			return (TlsSettings)MemberwiseClone();
 		}
 
 		internal ChannelFlags Flags
@@ -138,9 +138,9 @@ namespace Dalratra.Net
 		/// Description of the previous secured data connection (its SecurityInfo), which the
 		/// maker's layer used to resume that TLS session. This stand-in does not resume sessions.
 		/// </summary>
-		internal void SetHostName(string host)
+		internal void SetPreviousSessionInfo(string info)
 		{
-			hostName=host;
+			previousSessionInfo=info;
 		}
 
 		/// <summary>

@@ -10,9 +10,9 @@ using Dalratra.Net;
 internal static class FtpResponseParser
 {
 
-    public static string FormatPortCommand(EndPoint LocalEndpoint)
+    public static string FormatPortCommand(EndPoint localEndpoint)
     {
-        var endpoint = LocalEndpoint as IPEndPoint;
+        var endpoint = localEndpoint as IPEndPoint;
 
         if (endpoint == null)
             throw new FtpException("Unable to transfer data because the FTP control channel is running over a non-TCP socket.", FtpExceptionStatus.OperationFailed);
@@ -237,13 +237,13 @@ internal static class FtpResponseParser
     /// </summary>
     /// <param name="controlEndpoint">The remote endpoint of the control connection.</param>
     /// <param name="command">The command that was sent.</param>
-    /// <param name="serverAddress">The server response to the command.</param>
+    /// <param name="rawResponse">The server response to the command.</param>
     /// <returns>The IP endpoint the remote server generated</returns>
-    public static IPEndPoint ParsePassiveEndPoint(EndPoint controlEndpoint, string command, string serverAddress)
+    public static IPEndPoint ParsePassiveEndPoint(EndPoint controlEndpoint, string command, string rawResponse)
     {
         IPEndPoint passiveEndpoint = null;
 
-        string response = GetResponseText(serverAddress);
+        string response = GetResponseText(rawResponse);
 
         if (command == "PASV")
         {

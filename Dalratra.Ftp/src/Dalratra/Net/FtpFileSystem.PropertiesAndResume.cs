@@ -711,7 +711,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				// A disposed instance is always reported as busy, so callers never start new work
+				// A locked instance is always reported as busy, so callers never start new work
 				// on it.
 				if (!this.isLocked)
 				{

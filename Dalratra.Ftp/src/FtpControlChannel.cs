@@ -77,7 +77,7 @@ internal partial class FtpControlChannel:IDisposable
 	/// <summary>
 	/// Callback to the client application.
 	/// </summary>
-	private CommandResponseEventHandler2 responseHandler;
+	private TransferBlockEventHandler responseHandler;
 	/// <summary>
 	/// Protection level of the security session.
 	/// </summary>
@@ -86,23 +86,23 @@ internal partial class FtpControlChannel:IDisposable
 	/// Creates a new control connection.
 	/// </summary>
 	/// <param name="ftp">FTP session.</param>
-	/// <param name="command">Command that creates the socket, or null to use the session's proxy.</param>
+	/// <param name="factory">Factory that creates the socket, or null to use the session's proxy.</param>
 	/// <param name="host">Remote host to connect.</param>
 	/// <param name="port">Remote port to connect.</param>
-	public FtpControlChannel(FtpFileSystem ftp,FtpCommand command,string host,int port)
+	public FtpControlChannel(FtpFileSystem ftp,SocketFactory factory,string host,int port)
 	{
 		DataSocket newSocket;
-		if(command!=null)
-			newSocket=command.CreateSocket();
+		if(factory!=null)
+			newSocket=factory.CreateSocket();
 		else
-			newSocket=ftp.Proxy2.Connect((ConnectRequest)null);
+			newSocket=ftp.connectionProxy.Connect(null);
 		socket=newSocket;
 		fileSystem=ftp;
-		string server=ftp.Proxy2.Server;
-		int serverPort=ftp.Proxy2.Port;
+		string server=ftp.connectionProxy.Server;
+		int serverPort=ftp.connectionProxy.Port;
 		// With Site, User and Open proxies the connection goes to the proxy server, which is later
 		// told the real host. Every other type connects to host and port directly.
-		switch(ftp.Proxy2.ProxyType)
+		switch(ftp.connectionProxy.ProxyType)
 		{
 			case FtpProxyType.Site:
 			case FtpProxyType.User:
@@ -113,7 +113,7 @@ internal partial class FtpControlChannel:IDisposable
 				serverPort=port;
 				break;
 		}
-		ftp.GetTickCount();
+		ftp.RestartTimeout();
 		IAsyncResult asyncResult=socket.BeginConnect(server,serverPort,null,null);
 		try
 		{
@@ -155,7 +155,7 @@ internal partial class FtpControlChannel:IDisposable
 	/// <param name="source">Received data.</param>
 	private void OnCertificateRequest(object sender,ByteSource source)
 	{
-		CommandResponseEventHandler2 handler=responseHandler;
+		TransferBlockEventHandler handler=responseHandler;
 		if(handler==null) return;
 		byte[] data=source.GetData();
 		ContextualTransferBlock block;
@@ -403,7 +403,7 @@ internal partial class FtpControlChannel:IDisposable
 	/// </summary>
 	/// <param name="level">Protection level.</param>
 	/// <param name="handler">Callback to the client application.</param>
-	public void ConfigureSecurity(ProtectionLevel level,CommandResponseEventHandler2 handler)
+	public void ConfigureSecurity(ProtectionLevel level,TransferBlockEventHandler handler)
 	{
 		responseHandler=handler;
 		protectionLevel=level;
@@ -432,8 +432,8 @@ internal partial class FtpControlChannel:IDisposable
 	/// <summary>
 	/// Secures the control connection.
 	/// </summary>
-	/// <param name="certificate">Security settings.</param>
-	public void EnableTls(ClientCertificate certificate)
+	/// <param name="settings">Security settings.</param>
+	public void EnableTls(TlsSettings settings)
 	{
 		fileSystem.TraceMessage(TraceEventType.Verbose,LogCategory.Info,"Securing the connection...");
 		session=new ChannelSession(socket);
@@ -441,7 +441,7 @@ internal partial class FtpControlChannel:IDisposable
 		// touching the new session.
 		secured=true;
 		ConfigureSecurity(protectionLevel,responseHandler);
-		session.Certificate=certificate;
+		session.Settings=settings;
 		session.SetTimeout(fileSystem.Timeout);
 		try
 		{

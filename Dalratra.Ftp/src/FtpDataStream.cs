@@ -21,9 +21,9 @@ internal abstract partial class FtpDataStream:Stream
 	/// </summary>
 	protected byte[] transferBuffer;
 	/// <summary>
-	/// Name of the file associated with the stream.
+	/// Command that started the transfer.
 	/// </summary>
-	protected string remotePath;
+	protected string command;
 	/// <summary>
 	/// Whether the data connection is closed.
 	/// </summary>
@@ -41,9 +41,9 @@ internal abstract partial class FtpDataStream:Stream
 	/// </summary>
 	protected bool dataSecured;
 	/// <summary>
-	/// Description of the transfer.
+	/// Remote path of the transfer.
 	/// </summary>
-	protected string description;
+	protected string remotePath;
 	/// <summary>
 	/// Response given by the server after the transfer is completed.
 	/// </summary>
@@ -74,19 +74,19 @@ internal abstract partial class FtpDataStream:Stream
 	/// </summary>
 	protected long transferredBytes;
 	/// <summary>
-	/// Mode of the data channel.
+	/// Protection of the data channel (PROT P or C).
 	/// </summary>
-	protected DataChannelMode transferSettings;
+	protected DataChannelMode dataProtection;
 	/// <summary>
 	/// Initializes the data stream, taking over the open data connection of a previous stream if possible.
 	/// </summary>
 	/// <param name="ftp">FTP session.</param>
 	/// <param name="cloneStream">Stream whose connection is taken over.</param>
-	/// <param name="fileName">FileName.</param>
+	/// <param name="command">Command that starts the transfer.</param>
 	/// <param name="rangeStart">Start of the data range.</param>
 	/// <param name="length">Length of the file.</param>
-	/// <param name="workingDirectory">Description of the transfer.</param>
-	public FtpDataStream(FtpFileSystem ftp,FtpDataStream cloneStream,string fileName,long rangeStart,long length,string workingDirectory)
+	/// <param name="remotePath">Remote path of the transfer.</param>
+	public FtpDataStream(FtpFileSystem ftp,FtpDataStream cloneStream,string command,long rangeStart,long length,string remotePath)
 	{
 		fileSystem=ftp;
 		if(cloneStream!=null)
@@ -96,7 +96,7 @@ internal abstract partial class FtpDataStream:Stream
 				connectStartTick=cloneStream.connectStartTick;
 				transferMode=cloneStream.transferMode;
 				transferBuffer=cloneStream.transferBuffer;
-				transferSettings=cloneStream.transferSettings;
+				dataProtection=cloneStream.dataProtection;
 				// Nulling the clone's fields and marking it closed hands ownership to this stream.
 				// Without it, the clone's CloseConnection or Dispose would close the socket this
 				// stream now uses.
@@ -113,9 +113,9 @@ internal abstract partial class FtpDataStream:Stream
 		}
 		//Read the properties from the parameters.
 		totalLength=length;
-		this.remotePath=fileName;
+		this.command=command;
 		startOffset=rangeStart;
-		description=workingDirectory;
+		this.remotePath=remotePath;
 	}
 	/// <summary>
 	/// Begins accepting the data connection.
@@ -131,13 +131,13 @@ internal abstract partial class FtpDataStream:Stream
 	/// <param name="localEP">Endpoint to connect to.</param>
 	public void Connect(EndPoint localEP)
 	{
-		connectStartTick=fileSystem.GetTickCount();
+		connectStartTick=fileSystem.RestartTimeout();
 		IAsyncResult asyncResult=dataSocket.BeginConnect(localEP,null,null);
 		try
 		{
 			// This polls every millisecond. WaitForOperationTimeout is what ends a connect that
 			// stalls.
-			WaitWithKeepAlive(asyncResult,1);
+			WaitForCompletion(asyncResult,1);
 			dataSocket.EndConnect(asyncResult);
 		}
 		catch(ProxySocketException exception)
@@ -201,19 +201,19 @@ internal abstract partial class FtpDataStream:Stream
 	/// <summary>
 	/// Starts listening for the data connection.
 	/// </summary>
-	/// <param name="activeSocket">Control connection socket.</param>
+	/// <param name="controlSocket">Control connection socket.</param>
 	/// <returns>Endpoint the data connection listens at.</returns>
-	public EndPoint AcceptConnection(DataSocket activeSocket)
+	public EndPoint Listen(DataSocket controlSocket)
 	{
 		fileSystem.TraceMessage(TraceEventType.Verbose,LogCategory.Info,"Listening.");
-		connectStartTick=fileSystem.GetTickCount();
+		connectStartTick=fileSystem.RestartTimeout();
 		EndPoint result;
-		IAsyncResult asyncResult=dataSocket.BeginListen(activeSocket,null,null);
+		IAsyncResult asyncResult=dataSocket.BeginListen(controlSocket,null,null);
 		try
 		{
 			// Listening goes through the control socket, so a proxy can set up the listener; the
 			// wait uses the same timeout polling as Connect.
-			WaitWithKeepAlive(asyncResult,1);
+			WaitForCompletion(asyncResult,1);
 			result=dataSocket.EndListen(asyncResult);
 		}
 		catch(ProxySocketException exception)
@@ -289,15 +289,15 @@ internal abstract partial class FtpDataStream:Stream
 	/// Reuses the open data connection or prepares a new one.
 	/// </summary>
 	/// <param name="mode">Transfer mode.</param>
-	/// <param name="command">Command that creates the data socket, or null to use the session's proxy.</param>
-	/// <param name="channelMode">Mode of the data channel.</param>
+	/// <param name="factory">Factory that creates the data socket, or null to use the session's proxy.</param>
+	/// <param name="protection">Protection of the data channel.</param>
 	/// <returns>Whether the open data connection can be reused.</returns>
-	public bool TryOpenChannel(FtpTransferMode mode,FtpCommand command,DataChannelMode channelMode)
+	public bool TryOpenChannel(FtpTransferMode mode,SocketFactory factory,DataChannelMode protection)
 	{
 		// A connection is reused only in block mode, and only with the same mode and channel
 		// settings. In stream mode the end of the data is marked by closing the connection, so it
 		// cannot carry a second transfer.
-		if(transferMode==mode && transferSettings==channelMode && transferMode==FtpTransferMode.Block)
+		if(transferMode==mode && dataProtection==protection && transferMode==FtpTransferMode.Block)
 		{
 			// The idle limit is 300000 ms (5 minutes). Subtracting tick counts still gives the
 			// elapsed time after Environment.TickCount wraps around.
@@ -319,11 +319,11 @@ internal abstract partial class FtpDataStream:Stream
 			dataSocket=null;
 		}
 		transferMode=mode;
-		transferSettings=channelMode;
-		if(command!=null)
-			dataSocket=command.CreateSocket();
+		dataProtection=protection;
+		if(factory!=null)
+			dataSocket=factory.CreateSocket();
 		else
-			dataSocket=fileSystem.Proxy2.Connect(fileSystem.portRange);
+			dataSocket=fileSystem.connectionProxy.Connect(fileSystem.portRange);
 		if(transferMode==FtpTransferMode.Block && transferBuffer==null)
 			transferBuffer=new byte[BufferSize+3];
 		return false;
@@ -331,27 +331,27 @@ internal abstract partial class FtpDataStream:Stream
 	/// <summary>
 	/// Secures the data connection.
 	/// </summary>
-	/// <param name="certificate">Security settings for the data connection.</param>
-	/// <param name="hostName">Name of the server host.</param>
+	/// <param name="settings">Security settings for the data connection.</param>
+	/// <param name="previousSessionInfo">Security information of the previous secured data connection.</param>
 	/// <param name="options">Options.</param>
-	/// <param name="flags">Transfer state.</param>
-	public void SecureDataChannel(ClientCertificate certificate,string hostName,ListingOptions options,TransferState flags)
+	/// <param name="state">Transfer state.</param>
+	public void SecureDataChannel(TlsSettings settings,string previousSessionInfo,ListingOptions options,TransferState state)
 	{
 		secureChannel=new ChannelSession(dataSocket);
-		secureChannel.Certificate=certificate;
-		secureChannel.Certificate.SetHostName(hostName);
+		secureChannel.Settings=settings;
+		secureChannel.Settings.SetPreviousSessionInfo(previousSessionInfo);
 		switch(fileSystem.ServerType)
 		{
 			case ServerType.Servu:
-				ClientCertificate servuSettings=secureChannel.Certificate;
+				TlsSettings servuSettings=secureChannel.Settings;
 				// For Serv-U the session is not resumed on the data connection.
 				servuSettings.Flags=servuSettings.Flags|ChannelFlags.NoSessionReuse;
 				break;
 			case ServerType.VsFtpd:
-				// The full-duplex flag is applied to vsftpd only when FeatureLevel is 20 or lower.
-				if(fileSystem.FeatureLevel<=20)
+				// The full-duplex flag is applied to vsftpd only when ServerVersion is 20 or lower.
+				if(fileSystem.ServerVersion<=20)
 				{
-					ClientCertificate vsFtpdSettings=secureChannel.Certificate;
+					TlsSettings vsFtpdSettings=secureChannel.Settings;
 					vsFtpdSettings.Flags=vsFtpdSettings.Flags|ChannelFlags.UseFullDuplexConnection;
 				}
 				break;
@@ -361,9 +361,9 @@ internal abstract partial class FtpDataStream:Stream
 		{
 			secureChannel.Authenticate();
 			connectionInfo=secureChannel.SecurityInfo;
-			// Only when flags equals 4 is dataSecured updated and the server-specific pause
+			// Only for an upload is dataSecured updated and the server-specific pause
 			// applied.
-			if(flags==(TransferState)4)
+			if(state==TransferState.Uploading)
 			{
 				dataSecured=options.IsDataProtected();
 				ServerType serverType=fileSystem.ServerType;
@@ -386,7 +386,7 @@ internal abstract partial class FtpDataStream:Stream
 	/// </summary>
 	/// <param name="asyncResult">Asynchronous result.</param>
 	/// <param name="milliseconds">Milliseconds.</param>
-	protected void WaitWithKeepAlive(IAsyncResult asyncResult,int milliseconds)
+	protected void WaitForCompletion(IAsyncResult asyncResult,int milliseconds)
 	{
 		while(true)
 		{

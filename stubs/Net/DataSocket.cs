@@ -28,8 +28,8 @@ internal class DataSocket
 	/// <summary>The socket; null until connecting or listening, and after an accept through a proxy.</summary>
 	protected Socket socket;
 	/// <summary>The proxy, or null for direct connections.</summary>
-	private readonly FtpCommand proxy;
-	private readonly ConnectRequest portRange;
+	private readonly SocketFactory proxy;
+	private readonly PortRange portRange;
 	/// <summary>The far end of a connection made through a proxy.</summary>
 	private EndPoint target;
 	private ConnectionState state=ConnectionState.Idle;
@@ -37,7 +37,7 @@ internal class DataSocket
 	/// <summary>
 	/// A socket, not yet connected, for the given socket factory's proxy and port range.
 	/// </summary>
-	internal DataSocket(FtpCommand factory)
+	internal DataSocket(SocketFactory factory)
 	{
 		if(factory.proxyType!=ProxyType.None)
 			proxy=factory;
@@ -174,47 +174,19 @@ internal class DataSocket
 		}
 	}
 
-	/// <summary>Poll.</summary>
-	public bool ᜀ(int microSeconds,SelectMode mode)
-	{
-		return Poll(microSeconds,mode);
-	}
-
-	/// <summary>Receive.</summary>
-	public int ᜀ(byte[] buffer,int offset,int count,SocketFlags flags)
-	{
-		return Receive(buffer,offset,count,flags);
-	}
-
-	/// <summary>Close.</summary>
-	public void ᜀ()
-	{
-		Close();
-	}
-
-	/// <summary>Shutdown.</summary>
-	public void ᜀ(SocketShutdown how)
+	public void Shutdown(SocketShutdown how)
 	{
 		socket.Shutdown(how);
 	}
 
-	/// <summary>BeginSend.</summary>
-	public IAsyncResult ᜁ(byte[] buffer,int offset,int count,SocketFlags flags,AsyncCallback callback,object asyncState)
+	public IAsyncResult BeginSend(byte[] buffer,int offset,int count,SocketFlags flags,AsyncCallback callback,object asyncState)
 	{
 		return socket.BeginSend(buffer,offset,count,flags,callback,asyncState);
 	}
 
-	/// <summary>EndSend.</summary>
-	public void ᜁ(IAsyncResult asyncResult)
+	public void EndSend(IAsyncResult asyncResult)
 	{
 		socket.EndSend(asyncResult);
-	}
-
-	/// <summary>Send; returns the number of bytes sent.</summary>
-	public int ᜁ(byte[] buffer,int offset,int count,SocketFlags flags)
-	{
-		Send(buffer,offset,count,flags);
-		return count;
 	}
 
 	private void Connect(string host,int port)
@@ -241,7 +213,7 @@ internal class DataSocket
 		{
 			IPAddress local=((IPEndPoint)controlSocket.LocalEndPoint).Address;
 			socket=new Socket(local.AddressFamily,SocketType.Stream,ProtocolType.Tcp);
-			ConnectRequest.Bind(portRange,socket,local);
+			PortRange.Bind(portRange,socket,local);
 			socket.Listen(1);
 			return socket.LocalEndPoint;
 		}
@@ -294,7 +266,7 @@ internal class DataSocket
 	/// <summary>
 	/// Connects to the first address that answers.
 	/// </summary>
-	private void ConnectDirect(IPAddress[] addresses,int port,ConnectRequest range)
+	private void ConnectDirect(IPAddress[] addresses,int port,PortRange range)
 	{
 		SocketException last=null;
 		foreach(IPAddress address in addresses)
@@ -302,8 +274,8 @@ internal class DataSocket
 			socket=new Socket(address.AddressFamily,SocketType.Stream,ProtocolType.Tcp);
 			try
 			{
-				if(range!=null && range!=ConnectRequest.Empty)
-					ConnectRequest.Bind(range,socket,address.AddressFamily==AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any);
+				if(range!=null && range!=PortRange.Empty)
+					PortRange.Bind(range,socket,address.AddressFamily==AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any);
 				socket.Connect(address,port);
 				return;
 			}

@@ -89,7 +89,7 @@ namespace Dalratra.Tests.Ftp
 			List<string> commands = new List<string>();
 			Ftp.CommandResponse += delegate(object s, CommandResponseEventArgs e) { if (e.Command != null) commands.Add(e.Command); };
 			// Nobody accepts the self-signed certificate here, so the handshake may fail.
-			Exception ex = Record.Exception(() => Ftp.Connect2(Host, Port, null, SecurityMode.Explicit));
+			Exception ex = Record.Exception(() => Ftp.ConnectCore(Host, Port, null, SecurityMode.Explicit));
 			Assert.False(ex is NullReferenceException, ex == null ? null : ex.ToString());
 			Assert.Contains("AUTH TLS", commands);
 		}
@@ -103,7 +103,7 @@ namespace Dalratra.Tests.Ftp
 			int told = 0;
 			channel.ConfigureSecurity(ProtectionLevel.Private, delegate(object s, ContextualTransferBlock b) { told++; });
 			// vsftpd asks for a client certificate in the handshake (ssl_request_cert).
-			ClientCertificate certificate = new ClientCertificate();
+			TlsSettings certificate = new TlsSettings();
 			certificate.SetListener(new CertificateReceivedProxy(Ftp, delegate(object s, CertificateReceivedEventArgs e) { e.Accept = true; }));
 			typeof(FtpFileSystem).GetMethod("NegotiateSecurity", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Ftp, new object[] { certificate, AccessFlags.ReadWrite });
 			Assert.True(Ftp.IsConnectionSecured);

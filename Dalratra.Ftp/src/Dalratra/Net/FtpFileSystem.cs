@@ -21,19 +21,19 @@ namespace Dalratra.Net
         // Private fields
         private int abortTimeout = 3000;
         private byte[] downloadBuffer = new byte[65536];
-        private byte[] receiveBuffer = new byte[65536];
-        internal ConnectRequest portRange = ConnectRequest.Default;
-        private FtpTransferMode transferMode2 = FtpTransferMode.Stream;
+        private byte[] uploadBuffer = new byte[65536];
+        internal PortRange portRange = PortRange.Default;
+        private FtpTransferMode requestedTransferMode = FtpTransferMode.Stream;
         private ListingFacts requiredFeatures = ListingFacts.All;
         private Encoding textEncoding = Encoding.Default;
-        private int idleTimeout = 600000;
+        private int keepAliveInterval = 600000;
         internal ListingOptions capabilities = new ListingOptions();
-        private bool isDataEncrypted = true;
+        private bool usePassive = true;
         private FtpProxy proxySettings = new FtpProxy();
         private bool preferSecureData = true;
         private readonly object syncLock = new object();
         private int operationTimeout = 60000;
-        private int pendingConnectCount = 65536;
+        private int uploadBlockSize = 65536;
         private int bufferSize = 65536;
         private bool changeDirBeforeListing = true;
 
@@ -73,7 +73,7 @@ namespace Dalratra.Net
             }
 
             // Check for expired evaluation licenses
-            bytesTransferred = 0;
+            restOffset = 0;
 
             // Runs on every construction; an exception thrown here stops construction before the
             // instance is counted.
@@ -106,9 +106,9 @@ namespace Dalratra.Net
 
                 // The flag is set only once; repeated calls while a cancel is pending leave it
                 // unchanged.
-                if (isDisposed && !cancelRequested)
+                if (isLocked && !cancelRequested)
                 {
-                    GetTickCount();
+                    RestartTimeout();
                     cancelRequested = true;
                 }
             }
@@ -170,7 +170,7 @@ namespace Dalratra.Net
         public long AppendFile(string localPath, string remotePath)
         {
             // Uploads from the local file using APPE; a length of -1 means the whole file.
-            return DownloadFile2("APPE", remotePath, localPath, 0, 0, -1, false).Length;
+            return UploadLocalFile("APPE", remotePath, localPath, 0, 0, -1, false).Length;
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace Dalratra.Net
         {
             // Reading starts localOffset bytes into the local file; length limits the number of
             // bytes appended.
-            return DownloadFile2("APPE", remotePath, localPath, 0, localOffset, length, false).Length;
+            return UploadLocalFile("APPE", remotePath, localPath, 0, localOffset, length, false).Length;
         }
 
         /// <summary>
@@ -239,9 +239,9 @@ namespace Dalratra.Net
         /// </summary>
         internal bool TryChangeDirectory(string newDirectory)
         {
-            SendCommand3("CWD " + newDirectory);
+            SendCommandLine("CWD " + newDirectory);
 
-            return ReadResponse3(0).CodeClass == 2;
+            return ReadReply(0).CodeClass == 2;
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace Dalratra.Net
         public override void SetCurrentDirectory(string remotePath)
         {
             // The next listing asks the server with PWD unless the server accepts an absolute path.
-            currentDirectory2 = null;
+            workingDirectory = null;
 
             if (remotePath == null)
                 throw new ArgumentNullException("remotePath", "Path cannot be null.");
@@ -262,7 +262,7 @@ namespace Dalratra.Net
             // An empty path sends a bare CWD with no argument.
             if (remotePath.Length == 0)
             {
-                SendCommand2("CWD");
+                ExecuteCommand("CWD");
                 return;
             }
 
@@ -277,12 +277,12 @@ namespace Dalratra.Net
             // ".." is mapped to CDUP instead of "CWD ..".
             if (remotePath == "..")
             {
-                SendCommand2("CDUP");
+                ExecuteCommand("CDUP");
                 return;
             }
 
-            SendCommand2("CWD " + remotePath);
-            currentDirectory2 = FileSystemPath.IsPathRooted(remotePath) ? remotePath : null;
+            ExecuteCommand("CWD " + remotePath);
+            workingDirectory = FileSystemPath.IsPathRooted(remotePath) ? remotePath : null;
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace Dalratra.Net
             ChannelSession session = null;
             ChannelFlags savedFlags = 0;
 
-            WaitForLookup();
+            Lock();
             try
             {
                 try
@@ -311,13 +311,13 @@ namespace Dalratra.Net
                     if (session == null)
                         throw new InvalidOperationException("TLS/SSL not present.");
 
-                    savedFlags = session.GetCertificate().GetFlags();
+                    savedFlags = session.GetSettings().GetFlags();
                     // Data channel protection is negotiated before CCC, while the command channel
                     // is still encrypted, so that file transfers stay protected afterwards.
                     NegotiateDataSecurity(preferSecureData);
 
-                    ClientCertificate certificate = session.GetCertificate();
-                    certificate.SetFlags(certificate.GetFlags() | ChannelFlags.ClearingChannel);
+                    TlsSettings settings = session.GetSettings();
+                    settings.SetFlags(settings.GetFlags() | ChannelFlags.ClearingChannel);
 
                     // Some servers close the connection without the TLS close-notify exchange; the
                     // listed server types are treated the same way even when the capabilities do
@@ -334,14 +334,14 @@ namespace Dalratra.Net
 
                     if (skipCloseNotify)
                     {
-                        certificate = session.GetCertificate();
-                        certificate.SetFlags(certificate.GetFlags() | ChannelFlags.SkipCloseNotify);
+                        settings = session.GetSettings();
+                        settings.SetFlags(settings.GetFlags() | ChannelFlags.SkipCloseNotify);
                     }
 
                     // CCC must get a 2xx reply before the control socket is switched to plain
                     // text; any other reply throws and the socket stays encrypted.
-                    SendCommand3("CCC");
-                    ReadResponse3(2);
+                    SendCommandLine("CCC");
+                    ReadReply(2);
                     controlChannel.UnsecureConnection();
                     // Clearing session here marks success; the finally block then keeps the
                     // changed flags instead of restoring savedFlags on a channel that is no longer
@@ -358,9 +358,9 @@ namespace Dalratra.Net
             finally
             {
                 if (session != null)
-                    session.GetCertificate().SetFlags(savedFlags);
+                    session.GetSettings().SetFlags(savedFlags);
 
-                // Releases what WaitForLookup acquired, on both the success and the failure path.
+                // Releases what Lock acquired, on both the success and the failure path.
                 Unlock();
             }
         }
@@ -371,9 +371,9 @@ namespace Dalratra.Net
         /// <param name="serverName">Name or address of the server.</param>
         public void Connect(string serverName)
         {
-            // These overloads pass no certificate object, so no certificate events are raised for
+            // These overloads pass no TLS settings, so no certificate events are raised for
             // the connection.
-            Connect2(serverName, DefaultPort, null, SecurityMode.None);
+            ConnectCore(serverName, DefaultPort, null, SecurityMode.None);
         }
 
         /// <summary>
@@ -383,7 +383,7 @@ namespace Dalratra.Net
         /// <param name="serverPort">Port of the server.</param>
         public void Connect(string serverName, int serverPort)
         {
-            Connect2(serverName, serverPort, null, SecurityMode.None);
+            ConnectCore(serverName, serverPort, null, SecurityMode.None);
         }
 
         /// <summary>
@@ -394,18 +394,18 @@ namespace Dalratra.Net
         /// <param name="security">The security mode to use.</param>
         public void Connect(string serverName, int serverPort, SecurityMode security)
         {
-            // A new certificate object is built for every connection, with the certificate events
+            // New TLS settings are built for every connection, with the certificate events
             // of this instance wired to it and the server name set for validation.
-            ClientCertificate certificate = new ClientCertificate();
-            certificate.SetRequestSink(new CertificateRequestProxy(this, new CertificateRequiredEventHandler(OnCertificateRequired)));
-            certificate.SetListener(new CertificateReceivedProxy(this, new CertificateReceivedEventHandler(OnCertificateReceived)));
-            certificate.SetServerName(serverName);
+            TlsSettings settings = new TlsSettings();
+            settings.SetRequestSink(new CertificateRequestProxy(this, new CertificateRequiredEventHandler(OnCertificateRequired)));
+            settings.SetListener(new CertificateReceivedProxy(this, new CertificateReceivedEventHandler(OnCertificateReceived)));
+            settings.SetServerName(serverName);
 
             // The arguments are kept in the same order that Connect(object[]) accepts: server,
             // port, security mode.
-            commandArgs = new object[] { serverName, serverPort, security };
+            connectionParameters = new object[] { serverName, serverPort, security };
 
-            Connect2(serverName, serverPort, certificate, security);
+            ConnectCore(serverName, serverPort, settings, security);
         }
 
         /// <summary>

@@ -24,44 +24,17 @@ namespace Dalratra.Net
                 return new FtpWebRequest(uri);
             }
         }
-        private ControlConnection pendingOperation;
-        /// <summary>
-        /// Notes: initialized in constructor.
-        /// </summary>
+        private FtpAsyncCall pendingOperation;
         private System.Net.IWebProxy proxy = new FtpProxy();
         private string contentType;
-        /// <summary>
-        /// Notes: nullable class variable.
-        /// </summary>
         private System.Net.NetworkCredential credentials;
         private FtpFileSystem fileSystem;
-        /// <summary>
-        /// Notes: initialized in constructor.
-        /// </summary>
         private System.Net.WebHeaderCollection headers;
-        /// <summary>
-        /// Notes: non-nullable class variable.
-        /// </summary>
-        private readonly ClientCertificate clientCertificate = new ClientCertificate();
-        /// <summary>
-        /// Notes: initialized in constructor.
-        /// </summary>
+        private readonly TlsSettings tlsSettings = new TlsSettings();
         private TransferDirection direction;
-        /// <summary>
-        /// value type.
-        /// </summary>
         private SecurityMode security;
-        /// <summary>
-        /// value type.
-        /// </summary>
         private int timeout;
-        /// <summary>
-        /// Notes: initialized in constructor.
-        /// </summary>
         private readonly Uri requestUri;
-        /// <summary>
-        /// Notes: value type.
-        /// </summary>
         private enum TransferDirection
         {
             Download = 0,
@@ -110,7 +83,7 @@ namespace Dalratra.Net
             // ignored here.
             if (proxy is FtpProxy)
                 fileSystem.Proxy = (FtpProxy)proxy;
-            fileSystem.Connect2(requestUri.Host, requestUri.Port, clientCertificate, security);
+            fileSystem.ConnectCore(requestUri.Host, requestUri.Port, tlsSettings, security);
             if (credentials != null)
             {
                 username = credentials.UserName;
@@ -154,7 +127,7 @@ namespace Dalratra.Net
                     throw new System.Net.ProtocolViolationException("Cannot send data with this verb-type.");
                 // The lock stays held while Begin starts, so no other caller sees pendingOperation
                 // before it is fully set up.
-                pendingOperation = new ControlConnection(this, FtpMethodCache.WebRequestGetRequestStream,
+                pendingOperation = new FtpAsyncCall(this, FtpMethodCache.WebRequestGetRequestStream,
                     callback, state, new object[0]);
                 pendingOperation.Begin();
                 return pendingOperation;
@@ -166,7 +139,7 @@ namespace Dalratra.Net
             {
                 if (pendingOperation != null || fileSystem != null)
                     throw new InvalidOperationException("Previous operation has not finished yet.");
-                pendingOperation = new ControlConnection(this, FtpMethodCache.WebRequestGetResponse,
+                pendingOperation = new FtpAsyncCall(this, FtpMethodCache.WebRequestGetResponse,
                     callback, state, new object[0]);
                 pendingOperation.Begin();
                 return pendingOperation;
@@ -342,7 +315,7 @@ namespace Dalratra.Net
         {
             object objectResult;
             Exception exceptionResult;
-            var ar = asyncResult as ControlConnection;
+            var ar = asyncResult as FtpAsyncCall;
             // Rejects results from another request, or a second End call after pendingOperation
             // has been cleared.
             if (ar == null || ar != pendingOperation)
@@ -378,7 +351,7 @@ namespace Dalratra.Net
         {
             object objectResult;
             Exception exceptionResult;
-            var ar = asyncResult as ControlConnection;
+            var ar = asyncResult as FtpAsyncCall;
             if (ar == null || ar != pendingOperation)
             {
                 throw new ArgumentException(string.Format(

@@ -82,12 +82,12 @@ namespace Dalratra.Net
 			// The clone copies settings and login details but not the connection, so it starts out
 			// unconnected.
 			FtpFileSystem ftpFileSystem = new FtpFileSystem();
-			base.CopyMembersToOtherSystem((FileSystem)ftpFileSystem);
+			base.CopyMembersToOtherSystem(ftpFileSystem);
 			ftpFileSystem.authParameters = this.authParameters;
 			ftpFileSystem.lastUserName = this.lastUserName;
 			ftpFileSystem.hostName = this.hostName;
-			ftpFileSystem.operationCounter = this.operationCounter;
-			ftpFileSystem.commandArgs = this.commandArgs;
+			ftpFileSystem.remotePort = this.remotePort;
+			ftpFileSystem.connectionParameters = this.connectionParameters;
 			ftpFileSystem.bufferSize = this.bufferSize;
 			ftpFileSystem.textEncoding = this.textEncoding;
 			ftpFileSystem.serverType = this.serverType;
@@ -103,17 +103,16 @@ namespace Dalratra.Net
 		/// </summary>
 		public void SetLocalPortRange(int min, int max)
 		{
-			this.WaitForLookup();
+			this.Lock();
 			// Passing -1 for both bounds clears the range; any other pair, including one -1,
-			// builds a new ConnectRequest.
+			// builds a new PortRange.
 			if (min == -1 && max == -1)
 			{
-				this.portRange = ConnectRequest.Empty;
+				this.portRange = PortRange.Empty;
 			}
 			else
 			{
-				ConnectRequest portRange = new ConnectRequest(min, max);
-				this.portRange = portRange;
+				this.portRange = new PortRange(min, max);
 			}
 			this.Unlock();
 		}
@@ -182,18 +181,15 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				bool b;
 				// UTF-8 support is kept as the Media flag in requiredFeatures; setting and
 				// clearing touch only that bit.
-				b = ((this.requiredFeatures & ListingFacts.Media) == 0 ? false : true);
-				return b;
+				return ((this.requiredFeatures & ListingFacts.Media) == 0 ? false : true);
 			}
 			set
 			{
 				if (value)
 				{
-					ListingFacts requiredFeatures = this.requiredFeatures;
-					this.requiredFeatures = requiredFeatures | ListingFacts.Media;
+					this.requiredFeatures = this.requiredFeatures | ListingFacts.Media;
 				}
 				else
 				{
@@ -212,18 +208,15 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				bool b;
 				// MLST support is kept as the FileType flag in requiredFeatures; the other flags
 				// are left unchanged.
-				b = ((this.requiredFeatures & ListingFacts.FileType) == 0 ? false : true);
-				return b;
+				return ((this.requiredFeatures & ListingFacts.FileType) == 0 ? false : true);
 			}
 			set
 			{
 				if (value)
 				{
-					ListingFacts requiredFeatures = this.requiredFeatures;
-					this.requiredFeatures = requiredFeatures | ListingFacts.FileType;
+					this.requiredFeatures = this.requiredFeatures | ListingFacts.FileType;
 				}
 				else
 				{
@@ -299,7 +292,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.idleTimeout / 1000;
+				return this.keepAliveInterval / 1000;
 			}
 			set
 			{
@@ -319,7 +312,7 @@ namespace Dalratra.Net
 					}
 					// Stored in milliseconds; the getter divides by 1000, so 600 becomes 600000
 					// and reads back as 600.
-					this.idleTimeout = value * 1000;
+					this.keepAliveInterval = value * 1000;
 					return;
 				}
 			}
@@ -375,7 +368,7 @@ namespace Dalratra.Net
 				lock (this.syncLock)
 				{
 					this.maxDownloadSpeedKb = value;
-					ThrottledStream throttle = this.bufferedStream;
+					ThrottledStream throttle = this.throttledStream;
 					if (throttle != null)
 					{
 						throttle.SetReadLimit(this.maxDownloadSpeedKb);
@@ -394,7 +387,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.connectTimeout;
+				return this.maxUploadSpeedKb;
 			}
 			set
 			{
@@ -405,11 +398,11 @@ namespace Dalratra.Net
 				}
 				lock (this.syncLock)
 				{
-					this.connectTimeout = value;
-					ThrottledStream throttle = this.bufferedStream;
+					this.maxUploadSpeedKb = value;
+					ThrottledStream throttle = this.throttledStream;
 					if (throttle != null)
 					{
-						throttle.SetWriteLimit(this.connectTimeout);
+						throttle.SetWriteLimit(this.maxUploadSpeedKb);
 					}
 				}
 			}
@@ -426,13 +419,13 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.isDataEncrypted;
+				return this.usePassive;
 			}
 			set
 			{
-				if (this.isDataEncrypted != value)
+				if (this.usePassive != value)
 				{
-					this.isDataEncrypted = value;
+					this.usePassive = value;
 				}
 			}
 		}
@@ -447,9 +440,9 @@ namespace Dalratra.Net
 			get
 			{
 				FtpProxy firewallProxy;
-				// While currentOperation is set the getter returns null instead of the stored
+				// While socketFactory is set the getter returns null instead of the stored
 				// proxy settings.
-				if (this.currentOperation != null)
+				if (this.socketFactory != null)
 				{
 					firewallProxy = null;
 				}
@@ -467,11 +460,11 @@ namespace Dalratra.Net
 				}
 				else
 				{
-					// Assigning a proxy clears currentOperation, so the getter returns this proxy
+					// Assigning a proxy clears socketFactory, so the getter returns this proxy
 					// again afterwards.
-					this.WaitForLookup();
+					this.Lock();
 					this.proxySettings = value;
-					this.currentOperation = null;
+					this.socketFactory = null;
 					this.Unlock();
 					return;
 				}
@@ -581,10 +574,10 @@ namespace Dalratra.Net
 					{
 						value = 1000;
 					}
-					// The timeout is changed while the lock from WaitForLookup is held, so it
+					// The timeout is changed while the lock from Lock is held, so it
 					// never changes in the middle of a running operation step; Unlock must follow
-					// every WaitForLookup.
-					this.WaitForLookup();
+					// every Lock.
+					this.Lock();
 					this.operationTimeout = value;
 					this.Unlock();
 					return;
@@ -602,7 +595,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.transferMode2;
+				return this.requestedTransferMode;
 			}
 			set
 			{
@@ -617,8 +610,8 @@ namespace Dalratra.Net
 					default:
 						throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
-				this.WaitForLookup();
-				this.transferMode2 = value;
+				this.Lock();
+				this.requestedTransferMode = value;
 				this.Unlock();
 			}
 		}
@@ -647,7 +640,7 @@ namespace Dalratra.Net
 					default:
 						throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
-				this.WaitForLookup();
+				this.Lock();
 				this.transferType = value;
 				this.Unlock();
 			}
@@ -663,7 +656,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.pendingConnectCount;
+				return this.uploadBlockSize;
 			}
 			set
 			{
@@ -673,11 +666,11 @@ namespace Dalratra.Net
 				{
 					throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
-				this.WaitForLookup();
-				this.pendingConnectCount = value;
+				this.Lock();
+				this.uploadBlockSize = value;
 				// The buffer is reallocated to the new size under the lock so its length always
 				// matches the stored block size.
-				this.receiveBuffer = new byte[value];
+				this.uploadBuffer = new byte[value];
 				this.Unlock();
 			}
 		}
@@ -700,7 +693,7 @@ namespace Dalratra.Net
 				{
 					throw new ArgumentOutOfRangeException("value", value, "Argument is out of range of valid values.");
 				}
-				this.WaitForLookup();
+				this.Lock();
 				this.bufferSize = value;
 				// Same rule as the upload buffer: size and buffer are replaced together under the
 				// lock.
@@ -718,9 +711,9 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				// A disposed instance is always reported as busy, so callers never start new work
+				// A locked instance is always reported as busy, so callers never start new work
 				// on it.
-				if (!this.isDisposed)
+				if (!this.isLocked)
 				{
 					// Ready, Disconnected and Disposed are idle states; every other state means an
 					// operation is in progress.
@@ -768,7 +761,7 @@ namespace Dalratra.Net
 		{
 			get
 			{
-				return this.operationCounter;
+				return this.remotePort;
 			}
 		}
 
@@ -945,19 +938,19 @@ namespace Dalratra.Net
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				this.authenticateCompletedHandler2 += value;
+				this.resumeUploadFileCompletedHandler += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				this.authenticateCompletedHandler2 -= value;
+				this.resumeUploadFileCompletedHandler -= value;
 			}
 		}
 
 		protected virtual void OnResumeUploadFileCompleted(IAsyncResult asyncResult)
 		{
 			// Nothing is raised when no handler is attached.
-			EventHandler<AsyncMethodCompletedEventArgs> eventHandler = this.authenticateCompletedHandler2;
+			EventHandler<AsyncMethodCompletedEventArgs> eventHandler = this.resumeUploadFileCompletedHandler;
 			if (eventHandler == null)
 			{
 				return;

@@ -21,10 +21,10 @@ namespace Dalratra.Net
 	/// </remarks>
 	public partial class FtpFileSystem : FileSystem, IRemoteFileSystem
 	{
-		internal String Connect2(
+		internal String ConnectCore(
 			String serverName,
 			Int32 serverPort,
-			ClientCertificate certificate,
+			TlsSettings settings,
 			SecurityMode securityMode
 			)
 		{
@@ -87,28 +87,28 @@ namespace Dalratra.Net
 				throw new ArgumentOutOfRangeException("serverPort", serverPort, "Port is out of range of valid values.");
 			}
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
 				try
 				{
-					// While an operation is in progress, or when the proxy is bypassed for this
-					// host, a direct connection is used in place of the configured proxy.
-					if (proxySettings.IsBypassed(serverName, serverPort) || currentOperation != null)
+					// While a socket factory is set, or when the proxy is bypassed for this host,
+					// a direct connection is used in place of the configured proxy.
+					if (proxySettings.IsBypassed(serverName, serverPort) || socketFactory != null)
 					{
-						Proxy2 = new FtpProxy();
+						connectionProxy = new FtpProxy();
 					}
 					else
 					{
-						Proxy2 = proxySettings;
+						connectionProxy = proxySettings;
 					}
 
 					// FTP-level proxies relay the control channel as plain commands, so TLS on the
 					// channel cannot be combined with them.
 					if (securityMode != SecurityMode.None)
 					{
-						switch (Proxy2.ProxyType)
+						switch (connectionProxy.ProxyType)
 						{
 							case FtpProxyType.Site:
 							case FtpProxyType.User:
@@ -121,9 +121,9 @@ namespace Dalratra.Net
 
 					SetState(RemoteFileSystemState.Connecting);
 
-					if (currentOperation != null)
+					if (socketFactory != null)
 					{
-						tr = currentOperation.ToString();
+						tr = socketFactory.ToString();
 					}
 					else
 					{
@@ -143,34 +143,34 @@ namespace Dalratra.Net
 							tr
 						});
 					Dalratra.Licensing.Ftp.DalratraLicenseManager.Validate();
-					controlChannel = new FtpControlChannel(this, currentOperation, serverName, serverPort);
+					controlChannel = new FtpControlChannel(this, socketFactory, serverName, serverPort);
 					hostName = serverName;
-					operationCounter = serverPort;
+					remotePort = serverPort;
 
-					// The certificate is cloned so that setting the target host does not change
+					// The settings are cloned so that setting the target host does not change
 					// the caller's object. Implicit TLS starts before any FTP traffic is
 					// exchanged.
 					if (securityMode == SecurityMode.Implicit)
 					{
-						if (certificate == null)
+						if (settings == null)
 						{
-							certificate = new ClientCertificate();
+							settings = new TlsSettings();
 						}
 						else
 						{
-							certificate = certificate.Clone();
+							settings = settings.Clone();
 						}
 
 						// When no target host is given, the connected host name is used for the
 						// TLS handshake.
-						if (String.IsNullOrEmpty(certificate.GetTargetHost()))
+						if (String.IsNullOrEmpty(settings.GetTargetHost()))
 						{
-							certificate.SetTargetHost(hostName);
+							settings.SetTargetHost(hostName);
 						}
 
 						try
 						{
-							controlChannel.EnableTls(certificate);
+							controlChannel.EnableTls(settings);
 						}
 						catch (SecureSocketException ex)
 						{
@@ -206,7 +206,7 @@ namespace Dalratra.Net
 						}
 
 						connectionMode = AccessFlags.Write;
-						clientCertificate = certificate;
+						tlsSettings = settings;
 						this.securityMode = securityMode;
 						connectionSecured = true;
 					}
@@ -217,7 +217,7 @@ namespace Dalratra.Net
 					{
 						// Waits for a 2xx greeting. A timeout at this point usually means the
 						// security mode does not match what the server expects.
-						response = ReadResponse3(2);
+						response = ReadReply(2);
 					}
 					catch (FtpException ex)
 					{
@@ -233,9 +233,9 @@ namespace Dalratra.Net
 
 					// Both values are reset on every connect so that a previous connection's proxy
 					// logon suffixes are not reused.
-					serverBanner = "";
+					userNameSuffix = "";
 					passwordSuffix = "";
-					pt = Proxy2.ProxyType;
+					pt = connectionProxy.ProxyType;
 
 					// The host string sent to the proxy includes the port only when it is not the
 					// default. Port 2121 produces "host:2121", while the default port leaves it as
@@ -251,13 +251,13 @@ namespace Dalratra.Net
 					{
 						case FtpProxyType.Site:
 						{
-							SendCommand3("SITE " + serverName);
-							response = ReadResponse3(2);
+							SendCommandLine("SITE " + serverName);
+							response = ReadReply(2);
 							// Once the proxy has been told the target, later commands go straight
 							// through. Only the proxy type is kept so that code later on still
 							// knows a proxy is in the path.
-							Proxy2 = new FtpProxy();
-							Proxy2.ProxyType = pt;
+							connectionProxy = new FtpProxy();
+							connectionProxy.ProxyType = pt;
 							break;
 						}
 						case FtpProxyType.User:
@@ -266,28 +266,28 @@ namespace Dalratra.Net
 							// suffix for the login name, in the form "@proxyuser@host", and the
 							// proxy password becomes a suffix of the password, so the logon
 							// sequence must append them.
-							serverBanner = "@" + serverName;
+							userNameSuffix = "@" + serverName;
 
-							if (!String.IsNullOrEmpty(Proxy2.UserName))
+							if (!String.IsNullOrEmpty(connectionProxy.UserName))
 							{
-								serverBanner = "@" + Proxy2.UserName + serverBanner;
+								userNameSuffix = "@" + connectionProxy.UserName + userNameSuffix;
 
-								if (!String.IsNullOrEmpty(Proxy2.Password))
+								if (!String.IsNullOrEmpty(connectionProxy.Password))
 								{
-									passwordSuffix = "@" + Proxy2.Password;
+									passwordSuffix = "@" + connectionProxy.Password;
 								}
 							}
 
-							Proxy2 = new FtpProxy();
-							Proxy2.ProxyType = pt;
+							connectionProxy = new FtpProxy();
+							connectionProxy.ProxyType = pt;
 							break;
 						}
 						case FtpProxyType.Open:
 						{
-							SendCommand3("OPEN " + serverName);
-							response = ReadResponse3(2);
-							Proxy2 = new FtpProxy();
-							Proxy2.ProxyType = pt;
+							SendCommandLine("OPEN " + serverName);
+							response = ReadReply(2);
+							connectionProxy = new FtpProxy();
+							connectionProxy.ProxyType = pt;
 							break;
 						}
 						default:
@@ -316,7 +316,7 @@ namespace Dalratra.Net
 
 							// A copy is kept so that later changes to the user's proxy settings do
 							// not affect this open connection.
-							Proxy2 = Proxy2.Clone();
+							connectionProxy = connectionProxy.Clone();
 							break;
 						}
 					}
@@ -368,11 +368,11 @@ namespace Dalratra.Net
 						{
 							serverType = ServerType.Gene6;
 
-							// FeatureLevel is set only for the listed versions. Any other version
+							// ServerVersion is set only for the listed versions. Any other version
 							// leaves the existing value unchanged.
 							if (welcome.IndexOf("v3.0") >= 0 || welcome.IndexOf("v3.1") >= 0)
 							{
-								FeatureLevel = 30;
+								ServerVersion = 30;
 							}
 						}
 						else if (welcome.IndexOf("vsFTPd") >= 0)
@@ -383,15 +383,15 @@ namespace Dalratra.Net
 							// version gives 21.
 							if (welcome.IndexOf("vsFTPd 1.") >= 0)
 							{
-								FeatureLevel = 10;
+								ServerVersion = 10;
 							}
 							else if (welcome.IndexOf("vsFTPd 2.0") >= 0)
 							{
-								FeatureLevel = 20;
+								ServerVersion = 20;
 							}
 							else
 							{
-								FeatureLevel = 21;
+								ServerVersion = 21;
 							}
 						}
 					}
@@ -401,8 +401,8 @@ namespace Dalratra.Net
 					// in step.
 					if ((serverFeatures & requiredFeatures & ListingFacts.Link) != 0)
 					{
-						SendCommand3("HOST " + serverName);
-						ReadResponse3(0);
+						SendCommandLine("HOST " + serverName);
+						ReadReply(0);
 					}
 
 					// Explicit TLS is negotiated over the plain control channel after the
@@ -412,8 +412,8 @@ namespace Dalratra.Net
 					if (securityMode == SecurityMode.Explicit)
 					{
 						NegotiateSecurity(
-							certificate,
-							certificate != null && certificate.GetValidationResult() == ValidationResult.Accepted ? AccessFlags.Write : AccessFlags.ReadWrite);
+							settings,
+							settings != null && settings.GetValidationResult() == ValidationResult.Accepted ? AccessFlags.Write : AccessFlags.ReadWrite);
 						this.securityMode = securityMode;
 					}
 
@@ -486,7 +486,7 @@ namespace Dalratra.Net
 		/// </remarks>
 		public void Disconnect()
 		{
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -503,8 +503,8 @@ namespace Dalratra.Net
 						// are ignored because the connection is closed in either case.
 						if (connectionState == RemoteFileSystemState.Idle || connectionState == RemoteFileSystemState.Processing)
 						{
-							SendCommand3("QUIT");
-							ReadResponse3(2);
+							SendCommandLine("QUIT");
+							ReadReply(2);
 						}
 					}
 					catch (InvalidOperationException)
@@ -547,7 +547,7 @@ namespace Dalratra.Net
 				throw new ArgumentOutOfRangeException("timeLimit", timeLimit, "Timeout is out of range of valid values.");
 			}
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -608,13 +608,13 @@ namespace Dalratra.Net
 						return null;
 					}
 
-					response = ReadResponse3(0);
+					response = ReadReply(0);
 
 					// A 1xx or 3xx reply is preliminary or intermediate, so the reply that follows
 					// it is read and returned instead.
 					if (response.CodeClass == 1 || response.CodeClass == 3)
 					{
-						return ReadResponse3(0);
+						return ReadReply(0);
 					}
 
 					return response;
@@ -653,14 +653,14 @@ namespace Dalratra.Net
 				return false;
 			}
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
 				try
 				{
 					EnsureConnected();
-					return IsDirectory(remotePath);
+					return IsFile(remotePath);
 				}
 				catch (Exception ex)
 				{
@@ -687,14 +687,14 @@ namespace Dalratra.Net
 		public override Boolean DirectoryExists(String remotePath)
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
-			WaitForLookup();
+			Lock();
 
 			try
 			{
 				try
 				{
 					EnsureConnected();
-					return IsDirectory2(remotePath);
+					return IsDirectory(remotePath);
 				}
 				catch (Exception ex)
 				{
@@ -720,7 +720,7 @@ namespace Dalratra.Net
 		public override void DeleteFile(String remotePath)
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
-			SendCommand2("DELE " + remotePath);
+			ExecuteCommand("DELE " + remotePath);
 		}
 
 		/// <summary>
@@ -735,14 +735,14 @@ namespace Dalratra.Net
 		public override void CreateDirectory(String remotePath)
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
-			WaitForLookup();
+			Lock();
 
 			try
 			{
 				try
 				{
 					EnsureConnected();
-					CreateDirectory2(remotePath);
+					MakeDirectory(remotePath);
 				}
 				catch (System.Exception e)
 				{
@@ -764,7 +764,7 @@ namespace Dalratra.Net
 		/// </returns>
 		public override String GetCurrentDirectory()
 		{
-			String posixPath = FtpResponseParser.ParseQuotedPath(SendCommand2("PWD").RawResponse);
+			String posixPath = FtpResponseParser.ParseQuotedPath(ExecuteCommand("PWD").RawResponse);
 
 			// A PWD reply without a quoted path cannot be turned into a directory name, so it is
 			// reported as an invalid response.

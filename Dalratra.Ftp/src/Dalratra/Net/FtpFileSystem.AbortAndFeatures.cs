@@ -16,7 +16,7 @@ namespace Dalratra.Net
 		public override void SetLastWriteTime(string remotePath, DateTime newDateTime)
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
-			WaitForLookup();
+			Lock();
 			try
 			{
 				try
@@ -28,18 +28,18 @@ namespace Dalratra.Net
 					{
 						// MFMT takes UTC as 14 digits, year down to seconds, followed by the
 						// quoted path.
-						SendCommand3("MFMT " + newDateTime.ToUniversalTime().ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + " " + FileSystemPath.EncloseWithQuotes(remotePath));
-						ReadResponse3(2);
+						SendCommandLine("MFMT " + newDateTime.ToUniversalTime().ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + " " + FileSystemPath.EncloseWithQuotes(remotePath));
+						ReadReply(2);
 					}
 					else
 					{
 						// This fallback first checks with a plain MDTM that the file exists, then
 						// sends the two-argument form with local time. Any reply other than 2xx is
 						// treated as unsupported.
-						SendCommand3("MDTM " + remotePath);
-						ReadResponse3(2);
-						SendCommand3("MDTM " + newDateTime.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + " " + remotePath);
-						if (ReadResponse3(0).CodeClass != 2)
+						SendCommandLine("MDTM " + remotePath);
+						ReadReply(2);
+						SendCommandLine("MDTM " + newDateTime.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture) + " " + remotePath);
+						if (ReadReply(0).CodeClass != 2)
 							throw new FtpException("The requested operation is not supported.", FtpExceptionStatus.OperationFailed);
 					}
 				}
@@ -58,13 +58,13 @@ namespace Dalratra.Net
 		}
 
 		/// <summary>
-		/// This records the command as the current operation under the lookup lock and does not
-		/// itself read anything from the server.
+		/// This records the socket factory under the lock and does not itself read anything from
+		/// the server.
 		/// </summary>
-		internal void ReadResponse2(FtpCommand command)
+		internal void SetSocketFactory(SocketFactory factory)
 		{
-			WaitForLookup();
-			currentOperation = command;
+			Lock();
+			socketFactory = factory;
 			Unlock();
 		}
 
@@ -89,7 +89,7 @@ namespace Dalratra.Net
 			if (connectionState == RemoteFileSystemState.Disconnected)
 				return;
 
-			ConnectionId = 0;
+			AbortReplyPending = 0;
 			TraceMessage(TraceEventType.Information, LogCategory.Info, "Aborting...", new object[0]);
 
 			try
@@ -109,8 +109,8 @@ namespace Dalratra.Net
 					{
 						// Restarting this tick count makes WaitForOperationTimeout measure the
 						// wait for this reply from now, not from the start of the transfer.
-						failureCount = Environment.TickCount;
-						response = ReadResponse3(0);
+						waitStart = Environment.TickCount;
+						response = ReadReply(0);
 						// A 4xx reply, or a 550 from a server detected as MsFtp7, means the ABOR
 						// reply was not the final answer, so the code falls through and waits for
 						// another reply.
@@ -144,8 +144,8 @@ namespace Dalratra.Net
 					stream.CloseConnection();
 					try
 					{
-						failureCount = Environment.TickCount;
-						response = ReadResponse3(0);
+						waitStart = Environment.TickCount;
+						response = ReadReply(0);
 					}
 					catch (FtpException ftpException)
 					{
@@ -161,12 +161,12 @@ namespace Dalratra.Net
 				SetState(RemoteFileSystemState.Aborting);
 				try
 				{
-					failureCount = Environment.TickCount;
-					ReadResponse3(2);
+					waitStart = Environment.TickCount;
+					ReadReply(2);
 				}
 				catch (FtpException ftpException)
 				{
-					ConnectionId = 1;
+					AbortReplyPending = 1;
 					abortException = ftpException;
 					TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Exception encountered when waiting for ABOR successful response: {0}. Trying to close the socket and wait again.", new object[] { ftpException.Message });
 				}
@@ -217,7 +217,7 @@ namespace Dalratra.Net
 				{
 					if (transferMode != FtpTransferMode.Block)
 						currentTransfer = null;
-					bufferedStream = null;
+					throttledStream = null;
 					cancelRequested = false;
 					RaiseProgress(false, false, default(TransferState), null, null, null, null, 0, 0, 0, null);
 				}
@@ -233,14 +233,14 @@ namespace Dalratra.Net
 		/// The directory is probed with CWD. When the probe succeeds, the previous working
 		/// directory is restored, so the caller's working directory never changes.
 		/// </summary>
-		private bool EnsureWorkingDirectory(string path)
+		private bool CanEnterDirectory(string path)
 		{
 			FtpResponse response;
 			string currentDirectoryAbsolute;
 
-			SendCommand3("PWD");
+			SendCommandLine("PWD");
 
-			response = ReadResponse3(0);
+			response = ReadReply(0);
 			if (response.CodeClass != 2)
 				throw new FtpException(response);
 
@@ -248,16 +248,16 @@ namespace Dalratra.Net
 			if (currentDirectoryAbsolute == null)
 				throw new FtpException(string.Format("Unable to parse server response to {0} command.", "PWD"), FtpExceptionStatus.InvalidResponse);
 
-			SendCommand3("CWD " + path);
+			SendCommandLine("CWD " + path);
 			// A non-2xx reply returns false before restoring, because the working directory did
 			// not change.
-			if (ReadResponse3(0).CodeClass != 2)
+			if (ReadReply(0).CodeClass != 2)
 				return false;
 
 			if (currentDirectoryAbsolute != path)
 			{
-				SendCommand3("CWD " + currentDirectoryAbsolute);
-				ReadResponse3(0);
+				SendCommandLine("CWD " + currentDirectoryAbsolute);
+				ReadReply(0);
 			}
 
 			return true;
@@ -265,9 +265,9 @@ namespace Dalratra.Net
 
 		private bool CanStartOperation()
 		{
-			if (isDisposed)
+			if (isLocked)
 			{
-				if (capabilities.SuppressDisposedError())
+				if (capabilities.WaitForRunningOperation())
 					return false;
 
 				TraceMessage(TraceEventType.Error, LogCategory.Info, "Previous operation has not finished yet.", new object[0]);
@@ -284,7 +284,7 @@ namespace Dalratra.Net
 		}
 
 		/// <summary>
-		/// failureCount holds the tick count at which the current wait began. For example, with
+		/// waitStart holds the tick count at which the current wait began. For example, with
 		/// operationTimeout 30000, a waitTime of 30001 ticks throws.
 		/// </summary>
 		internal void WaitForOperationTimeout()
@@ -292,7 +292,7 @@ namespace Dalratra.Net
 			Monitor.Enter(syncLock);
 			try
 			{
-				int waitTime = Environment.TickCount - failureCount;
+				int waitTime = Environment.TickCount - waitStart;
 
 				// When activeOperation is set and capabilities suppress it, the general timeout is
 				// skipped. A value of zero or less disables either timeout.
@@ -309,10 +309,10 @@ namespace Dalratra.Net
 			}
 		}
 
-		internal string CreateDirectory2(string path)
+		internal string MakeDirectory(string path)
 		{
-			SendCommand3("MKD " + path);
-			return FtpResponseParser.ParseQuotedPath(ReadResponse3(2).RawResponse);
+			SendCommandLine("MKD " + path);
+			return FtpResponseParser.ParseQuotedPath(ReadReply(2).RawResponse);
 		}
 
 		private void DetectFeatures()
@@ -323,39 +323,39 @@ namespace Dalratra.Net
 			ListingFacts features;
 			string mode;
 
-			// Detection runs only once, because isBusy is set after a successful FEAT or on
+			// Detection runs only once, because featuresDetected is set after a successful FEAT or on
 			// MsFtp5.
-			if (capabilities.SkipFeatureDetection() || isBusy)
+			if (capabilities.SkipFeatureDetection() || featuresDetected)
 				return;
 
 			if (serverType == ServerType.MsFtp5)
 			{
-				currentDirectory = "";
-				isBusy = true;
+				featureList = "";
+				featuresDetected = true;
 				return;
 			}
 
-			SendCommand3("FEAT");
-			response = ReadResponse3(0);
+			SendCommandLine("FEAT");
+			response = ReadReply(0);
 			if (response.CodeClass != 2)
 			{
-				currentDirectory = "";
-				isBusy = false;
+				featureList = "";
+				featuresDetected = false;
 			}
 			else
 			{
 				featureText = FtpResponseParser.StripResponseCodes(response);
-				currentDirectory = "";
+				featureList = "";
 				if (featureText != null)
 				{
-					// The first line of the FEAT text is dropped. isBusy is set only when a
+					// The first line of the FEAT text is dropped. featuresDetected is set only when a
 					// newline is found past position 0, so an empty or single-line reply leaves it
 					// false.
 					i = featureText.IndexOf('\n');
 					if (i > 0)
 					{
-						currentDirectory = featureText.Substring(i + 1);
-						isBusy = true;
+						featureList = featureText.Substring(i + 1);
+						featuresDetected = true;
 					}
 				}
 			}
@@ -398,8 +398,8 @@ namespace Dalratra.Net
 			siteCommands = (";" + GetFeatureArgument("SITE") + ";").ToUpper();
 			if (siteCommands.IndexOf(";ABOUT;") >= 0)
 			{
-				SendCommand3("SITE ABOUT");
-				response = ReadResponse3(0);
+				SendCommandLine("SITE ABOUT");
+				response = ReadReply(0);
 				if (response.CodeClass == 2 && response.RawResponse.IndexOf("Nofeel FTP") >= 0)
 				{
 					serverType = ServerType.Nofeel;
@@ -411,8 +411,8 @@ namespace Dalratra.Net
 			// already known to be Gene6.
 			if (GetFeatureArgument("CLNT") == "" && serverType != ServerType.Gene6)
 			{
-				SendCommand3("SYST");
-				response = ReadResponse3(0);
+				SendCommandLine("SYST");
+				response = ReadReply(0);
 				if (response.CodeClass == 2 && response.RawResponse.IndexOf("FileZilla") >= 0)
 				{
 					serverType = ServerType.FileZilla;
@@ -428,8 +428,8 @@ namespace Dalratra.Net
 			// mentions DIRSTYLE.
 			if (authArgument == "TLS;TLS-C;SSL;TLS-P;")
 			{
-				SendCommand3("SITE");
-				response = ReadResponse3(0);
+				SendCommandLine("SITE");
+				response = ReadReply(0);
 				if (response.CodeClass == 2 && response.RawResponse.IndexOf("DIRSTYLE") >= 0)
 					serverType = ServerType.MsFtp7;
 				return;
@@ -437,8 +437,8 @@ namespace Dalratra.Net
 
 			if (authArgument == "" && siteCommands == ";;" && GetFeatureArgument("SYST") == "" && GetFeatureArgument("QUIT") == "")
 			{
-				SendCommand3("SITE FEAT");
-				response = ReadResponse3(0);
+				SendCommandLine("SITE FEAT");
+				response = ReadReply(0);
 				if (response.CodeClass == 2 && response.RawResponse.IndexOf("FEATURES") >= 0)
 					serverType = ServerType.Tumbleweed;
 			}
@@ -447,37 +447,37 @@ namespace Dalratra.Net
 		private void ConfigureUtf8()
 		{
 			// UTF-8 is switched on only when the server advertises it and the client allows it.
-			// isCancelled records whether OPTS UTF8 ON succeeded.
+			// utf8Enabled records whether OPTS UTF8 ON succeeded.
 			if ((serverFeatures & requiredFeatures & ListingFacts.Media) == 0)
 			{
-				isCancelled = false;
+				utf8Enabled = false;
 				return;
 			}
 
 			// A Gene6 server gets CLNT first, and its reply is ignored.
 			if (serverType == ServerType.Gene6)
 			{
-				SendCommand3("CLNT BelroRo");
-				ReadResponse3(0);
+				SendCommandLine("CLNT BelroRo");
+				ReadReply(0);
 			}
 
-			SendCommand3("OPTS UTF8 ON");
-			isCancelled = ReadResponse3(0).CodeClass == 2;
+			SendCommandLine("OPTS UTF8 ON");
+			utf8Enabled = ReadReply(0).CodeClass == 2;
 		}
 
-		private bool IsDirectory2(string path)
+		private bool IsDirectory(string path)
 		{
 			FtpResponse response;
 
 			/////////////////////////////////////////////////////////
 			// Try MLST command
 
-			if (serverType != ServerType.Gene6 || FeatureLevel >= 32)
+			if (serverType != ServerType.Gene6 || ServerVersion >= 32)
 			{
 				if ((serverFeatures & requiredFeatures & ListingFacts.FileType) != 0)
 				{
-					SendCommand3("MLST " + QuotePath(path));
-					response = ReadResponse3(0);
+					SendCommandLine("MLST " + QuotePath(path));
+					response = ReadReply(0);
 					// Any MLST reply other than 250 means the path is treated as not being a
 					// directory.
 					if (response.Code != 250)
@@ -486,7 +486,7 @@ namespace Dalratra.Net
 				}
 			}
 
-			if (authState != 1)
+			if (currentTransferType != (int)FtpTransferType.Binary)
 				SetTransferType(FtpTransferType.Binary);
 			ProbeSizeSupport();
 			ProbeMdtmSupport();
@@ -494,17 +494,17 @@ namespace Dalratra.Net
 			// Per this logic, an MDTM 2xx reply followed by a failing SIZE means a directory,
 			// while a 2xx SIZE means a file. A 500 reply on either command falls back to the CWD
 			// probe. FileZilla's root is always probed with CWD.
-			if (dataChannelType == ConnectionState2.Connecting && dataStream == ConnectionState2.Idle && (serverType != ServerType.FileZilla || path != "/"))
+			if (dataChannelType == CommandProbeState.Connecting && dataStream == CommandProbeState.Idle && (serverType != ServerType.FileZilla || path != "/"))
 			{
-				SendCommand3("MDTM " + path);
-				response = ReadResponse3(0);
+				SendCommandLine("MDTM " + path);
+				response = ReadReply(0);
 				if (response.Code != 500)
 				{
 					if (response.CodeClass != 2)
 						return false;
 
-					SendCommand3("SIZE " + path);
-					response = ReadResponse3(0);
+					SendCommandLine("SIZE " + path);
+					response = ReadReply(0);
 					if (response.CodeClass == 2)
 						return false;
 					if (response.Code != 500)
@@ -512,7 +512,7 @@ namespace Dalratra.Net
 				}
 			}
 
-			return EnsureWorkingDirectory(path);
+			return CanEnterDirectory(path);
 		}
 	}
 }

@@ -112,7 +112,7 @@ namespace Dalratra.Net
 			if (mode.Length == 0)
 				throw new ArgumentException("Mode cannot be empty.", "mode");
 
-			SendCommand2("SITE CHMOD " + mode + " " + remotePath);
+			ExecuteCommand("SITE CHMOD " + mode + " " + remotePath);
 		}
 
 		/// <summary>
@@ -290,9 +290,9 @@ namespace Dalratra.Net
 		/// </summary>
 		public object[] GetConnectionParameters()
 		{
-			if (commandArgs != null)
-				return commandArgs;
-			return new object[] { hostName, operationCounter };
+			if (connectionParameters != null)
+				return connectionParameters;
+			return new object[] { hostName, remotePort };
 		}
 
 		/// <summary>

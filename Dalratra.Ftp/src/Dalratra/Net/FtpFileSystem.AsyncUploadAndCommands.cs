@@ -45,7 +45,7 @@ namespace Dalratra.Net {
                             // activeOperation is set before Execute runs. Any caller that takes
                             // the lock from here on sees an operation in progress, even while
                             // Execute is still working.
-                            activeOperation = new ControlConnection(this, executeMethod, asyncCallback, stateObject, args);
+                            activeOperation = new FtpAsyncCall(this, executeMethod, asyncCallback, stateObject, args);
                             // Execute runs while syncLock is held. Other Begin callers stay
                             // blocked on the lock for as long as it takes, not just until the slot
                             // is claimed.
@@ -82,7 +82,7 @@ namespace Dalratra.Net {
         /// operation does not block later operations.
         /// </summary>
         private Object EndInvokeOperationCore(IAsyncResult asyncResult, MethodBase method, bool disposeAsyncOperation) {
-            ControlConnection operation;
+            FtpAsyncCall operation;
             MethodInfo mi;
             Object result;
             FtpException ex;
@@ -90,7 +90,7 @@ namespace Dalratra.Net {
 
             // A null asyncResult, or one of another type, gives a null operation here. It is
             // reported below as ArgumentException, not ArgumentNullException.
-            operation = asyncResult as ControlConnection;
+            operation = asyncResult as FtpAsyncCall;
             // A MethodBase that is not a MethodInfo, such as a constructor, is rejected by the
             // same check.
             mi = method as MethodInfo;
@@ -160,7 +160,7 @@ namespace Dalratra.Net {
 
             // The arguments are passed positionally as remotePath, origin, offset. Their order and
             // types must match the parameters of the method that GetUploadStream refers to,
-            // because ControlConnection invokes it with this array.
+            // because FtpAsyncCall invokes it with this array.
             return BeginInvokeOperation(callback, state, FtpMethodCache.GetUploadStream, remotePath, origin, offset);
         }
 
@@ -190,11 +190,11 @@ namespace Dalratra.Net {
             // running operation.
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                connectCompletedHandler += value;
+                keepAliveCompletedHandler += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                connectCompletedHandler -= value;
+                keepAliveCompletedHandler -= value;
             }
         }
 
@@ -204,7 +204,7 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnKeepAliveCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            EventHandler<AsyncMethodCompletedEventArgs> handler = this.connectCompletedHandler;
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.keepAliveCompletedHandler;
             if (handler != null) {
                 // With a SynchronizingObject, the handlers are posted through BeginInvoke and this
                 // method returns at once. The handlers run later on that object's thread, and
@@ -367,11 +367,11 @@ namespace Dalratra.Net {
         public event EventHandler<AsyncMethodCompletedEventArgs> UploadFileCompleted {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                disconnectCompletedHandler += value;
+                uploadFileCompletedHandler += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                disconnectCompletedHandler -= value;
+                uploadFileCompletedHandler -= value;
             }
         }
 
@@ -381,7 +381,7 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnUploadFileCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            EventHandler<AsyncMethodCompletedEventArgs> handler = this.disconnectCompletedHandler;
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.uploadFileCompletedHandler;
             if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
@@ -664,11 +664,11 @@ namespace Dalratra.Net {
         public event EventHandler<AsyncMethodCompletedEventArgs> UploadUniqueFileCompleted {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                listCompletedHandler += value;
+                uploadUniqueFileCompletedHandler += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                listCompletedHandler -= value;
+                uploadUniqueFileCompletedHandler -= value;
             }
         }
 
@@ -678,7 +678,7 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnUploadUniqueFileCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            EventHandler<AsyncMethodCompletedEventArgs> handler = this.listCompletedHandler;
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.uploadUniqueFileCompletedHandler;
             if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
@@ -796,11 +796,11 @@ namespace Dalratra.Net {
         public event EventHandler<AsyncMethodCompletedEventArgs> ReadResponseCompleted {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                createDirectoryCompletedHandler += value;
+                readResponseCompletedHandler += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                createDirectoryCompletedHandler -= value;
+                readResponseCompletedHandler -= value;
             }
         }
 
@@ -810,7 +810,7 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnReadResponseCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            EventHandler<AsyncMethodCompletedEventArgs> handler = this.createDirectoryCompletedHandler;
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.readResponseCompletedHandler;
             if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.
@@ -876,11 +876,11 @@ namespace Dalratra.Net {
         public event EventHandler<AsyncMethodCompletedEventArgs> SendCommandCompleted {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                deleteCompletedHandler += value;
+                sendCommandCompletedHandler += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                deleteCompletedHandler -= value;
+                sendCommandCompletedHandler -= value;
             }
         }
 
@@ -890,7 +890,7 @@ namespace Dalratra.Net {
         /// <param name="asyncResult">The IAsyncResult object.</param>
         protected virtual void OnSendCommandCompleted(IAsyncResult asyncResult) {
             // Invokes the delegates.
-            EventHandler<AsyncMethodCompletedEventArgs> handler = this.deleteCompletedHandler;
+            EventHandler<AsyncMethodCompletedEventArgs> handler = this.sendCommandCompletedHandler;
             if (handler != null) {
                 // Same dispatch rule: handlers are posted when SynchronizingObject is set, and
                 // called directly otherwise.

@@ -15,7 +15,7 @@ namespace Dalratra.Net
     /// </summary>
     public partial class FtpFileSystem : FileSystem, IRemoteFileSystem
     {
-        internal FtpResponse ReadResponse3(int expectedCode)
+        internal FtpResponse ReadReply(int expectedCode)
         {
             if (this.connectionState != RemoteFileSystemState.Reading && this.connectionState != RemoteFileSystemState.Aborting && this.connectionState != RemoteFileSystemState.Authenticating)
             {
@@ -28,7 +28,7 @@ namespace Dalratra.Net
             {
                 // Resets the timeout reference before waiting, so WaitForOperationTimeout measures
                 // from the start of this read.
-                this.GetTickCount();
+                this.RestartTimeout();
                 while (true)
                 {
                     response = controlChannel.ReadResponse();
@@ -80,13 +80,13 @@ namespace Dalratra.Net
             this.OnCommandResponse(new CommandResponseEventArgs(null, response));
         }
 
-        internal int GetTickCount()
+        internal int RestartTimeout()
         {
             // Once cancellation is requested the stored tick count is kept, so the timeout
             // reference is no longer moved forward.
             if (!this.cancelRequested)
-                this.failureCount = Environment.TickCount;
-            return this.failureCount;
+                this.waitStart = Environment.TickCount;
+            return this.waitStart;
         }
         void SetRestOffset(string command, long position)
         {
@@ -99,11 +99,11 @@ namespace Dalratra.Net
             
             // REST is skipped only when both the stored offset and the requested offset are zero;
             // a nonzero offset is always sent. A REST reply must be 3xx.
-            if (this.bytesTransferred != position || position != 0L)
+            if (this.restOffset != position || position != 0L)
             {
-                this.SendCommand3("REST " + position);
-                this.ReadResponse3(3);
-                this.bytesTransferred = position;
+                this.SendCommandLine("REST " + position);
+                this.ReadReply(3);
+                this.restOffset = position;
             }
         }
         internal FtpResponse AwaitResponse(bool poll)
@@ -123,15 +123,15 @@ namespace Dalratra.Net
                 int now = Environment.TickCount;
                 // Subtracting tick counts keeps the elapsed time correct when
                 // Environment.TickCount wraps past Int32.MaxValue.
-                int elapsed = now - this.bytesReceived;
-                if (elapsed > this.idleTimeout)
+                int elapsed = now - this.lastKeepAliveTick;
+                if (elapsed > this.keepAliveInterval)
                 {
                     this.LogCommand("NOOP");
                     this.controlChannel.SendNoOp();
-                    this.bytesReceived = now;
+                    this.lastKeepAliveTick = now;
                     // Counts NOOPs whose replies have not yet arrived; each discarded keep-alive
                     // reply below decrements it.
-                    this.bytesSent++;
+                    this.pendingNoOps++;
                 }
             }
             // A poll checks without waiting; otherwise the channel waits up to 1 for data. No data
@@ -166,9 +166,9 @@ namespace Dalratra.Net
                     || (response.Code == 451 && response.InfoText.StartsWith("Another command is currently pending"));
                 // A matching reply is discarded only while a sent NOOP is still unanswered, so a
                 // real 2xx reply with no NOOP outstanding is still returned.
-                if (noOpReply && this.bytesSent > 0)
+                if (noOpReply && this.pendingNoOps > 0)
                 {
-                    this.bytesSent--;
+                    this.pendingNoOps--;
                     response = null;
                 }
             }
@@ -212,13 +212,13 @@ namespace Dalratra.Net
             this.OnStateChanged(new RemoteFileSystemStateChangedEventArgs(oldState, state));
         }
 
-        void NegotiateSecurity(ClientCertificate certificate, AccessFlags mode)
+        void NegotiateSecurity(TlsSettings settings, AccessFlags mode)
         {
             FtpResponse response = null;
-            if (certificate == null)
-                certificate = new ClientCertificate();
+            if (settings == null)
+                settings = new TlsSettings();
             else
-                certificate = certificate.Clone();
+                settings = settings.Clone();
             // Only the read and write bits are kept. Write alone selects AUTH SSL; any other value
             // starts with AUTH TLS.
             mode &= AccessFlags.ReadWrite;
@@ -226,10 +226,10 @@ namespace Dalratra.Net
             while (true)
             {
                 if (mode != AccessFlags.Write)
-                    this.SendCommand3("AUTH TLS");
+                    this.SendCommandLine("AUTH TLS");
                 else
-                    this.SendCommand3("AUTH SSL");
-                response = this.ReadResponse3(0);
+                    this.SendCommandLine("AUTH SSL");
+                response = this.ReadReply(0);
 
                 if (response.CodeClass == 2)
                     break;
@@ -247,16 +247,16 @@ namespace Dalratra.Net
 
             this.connectionMode = mode == AccessFlags.Write ? AccessFlags.Write : AccessFlags.Read;
 
-            // The control host name is used as the TLS server name unless the certificate already
+            // The control host name is used as the TLS server name unless the settings already
             // names one.
-            if (string.IsNullOrEmpty(certificate.GetServerName()))
-                certificate.SetServerName(this.hostName);
+            if (string.IsNullOrEmpty(settings.GetServerName()))
+                settings.SetServerName(this.hostName);
 
-            controlChannel.EnableTls(certificate);
+            controlChannel.EnableTls(settings);
 
-            clientCertificate = certificate;
-            // After securing the control channel, data connections are passive.
-            dataChannelState = DataChannelMode.Passive;
+            tlsSettings = settings;
+            // After securing the control channel, data protection is not yet negotiated.
+            dataProtection = DataChannelMode.Passive;
             connectionSecured = true;
         }
         private void AbortTransfer()
@@ -277,7 +277,7 @@ namespace Dalratra.Net
         {
             // Compressed mode is used only when feature bit 256 is set in both the server and
             // required features; otherwise the client falls back to Stream.
-            if (mode == FtpTransferMode.ZlibCompressed && ((long)this.serverFeatures & (long)this.requiredFeatures & 256L) == 0L)
+            if (mode == FtpTransferMode.ZlibCompressed && (this.serverFeatures & this.requiredFeatures & ListingFacts.Mode) == 0)
                 mode = FtpTransferMode.Stream;
             if (mode == FtpTransferMode.Block && this.serverType != ServerType.MsFtp7)
                 mode = FtpTransferMode.Stream;
@@ -298,9 +298,9 @@ namespace Dalratra.Net
                 default:
                     throw new ArgumentOutOfRangeException("transferMode", mode, "Argument is out of range of valid values.");
             }
-            SendCommand3("MODE " + value);
+            SendCommandLine("MODE " + value);
             // A rejected MODE keeps the previous mode, so the next call sends it again.
-            if (this.ReadResponse3(0).CodeClass != 2)
+            if (this.ReadReply(0).CodeClass != 2)
                 return;
             this.transferMode = mode;
         }
@@ -343,10 +343,10 @@ namespace Dalratra.Net
                 default:
                     throw new ArgumentOutOfRangeException("transferType", transferType, "Argument is out of range of valid values.");
             }
-            SendCommand3("TYPE " + value);
+            SendCommandLine("TYPE " + value);
             // The TYPE reply must be 2xx before the new type is recorded.
-            this.ReadResponse3(2);
-            this.authState = (int)transferType;
+            this.ReadReply(2);
+            this.currentTransferType = (int)transferType;
         }
         void CloseConnection()
         {
@@ -375,18 +375,18 @@ namespace Dalratra.Net
             {
                 cmd = "EPSV";
             }
-            this.SendCommand3(cmd);
-            FtpResponse response = this.ReadResponse3(2);
+            this.SendCommandLine(cmd);
+            FtpResponse response = this.ReadReply(2);
 
             // Some servers of this type send a second reply after the passive reply; if one
             // arrives within the wait, it is read here so it is not taken as the reply to the next
             // command.
             if (this.serverType == ServerType.EdiPubnet && this.controlChannel.HasDataAvailable(500000))
             {
-                // ReadResponse3 only accepts the Reading state, and the previous read already
+                // ReadReply only accepts the Reading state, and the previous read already
                 // moved the state away from it.
                 this.connectionState = RemoteFileSystemState.Reading;
-                this.ReadResponse3(2);
+                this.ReadReply(2);
             }
 
             // The raw reply is parsed against the control endpoint, so the address the server
@@ -395,7 +395,7 @@ namespace Dalratra.Net
 
             // Address correction applies only to a direct IPv4 connection; with a proxy or a
             // non-IPv4 control address the parsed endpoint is used as is.
-            if (serverEp == null || serverEp.AddressFamily != AddressFamily.InterNetwork || Proxy2.ProxyType != FtpProxyType.None)
+            if (serverEp == null || serverEp.AddressFamily != AddressFamily.InterNetwork || connectionProxy.ProxyType != FtpProxyType.None)
                 return endpoint;
 
             bool useControlIP = this.capabilities.AlwaysUseControlAddress();

@@ -34,21 +34,21 @@ namespace Dalratra.Net {
 			}
 
 			// The TYPE command is sent only when the wanted type differs from the current one.
-			if ((int) type != authState)
+			if ((int) type != currentTransferType)
 				SetTransferType(type);
 
-			if (transferMode2 != transferMode)
-				SetTransferMode(transferMode2);
+			if (requestedTransferMode != transferMode)
+				SetTransferMode(requestedTransferMode);
 
-			bool channelOpen = dataStream.TryOpenChannel(transferMode, currentOperation, dataChannelState);
+			bool channelOpen = dataStream.TryOpenChannel(transferMode, socketFactory, dataProtection);
 
 			try {
 				FtpResponse response;
 				if (channelOpen) {
 					SetRestOffset(command, remoteOffset);
 					RaiseProgress(download, fileTransfer, state, remotePath, localStream, localFileSystem, localPath, remoteOffset, localOffset, length, outputStream);
-					SendCommand3(command);
-					response = ReadResponse3(0);
+					SendCommandLine(command);
+					response = ReadReply(0);
 					if (response.CodeClass != 1 && response.CodeClass != 2)
 						throw new FtpException(response);
 				} else {
@@ -59,11 +59,11 @@ namespace Dalratra.Net {
 					// Data connection is opened by the client (passive style) when data is
 					// encrypted or an HTTP CONNECT proxy is used; otherwise the client listens and
 					// announces its endpoint with PORT.
-					if (isDataEncrypted || Proxy2.ProxyType == FtpProxyType.HttpConnect) {
+					if (usePassive || connectionProxy.ProxyType == FtpProxyType.HttpConnect) {
 						// PRET is sent only when bit 8 is set in both the server features and the
 						// required features, so that the server can pick a data address before
 						// PASV.
-						if (((long) serverFeatures & (long) requiredFeatures & 8L) != 0L)
+						if ((serverFeatures & requiredFeatures & ListingFacts.Created) != 0)
 							SendPret(command);
 
 						EndPoint endPoint = GetPassiveEndPoint();
@@ -74,21 +74,21 @@ namespace Dalratra.Net {
 						// TLS is started on the data channel before the command only in this
 						// server-specific case; the block below skips a second handshake when it
 						// already happened here.
-						if (dataChannelState == DataChannelMode.Active && secureBeforeCommand)
-							dataStream.SecureDataChannel(clientCertificate, lastTransferName, capabilities, state);
+						if (dataProtection == DataChannelMode.Active && secureBeforeCommand)
+							dataStream.SecureDataChannel(tlsSettings, lastDataSecurityInfo, capabilities, state);
 
-						SendCommand3(command);
-						response = ReadResponse3(0);
+						SendCommandLine(command);
+						response = ReadReply(0);
 						if (response.CodeClass != 1 && response.CodeClass != 2)
 							throw new FtpException(response);
 					} else {
-						EndPoint endPoint = dataStream.AcceptConnection(controlChannel.ControlSocket);
+						EndPoint endPoint = dataStream.Listen(controlChannel.ControlSocket);
 						SendPortCommand(endPoint);
 						SetRestOffset(command, remoteOffset);
-						SendCommand3(command);
+						SendCommandLine(command);
 
 						try {
-							response = ReadResponse3(0);
+							response = ReadReply(0);
 						} catch (FtpException ex) {
 							// A timeout here usually means the server could not reach the
 							// listening socket, so it is reported with a more specific message.
@@ -102,14 +102,14 @@ namespace Dalratra.Net {
 
 						// In active mode the server connects only after it has accepted the
 						// command, so the accept is started after a 1xx or 2xx reply.
-						GetTickCount();
+						RestartTimeout();
 						IAsyncResult asyncResult = dataStream.BeginAccept();
 						while (!asyncResult.IsCompleted) {
 							// While waiting for the server to connect, a final reply on the
 							// control channel means the server gave up; anything other than 2xx
 							// aborts the accept and fails the transfer.
 							if (response.CodeClass == 1 && controlChannel.HasDataAvailable(1)) {
-								response = ReadResponse3(0);
+								response = ReadReply(0);
 								if (response.CodeClass != 2) {
 									dataStream.FinishAccept(asyncResult, true);
 									throw new FtpException(response);
@@ -126,15 +126,15 @@ namespace Dalratra.Net {
 
 					// The handshake runs here unless it already ran before the command for the
 					// server type above with encryption on.
-					if (dataChannelState == DataChannelMode.Active && (!secureBeforeCommand || !isDataEncrypted)) {
+					if (dataProtection == DataChannelMode.Active && (!secureBeforeCommand || !usePassive)) {
 						try {
-							dataStream.SecureDataChannel(clientCertificate, lastTransferName, capabilities, state);
+							dataStream.SecureDataChannel(tlsSettings, lastDataSecurityInfo, capabilities, state);
 						} catch (SecureSocketException ex) {
 							// A failed handshake is often followed by a 4xx or 5xx reply
 							// explaining why; that reply is preferred over the generic
 							// closed-connection error.
 							if (controlChannel.HasDataAvailable(1000)) {
-								response = ReadResponse3(0);
+								response = ReadReply(0);
 								if (response.CodeClass == 4 || response.CodeClass == 5)
 									throw new FtpException(response);
 							}
@@ -143,9 +143,9 @@ namespace Dalratra.Net {
 					}
 				}
 
-				bytesSent = 0;
+				pendingNoOps = 0;
 				// The tick count is stored as the transfer start time, despite the field name.
-				bytesReceived = Environment.TickCount;
+				lastKeepAliveTick = Environment.TickCount;
 				dataStream.SetResponse(response);
 			} catch (Exception ex) {
 				TraceMessage(TraceEventType.Verbose, LogCategory.Info, "An error has encountered: {0}", new object[] { ex.Message });
@@ -159,43 +159,43 @@ namespace Dalratra.Net {
 
 		private void NegotiateDataSecurity(bool secure) {
 			DataChannelMode mode = secure ? DataChannelMode.Active : DataChannelMode.Default;
-			if (mode == dataChannelState)
+			if (mode == dataProtection)
 				return;
 
-			SendCommand3("PBSZ 0");
-			FtpResponse response = ReadResponse3(0);
+			SendCommandLine("PBSZ 0");
+			FtpResponse response = ReadReply(0);
 			// A failed PBSZ is tolerated in implicit security mode or when the connection mode is
 			// write.
 			if (connectionMode != AccessFlags.Write && securityMode != SecurityMode.Implicit && response.CodeClass != 2)
 				throw new FtpException(response);
 
 			if (secure)
-				SendCommand3("PROT P");
+				SendCommandLine("PROT P");
 			else
-				SendCommand3("PROT C");
+				SendCommandLine("PROT C");
 
-			response = ReadResponse3(0);
+			response = ReadReply(0);
 			if (securityMode != SecurityMode.Implicit && response.CodeClass != 2)
 				throw new FtpException(response);
 
 			// The new mode is stored only after both commands succeed, so a failure causes a retry
 			// on the next transfer.
-			dataChannelState = mode;
+			dataProtection = mode;
 		}
 
 		internal void Unlock() {
 			// A transfer that spans several calls keeps the object locked; Unlock does nothing
-			// until IsTransferring is cleared.
-			if (IsTransferring)
+			// until LockHeldByCaller is cleared.
+			if (LockHeldByCaller)
 				return;
 
 			lock (syncLock) {
-				if (!isDisposed && connectionState != RemoteFileSystemState.Disconnected && connectionState != RemoteFileSystemState.Disposed) {
+				if (!isLocked && connectionState != RemoteFileSystemState.Disconnected && connectionState != RemoteFileSystemState.Disposed) {
 					TraceMessage(TraceEventType.Error, LogCategory.Info, "FtpFileSystem object is not locked.", new object[0]);
 					throw new InvalidOperationException("FtpFileSystem object is not locked.");
 				}
 
-				isDisposed = false;
+				isLocked = false;
 				cancelRequested = false;
 			}
 		}
@@ -240,14 +240,14 @@ namespace Dalratra.Net {
 				return skipped;
 			}
 
-			WaitForLookup();
+			Lock();
 
 			try {
 				EnsureConnected();
 				currentTransfer = new FtpWriteStream(this, currentTransfer, command, remoteOffset, length, remotePath);
-				bufferedStream = new ThrottledStream(currentTransfer);
-				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(connectTimeout);
+				throttledStream = new ThrottledStream(currentTransfer);
+				throttledStream.SetReadLimit(maxDownloadSpeedKb);
+				throttledStream.SetWriteLimit(maxUploadSpeedKb);
 				RunTransfer(false, command, currentTransfer, sourceFileSystem, sourcePath, remoteOffset, sourceOffset, TransferState.Uploading, remotePath, sourceStream, length, null);
 			} catch (Exception ex) {
 				Unlock();
@@ -276,12 +276,12 @@ namespace Dalratra.Net {
 						int count = UploadBlockSize;
 
 						if (deflateStream != null) {
-							count = sourceStream.Read(receiveBuffer, 0, count);
+							count = sourceStream.Read(uploadBuffer, 0, count);
 							if (count == 0)
 								break;
 
-							bufferedStream.Write(receiveBuffer, 0, count);
-							GetTickCount();
+							throttledStream.Write(uploadBuffer, 0, count);
+							RestartTimeout();
 							transferred = deflateStream.BytesConsumed();
 							// Progress is the change in source bytes consumed, not the compressed
 							// size written; for example, 4096 compressed bytes may stand for 10000
@@ -294,13 +294,13 @@ namespace Dalratra.Net {
 							if (length >= 0L)
 								count = (int) Math.Min(length - transferred, (long) count);
 							if (count != 0)
-								count = sourceStream.Read(receiveBuffer, 0, count);
+								count = sourceStream.Read(uploadBuffer, 0, count);
 							if (count == 0)
 								break;
 
-							bufferedStream.Write(receiveBuffer, 0, count);
+							throttledStream.Write(uploadBuffer, 0, count);
 							transferred += count;
-							GetTickCount();
+							RestartTimeout();
 						}
 
 						if (count > 0) {
@@ -329,9 +329,9 @@ namespace Dalratra.Net {
 					throw;
 				}
 			} finally {
-				if (bufferedStream != null) {
-					bufferedStream.Close();
-					bufferedStream = null;
+				if (throttledStream != null) {
+					throttledStream.Close();
+					throttledStream = null;
 				}
 
 				// In block mode the write stream is kept for reuse by the next transfer; in other
@@ -345,7 +345,7 @@ namespace Dalratra.Net {
 			return result;
 		}
 
-		internal TransferResult DownloadFile2(string command, string remotePath, string localPath, long remoteOffset, long localOffset, long length, bool keepTransferring) {
+		internal TransferResult UploadLocalFile(string command, string remotePath, string localPath, long remoteOffset, long localOffset, long length, bool keepTransferring) {
 			FileSystemPath.ValidateLocalPath(localPath, "localPath");
 			if (localOffset < 0L)
 				throw new ArgumentOutOfRangeException("localOffset", localOffset, "Argument is out of range of valid values.");
@@ -359,15 +359,15 @@ namespace Dalratra.Net {
 				if (localOffset > 0L)
 					stream.Seek(localOffset, SeekOrigin.Begin);
 
-				// Keeping IsTransferring set stops StoreRemoteFile's error path from unlocking the
+				// Keeping LockHeldByCaller set stops StoreRemoteFile's error path from unlocking the
 				// object between files.
 				if (keepTransferring)
-					IsTransferring = true;
+					LockHeldByCaller = true;
 
 				result = StoreRemoteFile(command, remotePath, DiskFileSystem.Default, localPath, stream, remoteOffset, localOffset, length);
 			} finally {
 				if (keepTransferring)
-					IsTransferring = false;
+					LockHeldByCaller = false;
 
 				if (stream != null)
 					stream.Close();
@@ -376,24 +376,24 @@ namespace Dalratra.Net {
 			return result;
 		}
 
-		private void SendCommand3(string command) {
-			this.SendCommandWithArgument(command, null);
+		private void SendCommandLine(string command) {
+			this.SendCommandLine(command, null);
 		}
 
-		private void SendCommandWithArgument(string command, string logText) {
+		private void SendCommandLine(string command, string logText) {
 			if (connectionState == RemoteFileSystemState.Disposed)
 				throw new ObjectDisposedException("FtpFileSystem");
 
 			if (command != "NOOP") {
 				// All commands except NOOP wait while an abort is in progress, so a keep-alive can
 				// still go out during an abort.
-				while (isAborting)
+				while (sendingKeepAlive)
 					Thread.Sleep(70);
 			}
 
 			try {
 				SetState(RemoteFileSystemState.Sending);
-				GetTickCount();
+				RestartTimeout();
 				byte[] data = GetEncoding().GetBytes(command + "\r\n");
 				controlChannel.SendBytes(data);
 

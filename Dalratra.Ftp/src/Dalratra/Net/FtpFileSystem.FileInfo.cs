@@ -18,12 +18,12 @@ namespace Dalratra.Net
 
       // Servers that support MLST report everything we need in one go.
 
-      if(serverType != ServerType.Gene6 || FeatureLevel >= 32) {
+      if(serverType != ServerType.Gene6 || ServerVersion >= 32) {
 
         if((serverFeatures & requiredFeatures & ListingFacts.All) != 0) {
 
-          SendCommand3("MLST " + QuotePath(remotePath));
-          response = ReadResponse3(0);
+          SendCommandLine("MLST " + QuotePath(remotePath));
+          response = ReadReply(0);
 
           if(response.Code != 500) {
 
@@ -38,7 +38,7 @@ namespace Dalratra.Net
         }
       }
 
-      if(authState != 1)
+      if(currentTransferType != (int)FtpTransferType.Binary)
         SetTransferType(FtpTransferType.Binary);
 
       ProbeSizeSupport();
@@ -53,30 +53,30 @@ namespace Dalratra.Net
 
       // Check for the existence of the file via MDTM
 
-      if(dataChannelType != ConnectionState2.Closed) {
+      if(dataChannelType != CommandProbeState.Closed) {
 
         // MDTM and SIZE probes send the raw path, while MLST goes through QuotePath; quoting only
         // applies on the MLST route.
-        SendCommand3("MDTM " + remotePath);
-        response = ReadResponse3(0);
+        SendCommandLine("MDTM " + remotePath);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
           // Idle means the probe on "." was refused with 550, so this command answers only for
           // files; success here also proves the item is a file.
-          if(dataChannelType == ConnectionState2.Idle)
+          if(dataChannelType == CommandProbeState.Idle)
             isFile = DataChannelMode.Active;
 
           exists = DataChannelMode.Active;
           lastWriteTime = FtpResponseParser.ParseModifiedTime(response.RawResponse);
         }
-        else if(dataChannelType == ConnectionState2.Idle) {
+        else if(dataChannelType == CommandProbeState.Idle) {
 
           // Under Idle a failure can simply mean a directory, so it decides the kind but not
           // existence.
           isFile = DataChannelMode.Default;
         }
-        else if(dataChannelType == ConnectionState2.Connecting) {
+        else if(dataChannelType == CommandProbeState.Connecting) {
 
           // Connecting means the command also worked on ".", so a failure here means the item does
           // not exist at all.
@@ -86,24 +86,24 @@ namespace Dalratra.Net
 
       // Check for the existence of the file via SIZE
 
-      if(exists != DataChannelMode.Default && dataStream != ConnectionState2.Closed) {
+      if(exists != DataChannelMode.Default && dataStream != CommandProbeState.Closed) {
 
-        SendCommand3("SIZE " + remotePath);
-        response = ReadResponse3(0);
+        SendCommandLine("SIZE " + remotePath);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
-          if(dataStream == ConnectionState2.Idle)
+          if(dataStream == CommandProbeState.Idle)
             isFile = DataChannelMode.Active;
 
           exists = DataChannelMode.Active;
           length = FtpResponseParser.ParseSize(response.RawResponse);
         }
-        else if(dataStream == ConnectionState2.Idle) {
+        else if(dataStream == CommandProbeState.Idle) {
 
           isFile = DataChannelMode.Default;
         }
-        else if(dataStream == ConnectionState2.Connecting) {
+        else if(dataStream == CommandProbeState.Connecting) {
 
           exists = DataChannelMode.Default;
         }
@@ -114,8 +114,8 @@ namespace Dalratra.Net
       if((exists == DataChannelMode.Passive || isFile == DataChannelMode.Passive)
       && commandSupport != DataChannelMode.Default) {
 
-        SendCommand3("SIZE " + remotePath);
-        response = ReadResponse3(0);
+        SendCommandLine("SIZE " + remotePath);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
@@ -139,7 +139,7 @@ namespace Dalratra.Net
 
           // Being able to enter the path as a working directory is taken as proof of a directory;
           // otherwise earlier findings decide.
-          if(EnsureWorkingDirectory(remotePath)) {
+          if(CanEnterDirectory(remotePath)) {
 
             exists = DataChannelMode.Active;
             isFile = DataChannelMode.Default;
@@ -188,15 +188,15 @@ namespace Dalratra.Net
 
               fileName = remotePath.Substring(index + 1);
 
-              SendCommand3("PWD");
-              currentDir = FtpResponseParser.ParseQuotedPath(ReadResponse3(2).RawResponse);
+              SendCommandLine("PWD");
+              currentDir = FtpResponseParser.ParseQuotedPath(ReadReply(2).RawResponse);
 
               // The working directory is changed only when it differs from the parent; currentDir
               // is cleared so the finally block does not restore a directory it never left.
               if(path != currentDir) {
 
-                SendCommand3("CWD " + path);
-                ReadResponse3(2);
+                SendCommandLine("CWD " + path);
+                ReadReply(2);
               }
               else {
 
@@ -204,9 +204,9 @@ namespace Dalratra.Net
               }
             }
 
-            // Set while listing so WaitForLookup and ProcessException take their early return for
+            // Set while listing so Lock and ProcessException take their early return for
             // this nested call.
-            IsTransferring = true;
+            LockHeldByCaller = true;
             FtpFileInfoCollection items = (FtpFileInfoCollection)ListDirectory(new NameSearchCondition(fileName));
 
             if(items.Count != 0) {
@@ -227,11 +227,11 @@ namespace Dalratra.Net
 
             if(currentDir != null) {
 
-              SendCommand3("CWD " + currentDir);
-              ReadResponse3(2);
+              SendCommandLine("CWD " + currentDir);
+              ReadReply(2);
             }
 
-            IsTransferring = false;
+            LockHeldByCaller = false;
           }
         }
       }
@@ -262,29 +262,29 @@ namespace Dalratra.Net
     /// </summary>
     private void ProbeMdtmSupport()
     {
-      if(dataChannelType == ConnectionState2.Connected) {
+      if(dataChannelType == CommandProbeState.Connected) {
 
         FtpResponse response;
 
-        SendCommand3("MDTM .");
+        SendCommandLine("MDTM .");
 
-        response = ReadResponse3(0);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
-          dataChannelType = ConnectionState2.Connecting;
+          dataChannelType = CommandProbeState.Connecting;
           return;
         }
 
         if(response.Code == 500
         || (response.InfoText.IndexOf("not supported") != -1 && response.CodeClass == 5)) {
 
-          dataChannelType = ConnectionState2.Closed;
+          dataChannelType = CommandProbeState.Closed;
           return;
         }
 
         if(response.Code == 550)
-          dataChannelType = ConnectionState2.Idle;
+          dataChannelType = CommandProbeState.Idle;
       }
     }
 
@@ -293,29 +293,29 @@ namespace Dalratra.Net
     /// </summary>
     private void ProbeSizeSupport()
     {
-      if(dataStream == ConnectionState2.Connected) {
+      if(dataStream == CommandProbeState.Connected) {
 
         FtpResponse response;
 
-        SendCommand3("SIZE .");
+        SendCommandLine("SIZE .");
 
-        response = ReadResponse3(0);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
-          dataStream = ConnectionState2.Connecting;
+          dataStream = CommandProbeState.Connecting;
           return;
         }
 
         if(response.Code == 500
         || (response.InfoText.IndexOf("not supported") != -1 && response.CodeClass == 5)) {
 
-          dataStream = ConnectionState2.Closed;
+          dataStream = CommandProbeState.Closed;
           return;
         }
 
         if(response.Code == 550)
-          dataStream = ConnectionState2.Idle;
+          dataStream = CommandProbeState.Idle;
       }
     }
 
@@ -325,45 +325,45 @@ namespace Dalratra.Net
 
         controlChannel = null;
         activeOperation = null;
-        isDisposed = false;
+        isLocked = false;
         cancelRequested = false;
-        failureCount = 0;
+        waitStart = 0;
         isConnected = false;
 
-        currentDirectory = null;
-        isCancelled = false;
-        isBusy = false;
+        featureList = null;
+        utf8Enabled = false;
+        featuresDetected = false;
         serverFeatures = ListingFacts.None;
         transferType = FtpTransferType.Binary;
-        authState = -1;
-        transferMode2 = FtpTransferMode.Stream;
+        currentTransferType = -1;
+        requestedTransferMode = FtpTransferMode.Stream;
         transferMode = FtpTransferMode.Stream;
-        Proxy2 = null;
+        connectionProxy = null;
 
-        serverBanner = null;
+        userNameSuffix = null;
         passwordSuffix = null;
-        bytesReceived = 0;
-        bytesSent = 0;
+        lastKeepAliveTick = 0;
+        pendingNoOps = 0;
         serverType = ServerType.Unknown;
-        FeatureLevel = 0;
+        ServerVersion = 0;
         // Connected is the "not yet probed" state that ProbeSizeSupport and ProbeMdtmSupport test
         // for, so a reset makes them probe again.
-        dataStream = ConnectionState2.Connected;
+        dataStream = CommandProbeState.Connected;
         commandSupport = DataChannelMode.Passive;
-        dataChannelType = ConnectionState2.Connected;
-        controlStream = DataChannelMode.Passive;
+        dataChannelType = CommandProbeState.Connected;
+        pretSupport = DataChannelMode.Passive;
 
         hostName = null;
         connectionSecured = false;
-        dataChannelState = DataChannelMode.Passive;
-        clientCertificate = null;
+        dataProtection = DataChannelMode.Passive;
+        tlsSettings = null;
         connectionMode = AccessFlags.ReadWrite;
 
-        lastTransferName = null;
+        lastDataSecurityInfo = null;
         securityMode = SecurityMode.None;
 
         lastUserName = null;
-        operationCounter = 0;
+        remotePort = 0;
       }
     }
 
@@ -402,9 +402,9 @@ namespace Dalratra.Net
       return false;
     }
 
-    private void WaitForLookup()
+    private void Lock()
     {
-      if(IsTransferring)
+      if(LockHeldByCaller)
         return;
 
       for(;;) {
@@ -418,7 +418,7 @@ namespace Dalratra.Net
 
             // Claimed under syncLock so only one caller passes the check; others keep polling
             // every millisecond until CanStartOperation allows them or the object is disposed.
-            isDisposed = true;
+            isLocked = true;
             return;
           }
         }
@@ -429,12 +429,12 @@ namespace Dalratra.Net
 
     internal void TraceMessage(TraceEventType eventType, LogCategory category, string format, params object[] args)
     {
-      NetTrace.WriteLine((TraceEventCache)null, this, eventType, UniqueId, string.Format(format, args), category.ToString());
+      NetTrace.WriteLine(null, this, eventType, UniqueId, string.Format(format, args), category.ToString());
     }
 
     internal void TraceBytes(TraceEventType eventType, LogCategory category, string message, byte[] buffer, int offset, int count)
     {
-      NetTrace.WriteLine((TraceEventCache)null, this, eventType, UniqueId, message, category.ToString(), buffer, offset, count);
+      NetTrace.WriteLine(null, this, eventType, UniqueId, message, category.ToString(), buffer, offset, count);
     }
 
     private void SendSiteAuth()
@@ -442,10 +442,10 @@ namespace Dalratra.Net
       if(serverType == ServerType.Tumbleweed && connectionSecured) {
 
         ChannelSession session = controlChannel.Session;
-        if(session != null && session.GetCertificate() != null) {
+        if(session != null && session.GetSettings() != null) {
 
-          SendCommand3("SITE AUTH");
-          ReadResponse3(0);
+          SendCommandLine("SITE AUTH");
+          ReadReply(0);
         }
       }
     }
@@ -458,30 +458,30 @@ namespace Dalratra.Net
 
       string cmd = FtpResponseParser.FormatPortCommand(ipEndPoint);
 
-      SendCommand3(cmd);
-      ReadResponse3(2);
+      SendCommandLine(cmd);
+      ReadReply(2);
     }
 
     private void SendPret(string command)
     {
       FtpResponse response;
 
-      if(controlStream != DataChannelMode.Default) {
+      if(pretSupport != DataChannelMode.Default) {
 
-        SendCommand3("PRET " + command);
+        SendCommandLine("PRET " + command);
 
-        response = ReadResponse3(0);
+        response = ReadReply(0);
 
         if(response.CodeClass == 2) {
 
-          controlStream = DataChannelMode.Active;
+          pretSupport = DataChannelMode.Active;
           return;
         }
 
         // A 5xx disables PRET for later calls, yet this reply still throws; any other non-2xx
         // reply throws without changing the state.
         if(response.CodeClass == 5)
-          controlStream = DataChannelMode.Default;
+          pretSupport = DataChannelMode.Default;
 
         throw new FtpException(response);
       }
@@ -489,7 +489,7 @@ namespace Dalratra.Net
 
     protected override Exception ProcessException(Exception x)
     {
-      if(IsTransferring)
+      if(LockHeldByCaller)
         return x;
 
       TraceMessage(TraceEventType.Error, LogCategory.Info, x.Message);

@@ -67,13 +67,13 @@ namespace Dalratra.Net
 					return 0L;
 				}
 			}
-			WaitForLookup();
+			Lock();
 			try
 			{
 				currentTransfer = new FtpDownloadStream(this, currentTransfer, command, offset, 0L);
-				bufferedStream = new ThrottledStream(currentTransfer);
-				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(connectTimeout);
+				throttledStream = new ThrottledStream(currentTransfer);
+				throttledStream.SetReadLimit(maxDownloadSpeedKb);
+				throttledStream.SetWriteLimit(maxUploadSpeedKb);
 				RunTransfer(true, command, currentTransfer, fileSystem, path, offset, 0L, TransferState.Downloading, name, null, length, destination);
 			}
 			catch (Exception ex)
@@ -84,7 +84,7 @@ namespace Dalratra.Net
 				ProcessException(ex);
 				throw;
 			}
-			Stream stream = bufferedStream;
+			Stream stream = throttledStream;
 			if (transferMode == FtpTransferMode.ZlibCompressed)
 			{
 				// In zlib mode the payload is decompressed on top of the throttled stream, so the
@@ -104,7 +104,7 @@ namespace Dalratra.Net
 					}
 					destination.Write(downloadBuffer, 0, read);
 					total += read;
-					GetTickCount();
+					RestartTimeout();
 					if (isRetrieve)
 					{
 						e = new FileSystemProgressEventArgs(null, TransferState.Downloading, total, read, this, name, fileSystem, path, null, offset, 0L, length, destination);
@@ -140,10 +140,10 @@ namespace Dalratra.Net
 			}
 			finally
 			{
-				if (bufferedStream != null)
+				if (throttledStream != null)
 				{
-					bufferedStream.Close();
-					bufferedStream = null;
+					throttledStream.Close();
+					throttledStream = null;
 				}
 				// In block mode the transfer stream is kept for the next command.
 				if (transferMode != FtpTransferMode.Block)
@@ -172,26 +172,26 @@ namespace Dalratra.Net
 					{
 						return;
 					}
-					response = ReadResponse3(0);
+					response = ReadReply(0);
 				}
 				if (response.CodeClass != 2)
 				{
 					TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Error code received after transferring data: {0}.", new object[] { response.Code });
-					// FileZilla can report 426 after an active-mode upload that did succeed. The
+					// FileZilla can report 426 after a protected upload that did succeed. The
 					// transfer is accepted when SIZE matches the expected byte count.
-					if (serverType == ServerType.FileZilla && response.Code == 426 && dataChannelState == DataChannelMode.Active && transferState == TransferState.Uploading && remotePath != null && !capabilities.dg() && !command.StartsWith("APPE "))
+					if (serverType == ServerType.FileZilla && response.Code == 426 && dataProtection == DataChannelMode.Active && transferState == TransferState.Uploading && remotePath != null && !capabilities.DrainRepliesAfterTransfer() && !command.StartsWith("APPE "))
 					{
-						SendCommand3("SIZE " + remotePath);
-						FtpResponse sizeResponse = ReadResponse3(0);
+						SendCommandLine("SIZE " + remotePath);
+						FtpResponse sizeResponse = ReadReply(0);
 						if (sizeResponse.CodeClass == 2 && FtpResponseParser.ParseSize(sizeResponse.RawResponse) == expectedSize)
 						{
 							accepted = true;
 						}
 					}
-					else if (serverType == ServerType.Cerberus && response.Code == 550 && dataChannelState == DataChannelMode.Active && transferState == TransferState.Downloading && !capabilities.dg() && command.StartsWith("RETR "))
+					else if (serverType == ServerType.Cerberus && response.Code == 550 && dataProtection == DataChannelMode.Active && transferState == TransferState.Downloading && !capabilities.DrainRepliesAfterTransfer() && command.StartsWith("RETR "))
 					{
-						SendCommand3(command.Replace("RETR ", "SIZE "));
-						FtpResponse sizeResponse = ReadResponse3(0);
+						SendCommandLine(command.Replace("RETR ", "SIZE "));
+						FtpResponse sizeResponse = ReadReply(0);
 						if (sizeResponse.CodeClass == 2 && FtpResponseParser.ParseSize(sizeResponse.RawResponse) == expectedSize)
 						{
 							accepted = true;
@@ -210,7 +210,7 @@ namespace Dalratra.Net
 					throw new SocketException(10054);
 				}
 				TraceMessage(TraceEventType.Verbose, LogCategory.Info, "Data transfer completed.", new object[0]);
-				if (capabilities.dg() && bytesSent > 0)
+				if (capabilities.DrainRepliesAfterTransfer() && pendingNoOps > 0)
 				{
 					// Pending control-channel replies are drained before the sent-byte count is
 					// reset.
@@ -218,11 +218,11 @@ namespace Dalratra.Net
 					{
 						controlChannel.ProcessIncomingData();
 					}
-					bytesSent = 0;
+					pendingNoOps = 0;
 				}
-				if (dataChannelState == DataChannelMode.Active)
+				if (dataProtection == DataChannelMode.Active)
 				{
-					lastTransferName = channel.ConnectionInfo;
+					lastDataSecurityInfo = channel.ConnectionInfo;
 				}
 			}
 			finally
@@ -235,7 +235,7 @@ namespace Dalratra.Net
 					{
 						currentTransfer = null;
 					}
-					bufferedStream = null;
+					throttledStream = null;
 					RaiseProgress(false, false, TransferState.None, null, null, null, null, 0L, 0L, 0L, null);
 				}
 				finally
@@ -245,24 +245,24 @@ namespace Dalratra.Net
 			}
 		}
 
-		private FtpResponse SendCommand2(string command)
+		private FtpResponse ExecuteCommand(string command)
 		{
 			// NOOP may go out during an abort. Every other command polls every 70 ms until the
 			// abort ends.
 			if (command != "NOOP")
 			{
-				while (isAborting)
+				while (sendingKeepAlive)
 				{
 					Thread.Sleep(70);
 				}
 			}
-			WaitForLookup();
+			Lock();
 			FtpResponse response;
 			try
 			{
 				EnsureConnected();
-				SendCommand3(command);
-				response = ReadResponse3(2);
+				SendCommandLine(command);
+				response = ReadReply(2);
 			}
 			catch (Exception ex)
 			{
@@ -276,31 +276,31 @@ namespace Dalratra.Net
 			return response;
 		}
 
-		private bool IsDirectory(string path)
+		private bool IsFile(string path)
 		{
 			// When both feature masks have bit 1 set, MLST decides the result: true only when the
 			// fact type is "file", and false for any reply other than 250.
-			if (((long)serverFeatures & (long)requiredFeatures & 1L) != 0L)
+			if ((serverFeatures & requiredFeatures & ListingFacts.FileType) != 0)
 			{
-				SendCommand3("MLST " + QuotePath(path));
-				FtpResponse mlstResponse = ReadResponse3(0);
+				SendCommandLine("MLST " + QuotePath(path));
+				FtpResponse mlstResponse = ReadReply(0);
 				if (mlstResponse.Code != 250)
 				{
 					return false;
 				}
 				return FtpListingParser.ParseFactType(FtpResponseParser.ParseMlstResponse(mlstResponse.RawResponse)) == "file";
 			}
-			if (authState != 1)
+			if (currentTransferType != (int)FtpTransferType.Binary)
 			{
 				SetTransferType(FtpTransferType.Binary);
 			}
 			if (commandSupport != DataChannelMode.Default)
 			{
 				ProbeSizeSupport();
-				SendCommand3("SIZE " + path);
-				FtpResponse sizeResponse = ReadResponse3(0);
+				SendCommandLine("SIZE " + path);
+				FtpResponse sizeResponse = ReadReply(0);
 				// A successful SIZE while the data stream is idle also records that SIZE works.
-				if (sizeResponse.CodeClass == 2 && dataStream == ConnectionState2.Idle)
+				if (sizeResponse.CodeClass == 2 && dataStream == CommandProbeState.Idle)
 				{
 					commandSupport = DataChannelMode.Active;
 					return true;
@@ -317,11 +317,11 @@ namespace Dalratra.Net
 					{
 						return false;
 					}
-					if (dataStream == ConnectionState2.Idle)
+					if (dataStream == CommandProbeState.Idle)
 					{
 						return false;
 					}
-					return !EnsureWorkingDirectory(path);
+					return !CanEnterDirectory(path);
 				}
 			}
 			int separatorIndex = path.LastIndexOfAny(FileSystemPath.PathSeparators);
@@ -340,12 +340,12 @@ namespace Dalratra.Net
 					// and "a.txt".
 					string directory = (separatorIndex == 0) ? path[0].ToString() : path.Substring(0, separatorIndex);
 					name = path.Substring(separatorIndex + 1);
-					SendCommand3("PWD");
-					previousDirectory = FtpResponseParser.ParseQuotedPath(ReadResponse3(2).RawResponse);
+					SendCommandLine("PWD");
+					previousDirectory = FtpResponseParser.ParseQuotedPath(ReadReply(2).RawResponse);
 					if (directory != previousDirectory)
 					{
-						SendCommand3("CWD " + directory);
-						ReadResponse3(2);
+						SendCommandLine("CWD " + directory);
+						ReadReply(2);
 					}
 					else
 					{
@@ -354,7 +354,7 @@ namespace Dalratra.Net
 						previousDirectory = null;
 					}
 				}
-				IsTransferring = true;
+				LockHeldByCaller = true;
 				FtpFileInfoCollection items = (FtpFileInfoCollection)ListDirectory(new NameSearchCondition(name));
 				found = items.Count != 0;
 			}
@@ -363,19 +363,19 @@ namespace Dalratra.Net
 				// The earlier working directory is restored even when the listing throws.
 				if (previousDirectory != null)
 				{
-					SendCommand3("CWD " + previousDirectory);
-					ReadResponse3(2);
+					SendCommandLine("CWD " + previousDirectory);
+					ReadReply(2);
 				}
-				IsTransferring = false;
+				LockHeldByCaller = false;
 			}
 			return found;
 		}
 
 		internal Encoding GetEncoding()
 		{
-			if (isCancelled)
+			if (utf8Enabled)
 			{
-				// While isCancelled is set, UTF-8 is used whatever encoding is configured.
+				// While utf8Enabled is set, UTF-8 is used whatever encoding is configured.
 				return Encoding.UTF8;
 			}
 			return textEncoding;
@@ -383,14 +383,14 @@ namespace Dalratra.Net
 
 		private string GetFeatureArgument(string featureName)
 		{
-			if (currentDirectory == null)
+			if (featureList == null)
 			{
 				return null;
 			}
 			// Multiline matches the feature on any line: "MLST type*;size*" with "MLST" yields
 			// "type*;size*". A bare feature line yields an empty string, and an absent one yields
 			// null.
-			Match match = new Regex(string.Format(CultureInfo.InvariantCulture, "^{0}(?:\\x20(.*))?$", featureName), RegexOptions.IgnoreCase | RegexOptions.Multiline).Match(currentDirectory);
+			Match match = new Regex(string.Format(CultureInfo.InvariantCulture, "^{0}(?:\\x20(.*))?$", featureName), RegexOptions.IgnoreCase | RegexOptions.Multiline).Match(featureList);
 			if (!match.Success)
 			{
 				return null;
@@ -402,12 +402,12 @@ namespace Dalratra.Net
 		{
 			if (commandSupport != DataChannelMode.Default)
 			{
-				if (authState != 1)
+				if (currentTransferType != (int)FtpTransferType.Binary)
 				{
 					SetTransferType(FtpTransferType.Binary);
 				}
-				SendCommand3("SIZE " + path);
-				FtpResponse response = ReadResponse3(0);
+				SendCommandLine("SIZE " + path);
+				FtpResponse response = ReadReply(0);
 				if (response.CodeClass == 2)
 				{
 					commandSupport = DataChannelMode.Active;
@@ -434,19 +434,19 @@ namespace Dalratra.Net
 				{
 					string directory = (separatorIndex == 0) ? path[0].ToString() : path.Substring(0, separatorIndex);
 					name = path.Substring(separatorIndex + 1);
-					SendCommand3("PWD");
-					previousDirectory = FtpResponseParser.ParseQuotedPath(ReadResponse3(2).RawResponse);
+					SendCommandLine("PWD");
+					previousDirectory = FtpResponseParser.ParseQuotedPath(ReadReply(2).RawResponse);
 					if (directory != previousDirectory)
 					{
-						SendCommand3("CWD " + directory);
-						ReadResponse3(2);
+						SendCommandLine("CWD " + directory);
+						ReadReply(2);
 					}
 					else
 					{
 						previousDirectory = null;
 					}
 				}
-				IsTransferring = true;
+				LockHeldByCaller = true;
 				FtpFileInfoCollection items = (FtpFileInfoCollection)ListDirectory(new NameSearchCondition(name));
 				if (items.Count == 0)
 				{
@@ -459,10 +459,10 @@ namespace Dalratra.Net
 			{
 				if (previousDirectory != null)
 				{
-					SendCommand3("CWD " + previousDirectory);
-					ReadResponse3(2);
+					SendCommandLine("CWD " + previousDirectory);
+					ReadReply(2);
 				}
-				IsTransferring = false;
+				LockHeldByCaller = false;
 			}
 			return size;
 		}

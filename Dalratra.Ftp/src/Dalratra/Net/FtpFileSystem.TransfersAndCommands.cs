@@ -49,7 +49,7 @@ namespace Dalratra.Net
 				throw new FtpException("Invalid offset.", FtpExceptionStatus.OperationFailed);
 
 			string command = "RETR " + remotePath;
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -60,15 +60,15 @@ namespace Dalratra.Net
 				// transfer and the returned stream refer to the same object.
 				RunTransfer(true, command, currentTransfer, null, null, offset, 0L,
 								TransferState.Downloading, remotePath, null, 0L, null);
-				bufferedStream			= new ThrottledStream(currentTransfer);
-				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(connectTimeout);
+				throttledStream			= new ThrottledStream(currentTransfer);
+				throttledStream.SetReadLimit(maxDownloadSpeedKb);
+				throttledStream.SetWriteLimit(maxUploadSpeedKb);
 
 				Stream stream;
 
 				// Decompression wraps the throttled stream, so the speed limit counts bytes as
 				// they arrive on the wire, not decompressed bytes.
-				stream		= bufferedStream;
+				stream		= throttledStream;
 				if( transferMode==FtpTransferMode.ZlibCompressed )
 					stream		= new HeaderedDeflateStream(stream, System.IO.Compression.CompressionMode.Decompress, false);
 
@@ -155,13 +155,13 @@ namespace Dalratra.Net
 		}
 
 		/// <summary>
-		/// When append is true, IsTransferring is raised for the whole call and always cleared in
+		/// When append is true, LockHeldByCaller is raised for the whole call and always cleared in
 		/// the finally block, even if opening the file or the transfer fails.
 		/// </summary>
 		internal long TransferToLocalFile(string remotePath, string localPath, long remoteOffset, long localOffset, bool append)
 		{
 			if( append )
-				IsTransferring				= true;
+				LockHeldByCaller				= true;
 
 			FileStream outputStream = null;
 			try
@@ -194,7 +194,7 @@ namespace Dalratra.Net
 			finally
 			{
 				if( append )
-					IsTransferring			= false;
+					LockHeldByCaller			= false;
 				// The local file is closed on every path, including when TransferFile throws.
 				if( outputStream!=null )
 					outputStream.Close();
@@ -215,12 +215,12 @@ namespace Dalratra.Net
 			// other servers are asked with MDTM and an unquoted path.
 			if(serverType==ServerType.VShell)
 			{
-				FtpResponse response	= SendCommand2("MLST " + QuotePath(remotePath));
+				FtpResponse response	= ExecuteCommand("MLST " + QuotePath(remotePath));
 				string pathInfo		= FtpResponseParser.ParseMlstResponse(response.RawResponse);
 				return FtpFileInfo.Create(this, pathInfo, FtpListingCommand.Mlsd).LastWriteTime;
 			}
 
-			return FtpResponseParser.ParseModifiedTime(SendCommand2("MDTM " + remotePath).RawResponse);
+			return FtpResponseParser.ParseModifiedTime(ExecuteCommand("MDTM " + remotePath).RawResponse);
 		}
 
 		/// <summary>
@@ -232,9 +232,9 @@ namespace Dalratra.Net
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
-			// WaitForLookup is called before the try block, so Unlock in the finally block runs
+			// Lock is called before the try block, so Unlock in the finally block runs
 			// only once the lock has been taken.
-			WaitForLookup();
+			Lock();
 			try
 			{
 				EnsureConnected();
@@ -314,7 +314,7 @@ namespace Dalratra.Net
 		public override IFileInfoCollection ListDirectory(string arguments, SearchCondition searchCondition, bool alwaysIncludeDirectories)
 		{
 			string command;
-			FtpListingParser2 fileInfoCollection;
+			FtpFileInfoListingStream fileInfoCollection;
 			try
 			{
 				EnsureConnected();
@@ -322,14 +322,14 @@ namespace Dalratra.Net
 				// The working directory is fetched with PWD once and cached, and only when no path
 				// argument is given, so listings of the current folder can report their folder
 				// path.
-				if( string.IsNullOrEmpty(arguments) && currentDirectory2==null )
-					currentDirectory2		= FtpResponseParser.ParseQuotedPath(SendCommand2("PWD").RawResponse);
+				if( string.IsNullOrEmpty(arguments) && workingDirectory==null )
+					workingDirectory		= FtpResponseParser.ParseQuotedPath(ExecuteCommand("PWD").RawResponse);
 
 				command						= "LIST";
 				FtpListingCommand lc		= FtpListingCommand.List;
 				// MLSD replaces LIST only when bit 1 is set both in the server features and in the
 				// required features.
-				if( ((long)serverFeatures & (long)requiredFeatures & 1L)!=0L )
+				if( (serverFeatures & requiredFeatures & ListingFacts.FileType) != 0 )
 				{
 					command					= "MLSD";
 					// Only MLSD arguments are quoted; a LIST argument is sent as given.
@@ -341,9 +341,9 @@ namespace Dalratra.Net
 					command					+= " " + arguments;
 
 				// With no argument the listing is tied to the cached working directory.
-				string path					= arguments==null ? currentDirectory2 : arguments;		//<== if null path then PWD
+				string path					= arguments==null ? workingDirectory : arguments;		//<== if null path then PWD
 				fileInfoCollection
-					= new FtpListingParser2(this, searchCondition, alwaysIncludeDirectories, path, listingHandler, lc);
+					= new FtpFileInfoListingStream(this, searchCondition, alwaysIncludeDirectories, path, listingHandler, lc);
 			}
 			catch(Exception exception)
 			{
@@ -357,7 +357,7 @@ namespace Dalratra.Net
 			// Closing the parser adds the last line and any entry it still holds.
 			fileInfoCollection.Close();
 
-			return fileInfoCollection.IsCancelled();
+			return fileInfoCollection.GetResult();
 		}
 
 		/// <summary>
@@ -464,7 +464,7 @@ namespace Dalratra.Net
 		{
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
@@ -490,11 +490,11 @@ namespace Dalratra.Net
 				currentTransfer				= new FtpWriteStream(this, currentTransfer, command, offset, 0L, remotePath);
 				RunTransfer(false, command, currentTransfer, null, null, offset, 0L,
 								TransferState.Uploading, remotePath, null, 0L, null);
-				bufferedStream				= new ThrottledStream(currentTransfer);
-				bufferedStream.SetReadLimit(maxDownloadSpeedKb);
-				bufferedStream.SetWriteLimit(connectTimeout);
+				throttledStream				= new ThrottledStream(currentTransfer);
+				throttledStream.SetReadLimit(maxDownloadSpeedKb);
+				throttledStream.SetWriteLimit(maxUploadSpeedKb);
 
-				Stream sstream					= bufferedStream;
+				Stream sstream					= throttledStream;
 				// Compression sits outside the throttled stream, so the limit applies to
 				// compressed bytes.
 				if( transferMode==FtpTransferMode.ZlibCompressed )
@@ -518,23 +518,23 @@ namespace Dalratra.Net
 		/// </summary>
 		public void KeepAlive()
 		{
-			if( isDisposed )
+			if( isLocked )
 				return;
 
 			// NOOP is sent only while the connection is idle, so it never interleaves with a
 			// running transfer.
 			if( connectionState==RemoteFileSystemState.Idle )
 			{
-				// isAborting is raised for the NOOP and always reset in the finally block, even if
+				// sendingKeepAlive is raised for the NOOP and always reset in the finally block, even if
 				// the command throws.
-				isAborting			= true;
+				sendingKeepAlive			= true;
 
 				try
 				{
-					SendCommand2("NOOP");
+					ExecuteCommand("NOOP");
 				}finally
 				{
-					isAborting		= false;
+					sendingKeepAlive		= false;
 				}
 			}
 		}
@@ -557,7 +557,7 @@ namespace Dalratra.Net
 		/// <param name="accountName">Account name.</param>
 		public void Authenticate(string userName, string password, string accountName)
 		{
-			WaitForLookup();
+			Lock();
 
 			// The credentials are stored before connecting, so EnsureConnected can use them.
 			authParameters = new object[] { userName, password, accountName };
@@ -579,22 +579,22 @@ namespace Dalratra.Net
 
 				FtpResponse response = null;
 
-				// The server banner is appended to the USER line; when it is null nothing is
+				// The user name suffix is appended to the USER line; when it is null nothing is
 				// appended.
-				SendCommand3("USER " + userName + serverBanner);
+				SendCommandLine("USER " + userName + userNameSuffix);
 
-				if( serverBanner==null )
-					response	= ReadResponse3(0);
+				if( userNameSuffix==null )
+					response	= ReadReply(0);
 				else
 				{
-					// When a banner was appended, replies that fail to parse are discarded and
+					// When a suffix was appended, replies that fail to parse are discarded and
 					// reading is retried until a valid reply arrives; any other FTP error still
 					// throws.
 					while( response==null )
 					{
 						try
 						{
-							response		= ReadResponse3(0);
+							response		= ReadReply(0);
 						}
 						catch(FtpException exception)
 						{
@@ -611,7 +611,7 @@ namespace Dalratra.Net
 				// before PASS is sent.
 				if( response.CodeClass==2 )
 				{
-					serverBanner		= "";
+					userNameSuffix		= "";
 					passwordSuffix		= "";
 
 					if( proxySettings.ProxyType!=FtpProxyType.User )
@@ -621,7 +621,7 @@ namespace Dalratra.Net
 						return;
 
 					SetState(RemoteFileSystemState.Authenticating);
-					response			= ReadResponse3(0);
+					response			= ReadReply(0);
 				}
 				else if( response.CodeClass!=3 )
 					throw new FtpException(response);
@@ -636,8 +636,8 @@ namespace Dalratra.Net
 				// length, so a 6 character password shows as "PASS ******".
 				string passwordForDisplay = "PASS ".PadRight(actualPassword.Length, '*');
 
-				SendCommandWithArgument(actualPassword, passwordForDisplay);
-				response				= ReadResponse3(0);
+				SendCommandLine(actualPassword, passwordForDisplay);
+				response				= ReadReply(0);
 
 				if( response.CodeClass==2 )
 				{
@@ -655,8 +655,8 @@ namespace Dalratra.Net
 					string account
 						= String.IsNullOrEmpty(accountName) ? "unknown" : accountName;
 
-					SendCommand3("ACCT " + account);
-					response			= ReadResponse3(0);
+					SendCommandLine("ACCT " + account);
+					response			= ReadReply(0);
 
 					if( response.CodeClass!=2 )
 						throw new FtpException(response);
@@ -665,11 +665,11 @@ namespace Dalratra.Net
 					throw new FtpException(response);
 
 				// Features, server type and UTF-8 are set up only after a full login, and the
-				// banner and password suffix are cleared so they are not sent again.
+				// user name and password suffixes are cleared so they are not sent again.
 				DetectFeatures();
 				DetectServerType();
 				ConfigureUtf8();
-				serverBanner			= "";
+				userNameSuffix			= "";
 				passwordSuffix			= "";
 			}
 			catch(Exception exception)
@@ -738,7 +738,7 @@ namespace Dalratra.Net
 		/// <returns>File size.</returns>
 		public long UploadFile(string localPath, string remotePath)
 		{
-			return DownloadFile2("STOR", remotePath, localPath, 0L, 0L, -1L, false).Length;
+			return UploadLocalFile("STOR", remotePath, localPath, 0L, 0L, -1L, false).Length;
 		}
 
 		/// <summary>
@@ -765,7 +765,7 @@ namespace Dalratra.Net
 		/// <returns>File size.</returns>
 		public long UploadFile(string localPath, string remotePath, long localOffset, long remoteOffset, long length)
 		{
-			return DownloadFile2("STOR", remotePath, localPath, remoteOffset, localOffset, length, false).Length;
+			return UploadLocalFile("STOR", remotePath, localPath, remoteOffset, localOffset, length, false).Length;
 		}
 
 		/// <summary>
@@ -802,7 +802,7 @@ namespace Dalratra.Net
 			FileSystemPath.ValidateLocalPath(localPath, "localPath");
 
 			// The local-file variant also uses STOU, with no remote path and the whole file.
-			TransferResult result = DownloadFile2("STOU", null, localPath, 0L, 0L, -1L, false);
+			TransferResult result = UploadLocalFile("STOU", null, localPath, 0L, 0L, -1L, false);
 			return FtpResponseParser.ParseStouPath(result.Response.InfoText);
 		}
 		#endregion
@@ -813,12 +813,12 @@ namespace Dalratra.Net
 		/// <returns>A <see cref="FtpResponse"/> object containing data read from control channel.</returns>
 		public FtpResponse ReadResponse()
 		{
-			WaitForLookup();
+			Lock();
 
 			try
 			{
 				EnsureConnected();
-				return ReadResponse3(0);
+				return ReadReply(0);
 			}
 			catch(Exception exception)
 			{
@@ -841,7 +841,7 @@ namespace Dalratra.Net
 			FileSystemPath.ValidateRemotePath(remotePath, "remotePath");
 
 			// RMD is sent without quoting the path, as with MDTM.
-			SendCommand2("RMD " + remotePath);
+			ExecuteCommand("RMD " + remotePath);
 		}
 
 		/// <summary>
@@ -854,17 +854,17 @@ namespace Dalratra.Net
 			FileSystemPath.ValidateRemotePath(fromPath, "fromPath");
 			FileSystemPath.ValidateRemotePath(toPath, "toPath");
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
 				EnsureConnected();
 				// Each step must get its expected reply class, 3xx after RNFR and 2xx after RNTO,
 				// or it throws and RNTO is never sent.
-				SendCommand3("RNFR " + fromPath);
-				ReadResponse3(3);
-				SendCommand3("RNTO " + toPath);
-				ReadResponse3(2);
+				SendCommandLine("RNFR " + fromPath);
+				ReadReply(3);
+				SendCommandLine("RNTO " + toPath);
+				ReadReply(2);
 			}
 			catch(Exception exception)
 			{
@@ -890,12 +890,12 @@ namespace Dalratra.Net
 			if( command.Length==0 )
 				throw new ArgumentException("Command cannot be empty.", "command");
 
-			WaitForLookup();
+			Lock();
 
 			try
 			{
 				EnsureConnected();
-				SendCommand3(command);
+				SendCommandLine(command);
 			}
 			catch(Exception exception)
 			{

@@ -89,7 +89,7 @@ internal partial class FtpControlChannel:IDisposable
 	/// <param name="factory">Factory that creates the socket, or null to use the session's proxy.</param>
 	/// <param name="host">Remote host to connect.</param>
 	/// <param name="port">Remote port to connect.</param>
-	public FtpControlChannel(FtpFileSystem ftp,SocketFactory factory,string host,int port)
+	public FtpControlChannel(FtpFileSystem ftp,FtpCommand factory,string host,int port)
 	{
 		DataSocket newSocket;
 		if(factory!=null)
@@ -433,7 +433,7 @@ internal partial class FtpControlChannel:IDisposable
 	/// Secures the control connection.
 	/// </summary>
 	/// <param name="settings">Security settings.</param>
-	public void EnableTls(TlsSettings settings)
+	public void EnableTls(ClientCertificate settings)
 	{
 		fileSystem.TraceMessage(TraceEventType.Verbose,LogCategory.Info,"Securing the connection...");
 		session=new ChannelSession(socket);

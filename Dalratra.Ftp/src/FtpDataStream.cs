@@ -292,7 +292,7 @@ internal abstract partial class FtpDataStream:Stream
 	/// <param name="factory">Factory that creates the data socket, or null to use the session's proxy.</param>
 	/// <param name="protection">Protection of the data channel.</param>
 	/// <returns>Whether the open data connection can be reused.</returns>
-	public bool TryOpenChannel(FtpTransferMode mode,SocketFactory factory,DataChannelMode protection)
+	public bool TryOpenChannel(FtpTransferMode mode,FtpCommand factory,DataChannelMode protection)
 	{
 		// A connection is reused only in block mode, and only with the same mode and channel
 		// settings. In stream mode the end of the data is marked by closing the connection, so it
@@ -335,7 +335,7 @@ internal abstract partial class FtpDataStream:Stream
 	/// <param name="previousSessionInfo">Security information of the previous secured data connection.</param>
 	/// <param name="options">Options.</param>
 	/// <param name="state">Transfer state.</param>
-	public void SecureDataChannel(TlsSettings settings,string previousSessionInfo,ListingOptions options,TransferState state)
+	public void SecureDataChannel(ClientCertificate settings,string previousSessionInfo,ListingOptions options,TransferState state)
 	{
 		secureChannel=new ChannelSession(dataSocket);
 		secureChannel.Settings=settings;
@@ -343,7 +343,7 @@ internal abstract partial class FtpDataStream:Stream
 		switch(fileSystem.ServerType)
 		{
 			case ServerType.Servu:
-				TlsSettings servuSettings=secureChannel.Settings;
+				ClientCertificate servuSettings=secureChannel.Settings;
 				// For Serv-U the session is not resumed on the data connection.
 				servuSettings.Flags=servuSettings.Flags|ChannelFlags.NoSessionReuse;
 				break;
@@ -351,7 +351,7 @@ internal abstract partial class FtpDataStream:Stream
 				// The full-duplex flag is applied to vsftpd only when ServerVersion is 20 or lower.
 				if(fileSystem.ServerVersion<=20)
 				{
-					TlsSettings vsFtpdSettings=secureChannel.Settings;
+					ClientCertificate vsFtpdSettings=secureChannel.Settings;
 					vsFtpdSettings.Flags=vsFtpdSettings.Flags|ChannelFlags.UseFullDuplexConnection;
 				}
 				break;

@@ -140,7 +140,7 @@ internal class PacketWriter : MemoryStream
 /// Base of every SFTP packet: requests override WriteTo, replies parse themselves in their
 /// constructors. The static writers emit the wire types in big-endian order.
 /// </summary>
-internal abstract class SftpPacket
+internal abstract class ResponsePacket
 {
 	public virtual void WriteTo(PacketWriter data)
 	{

@@ -5,7 +5,7 @@ using Dalratra.Net;
 /// <summary>
 /// SSH_FXP_INIT: the highest protocol version the client speaks; it carries no request id.
 /// </summary>
-internal class InitRequest : SftpPacket
+internal class InitRequest : ResponsePacket
 {
 	readonly int m_Version;
 
@@ -21,15 +21,15 @@ internal class InitRequest : SftpPacket
 
 	public override void WriteTo(PacketWriter data)
 	{
-		SftpPacket.Write(data, (byte)SftpPacketType.SSH_FXP_INIT);
-		SftpPacket.Write(data, (uint)this.m_Version);
+		ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_INIT);
+		ResponsePacket.Write(data, (uint)this.m_Version);
 	}
 }
 
 /// <summary>
 /// Requests made of a type, an id and one path: OPENDIR, READLINK, REALPATH and REMOVE.
 /// </summary>
-internal class PathRequest : SftpPacket
+internal class PathRequest : ResponsePacket
 {
 	readonly SftpPacketType m_Type;
 	readonly uint m_ID;
@@ -49,9 +49,9 @@ internal class PathRequest : SftpPacket
 
 	public override void WriteTo(PacketWriter data)
 	{
-		SftpPacket.Write(data, (byte)this.m_Type);
-		SftpPacket.Write(data, this.m_ID);
-		SftpPacket.Write(data, this.m_Path);
+		ResponsePacket.Write(data, (byte)this.m_Type);
+		ResponsePacket.Write(data, this.m_ID);
+		ResponsePacket.Write(data, this.m_Path);
 	}
 }
 
@@ -81,7 +81,7 @@ internal class RemoveFileRequest : PathRequest
 /// <summary>
 /// Requests made of a type, an id and one handle: CLOSE and READDIR.
 /// </summary>
-internal class HandleRequest : SftpPacket
+internal class HandleRequest : ResponsePacket
 {
 	readonly SftpPacketType m_Type;
 	readonly uint m_ID;
@@ -97,14 +97,14 @@ internal class HandleRequest : SftpPacket
 	public override string ToString()
 	{
 		return string.Format(CultureInfo.InvariantCulture, "{0}, Handle:0x{1}, Id:{2}",
-			this.m_Type, SftpPacket.ToHexString(this.m_Handle), this.m_ID);
+			this.m_Type, ResponsePacket.ToHexString(this.m_Handle), this.m_ID);
 	}
 
 	public override void WriteTo(PacketWriter data)
 	{
-		SftpPacket.Write(data, (byte)this.m_Type);
-		SftpPacket.Write(data, this.m_ID);
-		SftpPacket.Write(data, this.m_Handle, false);
+		ResponsePacket.Write(data, (byte)this.m_Type);
+		ResponsePacket.Write(data, this.m_ID);
+		ResponsePacket.Write(data, this.m_Handle, false);
 	}
 }
 
@@ -135,7 +135,7 @@ internal class FStatRequest : HandleRequest
 		base.WriteTo(data);
 		if (this.m_Version >= 4)
 		{
-			SftpPacket.Write(data, (uint)SftpAttributeFlags.Supported4);
+			ResponsePacket.Write(data, (uint)SftpAttributeFlags.Supported4);
 		}
 	}
 }
@@ -162,8 +162,8 @@ internal class ReadRequest : HandleRequest
 	public override void WriteTo(PacketWriter data)
 	{
 		base.WriteTo(data);
-		SftpPacket.Write(data, this.m_Offset);
-		SftpPacket.Write(data, (uint)this.m_Length);
+		ResponsePacket.Write(data, this.m_Offset);
+		ResponsePacket.Write(data, (uint)this.m_Length);
 	}
 }
 
@@ -189,7 +189,7 @@ internal class OpenRequest : PathRequest
 	public override void WriteTo(PacketWriter data)
 	{
 		base.WriteTo(data);
-		SftpPacket.Write(data, (uint)this.m_Flags);
+		ResponsePacket.Write(data, (uint)this.m_Flags);
 		new SftpFileAttributes().Serialize(data, this.m_Version);
 	}
 }

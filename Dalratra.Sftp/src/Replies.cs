@@ -6,7 +6,7 @@ using Dalratra.Net;
 /// <summary>
 /// SSH_FXP_STATUS: request id, status code, then (from version 3) a message and a language tag.
 /// </summary>
-internal class StatusReply : SftpPacket
+internal class StatusReply : ResponsePacket
 {
 	readonly uint m_ID;
 	readonly uint m_Status;
@@ -44,7 +44,7 @@ internal class StatusReply : SftpPacket
 /// <summary>
 /// SSH_FXP_HANDLE: request id and the handle string.
 /// </summary>
-internal class HandleReply : SftpPacket
+internal class HandleReply : ResponsePacket
 {
 	readonly uint m_ID;
 	readonly byte[] m_Handle;
@@ -64,14 +64,14 @@ internal class HandleReply : SftpPacket
 	public override string ToString()
 	{
 		return string.Format(CultureInfo.InvariantCulture,
-			"SSH_FXP_HANDLE, Handle:0x{0}, Id:{1}", SftpPacket.ToHexString(this.m_Handle), this.m_ID);
+			"SSH_FXP_HANDLE, Handle:0x{0}, Id:{1}", ResponsePacket.ToHexString(this.m_Handle), this.m_ID);
 	}
 }
 
 /// <summary>
 /// SSH_FXP_DATA: request id and the bytes read.
 /// </summary>
-internal class DataReply : SftpPacket
+internal class DataReply : ResponsePacket
 {
 	readonly uint m_ID;
 	readonly byte[] m_Data;
@@ -99,7 +99,7 @@ internal class DataReply : SftpPacket
 /// SSH_FXP_NAME: request id, a count, then that many entries (name, long name below version 4,
 /// attributes). Entries get full paths under the directory they were listed from.
 /// </summary>
-internal class NameReply : SftpPacket
+internal class NameReply : ResponsePacket
 {
 	readonly uint m_ID;
 	readonly SftpFileInfo[] m_Names;
@@ -137,7 +137,7 @@ internal class NameReply : SftpPacket
 /// <summary>
 /// SSH_FXP_ATTRS: request id and the attributes, encoded for the negotiated version.
 /// </summary>
-internal class AttributesReply : SftpPacket
+internal class AttributesReply : ResponsePacket
 {
 	readonly uint m_ID;
 	readonly SftpFileAttributes m_Attributes;

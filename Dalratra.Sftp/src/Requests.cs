@@ -4,15 +4,15 @@ using Dalratra.Net;
 using System.Globalization;
 
 /// <summary>
-/// Writes a rename request: the old path followed by the new one.
+/// Despite the class name, this writes a rename request: the old path followed by the new one.
 /// </summary>
-internal class RenameRequest : SftpPacket
+internal class RemoveRequest : ResponsePacket
 {
 	readonly string m_Destination;
 	readonly string m_Path;
 	readonly uint m_ID;
 
-	public RenameRequest(uint id,
+	public RemoveRequest(uint id,
 		string path, string dest)
 	{
 		this.m_ID = id;
@@ -36,14 +36,14 @@ internal class RenameRequest : SftpPacket
 	/// </summary>
 	public override void WriteTo(PacketWriter data)
 	{
-		SftpPacket.Write(data, (byte)SftpPacketType.SSH_FXP_RENAME);
-		SftpPacket.Write(data, this.m_ID);
-		SftpPacket.Write(data, this.m_Path);
-		SftpPacket.Write(data, this.m_Destination);
+		ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_RENAME);
+		ResponsePacket.Write(data, this.m_ID);
+		ResponsePacket.Write(data, this.m_Path);
+		ResponsePacket.Write(data, this.m_Destination);
 	}
 }
 
-internal class RmDirRequest : SftpPacket
+internal class RmDirRequest : ResponsePacket
 {
 	readonly string m_Path;
 	readonly uint m_ID;
@@ -68,9 +68,9 @@ internal class RmDirRequest : SftpPacket
 	/// </summary>
 	public override void WriteTo(PacketWriter data)
 	{
-		SftpPacket.Write(data, (byte)SftpPacketType.SSH_FXP_RMDIR);
-		SftpPacket.Write(data, this.m_ID);
-		SftpPacket.Write(data, this.m_Path);
+		ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_RMDIR);
+		ResponsePacket.Write(data, this.m_ID);
+		ResponsePacket.Write(data, this.m_Path);
 	}
 }
 
@@ -78,7 +78,7 @@ internal class RmDirRequest : SftpPacket
 /// Attribute encoding depends on the negotiated protocol version, so the version is kept with the
 /// request.
 /// </summary>
-internal class SetStatRequest : SftpPacket
+internal class SetStatRequest : ResponsePacket
 {
 	readonly SftpFileAttributes m_Attributes;
 	readonly string m_Path;
@@ -105,9 +105,9 @@ internal class SetStatRequest : SftpPacket
 
 	public override void WriteTo(PacketWriter data)
 	{
-		SftpPacket.Write(data, (byte)SftpPacketType.SSH_FXP_SETSTAT);
-		SftpPacket.Write(data, this.m_ID);
-		SftpPacket.Write(data, this.m_Path);
+		ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_SETSTAT);
+		ResponsePacket.Write(data, this.m_ID);
+		ResponsePacket.Write(data, this.m_Path);
 		// The attributes follow the path directly, so they must be serialized in the same version
 		// the server agreed to.
 		this.m_Attributes.Serialize(data, this.m_Version);
@@ -118,7 +118,7 @@ internal class SetStatRequest : SftpPacket
 /// One class covers both stat requests: following links sends Stat, otherwise LStat. The version
 /// argument is accepted but not stored.
 /// </summary>
-internal class StatRequest : SftpPacket
+internal class StatRequest : ResponsePacket
 {
 	readonly bool m_FollowLinks;
 	readonly string m_Path;
@@ -157,14 +157,14 @@ internal class StatRequest : SftpPacket
 	{
 		if (this.m_FollowLinks)
 		{
-			SftpPacket.Write(data, (byte)SftpPacketType.SSH_FXP_STAT);
+			ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_STAT);
 		}
 		else
 		{
-			SftpPacket.Write(data, (byte)SftpPacketType.SSH_FXP_LSTAT);
+			ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_LSTAT);
 		}
-		SftpPacket.Write(data, this.m_ID);
-		SftpPacket.Write(data, this.m_Path);
+		ResponsePacket.Write(data, this.m_ID);
+		ResponsePacket.Write(data, this.m_Path);
 	}
 }
 
@@ -172,7 +172,7 @@ internal class StatRequest : SftpPacket
 /// Parses the server's version reply: a version number, then name/value string pairs until the
 /// buffer is exhausted.
 /// </summary>
-internal class VersionResponse : SftpPacket
+internal class VersionResponse : ResponsePacket
 {
 	readonly int m_Version;
 	readonly System.Collections.Hashtable m_Extensions = new System.Collections.Hashtable();
@@ -238,7 +238,7 @@ internal class VersionResponse : SftpPacket
 /// Holds a slice of the caller's buffer rather than a copy, so the buffer must stay unchanged until
 /// the packet is written.
 /// </summary>
-internal class WriteRequest : SftpPacket
+internal class WriteRequest : ResponsePacket
 {
 	readonly byte[] m_Data;
 	readonly int m_DataCount;
@@ -263,7 +263,7 @@ internal class WriteRequest : SftpPacket
 		return string.Format(
 			CultureInfo.InvariantCulture,
 			"SSH_FXP_WRITE, Handle:0x{0}, Offset:{1}, Count:{2} byte{3}, Id:{4}",
-			SftpPacket.ToHexString(this.m_Handle),
+			ResponsePacket.ToHexString(this.m_Handle),
 			this.m_Offset,
 			this.m_DataCount,
 			this.m_DataCount == 1 ? "" : "s",
@@ -272,14 +272,14 @@ internal class WriteRequest : SftpPacket
 
 	public override void WriteTo(PacketWriter data)
 	{
-		SftpPacket.Write(data, (byte)SftpPacketType.SSH_FXP_WRITE);
-		SftpPacket.Write(data, this.m_ID);
+		ResponsePacket.Write(data, (byte)SftpPacketType.SSH_FXP_WRITE);
+		ResponsePacket.Write(data, this.m_ID);
 		// The false flag is passed for both the handle and the data; together they make up the
 		// rest of the write request.
-		SftpPacket.Write(data, this.m_Handle, false);
-		SftpPacket.Write(data, this.m_Offset);
+		ResponsePacket.Write(data, this.m_Handle, false);
+		ResponsePacket.Write(data, this.m_Offset);
 		// Only length bytes starting at index are sent; for example, index 4 and length 10 send
 		// bytes 4 through 13.
-		SftpPacket.Write(data, this.m_Data, this.m_DataOffset, this.m_DataCount, false);
+		ResponsePacket.Write(data, this.m_Data, this.m_DataOffset, this.m_DataCount, false);
 	}
 }

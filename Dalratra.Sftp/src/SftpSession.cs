@@ -60,7 +60,7 @@ internal partial class SftpSession
     {
         uint id = GetNewRequestId();
         var closeRequest = new CloseRequest(id, handle.GetValue());
-        SftpPacket replyResult;
+        ResponsePacket replyResult;
         try
         {
             replyResult = SendRequest(closeRequest, id, null);
@@ -89,7 +89,7 @@ internal partial class SftpSession
         var initRequest = new InitRequest(_maxSupportedVersion);
         SendPacket(initRequest);
 
-        SftpPacket initPacket;
+        ResponsePacket initPacket;
         GetPacket(out initPacket, null);
         _fileSystem.Trace(initRequest.GetType(), initPacket);
 
@@ -179,7 +179,7 @@ internal partial class SftpSession
         return dataReply.Data;
     }
 
-    public SftpPacket SendRequest(SftpPacket request, uint requestId, string fileName)
+    public ResponsePacket SendRequest(ResponsePacket request, uint requestId, string fileName)
     {
         PostRequest(request, requestId);
         var replyResult = ReceiveResponse(requestId, fileName);
@@ -387,7 +387,7 @@ internal partial class SftpSession
     /// type byte. Returns the request id taken from the bytes after the type; a version reply
     /// carries no id, so 0 is returned for it.
     /// </summary>
-    private uint GetPacket(out SftpPacket packet, string fileName)
+    private uint GetPacket(out ResponsePacket packet, string fileName)
     {
         ReceiveData(4);
         uint length = ParseUInt32(_inputBuffer, 0);
@@ -464,7 +464,7 @@ internal partial class SftpSession
     /// are parked in the table under their own id. Their owners collect them later, which lets
     /// several reads and writes overlap.
     /// </summary>
-    private SftpPacket ReceiveResponse(uint requestId, string fileName)
+    private ResponsePacket ReceiveResponse(uint requestId, string fileName)
     {
         // TickCount can wrap, but the subtraction in int arithmetic still gives the elapsed
         // milliseconds across one wrap.
@@ -475,10 +475,10 @@ internal partial class SftpSession
             // two readers.
             lock (_receiveLock)
             {
-                SftpPacket reply;
+                ResponsePacket reply;
                 lock (_outstandingRequests.SyncRoot)
                 {
-                    reply = _outstandingRequests[requestId] as SftpPacket;
+                    reply = _outstandingRequests[requestId] as ResponsePacket;
                 }
 
                 // The reply may already have been parked by another thread's receive loop.
@@ -537,7 +537,7 @@ internal partial class SftpSession
     public void Rename(string oldPath, string newPath)
     {
         uint nextId = GetNewRequestId();
-        var renameRequest = new RenameRequest(nextId, oldPath, newPath);
+        var renameRequest = new RemoveRequest(nextId, oldPath, newPath);
         CheckResult(SendRequest(renameRequest, nextId, null), null);
     }
 
@@ -553,7 +553,7 @@ internal partial class SftpSession
     /// big-endian body length. The output lock keeps concurrent senders from interleaving frames on
     /// the channel.
     /// </summary>
-    private void SendPacket(SftpPacket outRequest)
+    private void SendPacket(ResponsePacket outRequest)
     {
         lock (_outputLock)
         {
@@ -589,7 +589,7 @@ internal partial class SftpSession
     /// recognised and parked instead of rejected. If the send fails, the entry is removed so it
     /// does not linger.
     /// </summary>
-    private void PostRequest(SftpPacket outRequest, uint requestId)
+    private void PostRequest(ResponsePacket outRequest, uint requestId)
     {
         lock (_outstandingRequests.SyncRoot)
         {
@@ -681,7 +681,7 @@ internal partial class SftpSession
     /// Passes when the reply has the expected type. With type null, only an OK status passes. A
     /// non-OK status throws that status. Any other mismatch is reported as an unexpected reply.
     /// </summary>
-    private static void CheckResult(SftpPacket requestPacket, Type type)
+    private static void CheckResult(ResponsePacket requestPacket, Type type)
     {
         if (requestPacket.GetType() == type)
         {

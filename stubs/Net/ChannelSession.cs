@@ -72,7 +72,7 @@ internal class ChannelSession:DataSocket
 	}
 
 	/// <summary>TLS settings: names, certificate decision, client certificate, flags.</summary>
-	public TlsSettings Settings{get;set;}
+	public ClientCertificate Settings{get;set;}
 
 	/// <summary>
 	/// Told, with the name the server is checked against, when the server asks for a client
@@ -80,7 +80,7 @@ internal class ChannelSession:DataSocket
 	/// </summary>
 	public Action<string> CertificateRequested{get;set;}
 
-	public TlsSettings GetSettings()
+	public ClientCertificate GetSettings()
 	{
 		return Settings;
 	}
@@ -110,7 +110,7 @@ internal class ChannelSession:DataSocket
 	public void Authenticate()
 	{
 		if(Settings==null)
-			Settings=new TlsSettings();
+			Settings=new ClientCertificate();
 		string host=Settings.GetCheckedName();
 		if(string.IsNullOrEmpty(host))
 		{

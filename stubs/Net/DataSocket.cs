@@ -28,8 +28,8 @@ internal class DataSocket
 	/// <summary>The socket; null until connecting or listening, and after an accept through a proxy.</summary>
 	protected Socket socket;
 	/// <summary>The proxy, or null for direct connections.</summary>
-	private readonly SocketFactory proxy;
-	private readonly PortRange portRange;
+	private readonly FtpCommand proxy;
+	private readonly ConnectRequest portRange;
 	/// <summary>The far end of a connection made through a proxy.</summary>
 	private EndPoint target;
 	private ConnectionState state=ConnectionState.Idle;
@@ -37,7 +37,7 @@ internal class DataSocket
 	/// <summary>
 	/// A socket, not yet connected, for the given socket factory's proxy and port range.
 	/// </summary>
-	internal DataSocket(SocketFactory factory)
+	internal DataSocket(FtpCommand factory)
 	{
 		if(factory.proxyType!=ProxyType.None)
 			proxy=factory;
@@ -213,7 +213,7 @@ internal class DataSocket
 		{
 			IPAddress local=((IPEndPoint)controlSocket.LocalEndPoint).Address;
 			socket=new Socket(local.AddressFamily,SocketType.Stream,ProtocolType.Tcp);
-			PortRange.Bind(portRange,socket,local);
+			ConnectRequest.Bind(portRange,socket,local);
 			socket.Listen(1);
 			return socket.LocalEndPoint;
 		}
@@ -266,7 +266,7 @@ internal class DataSocket
 	/// <summary>
 	/// Connects to the first address that answers.
 	/// </summary>
-	private void ConnectDirect(IPAddress[] addresses,int port,PortRange range)
+	private void ConnectDirect(IPAddress[] addresses,int port,ConnectRequest range)
 	{
 		SocketException last=null;
 		foreach(IPAddress address in addresses)
@@ -274,8 +274,8 @@ internal class DataSocket
 			socket=new Socket(address.AddressFamily,SocketType.Stream,ProtocolType.Tcp);
 			try
 			{
-				if(range!=null && range!=PortRange.Empty)
-					PortRange.Bind(range,socket,address.AddressFamily==AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any);
+				if(range!=null && range!=ConnectRequest.Empty)
+					ConnectRequest.Bind(range,socket,address.AddressFamily==AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any);
 				socket.Connect(address,port);
 				return;
 			}

@@ -19,7 +19,7 @@ internal static class ProxyProtocol
 	/// connection from host) and reads its (first) reply.
 	/// </summary>
 	/// <returns>The address the proxy reports: for BIND, where it listens; may be null.</returns>
-	internal static IPEndPoint Request(Socket socket,SocketFactory proxy,string host,int port,bool bind)
+	internal static IPEndPoint Request(Socket socket,FtpCommand proxy,string host,int port,bool bind)
 	{
 		switch(proxy.proxyType)
 		{
@@ -44,24 +44,24 @@ internal static class ProxyProtocol
 	/// <summary>
 	/// Reads the second reply of a SOCKS BIND, which comes when the remote host has connected.
 	/// </summary>
-	internal static IPEndPoint BindReply(Socket socket,SocketFactory proxy)
+	internal static IPEndPoint BindReply(Socket socket,FtpCommand proxy)
 	{
 		if(proxy.proxyType==ProxyType.Socks5)
 			return Socks5Reply(socket);
 		return Socks4Reply(socket);
 	}
 
-	private static string UserName(SocketFactory proxy)
+	private static string UserName(FtpCommand proxy)
 	{
 		return proxy.credential==null ? "" : proxy.credential.UserName ?? "";
 	}
 
-	private static string Password(SocketFactory proxy)
+	private static string Password(FtpCommand proxy)
 	{
 		return proxy.credential==null ? "" : proxy.credential.Password ?? "";
 	}
 
-	private static void Socks4Request(Socket socket,SocketFactory proxy,string host,int port,bool bind)
+	private static void Socks4Request(Socket socket,FtpCommand proxy,string host,int port,bool bind)
 	{
 		MemoryStream request=new MemoryStream();
 		request.WriteByte(4);
@@ -97,7 +97,7 @@ internal static class ProxyProtocol
 		return new IPEndPoint(new IPAddress(address),reply[2]<<8|reply[3]);
 	}
 
-	private static void Socks5Greeting(Socket socket,SocketFactory proxy)
+	private static void Socks5Greeting(Socket socket,FtpCommand proxy)
 	{
 		string user=UserName(proxy);
 		bool withPassword=user.Length>0;
@@ -177,7 +177,7 @@ internal static class ProxyProtocol
 		return address==null ? null : new IPEndPoint(address,port[0]<<8|port[1]);
 	}
 
-	private static void HttpConnect(Socket socket,SocketFactory proxy,string host,int port)
+	private static void HttpConnect(Socket socket,FtpCommand proxy,string host,int port)
 	{
 		IPAddress address;
 		string target=(IPAddress.TryParse(host,out address) && address.AddressFamily==AddressFamily.InterNetworkV6 ? "["+host+"]" : host)+":"+port;

@@ -29,7 +29,7 @@ namespace Dalratra.Net
 	/// <summary>
 	/// Proxy settings of an SSH connection; the SSH part (Connect) is in stubs/Ssh.
 	/// </summary>
-	public partial class ProxySettings:SocketFactory
+	public partial class ProxySettings:FtpCommand
 	{
 		internal ProxySettings()
 		{
@@ -72,7 +72,7 @@ namespace Dalratra.Net
 		/// <summary>
 		/// Sets the local port range of the sockets this proxy makes.
 		/// </summary>
-		internal void SetPortRange(PortRange range)
+		internal void SetPortRange(ConnectRequest range)
 		{
 			portRange=range;
 		}

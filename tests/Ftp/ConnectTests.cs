@@ -103,7 +103,7 @@ namespace Dalratra.Tests.Ftp
 			int told = 0;
 			channel.ConfigureSecurity(ProtectionLevel.Private, delegate(object s, ContextualTransferBlock b) { told++; });
 			// vsftpd asks for a client certificate in the handshake (ssl_request_cert).
-			TlsSettings certificate = new TlsSettings();
+			ClientCertificate certificate = new ClientCertificate();
 			certificate.SetListener(new CertificateReceivedProxy(Ftp, delegate(object s, CertificateReceivedEventArgs e) { e.Accept = true; }));
 			typeof(FtpFileSystem).GetMethod("NegotiateSecurity", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Ftp, new object[] { certificate, AccessFlags.ReadWrite });
 			Assert.True(Ftp.IsConnectionSecured);

@@ -61,7 +61,7 @@ namespace Dalratra.Net
 		/// This records the socket factory under the lock and does not itself read anything from
 		/// the server.
 		/// </summary>
-		internal void SetSocketFactory(SocketFactory factory)
+		internal void SetSocketFactory(FtpCommand factory)
 		{
 			Lock();
 			socketFactory = factory;

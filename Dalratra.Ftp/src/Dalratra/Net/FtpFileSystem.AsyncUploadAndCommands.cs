@@ -45,7 +45,7 @@ namespace Dalratra.Net {
                             // activeOperation is set before Execute runs. Any caller that takes
                             // the lock from here on sees an operation in progress, even while
                             // Execute is still working.
-                            activeOperation = new FtpAsyncCall(this, executeMethod, asyncCallback, stateObject, args);
+                            activeOperation = new ControlConnection(this, executeMethod, asyncCallback, stateObject, args);
                             // Execute runs while syncLock is held. Other Begin callers stay
                             // blocked on the lock for as long as it takes, not just until the slot
                             // is claimed.
@@ -82,7 +82,7 @@ namespace Dalratra.Net {
         /// operation does not block later operations.
         /// </summary>
         private Object EndInvokeOperationCore(IAsyncResult asyncResult, MethodBase method, bool disposeAsyncOperation) {
-            FtpAsyncCall operation;
+            ControlConnection operation;
             MethodInfo mi;
             Object result;
             FtpException ex;
@@ -90,7 +90,7 @@ namespace Dalratra.Net {
 
             // A null asyncResult, or one of another type, gives a null operation here. It is
             // reported below as ArgumentException, not ArgumentNullException.
-            operation = asyncResult as FtpAsyncCall;
+            operation = asyncResult as ControlConnection;
             // A MethodBase that is not a MethodInfo, such as a constructor, is rejected by the
             // same check.
             mi = method as MethodInfo;
@@ -160,7 +160,7 @@ namespace Dalratra.Net {
 
             // The arguments are passed positionally as remotePath, origin, offset. Their order and
             // types must match the parameters of the method that GetUploadStream refers to,
-            // because FtpAsyncCall invokes it with this array.
+            // because ControlConnection invokes it with this array.
             return BeginInvokeOperation(callback, state, FtpMethodCache.GetUploadStream, remotePath, origin, offset);
         }
 

@@ -24,7 +24,7 @@ namespace Dalratra.Net
 		internal String ConnectCore(
 			String serverName,
 			Int32 serverPort,
-			TlsSettings settings,
+			ClientCertificate settings,
 			SecurityMode securityMode
 			)
 		{
@@ -154,7 +154,7 @@ namespace Dalratra.Net
 					{
 						if (settings == null)
 						{
-							settings = new TlsSettings();
+							settings = new ClientCertificate();
 						}
 						else
 						{

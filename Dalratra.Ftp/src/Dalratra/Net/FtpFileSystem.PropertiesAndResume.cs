@@ -105,14 +105,14 @@ namespace Dalratra.Net
 		{
 			this.Lock();
 			// Passing -1 for both bounds clears the range; any other pair, including one -1,
-			// builds a new PortRange.
+			// builds a new ConnectRequest.
 			if (min == -1 && max == -1)
 			{
-				this.portRange = PortRange.Empty;
+				this.portRange = ConnectRequest.Empty;
 			}
 			else
 			{
-				this.portRange = new PortRange(min, max);
+				this.portRange = new ConnectRequest(min, max);
 			}
 			this.Unlock();
 		}

@@ -212,11 +212,11 @@ namespace Dalratra.Net
             this.OnStateChanged(new RemoteFileSystemStateChangedEventArgs(oldState, state));
         }
 
-        void NegotiateSecurity(TlsSettings settings, AccessFlags mode)
+        void NegotiateSecurity(ClientCertificate settings, AccessFlags mode)
         {
             FtpResponse response = null;
             if (settings == null)
-                settings = new TlsSettings();
+                settings = new ClientCertificate();
             else
                 settings = settings.Clone();
             // Only the read and write bits are kept. Write alone selects AUTH SSL; any other value

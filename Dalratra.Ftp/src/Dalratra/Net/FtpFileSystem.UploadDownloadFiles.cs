@@ -34,7 +34,7 @@ namespace Dalratra.Net {
         private int currentTransferType;
         private string passwordSuffix;
         private string userNameSuffix;
-        private FtpAsyncCall activeOperation;
+        private ControlConnection activeOperation;
         private CommandProbeState dataChannelType;
         private DataChannelMode pretSupport;
         private CommandProbeState dataStream;
@@ -45,7 +45,7 @@ namespace Dalratra.Net {
         private ThrottledStream throttledStream;
         private FtpTransferType transferType;
         private string featureList;
-        private SocketFactory socketFactory;
+        private FtpCommand socketFactory;
         private bool featuresDetected;
         private int instanceId;
         internal bool LockHeldByCaller;
@@ -60,7 +60,7 @@ namespace Dalratra.Net {
         private static int activeInstances;
         private int pendingNoOps;
         private int lastKeepAliveTick;
-        private TlsSettings tlsSettings;
+        private ClientCertificate tlsSettings;
         private bool connectionSecured;
         private DataChannelMode dataProtection;
         private SecurityMode securityMode;

@@ -22,7 +22,7 @@ namespace Dalratra.Net
         private int abortTimeout = 3000;
         private byte[] downloadBuffer = new byte[65536];
         private byte[] uploadBuffer = new byte[65536];
-        internal PortRange portRange = PortRange.Default;
+        internal ConnectRequest portRange = ConnectRequest.Default;
         private FtpTransferMode requestedTransferMode = FtpTransferMode.Stream;
         private ListingFacts requiredFeatures = ListingFacts.All;
         private Encoding textEncoding = Encoding.Default;
@@ -316,7 +316,7 @@ namespace Dalratra.Net
                     // is still encrypted, so that file transfers stay protected afterwards.
                     NegotiateDataSecurity(preferSecureData);
 
-                    TlsSettings settings = session.GetSettings();
+                    ClientCertificate settings = session.GetSettings();
                     settings.SetFlags(settings.GetFlags() | ChannelFlags.ClearingChannel);
 
                     // Some servers close the connection without the TLS close-notify exchange; the
@@ -396,7 +396,7 @@ namespace Dalratra.Net
         {
             // New TLS settings are built for every connection, with the certificate events
             // of this instance wired to it and the server name set for validation.
-            TlsSettings settings = new TlsSettings();
+            ClientCertificate settings = new ClientCertificate();
             settings.SetRequestSink(new CertificateRequestProxy(this, new CertificateRequiredEventHandler(OnCertificateRequired)));
             settings.SetListener(new CertificateReceivedProxy(this, new CertificateReceivedEventHandler(OnCertificateReceived)));
             settings.SetServerName(serverName);

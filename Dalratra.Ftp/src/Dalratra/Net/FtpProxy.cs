@@ -112,7 +112,7 @@ namespace Dalratra.Net
 			return proxy;
 		}
 
-		internal DataSocket Connect(PortRange portRange)
+		internal DataSocket Connect(ConnectRequest portRange)
 		{
 			// FtpProxyType values without a case here (Site, User, Open) stay ProxyType.None.
 			Dalratra.Net.ProxyType type = Dalratra.Net.ProxyType.None;
@@ -157,7 +157,7 @@ namespace Dalratra.Net
 
 			WebProxyEx internalProxy = new WebProxyEx(type, authMethod, host, port, new NetworkCredential(username, password, domain));
 			internalProxy.SetPortRange(portRange);
-			SocketFactory command = internalProxy;
+			FtpCommand command = internalProxy;
 			return command.Connect();
 		}
 

@@ -24,13 +24,13 @@ namespace Dalratra.Net
                 return new FtpWebRequest(uri);
             }
         }
-        private FtpAsyncCall pendingOperation;
+        private ControlConnection pendingOperation;
         private System.Net.IWebProxy proxy = new FtpProxy();
         private string contentType;
         private System.Net.NetworkCredential credentials;
         private FtpFileSystem fileSystem;
         private System.Net.WebHeaderCollection headers;
-        private readonly TlsSettings tlsSettings = new TlsSettings();
+        private readonly ClientCertificate tlsSettings = new ClientCertificate();
         private TransferDirection direction;
         private SecurityMode security;
         private int timeout;
@@ -127,7 +127,7 @@ namespace Dalratra.Net
                     throw new System.Net.ProtocolViolationException("Cannot send data with this verb-type.");
                 // The lock stays held while Begin starts, so no other caller sees pendingOperation
                 // before it is fully set up.
-                pendingOperation = new FtpAsyncCall(this, FtpMethodCache.WebRequestGetRequestStream,
+                pendingOperation = new ControlConnection(this, FtpMethodCache.WebRequestGetRequestStream,
                     callback, state, new object[0]);
                 pendingOperation.Begin();
                 return pendingOperation;
@@ -139,7 +139,7 @@ namespace Dalratra.Net
             {
                 if (pendingOperation != null || fileSystem != null)
                     throw new InvalidOperationException("Previous operation has not finished yet.");
-                pendingOperation = new FtpAsyncCall(this, FtpMethodCache.WebRequestGetResponse,
+                pendingOperation = new ControlConnection(this, FtpMethodCache.WebRequestGetResponse,
                     callback, state, new object[0]);
                 pendingOperation.Begin();
                 return pendingOperation;
@@ -315,7 +315,7 @@ namespace Dalratra.Net
         {
             object objectResult;
             Exception exceptionResult;
-            var ar = asyncResult as FtpAsyncCall;
+            var ar = asyncResult as ControlConnection;
             // Rejects results from another request, or a second End call after pendingOperation
             // has been cleared.
             if (ar == null || ar != pendingOperation)
@@ -351,7 +351,7 @@ namespace Dalratra.Net
         {
             object objectResult;
             Exception exceptionResult;
-            var ar = asyncResult as FtpAsyncCall;
+            var ar = asyncResult as ControlConnection;
             if (ar == null || ar != pendingOperation)
             {
                 throw new ArgumentException(string.Format(

@@ -150,25 +150,25 @@ namespace Dalratra.Net
 			if (version < 4)
 			{
 				if (hasAccess || hasModify) outFlags |= (uint)SftpAttributeFlags.SSH_FILEXFER_ATTR_ACMODTIME;
-				SftpPacket.Write(writer, outFlags);
-				if (hasSize) SftpPacket.Write(writer, this.size);
-				if (hasPermissions) SftpPacket.Write(writer, this.permissions);
+				ResponsePacket.Write(writer, outFlags);
+				if (hasSize) ResponsePacket.Write(writer, this.size);
+				if (hasPermissions) ResponsePacket.Write(writer, this.permissions);
 				if (hasAccess || hasModify)
 				{
-					SftpPacket.Write(writer, (uint)(hasAccess ? this.accessTime : this.modifyTime));
-					SftpPacket.Write(writer, (uint)(hasModify ? this.modifyTime : this.accessTime));
+					ResponsePacket.Write(writer, (uint)(hasAccess ? this.accessTime : this.modifyTime));
+					ResponsePacket.Write(writer, (uint)(hasModify ? this.modifyTime : this.accessTime));
 				}
 			}
 			else
 			{
 				if (hasAccess) outFlags |= (uint)SftpAttributeFlags.SSH_FILEXFER_ATTR_ACCESSTIME;
 				if (hasModify) outFlags |= (uint)SftpAttributeFlags.SSH_FILEXFER_ATTR_MODIFYTIME;
-				SftpPacket.Write(writer, outFlags);
-				SftpPacket.Write(writer, this.type);
-				if (hasSize) SftpPacket.Write(writer, this.size);
-				if (hasPermissions) SftpPacket.Write(writer, this.permissions);
-				if (hasAccess) SftpPacket.Write(writer, this.accessTime);
-				if (hasModify) SftpPacket.Write(writer, this.modifyTime);
+				ResponsePacket.Write(writer, outFlags);
+				ResponsePacket.Write(writer, this.type);
+				if (hasSize) ResponsePacket.Write(writer, this.size);
+				if (hasPermissions) ResponsePacket.Write(writer, this.permissions);
+				if (hasAccess) ResponsePacket.Write(writer, this.accessTime);
+				if (hasModify) ResponsePacket.Write(writer, this.modifyTime);
 			}
 		}
 

@@ -192,7 +192,7 @@ namespace Dalratra.Net
 		/// <summary>
 		/// Logs a request that was sent and reports it through CommandResponse.
 		/// </summary>
-		internal void Trace(SftpPacket request)
+		internal void Trace(ResponsePacket request)
 		{
 			string command = request.ToString();
 			TraceInternal(TraceEventType.Verbose, SftpLogCategory.Command, "{0}", new object[] { command });
@@ -202,7 +202,7 @@ namespace Dalratra.Net
 		/// <summary>
 		/// Logs the reply to a request of the given type and reports it through CommandResponse.
 		/// </summary>
-		internal void Trace(Type requestType, SftpPacket reply)
+		internal void Trace(Type requestType, ResponsePacket reply)
 		{
 			string response = reply.ToString();
 			TraceInternal(TraceEventType.Verbose, SftpLogCategory.Response, "{0} <- {1}", new object[] { response, requestType.Name });

@@ -7,16 +7,16 @@ using System.Net.Sockets;
 /// <summary>
 /// Local port range that data sockets bind to (FtpFileSystem.SetLocalPortRange).
 /// </summary>
-internal sealed class PortRange
+internal sealed class ConnectRequest
 {
 	/// <summary>
 	/// No range: the system picks the local port.
 	/// </summary>
-	internal static readonly PortRange Empty=new PortRange(0,0);
+	internal static readonly ConnectRequest Empty=new ConnectRequest(0,0);
 	/// <summary>
 	/// The range a new session starts with (no range).
 	/// </summary>
-	internal static PortRange Default
+	internal static ConnectRequest Default
 	{
 		get{return Empty;}
 	}
@@ -28,7 +28,7 @@ internal sealed class PortRange
 	/// <summary>
 	/// Creates a range; a bound below 1 is open (1024 for the lower, 65535 for the upper one).
 	/// </summary>
-	internal PortRange(int min,int max)
+	internal ConnectRequest(int min,int max)
 	{
 		if(min>0 || max>0)
 		{
@@ -42,7 +42,7 @@ internal sealed class PortRange
 	/// <summary>
 	/// Binds the socket to a free port of the range on the given address, starting at a random port.
 	/// </summary>
-	internal static void Bind(PortRange range,Socket socket,IPAddress address)
+	internal static void Bind(ConnectRequest range,Socket socket,IPAddress address)
 	{
 		if(range==null || range.max==0)
 		{

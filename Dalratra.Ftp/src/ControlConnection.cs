@@ -6,9 +6,9 @@ using Dalratra.IO;
 /// One asynchronous call of a method of its owner (an FtpFileSystem or an FtpWebRequest) on a
 /// thread-pool thread. A failure of the call is kept as the result, not thrown.
 /// </summary>
-internal class FtpAsyncCall : FileSystemAsyncResult
+internal class ControlConnection : FileSystemAsyncResult
 {
-    public FtpAsyncCall(object owner, MethodInfo method, AsyncCallback callback, object state, object[] args)
+    public ControlConnection(object owner, MethodInfo method, AsyncCallback callback, object state, object[] args)
         : base(owner, method, callback, state, args)
     {
         // A null method comes from a FtpMethodCache lookup that found nothing.

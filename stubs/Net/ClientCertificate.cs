@@ -75,7 +75,7 @@ namespace Dalratra.Net
 	/// TLS settings of a connection: the names the server is checked against, who decides on the
 	/// server certificate and who gives the client certificate, and the session flags.
 	/// </summary>
-	internal class TlsSettings
+	internal class ClientCertificate
 	{
 		private string targetHost;
 		private string serverName;
@@ -87,9 +87,9 @@ namespace Dalratra.Net
 		/// <summary>Server certificate already accepted with these settings (raw data).</summary>
 		private byte[] acceptedCertificate;
 
-		internal TlsSettings Clone()
+		internal ClientCertificate Clone()
 		{
-			return (TlsSettings)MemberwiseClone();
+			return (ClientCertificate)MemberwiseClone();
 		}
 
 		internal ChannelFlags Flags

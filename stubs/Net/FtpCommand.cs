@@ -8,7 +8,7 @@ using Dalratra.Net;
 /// <summary>
 /// Socket factory: makes sockets that connect directly or through a SOCKS4/4A/5 or HTTP CONNECT proxy.
 /// </summary>
-public class SocketFactory
+public class FtpCommand
 {
 	internal ProxyType proxyType=ProxyType.None;
 	internal ProxyHttpConnectAuthMethod authMethod=ProxyHttpConnectAuthMethod.Basic;
@@ -18,9 +18,9 @@ public class SocketFactory
 	/// <summary>
 	/// Local port range of the sockets made (null: any port).
 	/// </summary>
-	internal PortRange portRange;
+	internal ConnectRequest portRange;
 
-	internal SocketFactory()
+	internal FtpCommand()
 	{
 	}
 

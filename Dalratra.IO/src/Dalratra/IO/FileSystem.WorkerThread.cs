@@ -38,8 +38,8 @@ namespace Dalratra.IO
 						if (this.MainSourceFileSystem.loopState == LoopState.Stopped || this.MainDestinationFileSystem.loopState == LoopState.Stopped)
 							break;
 
-						// The loop stops once active plus finished workers reach the total, or
-						// when the shared flag is set.
+						// The loop stops once idle plus finished workers reach the total, or
+						// when every running worker is idle.
 						if (this.Context.IdleThreads + this.Context.FinishedThreads >= this.Context.MaximumCount || this.Context.AllThreadsIdle)
 							break;
 

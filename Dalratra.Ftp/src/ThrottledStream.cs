@@ -4,7 +4,7 @@ using System.Threading;
 
 internal class ThrottledStream : Stream
 {
-    enum Direction { Read = 0, Write = 1 }
+    enum Direction { Read2 = 0, Write2 = 1 }
 
     readonly Stream baseStream;
 
@@ -84,7 +84,7 @@ internal class ThrottledStream : Stream
         // one. It returns fewer than count bytes only at end of stream.
         while (count > 0)
         {
-            long ticks = CalculateNextTicks(Direction.Read);
+            long ticks = CalculateNextTicks(Direction.Read2);
             int toRead = Math.Min(count, downloadInterval);
 
             int read = baseStream.Read(buffer, offset, toRead);
@@ -98,7 +98,7 @@ internal class ThrottledStream : Stream
                 return bytesRead;
             }
 
-            OnTransferDone(Direction.Read, ticks, read, downloadInterval);
+            OnTransferDone(Direction.Read2, ticks, read, downloadInterval);
         }
 
         return bytesRead;
@@ -128,13 +128,13 @@ internal class ThrottledStream : Stream
         // Each chunk is written in full, so every pass of the loop consumes exactly toWrite bytes.
         while (count > 0)
         {
-            long ticks = CalculateNextTicks(Direction.Write);
+            long ticks = CalculateNextTicks(Direction.Write2);
             int toWrite = Math.Min(count, uploadInterval);
 
             baseStream.Write(buffer, offset, toWrite);
             offset += toWrite;
             count -= toWrite;
-            OnTransferDone(Direction.Write, ticks, toWrite, uploadInterval);
+            OnTransferDone(Direction.Write2, ticks, toWrite, uploadInterval);
         }
     }
 
@@ -147,7 +147,7 @@ internal class ThrottledStream : Stream
         // make CalculateNextTicks return at once.
         if (limit == 0 || limit == int.MaxValue)
         {
-            if (direction == Direction.Read)
+            if (direction == Direction.Read2)
             {
                 downloadSpeedLimit = 0;
                 downloadLastIntervalTicks = 0;
@@ -165,7 +165,7 @@ internal class ThrottledStream : Stream
         }
 
         long bytesPerSec = (long)limit * 1024;
-        if (direction == Direction.Read)
+        if (direction == Direction.Read2)
         {
             downloadSpeedLimit = limit;
             downloadInterval = CalcSize(bytesPerSec, 512, 65536);
@@ -190,7 +190,7 @@ internal class ThrottledStream : Stream
     long CalculateNextTicks(Direction direction)
     {
         long currentIntervalTicks;
-        if (direction == Direction.Read)
+        if (direction == Direction.Read2)
             currentIntervalTicks = downloadLastIntervalTicks;
         else
             currentIntervalTicks = uploadLastIntervalTicks;
@@ -221,7 +221,7 @@ internal class ThrottledStream : Stream
     {
         long intervalTicks;
         long intervalLength;
-        if (direction == Direction.Read)
+        if (direction == Direction.Read2)
         {
             intervalTicks = downloadLastIntervalTicks;
             intervalLength = downloadLastInterval;
@@ -243,7 +243,7 @@ internal class ThrottledStream : Stream
         if (intervalTicks - startTicks > 500)
             intervalTicks = startTicks + intervalLength;
 
-        if (direction == Direction.Read)
+        if (direction == Direction.Read2)
             downloadLastIntervalTicks = intervalTicks;
         else
             uploadLastIntervalTicks = intervalTicks;
@@ -271,12 +271,12 @@ internal class ThrottledStream : Stream
 
     public void SetReadLimit(int value)
     {
-        SetLimitKbpsInternal(value, Direction.Read);
+        SetLimitKbpsInternal(value, Direction.Read2);
     }
 
     public void SetWriteLimit(int value)
     {
-        SetLimitKbpsInternal(value, Direction.Write);
+        SetLimitKbpsInternal(value, Direction.Write2);
     }
 
     public override long Position

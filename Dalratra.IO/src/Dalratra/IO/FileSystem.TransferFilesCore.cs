@@ -271,7 +271,7 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 		} else {
 			sourceFileSystem.loopState = LoopState.Running;
 			threadsStarted = true;
-			SourceDestinationFileSystemsPair[] trasferFileSystems = new SourceDestinationFileSystemsPair[maxConcurrency];
+			SourceDestinationFileSystemsPair[] transferFileSystems = new SourceDestinationFileSystemsPair[maxConcurrency];
 			for(int index = 0; index < maxConcurrency; index++) {
 				FileSystem.WorkerThread wt = new FileSystem.WorkerThread();
 				wt.ThreadId = index;
@@ -304,7 +304,7 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 				// therefore be taken before all threads exist, which is what the idle
 				// count in WorkerThread accounts for.
 				Thread transferThread = new Thread(new ThreadStart(wt.StartBackgroundThread));
-				trasferFileSystems[index] = new SourceDestinationFileSystemsPair(wt.SourceFileSystem,
+				transferFileSystems[index] = new SourceDestinationFileSystemsPair(wt.SourceFileSystem,
 				        wt.DestinationFileSystem);
 				transferThread.Start();
 			}
@@ -313,7 +313,7 @@ private static SourceDestinationFileSystemsPair[] TransferFiles(
 				workerContext.Monitor.WaitOne();
 			}
 
-			return trasferFileSystems;
+			return transferFileSystems;
 		}
 	} finally {
 		// put them back; started threads do this themselves when the last one ends.

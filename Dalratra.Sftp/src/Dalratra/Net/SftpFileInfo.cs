@@ -14,7 +14,7 @@ namespace Dalratra.Net
 	[Serializable]
 	public class SftpFileInfo : IFileInfo
 	{
-		#region Assemblies
+		#region Fields
 
 		/// <summary>
 		/// Mask that isolates the file-type bits of the POSIX mode; the other constants are the

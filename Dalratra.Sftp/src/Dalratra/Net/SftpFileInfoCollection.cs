@@ -16,7 +16,7 @@ namespace Dalratra.Net
 		System.Runtime.Serialization.ISerializable,
 		IFileInfoCollection
 	{
-		#region Assemblies
+		#region Fields
 
 		/// <summary>
 		/// One comparer shared by all collections; it is created lazily by the first name sort and

@@ -441,7 +441,7 @@ internal partial class FtpControlChannel:IDisposable
 		// touching the new session.
 		secured=true;
 		ConfigureSecurity(protectionLevel,responseHandler);
-		session.Settings=settings;
+		session.Certificate=settings;
 		session.SetTimeout(fileSystem.Timeout);
 		try
 		{

@@ -338,12 +338,12 @@ internal abstract partial class FtpDataStream:Stream
 	public void SecureDataChannel(ClientCertificate settings,string previousSessionInfo,ListingOptions options,TransferState state)
 	{
 		secureChannel=new ChannelSession(dataSocket);
-		secureChannel.Settings=settings;
-		secureChannel.Settings.SetPreviousSessionInfo(previousSessionInfo);
+		secureChannel.Certificate=settings;
+		secureChannel.Certificate.SetPreviousSessionInfo(previousSessionInfo);
 		switch(fileSystem.ServerType)
 		{
 			case ServerType.Servu:
-				ClientCertificate servuSettings=secureChannel.Settings;
+				ClientCertificate servuSettings=secureChannel.Certificate;
 				// For Serv-U the session is not resumed on the data connection.
 				servuSettings.Flags=servuSettings.Flags|ChannelFlags.NoSessionReuse;
 				break;
@@ -351,7 +351,7 @@ internal abstract partial class FtpDataStream:Stream
 				// The full-duplex flag is applied to vsftpd only when ServerVersion is 20 or lower.
 				if(fileSystem.ServerVersion<=20)
 				{
-					ClientCertificate vsFtpdSettings=secureChannel.Settings;
+					ClientCertificate vsFtpdSettings=secureChannel.Certificate;
 					vsFtpdSettings.Flags=vsFtpdSettings.Flags|ChannelFlags.UseFullDuplexConnection;
 				}
 				break;

@@ -72,7 +72,7 @@ internal class ChannelSession:DataSocket
 	}
 
 	/// <summary>TLS settings: names, certificate decision, client certificate, flags.</summary>
-	public ClientCertificate Settings{get;set;}
+	public ClientCertificate Certificate{get;set;}
 
 	/// <summary>
 	/// Told, with the name the server is checked against, when the server asks for a client
@@ -80,9 +80,9 @@ internal class ChannelSession:DataSocket
 	/// </summary>
 	public Action<string> CertificateRequested{get;set;}
 
-	public ClientCertificate GetSettings()
+	public ClientCertificate GetCertificate()
 	{
-		return Settings;
+		return Certificate;
 	}
 
 	/// <summary>
@@ -104,14 +104,14 @@ internal class ChannelSession:DataSocket
 	}
 
 	/// <summary>
-	/// TLS handshake as a client. The server certificate goes to the Settings' listener for a
+	/// TLS handshake as a client. The server certificate goes to the Certificate's listener for a
 	/// decision; a client certificate is asked from its request sink when the server wants one.
 	/// </summary>
 	public void Authenticate()
 	{
-		if(Settings==null)
-			Settings=new ClientCertificate();
-		string host=Settings.GetCheckedName();
+		if(Certificate==null)
+			Certificate=new ClientCertificate();
+		string host=Certificate.GetCheckedName();
 		if(string.IsNullOrEmpty(host))
 		{
 			IPEndPoint remote=RemoteEndPoint as IPEndPoint;
@@ -214,7 +214,7 @@ internal class ChannelSession:DataSocket
 	/// </summary>
 	public void Unsecure()
 	{
-		if((Settings.Flags&ChannelFlags.SkipCloseNotify)==0)
+		if((Certificate.Flags&ChannelFlags.SkipCloseNotify)==0)
 		{
 			try
 			{
@@ -240,7 +240,7 @@ internal class ChannelSession:DataSocket
 	{
 		if(ssl!=null)
 		{
-			if((Settings.Flags&ChannelFlags.SkipCloseNotify)==0)
+			if((Certificate.Flags&ChannelFlags.SkipCloseNotify)==0)
 			{
 				try
 				{
@@ -283,7 +283,7 @@ internal class ChannelSession:DataSocket
 		// is trusted from then on; Mono's chain does not consult that store.
 		if((status&CertificateVerificationStatus.CERT_IS_NOT_TRUSTED)!=0 && serverCertificate!=null && IsTrustedRoot(serverCertificate))
 			status&=~CertificateVerificationStatus.CERT_IS_NOT_TRUSTED;
-		return Settings.Decide(serverCertificate,status,errorCode);
+		return Certificate.Decide(serverCertificate,status,errorCode);
 	}
 
 	private static bool IsTrustedRoot(X509Certificate2 certificate)
@@ -310,7 +310,7 @@ internal class ChannelSession:DataSocket
 			clientCertificateAsked=true;
 			Action<string> requested=CertificateRequested;
 			if(requested!=null) requested(targetHost);
-			clientCertificate=Settings.RequestCertificate();
+			clientCertificate=Certificate.RequestCertificate();
 		}
 		return clientCertificate;
 	}

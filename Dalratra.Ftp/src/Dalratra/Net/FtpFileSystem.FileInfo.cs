@@ -442,7 +442,7 @@ namespace Dalratra.Net
       if(serverType == ServerType.Tumbleweed && connectionSecured) {
 
         ChannelSession session = controlChannel.Session;
-        if(session != null && session.GetSettings() != null) {
+        if(session != null && session.GetCertificate() != null) {
 
           SendCommandLine("SITE AUTH");
           ReadReply(0);

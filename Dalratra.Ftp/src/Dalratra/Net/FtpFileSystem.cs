@@ -311,12 +311,12 @@ namespace Dalratra.Net
                     if (session == null)
                         throw new InvalidOperationException("TLS/SSL not present.");
 
-                    savedFlags = session.GetSettings().GetFlags();
+                    savedFlags = session.GetCertificate().GetFlags();
                     // Data channel protection is negotiated before CCC, while the command channel
                     // is still encrypted, so that file transfers stay protected afterwards.
                     NegotiateDataSecurity(preferSecureData);
 
-                    ClientCertificate settings = session.GetSettings();
+                    ClientCertificate settings = session.GetCertificate();
                     settings.SetFlags(settings.GetFlags() | ChannelFlags.ClearingChannel);
 
                     // Some servers close the connection without the TLS close-notify exchange; the
@@ -334,7 +334,7 @@ namespace Dalratra.Net
 
                     if (skipCloseNotify)
                     {
-                        settings = session.GetSettings();
+                        settings = session.GetCertificate();
                         settings.SetFlags(settings.GetFlags() | ChannelFlags.SkipCloseNotify);
                     }
 
@@ -358,7 +358,7 @@ namespace Dalratra.Net
             finally
             {
                 if (session != null)
-                    session.GetSettings().SetFlags(savedFlags);
+                    session.GetCertificate().SetFlags(savedFlags);
 
                 // Releases what Lock acquired, on both the success and the failure path.
                 Unlock();
